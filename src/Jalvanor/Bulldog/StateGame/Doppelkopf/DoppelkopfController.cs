@@ -1,0 +1,9 @@
+namespace JalvaNor.Bulldog.StateGame.Doppelkopf
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    public class DoppelkopfController
+    {
+    }
+}

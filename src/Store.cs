@@ -1,0 +1,11 @@
+using UnityEngine;
+using Jalvanor.Thylacine.Commons.Util;
+using Jalvanor.Thylacine.Commons.Service;
+using JalvaNor.Cobra.Core.Service;
+
+/// <summary>
+/// Empty behaviour kept for the store scene.
+/// </summary>
+public class Store : MonoBehaviour {
+
+}
