@@ -12,6 +12,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Web;
@@ -127,8 +128,15 @@ public sealed partial class BackendServer : IDisposable
         try
         {
             object result;
+            List<(string, Dictionary<string, string>)> pushes;
             lock (gate)
-                result = Invoke(service, new Args(form));
+            {
+                try { result = Invoke(service, new Args(form)); }
+                finally { pushes = new List<(string, Dictionary<string, string>)>(pendingPushes); pendingPushes.Clear(); }
+            }
+            // Raised outside the lock, so a listener may call the server again.
+            foreach (var push in pushes)
+                PushSent?.Invoke(push.Item1, push.Item2);
             var element = new XElement(ns + "result");
             if (result is XElement x)
                 element.Value = x.ToString(SaveOptions.DisableFormatting);
@@ -151,12 +159,7 @@ public sealed partial class BackendServer : IDisposable
         string file;
         if (path.TrimEnd('/') == "/localisation")
         {
-            // One file per language; a locale such as "nl_BE" reads localisation/nl.json, and a
-            // language without a file gets the English one.
-            string locale = ctx.Request.QueryString["locale"] ?? ctx.Request.QueryString["language"] ?? "en";
-            file = Path.Combine(www, "localisation", locale.Split('_')[0].ToLowerInvariant() + ".json");
-            if (!File.Exists(file) || !IsUnderWww(file))
-                file = Path.Combine(www, "localisation", "en.json");
+            file = Path.Combine(www, "localisation", LocalisationLanguage(ctx.Request.QueryString["locale"] ?? ctx.Request.QueryString["language"]) + ".json");
         }
         else
         {
@@ -180,6 +183,15 @@ public sealed partial class BackendServer : IDisposable
             default: type = "text/plain; charset=utf-8"; break;
         }
         Write(ctx, 200, type, File.ReadAllBytes(file));
+    }
+
+    /// <summary>One localisation file per language (its "locale" is the language): "nl_BE" reads
+    /// localisation/nl.json, and a language without a file gets the English one.</summary>
+    string LocalisationLanguage(string locale)
+    {
+        string language = (locale ?? "en").Split('_', '-')[0].ToLowerInvariant();
+        string file = Path.Combine(www, "localisation", language + ".json");
+        return File.Exists(file) && IsUnderWww(file) ? language : "en";
     }
 
     bool IsUnderWww(string file) =>
@@ -314,6 +326,8 @@ public sealed partial class BackendServer : IDisposable
 
     static string Iso(DateTime time) => time.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
 
+    static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
     static string NewKey() => Guid.NewGuid().ToString();
 
     /// <summary>Profile data as the JSON the client's ProfileData.FromJSONString reads.</summary>
@@ -327,6 +341,6 @@ public sealed partial class BackendServer : IDisposable
             if (dash <= 0) continue;
             items.Add(new Dictionary<string, string> { { "type", rest.Substring(0, dash) }, { "name", rest.Substring(dash + 1) }, { "value", p.Value ?? string.Empty } });
         }
-        return JsonSerializer.Serialize(new Dictionary<string, object> { { "user-data", items } });
+        return JsonSerializer.Serialize(new Dictionary<string, object> { { "user-data", items } }, Json);
     }
 }

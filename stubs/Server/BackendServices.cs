@@ -153,7 +153,7 @@ public sealed partial class BackendServer
             foreach (string key in a.Keys)
                 if (key.StartsWith("data-", StringComparison.Ordinal))
                     push[key.Substring(key.IndexOf('-', 5) + 1)] = a[key];
-            PushSent?.Invoke(receiver.Key, push);
+            pendingPushes.Add((receiver.Key, push));
             return null;
         }
         // Verification mail, asked for again from the not-validated screen. The stand-in's
@@ -596,9 +596,9 @@ public sealed partial class BackendServer
         int status = user != null && c.UserStatus.TryGetValue(user.Key, out int s) ? s : 5;
         string localisation = JsonSerializer.Serialize(new Dictionary<string, object>
         {
-            { "locale", language ?? "en" },
+            { "locale", LocalisationLanguage(language) },
             { "localisation", new Dictionary<string, string> { { c.Key + ".title", c.Name }, { c.Key + ".description", c.Name } } }
-        });
+        }, Json);
         return El("competition", At("key", c.Key), At("public", c.Public), At("unlocked", user != null && c.UnlockedFor.Contains(user.Key)),
             At("campaign", c.Campaign), At("game", c.Game),
             At("subscription-start", Iso(c.Start.AddDays(-7))), At("subscription-end", Iso(c.End)),

@@ -98,6 +98,7 @@ public sealed partial class BackendServer
     readonly Dictionary<string, DataToken> dataTokens = new Dictionary<string, DataToken>();
     readonly Dictionary<string, string> appInfo = new Dictionary<string, string>();
     readonly List<string> feedback = new List<string>();
+    readonly List<(string, Dictionary<string, string>)> pendingPushes = new List<(string, Dictionary<string, string>)>();
     readonly HashSet<string> receipts = new HashSet<string>();
     /// <summary>Coins per store product id, from the theme package's purchase lists.</summary>
     readonly Dictionary<string, int> products = new Dictionary<string, int>();
