@@ -273,7 +273,6 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position) { return new Ray(new Vector3(position.x, position.y, -farClipPlane), Vector3.forward); }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public sealed class Canvas : Behaviour
     {

@@ -34,7 +34,7 @@ namespace UnityEngine
                     Component existing = scene == null ? null : scene.FirstOrDefault(s => t.IsInstanceOfType(s) && s != c);
                     if (existing != null) value = existing;
                     else if (depth < MaxDepth && !t.IsAbstract) value = Blank(c, f.Name, t, scene, depth);
-                    else if (t == typeof(Transform) || t == typeof(RectTransform)) value = Blank(c, f.Name, null, scene, depth).transform;
+                    else if (t == typeof(Transform) || t == typeof(RectTransform)) value = ((GameObject)Blank(c, f.Name, null, scene, depth)).transform;
                 }
                 else if (!t.IsAbstract && !t.IsInterface && t.IsClass && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t)
                     && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
