@@ -38,7 +38,6 @@ namespace Sfs2X.Entities.Data
 		void RemoveElement (string key);
 		int GetInt (string key);
 		bool GetBool (string key);
-		double GetDouble (string key);
 		string GetUtfString (string key);
 		string[] GetUtfStringArray (string key);
 		ISFSObject GetSFSObject (string key);
@@ -56,11 +55,6 @@ namespace Sfs2X.Entities.Data
 	public class SFSObject : ISFSObject
 	{
 		private readonly Dictionary<string, SFSDataWrapper> data = new Dictionary<string, SFSDataWrapper> ();
-
-		public static SFSObject NewInstance ()
-		{
-			return new SFSObject ();
-		}
 
 		public bool ContainsKey (string key)
 		{
@@ -91,7 +85,6 @@ namespace Sfs2X.Entities.Data
 
 		public int GetInt (string key) { object v = Get (key); return v == null ? 0 : (int) v; }
 		public bool GetBool (string key) { object v = Get (key); return v != null && (bool) v; }
-		public double GetDouble (string key) { object v = Get (key); return v == null ? 0 : (double) v; }
 		public string GetUtfString (string key) { return (string) Get (key); }
 		public string[] GetUtfStringArray (string key) { return (string[]) Get (key); }
 		public ISFSObject GetSFSObject (string key) { return (ISFSObject) Get (key); }
@@ -150,11 +143,6 @@ namespace Sfs2X.Entities.Data
 	public class SFSArray : ISFSArray
 	{
 		private readonly List<SFSDataWrapper> data = new List<SFSDataWrapper> ();
-
-		public static SFSArray NewInstance ()
-		{
-			return new SFSArray ();
-		}
 
 		public int Size ()
 		{

@@ -16,24 +16,18 @@ namespace Sfs2X.Entities
 		bool IsItMe { get; }
 		bool ContainsVariable (string name);
 		UserVariable GetVariable (string name);
-		List<UserVariable> GetVariables ();
 	}
 
 	public interface Room
 	{
 		int Id { get; }
 		string Name { get; }
-		string GroupId { get; }
-		bool IsGame { get; }
-		bool IsJoined { get; }
-		int MaxUsers { get; }
 		int UserCount { get; }
 		List<User> UserList { get; }
 		List<User> PlayerList { get; }
 		User GetUserById (int id);
 		bool ContainsVariable (string name);
 		RoomVariable GetVariable (string name);
-		List<RoomVariable> GetVariables ();
 	}
 
 	public interface Buddy
@@ -45,10 +39,6 @@ namespace Sfs2X.Entities
 	public class SFSUser : User
 	{
 		private readonly Dictionary<string, UserVariable> variables = new Dictionary<string, UserVariable> ();
-
-		public SFSUser (int id, string name) : this (id, name, false)
-		{
-		}
 
 		public SFSUser (int id, string name, bool isItMe)
 		{
@@ -72,17 +62,12 @@ namespace Sfs2X.Entities
 			return variables.TryGetValue (name, out v) ? v : null;
 		}
 
-		public List<UserVariable> GetVariables ()
-		{
-			return new List<UserVariable> (variables.Values);
-		}
-
 		public static SFSUser FromSFSArray (ISFSArray arr)
 		{
 			if (arr == null) {
 				return null;
 			}
-			SFSUser user = new SFSUser (arr.GetInt (0), arr.GetUtfString (1));
+			SFSUser user = new SFSUser (arr.GetInt (0), arr.GetUtfString (1), false);
 			user.ReadVariables (arr.GetSFSArray (2));
 			return user;
 		}
@@ -108,15 +93,10 @@ namespace Sfs2X.Entities
 		private readonly List<User> users = new List<User> ();
 		private int userCount;
 
-		public SFSRoom (int id, string name) : this (id, name, "default")
-		{
-		}
-
-		public SFSRoom (int id, string name, string groupId)
+		public SFSRoom (int id, string name)
 		{
 			Id = id;
 			Name = name;
-			GroupId = groupId;
 		}
 
 		public int Id { get; private set; }
@@ -153,11 +133,6 @@ namespace Sfs2X.Entities
 		{
 			RoomVariable v;
 			return variables.TryGetValue (name, out v) ? v : null;
-		}
-
-		public List<RoomVariable> GetVariables ()
-		{
-			return new List<RoomVariable> (variables.Values);
 		}
 
 		public static SFSRoom FromSFSArray (ISFSArray arr)
@@ -235,11 +210,6 @@ namespace Sfs2X.Entities.Managers
 			return users.TryGetValue (id, out u) ? u : null;
 		}
 
-		public bool ContainsUserId (int id)
-		{
-			return users.ContainsKey (id);
-		}
-
 		internal void Put (User user)
 		{
 			users [user.Id] = user;
@@ -250,15 +220,10 @@ namespace Sfs2X.Entities.Managers
 	{
 		private readonly List<Buddy> buddies = new List<Buddy> ();
 
-		public bool Inited { get; internal set; }
+		internal bool Inited { get; set; }
 
 		public List<Buddy> BuddyList {
 			get { return new List<Buddy> (buddies); }
-		}
-
-		public Buddy GetBuddyByName (string name)
-		{
-			return buddies.Find (b => b.Name == name);
 		}
 
 		internal void Add (Buddy buddy)

@@ -32,7 +32,7 @@ namespace Sfs2X
 
 		public User MySelf { get; internal set; }
 
-		public Room LastJoinedRoom { get; private set; }
+		internal Room LastJoinedRoom { get; private set; }
 
 		public bool IsConnected {
 			get { return server != null; }

@@ -10,11 +10,8 @@ namespace Sfs2X.Entities.Variables
 	{
 		string Name { get; }
 		object Value { get; }
-		bool IsNull ();
 		int GetIntValue ();
 		bool GetBoolValue ();
-		double GetDoubleValue ();
-		string GetStringValue ();
 		ISFSObject GetSFSObjectValue ();
 		ISFSArray GetSFSArrayValue ();
 	}
@@ -42,11 +39,8 @@ namespace Sfs2X.Entities.Variables
 
 		public string Name { get { return name; } }
 		public object Value { get { return value; } }
-		public bool IsNull () { return value == null; }
 		public int GetIntValue () { return (int) value; }
 		public bool GetBoolValue () { return (bool) value; }
-		public double GetDoubleValue () { return (double) value; }
-		public string GetStringValue () { return (string) value; }
 		public ISFSObject GetSFSObjectValue () { return (ISFSObject) value; }
 		public ISFSArray GetSFSArrayValue () { return (ISFSArray) value; }
 
