@@ -107,7 +107,10 @@ namespace Sfs2X
 			}
 		}
 
-		/// <summary>An empty name gets a guest name; a name already logged in to the zone is refused.</summary>
+		/// <summary>
+		/// An empty name gets a guest name. A name already logged in to the zone logs in again:
+		/// the old session is dropped (it leaves its rooms and its client loses the connection).
+		/// </summary>
 		internal void Login (SmartFox client, string name, string zoneName)
 		{
 			lock (sync) {
@@ -127,9 +130,10 @@ namespace Sfs2X
 				if (string.IsNullOrEmpty (name)) {
 					name = "Guest#" + nextUserId;
 				}
-				if (zone.Users.Exists (u => u.Name == name)) {
-					client.Post (SFSEvent.LOGIN_ERROR, c => new Hashtable { { "errorMessage", "User already logged in: " + name }, { "errorCode", (short) 6 } });
-					return;
+				ServerUser old = zone.Users.Find (u => u.Name == name);
+				if (old != null) {
+					Disconnect (old.Session.Client);
+					old.Session.Client.Dropped ("kick");
 				}
 				ServerUser user = new ServerUser { Id = nextUserId++, Name = name, Session = s };
 				s.User = user;

@@ -79,6 +79,13 @@ namespace Sfs2X
 			Post (SFSEvent.CONNECTION_LOST, c => new Hashtable { { "reason", "manual" } });
 		}
 
+		/// <summary>The server ended this client's session.</summary>
+		internal void Dropped (string reason)
+		{
+			server = null;
+			Post (SFSEvent.CONNECTION_LOST, c => new Hashtable { { "reason", reason } });
+		}
+
 		public void Send (IRequest request)
 		{
 			if (!IsConnected) {
