@@ -323,7 +323,7 @@ namespace UnityEngine
             return condition();
         }
 
-        internal static void SleepRest(long start)
+        public static void SleepRest(long start)
         {
             double spent = (Stopwatch.GetTimestamp() - start) / (double)Stopwatch.Frequency;
             double rest = FrameTime - spent;

@@ -1,0 +1,194 @@
+// The player's commands, one a line, so that a person or a script can use the app:
+// show, click PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public sealed class Commands
+{
+    /// <summary>Runs one command line and returns what it prints.</summary>
+    public string Execute(string line)
+    {
+        line = (line ?? string.Empty).Trim();
+        if (line.Length == 0) return string.Empty;
+        string[] parts = line.Split(new[] { ' ' }, 2);
+        string arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+        try
+        {
+            switch (parts[0])
+            {
+                case "show": return Show();
+                case "click": return Click(arg);
+                case "type": return TypeInto(arg);
+                case "call": return Call(arg);
+                case "wait": return Wait(arg);
+                case "quit": Host.Quit(); return "bye";
+                default: return "unknown command: " + parts[0] + " (show, click PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit)";
+            }
+        }
+        catch (Exception e)
+        {
+            return "failed: " + e.GetBaseException().Message;
+        }
+    }
+
+    // ---- show ----
+
+    public string Show()
+    {
+        StringBuilder sb = new StringBuilder();
+        sb.Append("scene ").Append(Application.loadedLevelName).Append('\n');
+        foreach (GameObject root in Roots()) Describe(root, 0, sb);
+        return sb.ToString().TrimEnd('\n');
+    }
+
+    static IEnumerable<GameObject> Roots()
+    {
+        return Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null);
+    }
+
+    static void Describe(GameObject go, int depth, StringBuilder sb)
+    {
+        if (!go.activeInHierarchy) return;
+        sb.Append(new string(' ', depth * 2)).Append(go.name);
+        List<string> types = new List<string>();
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            if (c is Transform) continue;
+            types.Add(c.GetType().Name);
+        }
+        if (types.Count > 0) sb.Append(" [").Append(string.Join(", ", types)).Append(']');
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            string text = Text(c);
+            if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+            bool? interactable = Interactable(c);
+            if (interactable == false) sb.Append(" (disabled)");
+            if (c is Behaviour && !((Behaviour)c).enabled) sb.Append(" (" + c.GetType().Name + " off)");
+        }
+        sb.Append('\n');
+        foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
+    }
+
+    static string Text(Component c)
+    {
+        PropertyInfo p = c.GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public);
+        if (p == null || p.PropertyType != typeof(string) || c.GetType().Assembly != typeof(Host).Assembly) return null;
+        try { return (string)p.GetValue(c); } catch { return null; }
+    }
+
+    static bool? Interactable(Component c)
+    {
+        PropertyInfo p = c.GetType().GetProperty("interactable", BindingFlags.Instance | BindingFlags.Public);
+        if (p == null || p.PropertyType != typeof(bool)) return null;
+        return (bool)p.GetValue(c);
+    }
+
+    // ---- finding ----
+
+    static string PathOf(GameObject go)
+    {
+        List<string> names = new List<string>();
+        for (Transform t = go.transform; t != null; t = t.parent) names.Insert(0, t.gameObject.name);
+        return string.Join("/", names);
+    }
+
+    /// <summary>The active object at a path from a root, else the one whose path ends with it.</summary>
+    public static GameObject Find(string path)
+    {
+        path = path.Trim('/');
+        List<GameObject> all = Object.FindObjectsOfType<GameObject>().ToList();
+        GameObject exact = all.FirstOrDefault(g => PathOf(g) == path);
+        if (exact != null) return exact;
+        return all.Where(g => PathOf(g).EndsWith("/" + path) || g.name == path).OrderBy(g => PathOf(g).Length).FirstOrDefault();
+    }
+
+    // ---- click, type, call, wait ----
+
+    string Click(string path)
+    {
+        GameObject go = Find(path);
+        if (go == null) return "nothing at " + path;
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            MethodInfo click = c.GetType().GetMethod("Click", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+            if (click != null && c.GetType().Assembly == typeof(Host).Assembly)
+            {
+                click.Invoke(c, null);
+                Host.Frame();
+                return "clicked " + PathOf(go);
+            }
+        }
+        // A card, a region or anything else: a touch at its position through the project's input code.
+        Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+        Input.Tap(new Vector2(screen.x, screen.y));
+        Host.Frame();
+        Host.Frame();
+        return "touched " + PathOf(go) + " at " + screen.x.ToString("0", CultureInfo.InvariantCulture) + "," + screen.y.ToString("0", CultureInfo.InvariantCulture);
+    }
+
+    string TypeInto(string arg)
+    {
+        string[] parts = arg.Split(new[] { ' ' }, 2);
+        GameObject go = Find(parts[0]);
+        if (go == null) return "nothing at " + parts[0];
+        string text = parts.Length > 1 ? parts[1] : string.Empty;
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            MethodInfo type = c.GetType().GetMethod("Type", BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(string) }, null);
+            if (type != null && c.GetType().Assembly == typeof(Host).Assembly)
+            {
+                type.Invoke(c, new object[] { text });
+                Host.Frame();
+                return "typed into " + PathOf(go);
+            }
+        }
+        return "no input field at " + PathOf(go);
+    }
+
+    string Call(string arg)
+    {
+        string[] parts = arg.Split(new[] { ' ' }, 2);
+        int dot = parts[0].LastIndexOf('.');
+        if (dot <= 0) return "call TYPE.METHOD [ARG]";
+        string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
+        string value = parts.Length > 1 ? parts[1] : null;
+        foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
+        {
+            System.Type t = mb.GetType();
+            if (t.Name != typeName && t.FullName != typeName) continue;
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName))
+            {
+                ParameterInfo[] ps = m.GetParameters();
+                if (ps.Length != (value == null ? 0 : 1)) continue;
+                object[] args = ps.Length == 0 ? null : new[] { Convert(value, ps[0].ParameterType) };
+                object result = m.Invoke(mb, args);
+                if (result is System.Collections.IEnumerator) mb.StartCoroutine((System.Collections.IEnumerator)result);
+                Host.Frame();
+                return "called " + t.Name + "." + methodName + (result != null && !(result is System.Collections.IEnumerator) ? " = " + result : "");
+            }
+        }
+        return "no active " + typeName + " with " + methodName;
+    }
+
+    static object Convert(string value, System.Type type)
+    {
+        if (type == typeof(string)) return value;
+        if (type.IsEnum) return Enum.Parse(type, value, true);
+        if (type == typeof(bool)) return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+        return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+    }
+
+    string Wait(string arg)
+    {
+        float seconds;
+        if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) seconds = 1f;
+        Host.Advance(seconds);
+        return "waited " + seconds.ToString(CultureInfo.InvariantCulture) + " s, scene " + Application.loadedLevelName;
+    }
+}

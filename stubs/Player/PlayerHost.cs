@@ -1,0 +1,41 @@
+// The host's part: plays the role of the Unity player. Starts the backend stand-in on 127.0.0.1,
+// points the app's backend setting at it, gives the engine stand-in the scene table, loads scene
+// Init and runs frames. Used by Program and by the tests.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public sealed class PlayerHost : IDisposable
+{
+    /// <summary>The setting that points the app's backend (protocol and host) at a server.</summary>
+    public const string BackendSetting = "BULLDOG_BACKEND";
+
+    public BackendServer Server { get; private set; }
+    public Commands Commands { get; private set; }
+
+    /// <summary>Starts a fresh engine with its data kept under dataDir, and the backend stand-in
+    /// (or the given one, to share it across a restart).</summary>
+    public static PlayerHost Start(string dataDir, BackendServer server = null, bool loadInit = true)
+    {
+        PlayerHost host = new PlayerHost();
+        host.Server = server ?? BackendServer.Start();
+        Environment.SetEnvironmentVariable(BackendSetting, "http://" + host.Server.Host);
+        Host.Reset();
+        Directory.CreateDirectory(dataDir);
+        Application.persistentDataPath = Path.Combine(dataDir, "persistent");
+        Application.temporaryCachePath = Path.Combine(dataDir, "cache");
+        Application.Levels = SceneTable.Scenes.Select(s => s.Key).ToList();
+        Host.SceneTable = SceneTable.Get;
+        host.Commands = new Commands();
+        if (loadInit) Host.LoadScene("Init");
+        return host;
+    }
+
+    public void Dispose()
+    {
+        Host.Quit();
+        Host.Reset();
+        if (Server != null) Server.Dispose();
+    }
+}

@@ -1,0 +1,86 @@
+// The stand-in for the scene files: scene name (src/Scenes.cs) to the project's components that
+// the scene holds, one root object each, in build order. A class not in the build is skipped with
+// a warning.
+using System.Collections.Generic;
+
+public static class SceneTable
+{
+    public static readonly List<KeyValuePair<string, string[]>> Scenes = new List<KeyValuePair<string, string[]>>
+    {
+        Scene("Init", "Init"),
+        Scene("Preloader", "Preloader"),
+        Scene("Preloader_Status", "PreloaderStatus"),
+        Scene("First_Run", "FirstRun"),
+        Scene("EULA", "Eula"),
+        Scene("StandardPrivatePolicyChanged", "StandardPrivacyPolicyChanged"),
+        Scene("Register", "Register"),
+        Scene("Login", "Login"),
+        Scene("DailyBonus", "DailyBonus"),
+        Scene("Change_Password", "ChangePassword"),
+        Scene("Forgot_Password", "ForgotPassword"),
+        Scene("Edit_Profile", "EditProfile"),
+        Scene("Profile_Not_Validated", "ProfileNotValidated"),
+        Scene("Store", "StoreView"),
+        Scene("Dashboard", "Dashboard"),
+        Scene("Kiosk_Dashboard", "KioskDashboard"),
+        Scene("Game_Dashboard", "GameDashboard"),
+        Scene("Game_Lobby", "GameLobby"),
+        Scene("Game_Score", "GameScore"),
+        Scene("FullCatalog", "FullCatalog"),
+        Scene("How_To_Play", "HowToPlay"),
+        Scene("Achievements", "Achievements"),
+        Scene("Reward", "Reward"),
+        Scene("Themes", "Themes"),
+        Scene("Messages", "Messages"),
+        Scene("Settings", "Settings"),
+        Scene("Tournaments", "Tournaments"),
+        Scene("InvitePlayers", "InvitePlayers"),
+        Scene("Buddies", "Buddies"),
+        Scene("FindBuddy", "FindBuddy"),
+        Scene("JoinTournament", "JoinTournament"),
+        Scene("Ranking", "Ranking"),
+        Scene("SendFeedback", "SendFeedback"),
+        Scene("StateGame", "GameScriptFactory", "InteractionPanel", "CardInputManager"),
+        Scene("Sample", "SampleGame"),
+        Scene("Manillen", "JalvaNor.Bulldog.Game.Manillen.ManillenGame"),
+        Scene("Kleurenwiezen", "KleurenwiezenGame"),
+        Scene("Presidenten", "PresidentenGame"),
+        Scene("Piekezot", "PiekezotGame"),
+        Scene("GinRummy", "GinRummyGame"),
+        Scene("Wiezen", "WiezenGame"),
+        Scene("Klaverjassen", "KlaverjassenGame"),
+        Scene("Hearts", "HeartsGame"),
+        Scene("BigTwo", "BigTwoGame"),
+        Scene("Bridge", "BridgeGame"),
+        Scene("Cribbage", "CribbageGame"),
+        Scene("Skat", "JalvaNor.Bulldog.Game.Skat.SkatGame"),
+        Scene("Jass", "JassGame"),
+        Scene("Blackjack", "BlackjackGame"),
+        Scene("Botifarra", "BotifarraGame"),
+        Scene("Kingen", "KingenGame"),
+        Scene("Michigan", "MichiganGame"),
+        Scene("Belote", "BeloteGame"),
+        Scene("FrenchTarot", "FrenchTarotGame"),
+        Scene("WizardGame", "WizardGame"),
+        Scene("SixNimmt", "SixNimmtGame"),
+        Scene("Rage", "RageGame"),
+        Scene("Rummy", "JalvaNor.Bulldog.Game.Rummy.RummyGame"),
+        Scene("Schafkopf", "SchafkopfGame"),
+        Scene("Schatzmeister", "SchatzmeisterGame"),
+        Scene("Doppelkopf", "DoppelkopfGame"),
+    };
+
+    static KeyValuePair<string, string[]> Scene(string name, params string[] components)
+    {
+        return new KeyValuePair<string, string[]>(name, components);
+    }
+
+    public static string[] Get(string name)
+    {
+        foreach (KeyValuePair<string, string[]> scene in Scenes)
+        {
+            if (scene.Key == name) return scene.Value;
+        }
+        return null;
+    }
+}
