@@ -1,0 +1,75 @@
+// Stand-in for Stan's Assets' Android native plug-in: EventDispatcher, SA_Singleton<T>, the Google
+// Cloud Messaging service and the Google purchase record. There is no push service on this
+// platform, so registering a device fails and no message arrives.
+using System.Collections.Generic;
+using UnityEngine;
+
+public delegate void EventHandlerFunction();
+
+public class EventDispatcher : MonoBehaviour
+{
+    readonly Dictionary<string, List<EventHandlerFunction>> listeners = new Dictionary<string, List<EventHandlerFunction>>();
+
+    public void addEventListener(string eventName, EventHandlerFunction handler)
+    {
+        if (!listeners.TryGetValue(eventName, out List<EventHandlerFunction> list)) listeners[eventName] = list = new List<EventHandlerFunction>();
+        if (!list.Contains(handler)) list.Add(handler);
+    }
+
+    public void removeEventListener(string eventName, EventHandlerFunction handler)
+    {
+        if (listeners.TryGetValue(eventName, out List<EventHandlerFunction> list)) list.Remove(handler);
+    }
+
+    public void dispatch(string eventName)
+    {
+        if (!listeners.TryGetValue(eventName, out List<EventHandlerFunction> list)) return;
+        foreach (EventHandlerFunction h in list.ToArray()) h();
+    }
+}
+
+/// <summary>The scene's component of type T, made on a new object when there is none.</summary>
+public abstract class SA_Singleton<T> : EventDispatcher where T : MonoBehaviour
+{
+    static T _instance;
+
+    public static T instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = Object.FindObjectOfType(typeof(T)) as T;
+                if (_instance == null) _instance = new GameObject(typeof(T).Name).AddComponent<T>();
+            }
+            return _instance;
+        }
+    }
+}
+
+public class GoogleCloudMessageService : SA_Singleton<GoogleCloudMessageService>
+{
+    public const string CLOUD_MESSAGE_SERVICE_REGISTRATION_FAILED = "cloud_message_service_registration_failed";
+    public const string CLOUD_MESSAGE_SERVICE_REGISTRATION_RECIVED = "cloud_message_service_registration_recived";
+    public const string CLOUD_MESSAGE_LOADED = "cloud_message_loaded";
+
+    public string registrationId { get; private set; } = string.Empty;
+
+    public string lastMessage { get; private set; } = string.Empty;
+
+    public void RgisterDevice() { dispatch(CLOUD_MESSAGE_SERVICE_REGISTRATION_FAILED); }
+
+    public void LoadLastMessage() { }
+}
+
+public class GooglePurchaseTemplate
+{
+    public string orderId;
+    public string packageName;
+    public string SKU;
+    public string developerPayload;
+    public string signature;
+    public string token;
+    public long time;
+    public string originalJson;
+}
