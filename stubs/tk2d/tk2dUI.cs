@@ -96,11 +96,14 @@ public class tk2dUIItem : MonoBehaviour
 
     public bool IsPressed { get; private set; }
 
-    /// <summary>A click: press then release on the item, when it is enabled and active. Returns
-    /// whether the click was taken. A fault in a handler is logged, as the UI manager does.</summary>
+    /// <summary>A click: press then release on the item, when it is enabled and active and its
+    /// layer is one that a UI camera raycasts (where there is a UI camera). Returns whether the
+    /// click was taken. A fault in a handler is logged, as the UI manager does.</summary>
     public bool SimulateClick()
     {
         if (!isActiveAndEnabled) return false;
+        tk2dUICamera[] cameras = FindObjectsOfType<tk2dUICamera>();
+        if (cameras.Length > 0 && !System.Array.Exists(cameras, c => c.isActiveAndEnabled && (c.FilteredMask & (1 << gameObject.layer)) != 0)) return false;
         Raise(() =>
         {
             IsPressed = true;
