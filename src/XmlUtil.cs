@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-public class XmlUtil {
+public static class XmlUtil {
 
 	public static IDictionary<string, object> ParseDictionary(XmlElement root, string listTag, string singleTag) {
 		Dictionary<string, object> result = new Dictionary<string, object>();
@@ -55,7 +55,7 @@ public class XmlUtil {
 		return int.TryParse(attributeValue, out value);
 	}
 	
-	public static int? TryGetAttributeAsInt(XmlElement element, string attributeName) {
+	public static int? TryGetAttributeAsInt(this XmlElement element, string attributeName) {
 		int value = 0;
 		string attributeValue = element.GetAttribute(attributeName);
 		bool success = int.TryParse(attributeValue, out value);
@@ -65,7 +65,7 @@ public class XmlUtil {
 	/// <summary>
 	/// A missing or unparsable attribute yields 0, which looks the same as an explicit 0.
 	/// </summary>
-	public static int GetAttributeAsInt(XmlElement element, string attributeName) {
+	public static int GetAttributeAsInt(this XmlElement element, string attributeName) {
 		int value = 0;
 		string attributeValue = element.GetAttribute(attributeName);
 		int.TryParse(attributeValue, out value);
@@ -83,7 +83,7 @@ public class XmlUtil {
 	/// Only "true" in any case or "1" counts; anything else, including a missing attribute, is
 	/// false.
 	/// </summary>
-	public static bool GetAttributeAsBool(XmlElement element, string attributeName) {
+	public static bool GetAttributeAsBool(this XmlElement element, string attributeName) {
 		string attributeValue = element.GetAttribute(attributeName);
 		return "true".Equals(attributeValue, StringComparison.OrdinalIgnoreCase) || "1".Equals(attributeValue);
 	}

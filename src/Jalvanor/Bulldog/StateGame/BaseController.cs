@@ -325,7 +325,7 @@ namespace JalvaNor.Bulldog.StateGame
 					MonoSingleton<BackgroundManager>.Instance.SelectBackground(tex, 0f);
 					this.backgroundReady = true;
 				}, OnGameCreationError);
-			MonoSingleton<CoroutineManager>.Instance.StartCoroutine(WaitForPlayerReady());
+			MonoSingleton<Jalvanor.Thylacine.Commons.Managers.CoroutineManager>.Instance.StartCoroutine(WaitForPlayerReady());
 		}
 
 		/// <summary>

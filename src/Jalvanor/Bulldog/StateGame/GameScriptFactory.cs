@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using JalvaNor.StateMachines;
-using JalvaNor.StateMachines.Animations;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 

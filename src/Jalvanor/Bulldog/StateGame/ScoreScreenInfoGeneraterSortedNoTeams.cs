@@ -57,7 +57,7 @@ namespace JalvaNor.Bulldog.StateGame
                 {
                     GameScore.MemberInfo memberInfo = new GameScore.MemberInfo();
                     {
-                        GameDataPlayer p = player.Data;
+                        JalvaNor.Cobra.Core.Model.CobraPlayer p = player.Data;
                         memberInfo.player = p;
                         teamInfo.members.Add(memberInfo);
                         ret.teams.Add(teamInfo);

@@ -32,7 +32,7 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist
         {
             ColorWhistGame game = currentState.GameData as ColorWhistGame;
             // Troel is placed with no suit and a value of 8.
-            Bid bid = new Bid(Bid.Type.Troel, RegionObject.Classic.SUIT.NONE, 8);
+            Bid bid = new Bid(Bid.Type.Troel, JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT.NONE, 8);
 
             // Uses the stored player, not the executing one, because the bid belongs to the troel
             // holder.

@@ -6,8 +6,6 @@ using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.Game.View.Animation.Group;
-using JalvaNor.Cobra.Game.View.Animation.Movement;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Cobra.StateGame.General.Controller;
@@ -326,7 +324,7 @@ public class ColorWhistController : BaseController
 		                        "game.kleurenwiezen.troelwithtrump",
 		                        LanguageManager.Singleton.GetValue(SuitHelper.NameFromSuit(bid.suit)).ToLower());
 
-		Team team = game.GetTeam(partner);
+		GameTeam team = game.GetTeam(partner);
 		foreach (var player in team.PlayerList)
 		{
 			UpdateIcon(player, bid);

@@ -4,7 +4,6 @@ using TMPro;
 using JalvaNor.Cobra.Game.Model;
 using System;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Model.RegionObject.Skat;
 
 namespace JalvaNor.Bulldog.StateGame.Manillen {
     public class ScorePanel : MonoBehaviour {

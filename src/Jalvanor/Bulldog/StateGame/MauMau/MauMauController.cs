@@ -7,12 +7,10 @@ using JalvaNor.Cobra.Game.Controller;
 using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Bulldog.StateGame.Controller;
-using JalvaNor.Cobra.Tutorial.Controller;
 using JalvaNor.Cobra.Core.Model;
 using UnityEngine;
 using UnityEngine.UI;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Controller.Hint;
 using Jalvanor.Thylacine.Commons.Managers;
 
 namespace JalvaNor.Bulldog.StateGame.MauMau

@@ -1,4 +1,3 @@
-using JalvaNor.Cobra.Game.Controller.Hint;
 using System;
 
 namespace JalvaNor.Bulldog.StateGame.MauMau {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalvaNor.Bulldog.StateGame.MauMau;
 using JalvaNor.Cobra.Game.Controller;
-using JalvaNor.Cobra.Game.Controller.UIManager;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;

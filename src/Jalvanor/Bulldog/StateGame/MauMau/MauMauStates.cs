@@ -5,7 +5,6 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.StateGame.General.Controller;
-using JalvaNor.Cobra.Game.Controller.Hint;
 
 namespace JalvaNor.Bulldog.StateGame.MauMau
 {

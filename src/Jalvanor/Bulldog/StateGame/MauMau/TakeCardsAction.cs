@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalvaNor.Cobra.Common.Data;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Controller;
 

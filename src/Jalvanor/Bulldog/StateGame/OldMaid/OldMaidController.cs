@@ -6,7 +6,6 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.StateGame.General.Controller;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.Game.View.Animations;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
 namespace JalvaNor.Bulldog.StateGame.OldMaid {
@@ -33,7 +32,7 @@ namespace JalvaNor.Bulldog.StateGame.OldMaid {
         public override IHumanInteraction InteractionPanel {
             get {
                 if (iaPanel == null) {
-                    iaPanel = new OldMaidInteractionPanel(base.InteractionPanel);
+                    iaPanel = new OldMaidInteractionPanel((InteractionPanel)base.InteractionPanel);
                 }
                 return iaPanel;
             }

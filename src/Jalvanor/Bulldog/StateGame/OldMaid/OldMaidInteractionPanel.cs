@@ -2,7 +2,6 @@ using UnityEngine;
 
 using JalvaNor.Bulldog.StateGame.OldMaid;
 using JalvaNor.Cobra.Game.Controller;
-using JalvaNor.Cobra.Game.Controller.UIManager;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.StateGame.General.Controller;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JalvaNor.Bulldog.Game.Presidenten.Controller;
 using JalvaNor.Bulldog.Game.Presidenten.View;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Controller;

@@ -1,5 +1,4 @@
 using System;
-using JalvaNor.Cobra.Language;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Extensions;
 
 namespace JalvaNor.Bulldog.StateGame.Romme
 {

@@ -109,14 +109,14 @@ namespace JalvaNor.Bulldog.StateGame.Romme
 							{
 								ClassicCard card2elem = (ClassicCard)card.Data;
 								ClassicCard card2elem2 = (ClassicCard)card2.Data;
-								// A swap needs a non-joker hand card and a meld card whose suit
-								// and rank are both JOKER. CanSwitchWithJoker then has the final
-								// say.
-								if (card2elem.Suit != ClassicCardSuitType.JOKER)
+								// A swap needs a non-joker hand card and a meld card that is a
+								// joker (no suit, rank 0 in the deck data). CanSwitchWithJoker then
+								// has the final say.
+								if (card2elem.Suit != SUIT.NONE)
 								{
-									if (card2elem2.Suit == ClassicCardSuitType.JOKER)
+									if (card2elem2.Suit == SUIT.NONE)
 									{
-										if (card2elem2.Rank == ClassicCardRankType.JOKER)
+										if (card2elem2.Rank == 0)
 										{
 											if (this.game.CanSwitchWithJoker(card, card2))
 											{

@@ -4,6 +4,7 @@ using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
+using JalvaNor.Cobra.Game.View.Region.Layout;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Cobra.StateGame.General.Controller;
 

@@ -274,7 +274,7 @@ namespace JalvaNor.Bulldog.StateGame.Romme
 
             // Every 3-card meld is collected first; longer melds are built from these in the next
             // loop.
-            IEnumerable<IEnumerable<Card>> permutations = cards.GetPermutations(3);
+            IEnumerable<IEnumerable<Card>> permutations = Permutations.GetPermutations(cards, 3);
             List<CardCombination> combinations = new List<CardCombination>();
 
             foreach (IEnumerable<Card> list in permutations)

@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Game.Setup;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.StateGame.Battle.View;
 using JalvaNor.Cobra.StateGame.General.Controller;
 
 namespace JalvaNor.Bulldog.StateGame.Romme 

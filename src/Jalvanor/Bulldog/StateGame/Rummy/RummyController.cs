@@ -8,13 +8,10 @@ using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.Game.View.Region.CardGameLayout;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 
 using JalvaNor.Cobra.StateGame.General.Controller;
-using JalvaNor.Cobra.StateGame.Bridge.Model;
 
-using JalvaNor.Cobra.Game.View.Transition;
 
 using JalvaNor.Bulldog.StateGame.Controller;
 

@@ -13,7 +13,6 @@ using JalvaNor.Cobra.Game.Manager;
 
 using JalvaNor.Cobra.StateGame.General.Controller;
 
-using JalvaNor.Cobra.Game.View.Transition;
 
 
 namespace JalvaNor.Bulldog.StateGame.Rummy {

@@ -5,7 +5,6 @@ using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.StateGame.General;
 using JalvaNor.Cobra.StateGame.General.Controller;
-using JalvaNor.Bulldog.Game.Controller;
 
 namespace JalvaNor.Bulldog.StateGame.Rummy
 {

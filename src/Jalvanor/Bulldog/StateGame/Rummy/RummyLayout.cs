@@ -122,7 +122,7 @@ namespace JalvaNor.Bulldog.StateGame.Rummy
                 // value once and does not use the index.
                 euler += GetRotation(properties, i);
 
-                CardView view = regionView.GetView(cardList[i]);
+                JalvaNor.Cobra.Game.View.CardView view = regionView.GetView(cardList[i]);
                 view.Position = pos;
                 view.Rotation = euler;
             }

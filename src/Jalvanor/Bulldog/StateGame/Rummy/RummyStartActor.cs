@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 
-using JalvaNor.Cobra.StateGame.General.Controller.AI;
 
 namespace JalvaNor.Bulldog.StateGame.Rummy {
     class RummyStartActor : MCTSStartActor {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using JalvaNor.Cobra.Game.Controller;
-using JalvaNor.Cobra.Core.Controller;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Core.States;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.StateGame.TrickGame.Model;
 using JalvaNor.Cobra.StateGame.General.Controller;

@@ -1,5 +1,4 @@
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Utility;
 using JalvaNor.Cobra.Game.Model;
 
 using JalvaNor.Bulldog.Game.Jass.Model;

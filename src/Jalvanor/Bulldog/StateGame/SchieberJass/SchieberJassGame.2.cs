@@ -841,7 +841,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
 			return (points * 100000) + meld;
 		}
 
-		public static void SplitPointsAndMeld(int merged, ref int points, ref int meld)
+		public static void SplitPointsAndMeld(int merged, out int points, out int meld)
 		{
 			// Inverse of MergePointsAndMeld: 2300010 splits into points 23 and meld 10. A merged
 			// value of -1 splits into 0 and -1, so check for -1 before splitting.

@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
-using JalvaNor.Cobra.Core.Controller;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Bulldog.StateGame.SchieberJass.Logic;
 using JalvaNor.Cobra.Core;
 using JalvaNor.Bulldog.StateGame.SchieberJass;
-using JalvaNor.Cobra.Game.Ximple;
+using JalvaNor.Bulldog.Game.Jass.Model;
 
 namespace JalvaNor.Bulldog.StateGame.SchieberJass
 {
-    using ClassicCard = RegionObject.Classic.CardData;
-    using ClassicCardType = RegionObject.Classic.CardData.CARD_TYPE;
-    using ClassicSuit = RegionObject.Classic.SUIT;
-    using ClassicCardID = RegionObject.Classic.CARD_ID;
-    using CobraUnity.Logging;
+    using ClassicSuit = JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT;
 
     /// <summary>
     /// Bidding offers the four suit trumps and the two no-trump modes to every player, whatever the
@@ -54,7 +48,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
 
             // The extra no-suit trump option appears only while both the trump mode and the trump
             // are still unset.
-            if (game.TrumpMode == SchieberJassGameTrumpMode.Clear && game.Trump == SchieberJassGameTrump.None)
+            if (game.TrumpMode == TRUMPMODE.NONE && game.Trump == ClassicSuit.NONE)
             {
                 retValue.Add(new TrumpAction(ClassicSuit.NONE));
             }

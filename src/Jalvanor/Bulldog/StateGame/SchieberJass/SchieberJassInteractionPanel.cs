@@ -9,6 +9,7 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.View;
 
 using JalvaNor.Bulldog.Game.Jass.Model;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
 namespace JalvaNor.Bulldog.StateGame.SchieberJass
 {

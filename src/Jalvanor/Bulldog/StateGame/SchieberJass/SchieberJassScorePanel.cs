@@ -54,7 +54,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
 				int meld = 0;
 
 				// Each team's score is read from its first player.
-				SchieberJassGame.SplitPointsAndMeld(GameManager.Singleton.PointManager.GetPoints(team.PlayerList[0].Data), ref points, ref meld);
+				SchieberJassGame.SplitPointsAndMeld(GameManager.Singleton.PointManager.GetPoints(team.PlayerList[0].Data), out points, out meld);
 
 				// The team holding the local player is "our" score; every other team writes to the
 				// same "their" field.

@@ -7,7 +7,6 @@ using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
-using JalvaNor.Bulldog.Game.Controller;
 using JalvaNor.Bulldog.Game.Jass.Model;
 
 

@@ -4,7 +4,6 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.Controller;
 
-using JalvaNor.Bulldog.Game.Controller;
 
 using JalvaNor.Bulldog.Game.Jass.Model;
 

@@ -2,7 +2,6 @@ using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.StateGame.TrickGame.Controller;
-using JalvaNor.Cobra.Utility;
 using JalvaNor.Cobra.Core.Model;
 
 namespace JalvaNor.Bulldog.StateGame.Skat

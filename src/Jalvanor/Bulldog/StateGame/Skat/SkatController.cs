@@ -8,8 +8,6 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
 using Jalvanor.Thylacine.Commons.Managers;
-using Jalvanor.Thylacine.Commons.Services.PlatformServices;
-using Jalvanor.Thylacine.Commons.State;
 using Jalvanor.Thylacine.Commons.Util;
 using UnityEngine;
 
@@ -128,7 +126,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			game.WinnerFirstAuction = null;
 			
 			// Disable the stupid collider
-			BaseCardView view = GetView(game.GetRegion("last-trick"));
+			CardRegionView view = GetView(game.GetRegion("last-trick"));
 			view.GetComponent<Collider2D>().enabled = false;
 			
 			// Only the master shuffles and picks seats. Other clients are expected to get these

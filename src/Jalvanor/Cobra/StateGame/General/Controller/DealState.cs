@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalvaNor.Cobra.Core.Exceptions;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Game.Model;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Controller;
-using JalvaNor.Cobra.Game.Exception;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
 

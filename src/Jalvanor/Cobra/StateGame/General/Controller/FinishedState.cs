@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using JalvaNor.Cobra.Core.Exceptions;
 using JalvaNor.Cobra.Core.Model;
 
 using JalvaNor.Cobra.Game.Controller;

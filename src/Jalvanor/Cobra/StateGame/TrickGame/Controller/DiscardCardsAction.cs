@@ -1,5 +1,3 @@
-using JalvaNor.Cobra.Core.Exceptions;
-using JalvaNor.Cobra.Game.Exception;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.Core.Model;

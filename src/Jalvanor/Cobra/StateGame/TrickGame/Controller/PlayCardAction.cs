@@ -1,10 +1,8 @@
-using JalvaNor.Cobra.Game.Exception;
 using JalvaNor.Cobra.Game.Model;
 
 using System.Collections.Generic;
 using JalvaNor.Cobra.Game.Controller;
 using JalvaNor.Cobra.StateGame.General.Controller;
-using JalvaNor.Cobra.Core.Exceptions;
 using JalvaNor.Cobra.Core.Model;
 
 namespace JalvaNor.Cobra.StateGame.TrickGame.Controller
