@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using JalvaNor.Cobra.Core.Commands;
 
 namespace JalvaNor.Cobra.Core.Model
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Commands;
 
 namespace JalvaNor.Cobra.Core.Model
 {

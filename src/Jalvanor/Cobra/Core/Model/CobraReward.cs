@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml;
 using JalvaNor.Cobra.Core.Service;
-using MiniJSON;
 
 namespace JalvaNor.Cobra.Core.Model
 {

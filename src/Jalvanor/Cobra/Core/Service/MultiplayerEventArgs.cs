@@ -3,10 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Com.Exceed.CloudDive.Cube.Multiplayer.EventhandlerImpl;
-using Com.Exceed.CloudDive.Cube.Multiplayer;
-using Assets.Scripts.Social.Multiplayer;
-using Com.Exceed.CloudDive.Cube.Social.ListenerImpl;
 namespace JalvaNor.Cobra.Core.Service {
     /// <summary>
     /// Holds a multiplayer event type with its named parameters. The dictionary is kept by
@@ -20,6 +16,9 @@ namespace JalvaNor.Cobra.Core.Service {
 		public MultiplayerEventArgs(MultiplayerEventType type, Dictionary<string,object> args){
 			this.type = type;
 			this.args = args;
+		}
+
+		public MultiplayerEventArgs(MultiplayerEventType type) : this(type, new Dictionary<string,object>()) {
 		}
         public MultiplayerEventType Type
         {

@@ -7,14 +7,12 @@ using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
-using Sfs2X.Invitation;
-using Sfs2X.Logging;
 using Sfs2X.Requests;
 using Sfs2X.Requests.Buddylist;
 using JalvaNor.Cobra.Core;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Core.Service.MultiplayerService;
+using static JalvaNor.Cobra.Core.Service.MultiplayerService;
 
 using CobraInvitation = JalvaNor.Cobra.Core.Model.CobraInvitation2;
 

@@ -5,12 +5,14 @@ using System.IO;
 using System.Net;
 using System.Net.Cache;
 using System.Text;
-using JalvaNor.Cobra.Core.Util;
 using System.Xml;
 using System.Diagnostics;
 
 namespace JalvaNor.Cobra.Core.Service.Impl
 {
+    // Inside the namespace, so Log is the services' own log and not the global one.
+    using JalvaNor.Cobra.Core.Util;
+
     /// <summary>
     /// Calls versioned backend services over HTTP and turns their XML replies into result bytes or
     /// a ServiceException carrying the server's error code.
@@ -108,7 +110,7 @@ namespace JalvaNor.Cobra.Core.Service.Impl
 		/// method.
 		/// </summary>
 		public virtual WebClient InvokeServiceAsync(string name, Dictionary<string, string> args,
-            UploadProgressChangedEventHandler upc, UploadValuesCompletedEventHandler uvc, object usertoken)
+            UploadProgressChangedEventHandler upc, UploadValuesCompletedEventHandler uvc, object usertoken = null)
 		{
 			try
 			{
@@ -160,6 +162,14 @@ namespace JalvaNor.Cobra.Core.Service.Impl
 			}
 		}
 
+		/// <summary>
+		/// The base invoker has no connectivity check to alert, so the flag is not used here.
+		/// </summary>
+		public virtual WebClient InvokeServiceAsync(string name, Dictionary<string, string> args,
+            UploadProgressChangedEventHandler upc, UploadValuesCompletedEventHandler uvc, object usertoken, bool alertForConnectivityCheck)
+		{
+			return InvokeServiceAsync(name, args, upc, uvc, usertoken);
+		}
 
         /// <summary>
         /// Sends data as form fields plus stream as a multipart file part named "data-stream", then
@@ -288,11 +298,11 @@ namespace JalvaNor.Cobra.Core.Service.Impl
         /// ServiceExceptions pass through as they are, network failures become SERVICE_FAILED and
         /// everything else becomes INTERNAL_ERROR.
         /// </summary>
-        public Exception WrapServiceException(Exception e)
+        public ServiceException WrapServiceException(Exception e)
         {
             if (e is ServiceException)
             {
-                return e;
+                return (ServiceException) e;
             } else if (e is WebException)
             {
                 return new ServiceException(ServiceError.SERVICE_FAILED, e);
