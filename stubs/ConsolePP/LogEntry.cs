@@ -1,5 +1,5 @@
-// Stand-in for the ConsolePP log console asset: LogEntry (one log line with its channel, level and
-// time) and the GeneralUtil helper that the project's vendored ConsolePP files call.
+// Stand-in for the ConsolePP log console asset: LogEntry (one log line with its channel and level)
+// and the GeneralUtil helper that the project's vendored ConsolePP files call.
 using System;
 using UnityEngine;
 
@@ -15,16 +15,12 @@ namespace ConsolePP
         public string channel;
         public Level level;
         public string message;
-        public string trace = string.Empty;
-        public ExtraBits extraBits;
-        public DateTime timestamp;
 
         public LogEntry(string channel, Level level, string message)
         {
             this.channel = channel;
             this.level = level;
             this.message = message;
-            timestamp = DateTime.Now;
         }
     }
 

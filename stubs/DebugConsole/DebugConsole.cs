@@ -20,8 +20,6 @@ public static class DebugConsole
         }
     }
 
-    public static void Log(object message, MessageType messageType) { Log(message, messageType, Color.white); }
-
     public static void LogWarning(object message) { Debug.LogWarning(message); }
 
     public static void LogWarning(object message, UnityEngine.Object context) { Debug.LogWarning(message, context); }

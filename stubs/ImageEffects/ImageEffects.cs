@@ -6,14 +6,8 @@ namespace UnityStandardAssets.ImageEffects
 {
     public class Blur : MonoBehaviour
     {
-        public int iterations = 3;
-        public float blurSpread = 0.6f;
         public Shader blurShader;
     }
 
-    public class Grayscale : MonoBehaviour
-    {
-        public Texture textureRamp;
-        public float rampOffset;
-    }
+    public class Grayscale : MonoBehaviour { }
 }

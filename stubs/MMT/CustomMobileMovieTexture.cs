@@ -24,8 +24,6 @@ namespace MMT
 
         public bool IsPlaying { get { return playing; } }
 
-        public double PlayPosition { get { return position; } }
-
         public void Init() { }
 
         public void Play()

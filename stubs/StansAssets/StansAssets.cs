@@ -16,11 +16,6 @@ public class EventDispatcher : MonoBehaviour
         if (!list.Contains(handler)) list.Add(handler);
     }
 
-    public void removeEventListener(string eventName, EventHandlerFunction handler)
-    {
-        if (listeners.TryGetValue(eventName, out List<EventHandlerFunction> list)) list.Remove(handler);
-    }
-
     public void dispatch(string eventName)
     {
         if (!listeners.TryGetValue(eventName, out List<EventHandlerFunction> list)) return;
@@ -62,14 +57,5 @@ public class GoogleCloudMessageService : SA_Singleton<GoogleCloudMessageService>
     public void LoadLastMessage() { }
 }
 
-public class GooglePurchaseTemplate
-{
-    public string orderId;
-    public string packageName;
-    public string SKU;
-    public string developerPayload;
-    public string signature;
-    public string token;
-    public long time;
-    public string originalJson;
-}
+/// <summary>A purchase made through Google Play; the scripts only hand it on.</summary>
+public class GooglePurchaseTemplate { }

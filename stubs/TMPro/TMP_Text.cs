@@ -27,16 +27,11 @@ namespace TMPro
         public float fontSize = 36f;
         public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
         public TMP_FontAsset font;
-        public bool enableWordWrapping = true;
-        public bool enableAutoSizing;
-        public bool richText = true;
 
         public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
 
         /// <summary>The overflow mode (a TextOverflowModes value of the project's TMPro enums).</summary>
         public Enum OverflowMode { get; set; }
-
-        public Enum overflowMode { get { return OverflowMode; } set { OverflowMode = value; } }
 
         /// <summary>Height of a line per point of font size, in the text's local units.</summary>
         protected abstract float UnitsPerPoint { get; }
@@ -55,14 +50,6 @@ namespace TMPro
                 return new Bounds(Vector3.zero, new Vector3(longest * line * 0.5f, lines.Length * line, 0f));
             }
         }
-
-        public float preferredWidth { get { return bounds.size.x; } }
-
-        public float preferredHeight { get { return bounds.size.y; } }
-
-        public void SetText(string value) { text = value; }
-
-        public void ForceMeshUpdate() { }
     }
 
     /// <summary>The 3D text: a line of font size 10 is one world unit tall.</summary>
@@ -80,8 +67,6 @@ namespace TMPro
     /// <summary>The text field; as with the UI InputField the host types through Type().</summary>
     public class TMP_InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
@@ -89,61 +74,40 @@ namespace TMPro
         public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = string.Empty;
-        public int characterLimit;
-        public ContentType contentType;
-        public bool readOnly;
-        public TMP_Text textComponent;
-        public Graphic placeholder;
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         SubmitEvent m_OnEndEdit = new SubmitEvent();
-        SubmitEvent m_OnSubmit = new SubmitEvent();
         bool focused;
 
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 
-        public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
-
         public bool isFocused { get { return focused; } }
 
-        /// <summary>Setting the text cuts it at the character limit and fires onValueChanged when it
-        /// changed.</summary>
+        /// <summary>Setting the text fires onValueChanged when it changed.</summary>
         public string text
         {
             get { return m_Text; }
             set
             {
                 string v = value ?? string.Empty;
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (v == m_Text) return;
                 m_Text = v;
-                if (textComponent != null) textComponent.text = v;
                 m_OnValueChanged.Invoke(v);
             }
         }
 
-        public void ActivateInputField() { if (IsActive() && IsInteractable()) focused = true; }
-
-        public void Select() { ActivateInputField(); }
-
-        public void DeactivateInputField()
-        {
-            if (!focused) return;
-            focused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
-
         /// <summary>A person typing into the field and leaving it: focus, the new text, then
-        /// onEndEdit. Returns false when the field is inactive, not interactable or read-only.</summary>
+        /// onEndEdit. Returns false when the field is inactive or not interactable.</summary>
         public bool Type(string value)
         {
-            if (!IsActive() || !IsInteractable() || readOnly) return false;
+            if (!IsActive() || !IsInteractable()) return false;
             Execute(() =>
             {
                 focused = true;
                 text = value;
-                DeactivateInputField();
+                focused = false;
+                m_OnEndEdit.Invoke(m_Text);
             });
             return true;
         }

@@ -22,8 +22,6 @@ namespace UnityEngine.Events
         protected List<System.Delegate> Snapshot() { return new List<System.Delegate>(listeners); }
 
         public void RemoveAllListeners() { listeners.Clear(); }
-
-        public int GetPersistentEventCount() { return 0; }
     }
 
     public class UnityEvent : UnityEventBase

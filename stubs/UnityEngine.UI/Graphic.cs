@@ -13,7 +13,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected Color m_Color = Color.white;
         [SerializeField] protected Material m_Material;
-        public bool raycastTarget = true;
         Coroutine fade;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
@@ -30,8 +29,6 @@ namespace UnityEngine.UI
                 return r != null ? r : gameObject.AddComponent<CanvasRenderer>();
             }
         }
-
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
         /// <summary>Moves the renderer's alpha to the target over the duration of game time; at
         /// once when the object is inactive, as the engine's tween runner does.</summary>
@@ -58,31 +55,17 @@ namespace UnityEngine.UI
             r.SetAlpha(to);
             fade = null;
         }
-
-        public virtual void SetAllDirty() { }
-
-        public virtual void SetNativeSize() { }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         [SerializeField] float m_FillAmount = 1f;
         public Sprite sprite;
-        public Sprite overrideSprite;
         public Type type;
-        public FillMethod fillMethod = FillMethod.Radial360;
-        public int fillOrigin;
-        public bool fillClockwise = true;
-        public bool fillCenter = true;
-        public bool preserveAspect;
 
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 
@@ -96,32 +79,16 @@ namespace UnityEngine.UI
                 return 100f / (scaler != null && scaler.referencePixelsPerUnit > 0f ? scaler.referencePixelsPerUnit : 100f);
             }
         }
-
-        public override void SetNativeSize()
-        {
-            Sprite s = overrideSprite != null ? overrideSprite : sprite;
-            if (s != null) rectTransform.sizeDelta = s.rect.size / pixelsPerUnit;
-        }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
-
-        public override void SetNativeSize()
-        {
-            if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height);
-        }
     }
 
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = string.Empty;
-        public int fontSize = 14;
-        public TextAnchor alignment = TextAnchor.UpperLeft;
-        public bool resizeTextForBestFit;
-        public bool supportRichText = true;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
     }

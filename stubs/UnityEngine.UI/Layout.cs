@@ -9,49 +9,30 @@ namespace UnityEngine.UI
 {
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public RectTransform content;
-        public RectTransform viewport;
         public bool horizontal = true;
         public bool vertical = true;
-        public bool inertia = true;
-        public MovementType movementType = MovementType.Elastic;
-        public Vector2 velocity;
         [SerializeField] Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
         ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        /// <summary>(0,1) is the top left; setting a new position fires onValueChanged.</summary>
-        public Vector2 normalizedPosition
+        /// <summary>1 is the top; setting a new position fires onValueChanged with the normalised
+        /// position (x, y).</summary>
+        public float verticalNormalizedPosition
         {
-            get { return m_NormalizedPosition; }
+            get { return m_NormalizedPosition.y; }
             set
             {
-                Vector2 v = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
+                Vector2 v = new Vector2(m_NormalizedPosition.x, Mathf.Clamp01(value));
                 if (v == m_NormalizedPosition) return;
                 m_NormalizedPosition = v;
                 m_OnValueChanged.Invoke(v);
             }
         }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
-
-        public float verticalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.y; }
-            set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        }
-
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -62,10 +43,6 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
-        public bool childForceExpandWidth = true;
-        public bool childForceExpandHeight = true;
-        public bool childControlWidth = true;
-        public bool childControlHeight = true;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -74,11 +51,9 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
         public enum Axis { Horizontal, Vertical }
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 
-        public Corner startCorner;
         public Axis startAxis;
         public Vector2 cellSize = new Vector2(100f, 100f);
         public Vector2 spacing;
@@ -93,8 +68,6 @@ namespace UnityEngine.UI
         public float minHeight = -1f;
         public float preferredWidth = -1f;
         public float preferredHeight = -1f;
-        public float flexibleWidth = -1f;
-        public float flexibleHeight = -1f;
     }
 
     public class ContentSizeFitter : UIBehaviour
@@ -115,8 +88,6 @@ namespace UnityEngine.UI
 
     public class Mask : UIBehaviour
     {
-        public bool showMaskGraphic = true;
-
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
@@ -128,7 +99,6 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode;
-        public float matchWidthOrHeight;
         public float referencePixelsPerUnit = 100f;
     }
 

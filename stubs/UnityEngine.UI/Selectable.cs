@@ -14,7 +14,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
-        public Graphic targetGraphic;
 
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 
@@ -50,22 +49,18 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public enum ToggleTransition { None, Fade }
-
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
         [SerializeField] bool m_IsOn = true;
         [SerializeField] ToggleGroup m_Group;
         ToggleEvent m_OnValueChanged = new ToggleEvent();
-        public Graphic graphic;
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
 
         public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
 
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
+        internal void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
         public ToggleGroup group
         {
@@ -121,7 +116,7 @@ namespace UnityEngine.UI
 
         internal void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
 
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             foreach (Toggle t in m_Toggles.ToList())
             {
@@ -130,9 +125,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
-
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
+        internal bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
 
         public void SetAllTogglesOff(bool sendCallback = true)
         {
@@ -146,14 +139,14 @@ namespace UnityEngine.UI
         }
 
         /// <summary>With switch-off not allowed one toggle is on; never more than one is.</summary>
-        public void EnsureValidState()
+        void EnsureValidState()
         {
             if (!m_AllowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
             {
                 m_Toggles[0].isOn = true;
                 NotifyToggleOn(m_Toggles[0]);
             }
-            List<Toggle> on = ActiveToggles().ToList();
+            List<Toggle> on = m_Toggles.Where(t => t.isOn).ToList();
             foreach (Toggle t in on.Skip(1)) t.isOn = false;
         }
 
@@ -170,35 +163,25 @@ namespace UnityEngine.UI
         [SerializeField] float m_Value;
         public float minValue;
         public float maxValue = 1f;
-        public bool wholeNumbers;
         SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
         public float value
         {
-            get { return wholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set
             {
                 float v = Mathf.Clamp(value, Mathf.Min(minValue, maxValue), Mathf.Max(minValue, maxValue));
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (m_Value == v) return;
                 m_Value = v;
                 m_OnValueChanged.Invoke(v);
             }
         }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
     }
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
@@ -206,11 +189,6 @@ namespace UnityEngine.UI
         public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = string.Empty;
-        public int characterLimit;
-        public ContentType contentType;
-        public bool readOnly;
-        public Text textComponent;
-        public Graphic placeholder;
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         SubmitEvent m_OnEndEdit = new SubmitEvent();
         bool focused;
@@ -221,43 +199,30 @@ namespace UnityEngine.UI
 
         public bool isFocused { get { return focused; } }
 
-        /// <summary>Setting the text cuts it at the character limit and fires onValueChanged when it
-        /// changed.</summary>
+        /// <summary>Setting the text fires onValueChanged when it changed.</summary>
         public string text
         {
             get { return m_Text; }
             set
             {
                 string v = value ?? string.Empty;
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (v == m_Text) return;
                 m_Text = v;
-                if (textComponent != null) textComponent.text = v;
                 m_OnValueChanged.Invoke(v);
             }
         }
 
-        public void ActivateInputField() { if (IsActive() && IsInteractable()) focused = true; }
-
-        public void Select() { ActivateInputField(); }
-
-        public void DeactivateInputField()
-        {
-            if (!focused) return;
-            focused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
-
         /// <summary>A person typing into the field and leaving it: focus, the new text, then
-        /// onEndEdit. Returns false when the field is inactive, not interactable or read-only.</summary>
+        /// onEndEdit. Returns false when the field is inactive or not interactable.</summary>
         public bool Type(string value)
         {
-            if (!IsActive() || !IsInteractable() || readOnly) return false;
+            if (!IsActive() || !IsInteractable()) return false;
             Execute(() =>
             {
                 focused = true;
                 text = value;
-                DeactivateInputField();
+                focused = false;
+                m_OnEndEdit.Invoke(m_Text);
             });
             return true;
         }

@@ -32,7 +32,7 @@ public class iTween : MonoBehaviour
     public LoopType loopType = LoopType.none;
     public bool isRunning;
     Hashtable args;
-    bool isLocal, reverse, disposed, started;
+    bool isLocal, reverse, disposed, tweenStarted;
     Space space = Space.Self;
     float launchTime, runningTime, percentage;
     Vector3 startVector, endVector, appliedBy;
@@ -197,7 +197,7 @@ public class iTween : MonoBehaviour
     void Update()
     {
         if (disposed) return;
-        if (!started)
+        if (!tweenStarted)
         {
             if (Time.time - launchTime < delay) return;
             TweenStart();
@@ -209,7 +209,7 @@ public class iTween : MonoBehaviour
 
     void TweenStart()
     {
-        started = true;
+        tweenStarted = true;
         CallBack("onstart");
         if (disposed) return;
         ConflictCheck();

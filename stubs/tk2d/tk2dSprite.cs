@@ -12,10 +12,8 @@ public class tk2dSpriteDefinition
     public string name = string.Empty;
     /// <summary>Centre and size of the sprite in local units.</summary>
     public Vector3[] boundsData = { Vector3.zero, Vector3.one };
-    public Vector3[] untrimmedBoundsData = { Vector3.zero, Vector3.one };
     /// <summary>Local units per texel.</summary>
     public Vector2 texelSize = new Vector2(0.01f, 0.01f);
-    public Material material;
 
     public tk2dSpriteDefinition Copy(string newName)
     {
@@ -23,9 +21,7 @@ public class tk2dSpriteDefinition
         {
             name = newName,
             boundsData = (Vector3[])boundsData.Clone(),
-            untrimmedBoundsData = (Vector3[])untrimmedBoundsData.Clone(),
             texelSize = texelSize,
-            material = material,
         };
     }
 }
@@ -34,17 +30,9 @@ public class tk2dSpriteCollectionData : MonoBehaviour
 {
     public List<tk2dSpriteDefinition> spriteDefinitions = new List<tk2dSpriteDefinition>();
 
-    public tk2dSpriteCollectionData inst { get { return this; } }
-
     public int Count { get { return spriteDefinitions.Count; } }
 
     public int GetSpriteIdByName(string name) { return spriteDefinitions.FindIndex(d => d.name == name); }
-
-    public int GetSpriteIdByName(string name, int defaultValue)
-    {
-        int id = GetSpriteIdByName(name);
-        return id < 0 ? defaultValue : id;
-    }
 }
 
 /// <summary>How many pixels of a texture make one world unit: a target height of pixels spans
@@ -118,8 +106,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 
     public tk2dSpriteCollectionData Collection { get { return collection; } set { collection = value; } }
 
-    public int spriteId { get { return _spriteId; } set { SetSprite(value); } }
-
     public virtual Color color { get { return _color; } set { _color = value; } }
 
     public Vector3 scale { get { return _scale; } set { _scale = value; } }
@@ -152,12 +138,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
         _spriteId = id;
     }
 
-    public void SetSprite(tk2dSpriteCollectionData newCollection, string spriteName)
-    {
-        collection = newCollection;
-        SetSprite(spriteName);
-    }
-
     /// <summary>The sprite's box in local units, with the sprite's scale.</summary>
     public virtual Bounds GetBounds()
     {
@@ -165,12 +145,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
         if (def == null) return new Bounds(Vector3.zero, Vector3.zero);
         return new Bounds(Vector3.Scale(def.boundsData[0], _scale), Vector3.Scale(def.boundsData[1], _scale));
     }
-
-    public Bounds GetUntrimmedBounds() { return GetBounds(); }
-
-    public virtual void Build() { }
-
-    public void ForceBuild() { Build(); }
 }
 
 public class tk2dSprite : tk2dBaseSprite
@@ -197,7 +171,6 @@ public class tk2dSprite : tk2dBaseSprite
         {
             name = name,
             boundsData = new[] { center, extent },
-            untrimmedBoundsData = new[] { center, extent },
             texelSize = new Vector2(unit, unit),
         };
     }
@@ -208,8 +181,7 @@ public class tk2dSlicedSprite : tk2dBaseSprite
 {
     public Vector2 dimensions = new Vector2(50f, 50f);
     public Anchor anchor = Anchor.LowerLeft;
-    public float borderLeft = 0.2f, borderRight = 0.2f, borderTop = 0.2f, borderBottom = 0.2f;
-    public bool BorderOnly;
+    public float borderLeft = 0.2f, borderRight = 0.2f;
 
     public override Bounds GetBounds()
     {

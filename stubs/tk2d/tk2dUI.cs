@@ -14,22 +14,13 @@ public class tk2dTextMesh : MonoBehaviour
     public tk2dFontData font;
     public Vector3 scale = Vector3.one;
     public TextAnchor anchor = TextAnchor.LowerLeft;
+    /// <summary>How many characters the mesh shows.</summary>
     public int maxChars = 16;
     public Color color = Color.white;
-    public Color color2 = Color.white;
-    public bool useGradient;
-    public bool inlineStyling;
-    public bool formatting;
-    public int wordWrapWidth;
 
-    /// <summary>The text; as in the toolkit, no more than maxChars characters are shown.</summary>
     public string text { get { return _text; } set { _text = value ?? string.Empty; } }
 
-    public string FormattedText { get { return _text.Length > maxChars ? _text.Substring(0, maxChars) : _text; } }
-
     public void Commit() { }
-
-    public void ForceBuild() { }
 }
 
 [RequireComponent(typeof(Camera))]
@@ -37,17 +28,13 @@ public class tk2dCamera : MonoBehaviour
 {
     public int nativeResolutionWidth = 960;
     public int nativeResolutionHeight = 640;
-
-    public Camera ScreenCamera { get { return GetComponent<Camera>(); } }
 }
 
-/// <summary>Keeps its transform at its anchor point of the camera's view, the view being the
-/// camera's orthographic size high and the screen's aspect wide, plus the offset in pixels.</summary>
+/// <summary>Keeps its transform at its anchor point of the view of the camera that it is under,
+/// the view being twice the camera's orthographic size high and the screen's aspect wide.</summary>
 public class tk2dCameraAnchor : MonoBehaviour
 {
     [SerializeField] tk2dBaseSprite.Anchor anchor = tk2dBaseSprite.Anchor.UpperLeft;
-    public Vector2 AnchorOffsetPixels;
-    public Camera AnchorCamera;
 
     public tk2dBaseSprite.Anchor AnchorPoint
     {
@@ -63,14 +50,11 @@ public class tk2dCameraAnchor : MonoBehaviour
 
     void UpdateTransform()
     {
-        Camera cam = AnchorCamera != null ? AnchorCamera : GetComponentInParent<Camera>();
-        if (cam == null || transform == null) return;
+        Camera cam = GetComponentInParent<Camera>();
+        if (cam == null) return;
         float halfH = cam.orthographicSize, halfW = halfH * cam.aspect;
         int a = (int)anchor;
-        float x = (a % 3 - 1) * halfW, y = (a / 3 - 1) * halfH;
-        tk2dCamera tk = cam.GetComponent<tk2dCamera>();
-        float unitsPerPixel = 2f * halfH / (tk != null && tk.nativeResolutionHeight > 0 ? tk.nativeResolutionHeight : Screen.height);
-        Vector3 world = cam.transform.TransformPoint(new Vector3(x + AnchorOffsetPixels.x * unitsPerPixel, y + AnchorOffsetPixels.y * unitsPerPixel, 0f));
+        Vector3 world = cam.transform.TransformPoint(new Vector3((a % 3 - 1) * halfW, (a / 3 - 1) * halfH, 0f));
         transform.position = new Vector3(world.x, world.y, transform.position.z);
     }
 }
@@ -82,19 +66,14 @@ public class tk2dUICamera : MonoBehaviour
 
     public LayerMask FilteredMask { get { return raycastLayerMask; } }
 
-    public Camera HostCamera { get { return GetComponent<Camera>(); } }
-
     public void AssignRaycastLayerMask(LayerMask mask) { raycastLayerMask = mask; }
 }
 
-/// <summary>A clickable item. OnDown, OnUp, OnClick and OnRelease (and their forms with the item)
-/// fire for a press and release on it.</summary>
+/// <summary>A clickable item: OnDown fires when it is pressed, OnUp and OnClick when the press is
+/// released on it.</summary>
 public class tk2dUIItem : MonoBehaviour
 {
-    public event Action OnDown, OnUp, OnClick, OnRelease;
-    public event Action<tk2dUIItem> OnDownUIItem, OnUpUIItem, OnClickUIItem, OnReleaseUIItem;
-
-    public bool IsPressed { get; private set; }
+    public event Action OnDown, OnUp, OnClick;
 
     /// <summary>A click: press then release on the item, when it is enabled and active and its
     /// layer is one that a UI camera raycasts (where there is a UI camera). Returns whether the
@@ -104,21 +83,11 @@ public class tk2dUIItem : MonoBehaviour
         if (!isActiveAndEnabled) return false;
         tk2dUICamera[] cameras = FindObjectsOfType<tk2dUICamera>();
         if (cameras.Length > 0 && !System.Array.Exists(cameras, c => c.isActiveAndEnabled && (c.FilteredMask & (1 << gameObject.layer)) != 0)) return false;
+        Raise(() => { if (OnDown != null) OnDown(); });
         Raise(() =>
         {
-            IsPressed = true;
-            if (OnDown != null) OnDown();
-            if (OnDownUIItem != null) OnDownUIItem(this);
-        });
-        Raise(() =>
-        {
-            IsPressed = false;
             if (OnUp != null) OnUp();
-            if (OnUpUIItem != null) OnUpUIItem(this);
             if (OnClick != null) OnClick();
-            if (OnClickUIItem != null) OnClickUIItem(this);
-            if (OnRelease != null) OnRelease();
-            if (OnReleaseUIItem != null) OnReleaseUIItem(this);
         });
         return true;
     }
