@@ -116,12 +116,13 @@ public sealed class Commands
         if (go == null) return "nothing at " + path;
         foreach (Component c in go.GetComponents<Component>())
         {
-            MethodInfo click = c.GetType().GetMethod("Click", BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+            MethodInfo click = c.GetType().GetMethod("Press", BindingFlags.Instance | BindingFlags.Public, null, System.Type.EmptyTypes, null)
+                ?? c.GetType().GetMethod("SimulateClick", BindingFlags.Instance | BindingFlags.Public, null, System.Type.EmptyTypes, null);
             if (click != null && c.GetType().Assembly == typeof(Host).Assembly)
             {
-                click.Invoke(c, null);
+                bool taken = (bool)click.Invoke(c, null);
                 Host.Frame();
-                return "clicked " + PathOf(go);
+                return (taken ? "clicked " : "not clickable (disabled or inactive): ") + PathOf(go);
             }
         }
         // A card, a region or anything else: a touch at its position through the project's input code.
@@ -143,9 +144,9 @@ public sealed class Commands
             MethodInfo type = c.GetType().GetMethod("Type", BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(string) }, null);
             if (type != null && c.GetType().Assembly == typeof(Host).Assembly)
             {
-                type.Invoke(c, new object[] { text });
+                bool taken = (bool)type.Invoke(c, new object[] { text });
                 Host.Frame();
-                return "typed into " + PathOf(go);
+                return (taken ? "typed into " : "not editable: ") + PathOf(go);
             }
         }
         return "no input field at " + PathOf(go);
