@@ -295,17 +295,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames for the given game seconds as fast as the machine allows, but no
-        /// faster than the wall clock while network work is in flight.</summary>
+        /// <summary>How many times faster than the wall clock game time may run in Advance and
+        /// RunUntil; a request goes out within that margin, and from then on NetworkPending holds
+        /// game time to the wall clock until the reply is in.</summary>
+        public static float MaxSpeed = 40f;
+
+        /// <summary>Runs frames for the given game seconds, faster than the wall clock, but no
+        /// faster than it while network work is in flight.</summary>
         public static void Advance(float seconds)
         {
             float end = Time.time + seconds;
-            while (Time.time < end && !QuitRequested)
-            {
-                long start = Stopwatch.GetTimestamp();
-                Frame();
-                if (NetworkPending) SleepRest(start);
-            }
+            RunUntil(() => Time.time >= end, seconds + 1f);
         }
 
         /// <summary>Runs frames until the condition holds or the game seconds run out; returns
@@ -313,12 +313,19 @@ namespace UnityEngine
         public static bool RunUntil(Func<bool> condition, float maxSeconds)
         {
             float end = Time.time + maxSeconds;
+            float gameStart = Time.time;
+            Stopwatch wall = Stopwatch.StartNew();
             while (Time.time < end && !QuitRequested)
             {
                 if (condition()) return true;
                 long start = Stopwatch.GetTimestamp();
                 Frame();
                 if (NetworkPending) SleepRest(start);
+                else
+                {
+                    double ahead = (Time.time - gameStart) / MaxSpeed - wall.Elapsed.TotalSeconds;
+                    if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+                }
             }
             return condition();
         }
