@@ -225,7 +225,7 @@ namespace UnityEngine
             if (destroyed) return;
             if (activeInHierarchy) Host.DeactivateTree(this);
             foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
-            foreach (Component c in components.ToList()) c.DestroyNow();
+            foreach (Component c in components.ToList()) if (!(c is Transform)) c.DestroyNow();
             if (transform.parent != null) transform.parent.children.Remove(transform);
             destroyed = true;
             Host.Unregister(this);
