@@ -18,8 +18,15 @@ sealed class BackendSession : IDisposable
     {
         Server = BackendServer.Start();
         Host.Reset();
-        Services = new Services(true);
-        Services.Init(Server.Host + "/services", "http", "bulldog-tests", "1.0", Guid.NewGuid().ToString(), null, "en_GB", "en", null);
+        Services = NewServices();
+    }
+
+    /// <summary>Another installation of the app on the same backend (a second player).</summary>
+    public Services NewServices()
+    {
+        Services services = new Services(true);
+        services.Init(Server.Host + "/services", "http", "bulldog-tests", "1.0", Guid.NewGuid().ToString(), null, "en_GB", "en", null);
+        return services;
     }
 
     /// <summary>Runs frames until the handler has answered, for at most 30 seconds of wall clock
@@ -36,12 +43,13 @@ sealed class BackendSession : IDisposable
     }
 
     /// <summary>A verified account on the stand-in, logged in through the user service.</summary>
-    public CobraUser LogIn(string username, string password = "secret")
+    public CobraUser LogIn(string username, string password = "secret", Services services = null)
     {
+        services = services ?? Services;
         Server.AddUser(username, password, new System.Collections.Generic.Dictionary<string, string> { { "display-name", username } });
         CobraUser user = null;
         ServiceException error = null;
-        Services.User.LoginUserWithCredentialsAsync(username, password, (s, u) => user = u, (s, e) => error = e);
+        services.User.LoginUserWithCredentialsAsync(username, password, (s, u) => user = u, (s, e) => error = e);
         Wait(() => user != null || error != null);
         Assert.Null(error);
         return user;

@@ -1261,7 +1261,7 @@ namespace JalvaNor.Cobra.Core.Service
 					invoker.ProcessResponse( (WebClient)sender, args.Result );
 				 
 					// Request the CobraCompetition object again, so that the UserStatus is updated.
-					services.Gamification.GetCompetitionAsync(competition.Key, delegate(Services services, CobraCompetition competition)
+					services.Gamification.GetCompetitionAsync(competition.Key, services.CurrentUser.Key, delegate(Services services, CobraCompetition competition)
 					{		
 						// GetCompetitionAsync already delivers these callbacks through Loom on the
 						// main thread, so this queues a second hop. Success is not guarded here,
