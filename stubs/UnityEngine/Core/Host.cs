@@ -366,6 +366,13 @@ namespace UnityEngine
                 foreach (string typeName in typeNames)
                 {
                     Type t = FindType(typeName);
+                    GameObject prefab = t == null ? Resources.Load(typeName, typeof(GameObject)) as GameObject : null;
+                    if (prefab != null)
+                    {
+                        // A Resources prefab path: the scene holds an instance of that prefab.
+                        Object.Instantiate(prefab).name = prefab.name;
+                        continue;
+                    }
                     if (t == null)
                     {
                         Debug.LogWarning("Scene '" + name + "': no class " + typeName);

@@ -104,7 +104,7 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab file lists the component classes that the prefab holds, one a line;
-        /// "Child/Path: Class" puts one on a child object. The template stays out of the scene.</summary>
+        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer. The template stays out of the scene.</summary>
         static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached) && cached) return cached;
@@ -115,6 +115,11 @@ namespace UnityEngine
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
+                if (line.StartsWith("@layer "))
+                {
+                    template.layer = LayerMask.NameToLayer(line.Substring(7).Trim());
+                    continue;
+                }
                 GameObject target = template;
                 int colon = line.IndexOf(':');
                 if (colon > 0)

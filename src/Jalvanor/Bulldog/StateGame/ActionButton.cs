@@ -19,6 +19,14 @@ namespace JalvaNor.Bulldog.StateGame
         private GameAction action;
         private IHumanInteraction iaPanel;
 
+        /// <summary>
+        /// The button's click selects this button's action.
+        /// </summary>
+        void Awake()
+        {
+            GetComponent<Button>().onClick.AddListener(Select);
+        }
+
         public void SetAction(GameAction act, IHumanInteraction panel, GameState currentState, GamePlayer player)
         {
             SetAction(act, panel, currentState, player, true);
