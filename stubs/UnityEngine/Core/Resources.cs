@@ -104,7 +104,8 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab file lists the component classes that the prefab holds, one a line;
-        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer. The template stays out of the scene.</summary>
+        /// "Child/Path: Class" puts one on a child object, "Class field=Value" sets its fields; "@layer Name"
+        /// and "@tag Name" set the layer and tag. The template stays out of the scene.</summary>
         static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached) && cached) return cached;
@@ -120,6 +121,11 @@ namespace UnityEngine
                     template.layer = LayerMask.NameToLayer(line.Substring(7).Trim());
                     continue;
                 }
+                if (line.StartsWith("@tag "))
+                {
+                    template.tag = line.Substring(5).Trim();
+                    continue;
+                }
                 GameObject target = template;
                 int colon = line.IndexOf(':');
                 if (colon > 0)
@@ -128,9 +134,18 @@ namespace UnityEngine
                     line = line.Substring(colon + 1).Trim();
                     if (line.Length == 0) continue;
                 }
-                Type t = Host.FindType(line);
-                if (t == null) Debug.LogError("Prefab " + path + ": no class " + line);
+                string[] words = line.Split(' ');
+                Type t = Host.FindType(words[0]);
+                if (t == null) Debug.LogError("Prefab " + path + ": no class " + words[0]);
                 else if (target.GetComponent(t) == null || t == typeof(Transform)) target.AddComponentSilently(t);
+                // "Class field=Value ..." sets serialized fields of that component.
+                for (int i = 1; t != null && i < words.Length; i++)
+                {
+                    string[] kv = words[i].Split('=');
+                    FieldInfo f = t.GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (f == null || kv.Length != 2) { Debug.LogError("Prefab " + path + ": no field " + words[i] + " in " + t.Name); continue; }
+                    f.SetValue(target.GetComponent(t), f.FieldType.IsEnum ? Enum.Parse(f.FieldType, kv[1]) : Convert.ChangeType(kv[1], f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                }
             }
             foreach (Component c in template.GetComponentsInChildren<Component>(true)) Placeholders.Fill(c, template.GetComponentsInChildren<Component>(true).ToList(), 0);
             prefabs[path] = template;
