@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Game.Model.Enum;
 using JalvaNor.Cobra.Game.Model.Region;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Service;

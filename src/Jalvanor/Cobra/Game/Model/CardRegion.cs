@@ -1,9 +1,9 @@
+global using ShuffleType = JalvaNor.Cobra.Game.Model.CardRegion.ShuffleType;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.Net;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using System.Text;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.View.Character;
-using JalvaNor.Cobra.Game.Character.Behaviour;
-using JalvaNor.Cobra.Game.Model.Exceptions;
 
 namespace JalvaNor.Cobra.Game.Model
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Jalvanor.Thylacine.Commons.Util;
-using Jalvanor.Thylacine.Core.Util;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game.Manager;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Model.Action;
 using JalvaNor.Cobra.Game.Model.Region;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.View.Region;

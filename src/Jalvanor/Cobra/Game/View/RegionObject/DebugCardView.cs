@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Game.Model.PropertyList;
 using System.Collections.Generic;
 using System.Text;
 using TMPro;

@@ -3,7 +3,6 @@ using UnityEngine;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.View.RegionObject;
 
-using Jalvanor.Thylacine.Commons.Log;
 using Jalvanor.Thylacine.Commons.Managers;
 using JalvaNor.Cobra.Game.Model.RegionObject.Trumps;
 using JalvaNor.Cobra.Game.Manager.Trumps;
