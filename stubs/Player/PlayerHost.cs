@@ -27,6 +27,7 @@ public sealed class PlayerHost : IDisposable
         Application.temporaryCachePath = Path.Combine(dataDir, "cache");
         Application.Levels = SceneTable.Scenes.Select(s => s.Key).ToList();
         Host.SceneTable = SceneTable.Get;
+        Host.SceneSetup = scene => SceneTable.CameraRig();
         host.Commands = new Commands();
         if (loadInit) Host.LoadScene("Init");
         return host;

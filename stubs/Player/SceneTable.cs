@@ -1,7 +1,9 @@
 // The stand-in for the scene files: scene name (src/Scenes.cs) to the project's components that
 // the scene holds, one root object each, in build order. A class not in the build is skipped with
 // a warning.
+using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class SceneTable
 {
@@ -73,6 +75,22 @@ public static class SceneTable
     static KeyValuePair<string, string[]> Scene(string name, params string[] components)
     {
         return new KeyValuePair<string, string[]>(name, components);
+    }
+
+    /// <summary>The camera every scene file holds: an orthographic camera of half-height 1 with the
+    /// 2D toolkit's camera and an anchor object at each of its nine anchor points.</summary>
+    public static void CameraRig()
+    {
+        GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
+        go.AddComponent<Camera>().orthographicSize = 1f;
+        go.AddComponent<tk2dCamera>();
+        go.AddComponent<tk2dUICamera>();
+        foreach (tk2dBaseSprite.Anchor point in Enum.GetValues(typeof(tk2dBaseSprite.Anchor)))
+        {
+            GameObject anchor = new GameObject("Anchor (" + point + ")");
+            anchor.transform.SetParent(go.transform, false);
+            anchor.AddComponent<tk2dCameraAnchor>().AnchorPoint = point;
+        }
     }
 
     public static string[] Get(string name)

@@ -29,6 +29,10 @@ namespace UnityEngine
         /// one root object each. Set by the host; it stands in for the scene files.</summary>
         public static Func<string, IEnumerable<string>> SceneTable;
 
+        /// <summary>Called when a scene is built, before its table's objects: the host adds what every
+        /// scene file holds (the camera rig).</summary>
+        public static Action<string> SceneSetup;
+
         /// <summary>Where Debug output goes; null drops it. Errors are kept in Errors too.</summary>
         public static Action<LogType, string> LogSink;
 
@@ -357,6 +361,7 @@ namespace UnityEngine
             toDestroy.RemoveAll(p => p.Key.destroyed);
             Application.loadedLevelName = name;
             Application.loadedLevel = Application.LevelIndex(name);
+            if (SceneSetup != null) SceneSetup(name);
             List<GameObject> roots = new List<GameObject>();
             IEnumerable<string> typeNames = SceneTable == null ? null : SceneTable(name);
             if (typeNames == null) Debug.LogError("Scene '" + name + "' couldn't be loaded because it is not in the scene table.");
