@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Jalvanor.CommonsMock.Mock;
-using GamesCommonMock;
 
 /// <summary>
 /// Lazily built singleton holding per-region name, age and avatar pools read from a JSON resource.

@@ -1,6 +1,5 @@
 using Jalvanor.Thylacine.Commons.Managers;
 using Jalvanor.Thylacine.Commons.Util;
-using Jalvanor.Thylacine.Commons.Util.UI;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Util;
 using UnityEngine;

@@ -7,9 +7,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System;
 using System.IO;
-using JalvaNor.Cobra.Core.Request;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Response;
 using JalvaNor.Cobra.Core.Util;
 
 /// <summary>

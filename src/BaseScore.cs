@@ -8,7 +8,6 @@ using Jalvanor.Thylacine.Commons.Managers;
 using System;
 using System.IO;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Service.Navigation;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Util;
 
@@ -97,7 +96,7 @@ public abstract class BaseScore : Lobby {
             if(avatar.GetPlayer() != null) {
                 avatars[avatar.GetPlayer().Id()] = avatar;
                 avatar.SetAnchor(anchor);
-                anchor = (anchor == Avatar.MESSAGE_BOX_ANCHOR.UPPER_RIGHT) ? Avatar.MESSAGE_BOX_ANCHOR.LOWER_RIGHT : Avatar.MESSAGE_BOX_ANCHOR.UPPER_RIGHT;
+                anchor = (anchor == Avatar.MESSAGE_BOX_ANCHOR.UPPER_RIGHT) ? Avatar.MESSAGE_BOX_ANCHOR.LOWER_LEFT : Avatar.MESSAGE_BOX_ANCHOR.UPPER_RIGHT;
             }
         }
 

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Facebook.Unity;
 
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Service.UserService;
 using JalvaNor.Cobra.Core.Model;
 
 using Jalvanor.Thylacine.Commons.Util;

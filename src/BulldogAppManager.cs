@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using UnityEngine;
 using Facebook.Unity;
-using JalvaNor.Game;
 using JalvaNor.Cobra.Core;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Core.Manager;
@@ -47,10 +46,21 @@ public class BulldogAppManager : AppManager
     public event UserChangeHandledDelegate OnUserChangeHandled;
     #endregion
 
-    public static readonly string COBRA_HOST_NAME = "app.cardgame.example";
-    public static readonly string COBRA_HOST_PROTOCOL = "https";
+    public static readonly string COBRA_HOST_NAME = BackendSetting("app.cardgame.example", true);
+    public static readonly string COBRA_HOST_PROTOCOL = BackendSetting("https", false);
     public static readonly string COBRA_HOST_SERVICES = "/services";
     public static readonly string COBRA_HOST_CONNECTIVITY_CHECK = "/welcome";
+
+    /// <summary>
+    /// The setting BULLDOG_BACKEND ("protocol://host[:port]") points the app at another backend;
+    /// without it the host and protocol keep their defaults.
+    /// </summary>
+    private static string BackendSetting(string defaultValue, bool host)
+    {
+        Uri backend;
+        if (!Uri.TryCreate(Environment.GetEnvironmentVariable("BULLDOG_BACKEND"), UriKind.Absolute, out backend)) return defaultValue;
+        return host ? backend.Authority : backend.Scheme;
+    }
 
     public static readonly string COBRA_APPLICATION_KEY = "YOUR_APPLICATION_KEY";
     public static string COBRA_APPLICATION_VERSION
@@ -789,7 +799,7 @@ public class BulldogAppManager : AppManager
             if (Singleton.KioskMode)
             {
                 // Download all possible localisation also in kiosk mode, this is used for switching of language without restraining to the locales language.
-                string defaultLocalisationUrl = "https://app.cardgame.example/localisation?language=LANGUAGE&locale=LANGUAGE";
+                string defaultLocalisationUrl = COBRA_HOST_PROTOCOL + "://" + COBRA_HOST_NAME + "/localisation?language=LANGUAGE&locale=LANGUAGE";
                 if (!localisationUrl.Contains("language=en"))
                 {
                     DownloadObject loc = Jalvanor.Thylacine.Commons.Managers.SharedCachingManager.Singleton.LoadFromCacheOrDownload(defaultLocalisationUrl.Replace("LANGUAGE", "en"), 0, Jalvanor.Thylacine.Commons.Managers.SharedCachingType.TEXTASSET);

@@ -1,5 +1,4 @@
 using JalvaNor.Bulldog.Game.Kingen;
-using JalvaNor.Cobra.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,8 @@ public class DailyBonusTile:MonoBehaviour
 
 	public enum State
 	{
-		Incomplete, Today, Complete
+		Incomplete, Today, Complete,
+		Inactive = Incomplete, Active = Today, Played = Complete
 	}
 
 	public GameObject today;

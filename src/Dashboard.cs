@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Stores;
-using Jalvanor.Thylacine.UI;
 using Jalvanor.Thylacine.Commons.Managers;
 using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Core.Model;
@@ -239,7 +237,7 @@ public class Dashboard : BaseScene
                         {
                             // Only buddies whose status is Online are counted. For example, 5
                             // confirmed buddies with 2 online shows 2.
-                            if (b.UserStatus == CobraBuddy.Status.Online)
+                            if (b.UserStatus == (int)UserService.UserStatus.Online)
                             {
                                 count++;
                             }

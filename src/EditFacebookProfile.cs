@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Jalvanor.Thylacine.UI;
 using Jalvanor.Thylacine.Commons.Managers;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;

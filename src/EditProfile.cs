@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using Jalvanor.Thylacine.Commons.Domain;
-using Jalvanor.Thylacine.Commons.Extension;
 using Jalvanor.Thylacine.Commons.Managers;
 using Jalvanor.Thylacine.Commons.Util;
 using Jalvanor.Thylacine.Commons.View;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Client;
 using Jalvanor.Thylacine.Commons.Managers;
 using System.Collections;
 using Jalvanor.Thylacine.Commons.Util;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using JalvaNor.Cobra.Core.Service.Util;
-using JalvaNor.Cobra.UI;
 
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Model;
@@ -12,7 +10,6 @@ using JalvaNor.Cobra.Core.Util;
 
 using Jalvanor.Thylacine.Commons.Managers;
 using Jalvanor.Thylacine.Commons.Util;
-using Jalvanor.Thylacine.Commons.UI;
 
 public class GameDashboard : BaseScene {
 
@@ -103,7 +100,7 @@ public class GameDashboard : BaseScene {
 					if (friendsTxt != null) {
 						int numOnline = 0;
 						foreach (CobraBuddy buddy in buddyList) {
-							if (buddy.UserStatus == (int) Buddy.StatusValue.ONLINE) {
+							if (buddy.UserStatus == (int) UserService.UserStatus.Online) {
 								numOnline++;
 							}
 						}

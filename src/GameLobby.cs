@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using JalvaNor.Cobra.UI;
 using JalvaNor.Cobra.Core.Model;
 
 using Jalvanor.Thylacine.Commons.Managers;

@@ -13,7 +13,6 @@ using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game.Model;
 using UnityEngine;
-using Jalvanor.Thylacine.Commons.Model;
 
 /// <summary>
 /// Singleton that runs one card-game session at a time: catalogue and favourites, practice,

@@ -1,14 +1,6 @@
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Framework;
-using JalvaNor.Cobra.Framework.Command;
-using JalvaNor.Cobra.Framework.Component;
-using Jalvanor.Thylacine.Common.Audio;
 using Jalvanor.Thylacine.Commons.Util;
-using Jalvanor.Thylacine.Messenger;
-using JalvaNor.Cobra.Framework.Util.Extensions;
-using JalvaNor.Cobra.Framework.Util.Event;
-using LitJson;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;

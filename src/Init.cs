@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Jalvanor.Thylacine.Commons.Managers;
 using Jalvanor.Thylacine.Commons.Util;
-using BulldogServices;
 
 /// <summary>
 /// Sets up the application services at startup and loads the preloader scene.
@@ -44,7 +43,7 @@ public class Init: MonoBehaviour
 		PlayerPrefs.SetInt (NUM_STARTUPS, PlayerPrefs.GetInt (NUM_STARTUPS, 0) + 1);
 		MonoSingleton<NotificationManager>.Instance.OnTokenReceived += new NotificationManager.TokenReceived (BulldogAppManager.Singleton.OnTokenReceived);
 		// Address the connectivity manager uses for its checks.
-		MonoSingleton<ConnectivityManager>.Instance.ConnectivityUrl = "http://www.microsoft.com/";
+		MonoSingleton<ConnectivityManager>.Instance.ConnectivityUrl = BulldogAppManager.COBRA_HOST_PROTOCOL + "://" + BulldogAppManager.COBRA_HOST_NAME + BulldogAppManager.COBRA_HOST_CONNECTIVITY_CHECK;
 		// Every service is set up before the preloader scene is loaded.
 		BulldogAppManager.Singleton.LoadScene ("Preloader");
 	}

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 
-using JalvaNor.Cobra.CoreUnity.Commons;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 

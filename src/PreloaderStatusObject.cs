@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JalvaNor.Gambina.Commons.Util;
 
 /// <summary>
 /// Text and button choices for a status message shown during startup, read from JSON.

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Service.Api;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Util;
 

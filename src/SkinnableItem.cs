@@ -13,7 +13,10 @@ public class SkinnableItem : MonoBehaviour {
 		NONE,
 		PRIMARY,
 		SECONDARY,
-		TERTIARY
+		TERTIARY,
+		BASE_1 = PRIMARY,
+		Accent = SECONDARY,
+		Text = NONE
 	}
 
 	[SerializeField] private bool _disableWhenOffline;

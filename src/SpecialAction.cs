@@ -2,8 +2,6 @@ using JalvaNor.Bulldog.Game.Doppelkopf;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Core;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Core.SFSData;
-using JalvaNor.Cobra.Core.Sfs2X.Util;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game.Manager.Classic;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jalvanor.Thylacine.Commons.Util;
-using Jalvanor.Thylacine.Commons.Service;
 using JalvaNor.Cobra.Core.Service;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Jalvanor.Thylacine.Commons.Managers;
-using JalvaNor.Cobra.Core.Client.OnlineServices;
 using JalvaNor.Cobra.Core.Model;
 using System;
 using UnityEngine;

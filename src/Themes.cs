@@ -7,7 +7,6 @@ using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Util;
 #if !UNITY_DESKTOP
-using Prime;
 #endif
 
 public class Themes : BaseScene

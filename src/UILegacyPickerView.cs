@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using Jalvanor.Thylacine.Commons.Util;
 using Jalvanor.Thylacine.Commons.Managers;
 
-using Jalvanor.Thylacine.Managers;
 
 public class UILegacyPickerView : UILegacyGridView
 {

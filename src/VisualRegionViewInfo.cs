@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Jalvanor.Thylacine.Core.Util;
 using JalvaNor.Cobra.Core.Util;
 using UnityEngine;
 

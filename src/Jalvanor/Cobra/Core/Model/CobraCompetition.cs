@@ -21,7 +21,9 @@ namespace JalvaNor.Cobra.Core.Model
 			INACTIVE,
 			QUIT,
 			UNKNOWN,
-			NOT_JOINED
+			NOT_JOINED,
+			UNDEFINED = UNKNOWN,
+			AVAILABLE = INACTIVE
 		};
 		
 		/// <summary>
@@ -32,7 +34,12 @@ namespace JalvaNor.Cobra.Core.Model
 			BUSY,
 			AVAILABLE_SOON,
 			FINISHED,
-			UNKNOWN
+			UNKNOWN,
+			AVAILABLE = BUSY,
+			RUNNING = BUSY,
+			NOW = BUSY,
+			OPEN = BUSY,
+			ACCEPTED = BUSY
 		};
 		
 		private string key;

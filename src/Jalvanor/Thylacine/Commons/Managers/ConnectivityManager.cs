@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Net;
-using JalvaNor.Cobra.Core.Log;
 using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Core.Service.Impl;
 using JalvaNor.Cobra.Core.Util;

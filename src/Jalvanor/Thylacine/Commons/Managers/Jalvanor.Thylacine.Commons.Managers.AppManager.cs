@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Jalvanor.Thylacine.Commons.Handlers;
-using Jalvanor.Thylacine.Commons.Objects;
 
 namespace Jalvanor.Thylacine.Commons.Managers
 {

@@ -12,7 +12,7 @@ using JalvaNor.Cobra.Core.Model;
 
 
 
-public class MeldabexAvatarView : MonoBehaviour {
+public class BulldogAvatarView : MonoBehaviour {
 
 
 
@@ -20,7 +20,7 @@ public class MeldabexAvatarView : MonoBehaviour {
 
 
 
-    public delegate void OnClickHandler(MeldabexAvatarView bav);
+    public delegate void OnClickHandler(BulldogAvatarView bav);
 
 
 
