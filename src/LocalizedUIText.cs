@@ -6,6 +6,7 @@ using UnityEngine;
 /// Runs in edit mode too, so the text updates in the editor whenever the component is enabled.
 /// </summary>
 [ExecuteInEditMode]
+[RequireComponent(typeof(TextMeshProUGUI))]
 public class LocalizedUIText : MonoBehaviour
 {
     [SerializeField]

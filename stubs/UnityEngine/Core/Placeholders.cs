@@ -27,11 +27,16 @@ namespace UnityEngine
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
                 else if (t == typeof(GameObject))
                 {
-                    if (depth < MaxDepth) value = Blank(c, f.Name, null, scene, depth);
+                    GameObject named = scene == null ? null : scene.Select(s => s.gameObject).FirstOrDefault(g => g.name == f.Name && g != c.gameObject && g.transform.IsChildOf(c.transform));
+                    if (named != null) value = named;
+                    else if (depth < MaxDepth) value = Blank(c, f.Name, null, scene, depth);
                 }
                 else if (typeof(Component).IsAssignableFrom(t))
                 {
-                    Component existing = scene == null ? null : scene.FirstOrDefault(s => t.IsInstanceOfType(s) && s != c);
+                    // One named after the field under this component's object comes first, then one
+                    // of that name elsewhere, then any of that type.
+                    Component existing = scene == null ? null : scene.Where(s => t.IsInstanceOfType(s) && s != c)
+                        .OrderBy(s => s.gameObject.name != f.Name ? 2 : s.transform.IsChildOf(c.transform) ? 0 : 1).FirstOrDefault();
                     if (existing != null) value = existing;
                     else if (depth < MaxDepth && !t.IsAbstract) value = Blank(c, f.Name, t, scene, depth);
                     else if (t == typeof(Transform) || t == typeof(RectTransform)) value = ((GameObject)Blank(c, f.Name, null, scene, depth)).transform;
