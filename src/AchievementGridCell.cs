@@ -100,7 +100,7 @@ public class AchievementGridCell : MonoBehaviour
             {
 				string path = ThemeManager.Singleton.ActiveTheme.GetPathForFile (achievement.Image);
 
-                DownloadObject downloadObject = SharedCachingManager.Singleton.LoadFromCacheOrDownload(path, priority: 1, type: Jalvanor.Thylacine.Commons.Managers.SharedCachingType.TEXTURE);
+                DownloadObject downloadObject = SharedCachingManager.Singleton.LoadFromCacheOrDownload(path, 1, Jalvanor.Thylacine.Commons.Managers.SharedCachingType.TEXTURE);
                 
                 // Image and Border appear only after the texture arrives; Border has no null check
                 // in this callback.

@@ -160,7 +160,7 @@ public class Avatar : MonoBehaviour
     /// Keeps on spinning the loading border encircling the avatar's image, until StopSpinning() is called.
     /// </summary>
     /// <param name="speed">speed multiplier for playing the loading frames.</param>
-    public void StartSpinning(float speed)
+    public void StartSpinning(float speed = 60f)
     {
         // Fixed partial ring shown while spinning, since progress mode is off.
         avatarView.Progress = 0.66f;

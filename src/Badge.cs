@@ -36,7 +36,7 @@ public class Badge : MonoBehaviour
 					// Old texture is cleared so a previous badge is not seen while the new one
 					// loads; on download error it stays blank.
 					_badge.texture = null;
-					DownloadObject downloadObject = SharedCachingManager.Singleton.LoadFromCacheOrDownload(_url, priority: 1, type: Jalvanor.Thylacine.Commons.Managers.SharedCachingType.TEXTURE);
+					DownloadObject downloadObject = SharedCachingManager.Singleton.LoadFromCacheOrDownload(_url, 1, Jalvanor.Thylacine.Commons.Managers.SharedCachingType.TEXTURE);
 		            
 		            downloadObject.Subscribe(null, null, delegate (string error) 
 		            {

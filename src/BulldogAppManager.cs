@@ -1358,7 +1358,7 @@ public class BulldogAppManager : AppManager
                 });
     }
 
-    public bool CheckAll(bool available)
+    public bool CheckAll(bool available = true)
     {
         return CheckAll(available, null);
     }

@@ -31,7 +31,7 @@ public class BulldogServiceInvoker : ServiceInvoker
 		return InvokeServiceAsync(name, args, upc, uvc, usertoken, true);
 	}
 	
-	public override WebClient InvokeServiceAsync(string name, Dictionary<string,string> args, UploadProgressChangedEventHandler upc, UploadValuesCompletedEventHandler uvc, object usertoken, bool alertForConnectivityCheck)
+	public WebClient InvokeServiceAsync(string name, Dictionary<string,string> args, UploadProgressChangedEventHandler upc, UploadValuesCompletedEventHandler uvc, object usertoken, bool alertForConnectivityCheck)
 	{
 		// Upload can throw a wrapped ServiceException, and the object is already in objectList by
 		// then.

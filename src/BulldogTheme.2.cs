@@ -174,7 +174,7 @@ public class BulldogThemeGame
 	}
 	
 	
-	public void GetCatalogGameImage (TextureLoaded complete, LoadingError error)
+	public void GetCatalogGameImage (TextureLoaded complete, LoadingError error = null)
 	{
 		this.LoadTexture(complete, error, this.catalogGameImage);
 	}

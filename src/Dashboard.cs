@@ -304,7 +304,7 @@ public class Dashboard : BaseScene
             }
             else
             {
-                UIAlertView.Singleton.Show("general.component.not.available");
+                UIAlertView.Singleton.ShowSimple("general.component.not.available");
             }
         }
     }

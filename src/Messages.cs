@@ -69,7 +69,7 @@ public class Messages : BaseScene
 		
 		Services service = BulldogAppManager.Singleton.Service.Services;
 		
-		CobraUserMessageFilter filter = CobraUserMessage.GetReceiverFilter (service.CurrentUser.Key);
+		CobraUserMessage filter = CobraUserMessage.GetReceiverFilter (service.CurrentUser.Key);
 		
 		service.Multiplayer.ListUserMessagesAsync (filter, ListUserMessagesSuccessHandler, ListUserMessagesErrorHandler);
 	}

@@ -31,7 +31,7 @@ public class PreloaderStatusObject {
 		this.SecondaryButtonAction = statusObj.SecondaryButtonAction;
 	}
 
-	public PreloaderStatusObject (string title, string text, string primaryButtonText, PreloaderStatus.ButtonAction primaryButtonAction, string secondaryButtonText, PreloaderStatus.ButtonAction secondaryButtonAction)
+	public PreloaderStatusObject (string title, string text, string primaryButtonText, PreloaderStatus.ButtonAction primaryButtonAction, string secondaryButtonText = "", PreloaderStatus.ButtonAction secondaryButtonAction = PreloaderStatus.ButtonAction.NONE)
 	{
 		this.Title = title;
 		this.Text = text;

@@ -487,7 +487,7 @@ public class Register : BaseScene
 	void RegisterUserErrorHandler(Services services, ServiceException e)
 	{
 		UIAlertView.Singleton.Close();
-		UIAlertView.Singleton.ShowError((int)e.Error.Code, "general.popup.ok");
+		UIAlertView.Singleton.ShowError(e.Error.Code, "general.popup.ok");
 		DebugConsole.LogError(e);
 
 		// The screen moves back in after an error so the user can correct the input; the entered

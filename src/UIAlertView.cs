@@ -120,7 +120,7 @@ public class UIAlertView : MonoBehaviour {
         Show(text, showLoader, primaryButtonText, primaryCallback, string.Empty, null);
     }
     
-    public void Show(string text, bool showLoader, string primaryButtonText, Action primaryCallback, string secondaryButtonText, Action secondaryCallback){
+    public void Show(string text, bool showLoader, string primaryButtonText, Action primaryCallback, string secondaryButtonText, Action secondaryCallback = null){
         SetTitle(string.Empty);
         SetText(text);
         ShowLoader = showLoader;

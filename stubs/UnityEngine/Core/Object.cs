@@ -236,4 +236,9 @@ namespace UnityEngine
             return uo != null && map.TryGetValue(uo, out Object m) ? m : o;
         }
     }
+
+    /// <summary>Raised when a destroyed object is used.</summary>
+    public class MissingReferenceException : Exception
+    {
+    }
 }

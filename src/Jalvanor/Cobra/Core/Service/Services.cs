@@ -243,7 +243,7 @@ namespace JalvaNor.Cobra.Core.Service
 		/// Defaults go in first, so a caller pair can only fill placeholders the defaults left
 		/// untouched.
 		/// </summary>
-		public string FormatURL(string url, string[] paramsToReplace) {
+		public string FormatURL(string url, params string[] paramsToReplace) {
 			
 			if(url == null){
 				return null;
