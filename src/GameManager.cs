@@ -648,7 +648,7 @@ public class GameManager
             {
                 var user = AIProfileDataManager.Singleton.CreateUser("us");
                 CobraPlayer aiPlayer = CobraPlayer.CreateAIPlayer(user.GetRandomNickname());
-                aiPlayer.SetStringVariable("picture", ThemeManager.Singleton.ActiveTheme.Avatars.GetRandom().Content);
+                aiPlayer.SetStringVariable("picture", GeneralUtil.GetRandom(ThemeManager.Singleton.ActiveTheme.Avatars).Content);
                 room.AddAIPlayer(aiPlayer);
                 if (gamePlayType == PlayType.QUICK_PLAY)
                 {

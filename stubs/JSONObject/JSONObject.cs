@@ -57,6 +57,19 @@ public class JSONObject
 		get { return (float) number; }
 	}
 
+	/// <summary>The value as a plain object: string, number, bool, null, or this object for a container.</summary>
+	public object o {
+		get {
+			switch (type) {
+			case Type.STRING: return str;
+			case Type.NUMBER: return useInt ? (object) i : number;
+			case Type.BOOL: return b;
+			case Type.NULL: return null;
+			default: return this;
+			}
+		}
+	}
+
 	public int Count {
 		get { return list == null ? 0 : list.Count; }
 	}

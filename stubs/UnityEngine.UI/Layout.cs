@@ -20,6 +20,19 @@ namespace UnityEngine.UI
 
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
+        /// <summary>0 is the left; setting a new position fires onValueChanged.</summary>
+        public float horizontalNormalizedPosition
+        {
+            get { return m_NormalizedPosition.x; }
+            set
+            {
+                Vector2 v = new Vector2(Mathf.Clamp01(value), m_NormalizedPosition.y);
+                if (v == m_NormalizedPosition) return;
+                m_NormalizedPosition = v;
+                m_OnValueChanged.Invoke(v);
+            }
+        }
+
         /// <summary>1 is the top; setting a new position fires onValueChanged with the normalised
         /// position (x, y).</summary>
         public float verticalNormalizedPosition

@@ -23,7 +23,7 @@ namespace JalvaNor.Cobra.Core.Model
 			UNKNOWN,
 			NOT_JOINED,
 			UNDEFINED = UNKNOWN,
-			AVAILABLE = INACTIVE
+			AVAILABLE
 		};
 		
 		/// <summary>

@@ -36,7 +36,7 @@ namespace JalvaNor.Cobra.Game.IO {
                         card.Data.Back = deckCard.Back;
                     } else {
                         // The card is kept without front or back images from the layout.
-                        Log.Warning("DeckCard not found for " + card.Data.Id + ". This may cause problems if the front and back aren't set in the card.");
+                        JalvaNor.Cobra.Core.Util.Log.Warning("DeckCard not found for " + card.Data.Id + ". This may cause problems if the front and back aren't set in the card.");
                     }
                 }
             }

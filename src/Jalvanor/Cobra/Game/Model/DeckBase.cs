@@ -20,7 +20,7 @@ namespace JalvaNor.Cobra.Game.Model
 				// previous type stays.
 				if(!typeof(RegionObjectBase).IsAssignableFrom(value))
 				{
-					Log.Error("The CardType ("+value.Name+") can not be set because it does not implement RegionObjectBase");
+					JalvaNor.Cobra.Core.Util.Log.Error("The CardType ("+value.Name+") can not be set because it does not implement RegionObjectBase");
 					return;
 				}
 				cardType = value;
