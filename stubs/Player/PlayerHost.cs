@@ -27,6 +27,8 @@ public sealed class PlayerHost : IDisposable
         Application.temporaryCachePath = Path.Combine(dataDir, "cache");
         Application.Levels = SceneTable.Scenes.Select(s => s.Key).ToList();
         Host.SceneTable = SceneTable.Get;
+        // The scene table names the project's classes; their assembly is loaded before a scene needs them.
+        System.Reflection.Assembly.Load("Bulldog");
         host.Commands = new Commands();
         if (loadInit) Host.LoadScene("Init");
         return host;

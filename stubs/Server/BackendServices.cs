@@ -93,6 +93,9 @@ public sealed partial class BackendServer
             ["sfs_port"] = "9933",
             ["platform_key"] = "desktop",
             ["help_url"] = BaseUrl + "/help",
+            ["eula_text"] = BaseUrl + "/legal/eula.txt",
+            ["eula_url"] = BaseUrl + "/legal/eula.txt",
+            ["privacypolicy_url"] = BaseUrl + "/legal/privacy.txt",
             ["localisation"] = "/localisation?locale=[%locale]&version=[%version]"
         };
         foreach (var p in appInfo) info[p.Key] = p.Value;

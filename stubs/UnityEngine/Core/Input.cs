@@ -327,13 +327,23 @@ namespace UnityEngine
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
-    /// <summary>Java bridge of the Android player; never reached on this platform.</summary>
+    /// <summary>Java bridge of the Android player. Only java/util/Locale stands in (the device's
+    /// locale, from the host's culture, e.g. "en_US"); any other class is not on this platform.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { throw new PlatformNotSupportedException(className); }
+        readonly string locale;
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            if (className != "java/util/Locale") throw new PlatformNotSupportedException(className);
+        }
+        AndroidJavaObject(bool unused)
+        {
+            string name = System.Globalization.CultureInfo.CurrentCulture.Name;
+            locale = name.Contains("-") ? name.Replace('-', '_') : "en_US";
+        }
         public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
-        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+        public T Call<T>(string methodName, params object[] args) { return methodName == "toString" && locale != null ? (T)(object)locale : default(T); }
+        public T CallStatic<T>(string methodName, params object[] args) { return methodName == "getDefault" ? (T)(object)new AndroidJavaObject(true) : default(T); }
         public void Dispose() { }
     }
 
