@@ -1,6 +1,6 @@
 // The stand-in for the scene files: scene name (src/Scenes.cs) to the project's components that
-// the scene holds, one root object each, in build order. A class not in the build is skipped with
-// a warning.
+// the scene holds, one root object each, in build order, or the Resources path of a prefab whose
+// instance the scene holds. A class not in the build is skipped with a warning.
 using System.Collections.Generic;
 
 public static class SceneTable
@@ -14,7 +14,7 @@ public static class SceneTable
         Scene("EULA", "Eula"),
         Scene("StandardPrivatePolicyChanged", "StandardPrivacyPolicyChanged"),
         Scene("Register", "Register"),
-        Scene("Login", "Login"),
+        Scene("Login", "Scenes/Login"),
         Scene("DailyBonus", "DailyBonus"),
         Scene("Change_Password", "ChangePassword"),
         Scene("Forgot_Password", "ForgotPassword"),
@@ -40,7 +40,7 @@ public static class SceneTable
         Scene("JoinTournament", "JoinTournament"),
         Scene("Ranking", "Ranking"),
         Scene("SendFeedback", "SendFeedback"),
-        Scene("StateGame", "GameScriptFactory", "InteractionPanel", "CardInputManager"),
+        Scene("StateGame", "StateGame/GameScriptFactory", "StateGame/InteractionPanel", "CardInputManager"),
         Scene("Sample", "SampleGame"),
         Scene("Manillen", "JalvaNor.Bulldog.Game.Manillen.ManillenGame"),
         Scene("Kleurenwiezen", "KleurenwiezenGame"),

@@ -35,7 +35,7 @@ namespace UnityEngine
                 {
                     // One named after the field under this component's object comes first, then one
                     // of that name elsewhere, then any of that type.
-                    Component existing = scene == null ? null : scene.Where(s => t.IsInstanceOfType(s) && s != c)
+                    Component existing = scene == null ? null : scene.Where(s => t.IsInstanceOfType(s) && s != c && !(s is Transform && s.gameObject.name != f.Name))
                         .OrderBy(s => s.gameObject.name != f.Name ? 2 : s.transform.IsChildOf(c.transform) ? 0 : 1).FirstOrDefault();
                     if (existing != null) value = existing;
                     else if (depth < MaxDepth && !t.IsAbstract) value = Blank(c, f.Name, t, scene, depth);

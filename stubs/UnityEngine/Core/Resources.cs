@@ -104,7 +104,7 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab file lists the component classes that the prefab holds, one a line;
-        /// "Child/Path: Class" puts one on a child object. The template stays out of the scene.</summary>
+        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer. The template stays out of the scene.</summary>
         static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached) && cached) return cached;
@@ -115,13 +115,30 @@ namespace UnityEngine
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
+                if (line.StartsWith("@layer "))
+                {
+                    template.layer = LayerMask.NameToLayer(line.Substring(7).Trim());
+                    continue;
+                }
                 GameObject target = template;
+                int eq = line.IndexOf(" = ", StringComparison.Ordinal);
+                string value = null;
+                if (eq > 0)
+                {
+                    value = line.Substring(eq + 3).Trim();
+                    line = line.Substring(0, eq).Trim();
+                }
                 int colon = line.IndexOf(':');
                 if (colon > 0)
                 {
                     target = Child(template, line.Substring(0, colon).Trim());
                     line = line.Substring(colon + 1).Trim();
                     if (line.Length == 0) continue;
+                }
+                if (value != null)
+                {
+                    SetField(template, target, line, value, path);
+                    continue;
                 }
                 Type t = Host.FindType(line);
                 if (t == null) Debug.LogError("Prefab " + path + ": no class " + line);
@@ -130,6 +147,34 @@ namespace UnityEngine
             foreach (Component c in template.GetComponentsInChildren<Component>(true)) Placeholders.Fill(c, template.GetComponentsInChildren<Component>(true).ToList(), 0);
             prefabs[path] = template;
             return template;
+        }
+
+        /// <summary>"[Child: ]Class.field = value" sets a serialized field of that component: a
+        /// number, bool, enum or string; a component or object at a child path of the prefab; else
+        /// a Resources asset of that path.</summary>
+        static void SetField(GameObject template, GameObject target, string member, string value, string path)
+        {
+            int dot = member.LastIndexOf('.');
+            Component c = dot > 0 ? target.components.FirstOrDefault(x => x.GetType().Name == member.Substring(0, dot) || x.GetType().FullName == member.Substring(0, dot)) : null;
+            FieldInfo f = c == null ? null : Cloner.SerializedFields(c.GetType()).FirstOrDefault(x => x.Name == member.Substring(dot + 1));
+            if (f == null)
+            {
+                Debug.LogError("Prefab " + path + ": no field " + member);
+                return;
+            }
+            Type ft = f.FieldType;
+            object v;
+            if (ft == typeof(string)) v = value;
+            else if (ft.IsEnum) v = Enum.Parse(ft, value, true);
+            else if (ft == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+            else if (ft.IsPrimitive) v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
+            else
+            {
+                Transform child = template.transform.Find(value);
+                if (child != null) v = ft == typeof(GameObject) ? child.gameObject : (object)child.GetComponent(ft);
+                else v = Load(value, ft);
+            }
+            f.SetValue(c, v);
         }
 
         static GameObject Child(GameObject root, string path)
