@@ -13,7 +13,6 @@ using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game.Model;
 using UnityEngine;
-using Jalvanor.Thylacine.Commons.Model;
 
 /// <summary>
 /// Singleton that runs one card-game session at a time: catalogue and favourites, practice,
@@ -649,7 +648,7 @@ public class GameManager
             {
                 var user = AIProfileDataManager.Singleton.CreateUser("us");
                 CobraPlayer aiPlayer = CobraPlayer.CreateAIPlayer(user.GetRandomNickname());
-                aiPlayer.SetStringVariable("picture", ThemeManager.Singleton.ActiveTheme.Avatars.GetRandom().Content);
+                aiPlayer.SetStringVariable("picture", GeneralUtil.GetRandom(ThemeManager.Singleton.ActiveTheme.Avatars).Content);
                 room.AddAIPlayer(aiPlayer);
                 if (gamePlayType == PlayType.QUICK_PLAY)
                 {

@@ -28,6 +28,8 @@ public sealed class PlayerHost : IDisposable
         Application.Levels = SceneTable.Scenes.Select(s => s.Key).ToList();
         Host.SceneTable = SceneTable.Get;
         Host.SceneSetup = scene => SceneTable.CameraRig();
+        // The scene table names the project's classes; their assembly is loaded before a scene needs them.
+        System.Reflection.Assembly.Load("Bulldog");
         host.Commands = new Commands();
         if (loadInit) Host.LoadScene("Init");
         return host;

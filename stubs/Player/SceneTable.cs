@@ -16,7 +16,7 @@ public static class SceneTable
         Scene("EULA", "Eula"),
         Scene("StandardPrivatePolicyChanged", "StandardPrivacyPolicyChanged"),
         Scene("Register", "Register"),
-        Scene("Login", "Login"),
+        Scene("Login", "Scenes/Login"),
         Scene("DailyBonus", "DailyBonus"),
         Scene("Change_Password", "ChangePassword"),
         Scene("Forgot_Password", "ForgotPassword"),
