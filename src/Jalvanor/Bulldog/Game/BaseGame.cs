@@ -1,14 +1,9 @@
-using JalvaNor.Bulldog.Multiplayer.Util;
-using JalvaNor.Cobra.Commons.Registry;
-using JalvaNor.Cobra.Commons.Util;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Module;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Game.Test;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using Jalvanor.Thylacine.Commons.Managers;

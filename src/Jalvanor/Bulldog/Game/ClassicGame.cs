@@ -2,9 +2,7 @@ namespace JalvaNor.Bulldog.Game {
     using UnityEngine;
     using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
     using JalvaNor.Cobra.Core.Model;
-    using JalvaNor.Cobra.Animation;
 
-    using TelroNo.Thylacine.Event;
     using Jalvanor.Thylacine.Commons.Util;
     using Jalvanor.Thylacine.Commons.Managers;
 

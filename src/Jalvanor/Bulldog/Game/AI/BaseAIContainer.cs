@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JalvaNor.Cobra.Core.Network;
 using UnityEngine;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.AI;

@@ -454,7 +454,7 @@ namespace JalvaNor.Cobra.Game.Manager
             service.Services.Multiplayer.SetRoomVariables(room, data);
         }
 
-        public void MoveAllCardsToRegion(IRegion toRegion, float delay, bool dispatchMultiplayerEvent) {
+        public void MoveAllCardsToRegion(IRegion toRegion, float delay = 0f, bool dispatchMultiplayerEvent = false) {
             if (delay == 0f) {
                 MoveAllCardsToRegion_Part2_Instant(toRegion, dispatchMultiplayerEvent);
             } else {
@@ -1152,7 +1152,7 @@ namespace JalvaNor.Cobra.Game.Manager
         /// <param name="dispatchFinish">indicate if the finish event should be dispatched after the deal is complete</param>
         public void Deal(
             string fromRegion, int dealTimes, int[] dealPattern, string[] toRegionList,
-            float delayBetweenEachRegion, float delayBetweenEachCard, bool dispatchFinish, bool dispatchMultiplayerEvent, bool dispatchFinishMultiplayerEvent) {
+            float delayBetweenEachRegion, float delayBetweenEachCard, bool dispatchFinish = true, bool dispatchMultiplayerEvent = false, bool dispatchFinishMultiplayerEvent = false) {
 
             IRegion fromRegionInstance = GetRegion(fromRegion);
 
@@ -1179,7 +1179,7 @@ namespace JalvaNor.Cobra.Game.Manager
         /// <param name="dispatchFinish">indicate if the finish event should be dispatched after the deal is complete</param>
         public void Deal(
             IRegion fromRegion, int dealTimes, int[] dealPattern, IRegion[] toRegionList,
-            float delayBetweenEachRegion, float delayBetweenEachCard, bool dispatchFinish, bool dispatchMultiplayerEvent, bool dispatchFinishMultiplayerEvent) {
+            float delayBetweenEachRegion, float delayBetweenEachCard, bool dispatchFinish = true, bool dispatchMultiplayerEvent = false, bool dispatchFinishMultiplayerEvent = false) {
             
             StartCoroutine(DealCard(
                     fromRegion, dealTimes, dealPattern, toRegionList,
