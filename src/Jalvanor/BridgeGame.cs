@@ -14,7 +14,6 @@ using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Manager.Behavior;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject;

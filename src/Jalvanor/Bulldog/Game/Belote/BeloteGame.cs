@@ -8,25 +8,17 @@ using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Manager;
-using C5;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Bulldog.Game.Belote.Model;
 using JalvaNor.Cobra.Game.View.Region;
-using JalvaNor.Cobra.Game.Collision;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Bulldog.Game.Belote.Manager;
-using JalvaNor.Bulldog.Game.GameData;
-using JalvaNor.Bulldog.Game.Belote.Template;
-using JalvaNor.Bulldog.Game.Template.Layout;
 using Jalvanor.Thylacine.Commons.Util;
 using Jalvanor.Thylacine.Commons.Managers;
 using UnityEngine.EventSystems;
 using System.Text;
-using JalvaNor.Bulldog.Game.Belote.Hub;
-using JalvaNor.Bulldog.Game.UI;
 using TMPro;
-using Jalvanor.Thylacine.Behavior;
 
 namespace JalvaNor.Bulldog.Game.Belote {	
 	
@@ -252,7 +244,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 				
 			}else{
 				if(cgManager.IsMaster) {
-					_gameStateUtil.SetPlayerInfo(cgManager);
+					_gameStateUtil.SetPlayerInfo(cgManager, true);
 					
 					CobraPlayer nextPlayer = GetNextPlayerAfter(cgManager.Dealer);
 					cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
-using JalvaNor.Cobra.Game.Helper;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Bulldog.Core.Serverless;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Bulldog.Game.AI;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Flash;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
@@ -180,7 +179,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
         {
             int randomPlayer = Random.Range(0, 4);
             cgManager.Dealer = GameManager.Singleton.CurrentRoom.Players[randomPlayer];
-            cgManager.ShuffleCards(startRegion, Cobra.Game.Manager.ShuffleType.FULL);
+            cgManager.ShuffleCards(startRegion, ShuffleType.FULL);
         }
 
         protected override void StartDealingCards()
@@ -811,6 +810,13 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             {
                 return -GameManager.Singleton.PointManager.GetPointsLastRound(player);
             }
+        }
+
+        // Any card of the hand may be picked into a combination; the combination itself is
+        // checked when the trick is played.
+        public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
+        {
+            return new List<IRegionObject>(cgManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
         }
 
         #endregion

@@ -693,7 +693,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
         /// <param name="combinationNotIncluded"></param>
         /// <returns></returns>
         public static bool IsAnyCardPartOfCombination(List<List<IRegionObject>> combinations, List<IRegionObject> cards,
-            List<IRegionObject> combinationNotIncluded)
+            List<IRegionObject> combinationNotIncluded = null)
         {
             List<IRegionObject> results = new List<IRegionObject>();
             if (combinationNotIncluded != null)
@@ -728,7 +728,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
         }
 
         public static bool IsCardPartOfOtherCombination(List<List<IRegionObject>> combinations, IRegionObject card,
-            List<IRegionObject> combinationNotIncluded)
+            List<IRegionObject> combinationNotIncluded = null)
         {
             foreach (var combination in combinations)
             {

@@ -5,7 +5,6 @@ using System.Linq;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using UnityEngine;
@@ -95,7 +94,7 @@ namespace JalvaNor.Bulldog.Game.Blackjack
 
         protected override void StartGame()
         {
-            cgManager.ShuffleCards(startRegion, JalvaNor.Cobra.Game.Manager.ShuffleType.FULL);
+            cgManager.ShuffleCards(startRegion, ShuffleType.FULL);
         }
 
         protected override void StartDealingCards()

@@ -1,6 +1,5 @@
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.View.RegionObject;
 
 

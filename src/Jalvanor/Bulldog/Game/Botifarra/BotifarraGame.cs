@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using SmartFoxClientAPI.Data;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Game.View.MovableObject;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
@@ -243,7 +241,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 				ReturnAllCardsToDeck();
 
 				List<string> regionList = cgManager.GetDealRegionsByTeam(cgManager.Dealer, REGION_NAME_HAND);
-				cgManager.InstantDeal(this.REGION_ID_DECK, 1, new int[]{4, 4, 4}, regionList.ToArray());
+				cgManager.InstantDeal(REGION_ID_DECK, 1, new int[]{4, 4, 4}, regionList.ToArray());
 
 				cgManager.GetRegion(CGManager.Me, REGION_NAME_HAND).SetSort("suit_rank");
 			}
@@ -892,7 +890,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			IRegionObject winningCard = BotifarraUtil.CalculateWinningCard(cardList, trump);
 			CobraPlayer winningPlayer = winningCard.GetOwner();
 			Team winningTeam = cgManager.GetTeamByPlayer(winningPlayer);
-			IRegion region = cgManager.GetRegion(winningTeam, this.REGION_NAME_DISCARD_PILE);
+			IRegion region = cgManager.GetRegion(winningTeam, REGION_NAME_DISCARD_PILE);
 
 			Dictionary<string, object> dict = new Dictionary<string, object>();
 			dict.Add("result", score);
@@ -1048,7 +1046,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 
 		private void AutoThrowCard(CobraPlayer player)
 		{
-			IRegion tableRegion = CGManager.GetRegion(this.REGION_ID_TABLE);
+			IRegion tableRegion = CGManager.GetRegion(REGION_ID_TABLE);
 
 			IRegionObject card = this.aiContainer.GetCardToPlay(player, tableRegion);
 			this.PlayCardToRegion(card, tableRegion);

@@ -1,9 +1,6 @@
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.Screen;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.Game.Screen.Buttons;
 using Jalvanor.Thylacine.Commons.Managers;
-using JalvaNor.Cobra.Game.Audio;
 
 namespace JalvaNor.Bulldog.Game.Botifarra
 {

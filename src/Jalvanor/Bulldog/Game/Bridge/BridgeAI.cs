@@ -1,5 +1,6 @@
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Bulldog.Game.Bridge.View;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.View.Region;

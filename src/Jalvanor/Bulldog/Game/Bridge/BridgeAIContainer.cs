@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Core.Controller;
-using JalvaNor.Cobra.Core.Input.MoveGeneration;
 
 using JalvaNor.Bulldog.Game.Bridge.View;
-using JalvaNor.Bulldog.Game.Bridge.View.Emote;
 using JalvaNor.Bulldog.Game.AI;
 using JalvaNor.Cobra.Game.View.RegionObject;
 

@@ -10,7 +10,6 @@ using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.View.RegionObject.Classic;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.Bridge.View;
-using JalvaNor.Bulldog.Game.Bridge.Command;
 using JalvaNor.Cobra.Game.Model;
 
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using JalvaNor.Cobra.Game.View.Region.Layout;
-using JalvaNor.Cobra.Game.View.Region.Layout.Behaviours;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Manager;
@@ -43,6 +42,11 @@ namespace JalvaNor.Bulldog.Game.Bridge {
 					i++;
 				}
 			}
+		}
+
+		// Only the classic games lay out with this behaviour; card models never reach it.
+		public void Layout(CardRegionView regionView, IList<Card> cardList, PropertyBasedData properties, GameSizeInfo gameSizeInfo)
+		{
 		}
 	}
 }

@@ -3,7 +3,6 @@ using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Bulldog.Game.Util;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

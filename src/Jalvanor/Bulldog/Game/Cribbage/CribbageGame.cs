@@ -11,7 +11,6 @@ using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using Jalvanor.Thylacine.Commons.Util;
 using UnityEngine;
-using JalvaNor.Bulldog.Utils;
 using Random = UnityEngine.Random;
 // ReSharper disable InconsistentNaming
 // ReSharper disable CheckNamespace

@@ -6,10 +6,8 @@ using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model.RegionObject;
-using JalvaNor.Cobra.Game.View.Exceptions;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game;
-using JalvaNor.Cobra.Game.Event;
 using JalvaNor.Cobra.Game.Model;
 
 namespace JalvaNor.Bulldog.Game.Hearts

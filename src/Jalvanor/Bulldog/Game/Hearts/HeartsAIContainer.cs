@@ -18,7 +18,7 @@ namespace JalvaNor.Bulldog.Game.Hearts
             this.game = game;
         }
 
-        public override Bulldog.Core.Model.BaseGame Game
+        public override BaseGame Game
         {
             get { return game; }
         }

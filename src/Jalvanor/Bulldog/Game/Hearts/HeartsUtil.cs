@@ -7,8 +7,6 @@ using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Game.View.Rule;
-using JalvaNor.Bulldog.Core.Model;
 using UnityEngine;
 
 namespace JalvaNor.Bulldog.Game.Hearts

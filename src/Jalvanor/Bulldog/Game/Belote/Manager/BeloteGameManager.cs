@@ -5,16 +5,12 @@ using System.Collections.Generic;
 
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
-using JalvaNor.Cobra.Game.Manager.Command.Classic;
-using JalvaNor.Cobra.Game.Map;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Core.Net;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.Manager.Command;
 
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Bulldog.Game.Belote.Model;

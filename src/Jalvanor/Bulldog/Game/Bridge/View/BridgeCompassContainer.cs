@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.View.GameUI;
 
 namespace JalvaNor.Bulldog.Game.Bridge.View
 {

@@ -1,0 +1,9 @@
+namespace JalvaNor.Bulldog.Game.Hearts
+{
+    public enum PASS_DIRECTION
+    {
+        LEFT,
+        RIGHT,
+        OPPOSITE
+    }
+}
