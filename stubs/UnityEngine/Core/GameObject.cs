@@ -75,7 +75,8 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             Component c = AddComponentSilently(type);
-            if (activeInHierarchy) Host.Awaken(c);
+            // The components that it requires, added with it, wake before it.
+            if (activeInHierarchy) foreach (Component each in components.ToList()) if (!each.awoken) Host.Awaken(each);
             return c;
         }
 
