@@ -1,5 +1,4 @@
 using JalvaNor.Bulldog.Game.Kingen;
-using JalvaNor.Cobra.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -36,7 +35,7 @@ public class ContractScreen : JalvaNor.Bulldog.Game.BaseGameScreen
                 // The key ends in the player count, e.g. with 4 players it is
                 // "game.kingen.nospecifictrickcontract4", so each table size needs its own text
                 // entry.
-                ShowScreen(null, "game.kingen.nospecifictrickcontract" + JalvaNor.Bulldog.Game.GameManager.Singleton.CurrentRoom.Players.Count);
+                ShowScreen(null, "game.kingen.nospecifictrickcontract" + GameManager.Singleton.CurrentRoom.Players.Count);
                 break;
             case CONTRACT.TRUMP:
                 ShowScreen(null, "game.kingen.trumpcontract");

@@ -11,7 +11,6 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.Game.View.Avatar;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Core.Model;

@@ -6,14 +6,11 @@ using UnityEngine;
 
 using TMPro;
 
-using ArrayStructure;
 using Jalvanor.Thylacine.Commons.Util;
 
-using JalvaNor.Thylacine.Commons.TexasHoldem;
 
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Service.Configuration;
 
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.AI;
@@ -23,7 +20,6 @@ using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 
-using JalvaNor.Bulldog.Commons.UserInterface;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 
 using JalvaNor.Bulldog.Game.Klaverjassen.Manager;

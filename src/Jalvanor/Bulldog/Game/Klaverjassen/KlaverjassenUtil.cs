@@ -6,7 +6,6 @@ using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Bulldog.Game.Klaverjassen.Util;
 using JalvaNor.Bulldog.Game.Klaverjassen.Model;
 using JalvaNor.Bulldog.Game.Klaverjassen.Manager;
 

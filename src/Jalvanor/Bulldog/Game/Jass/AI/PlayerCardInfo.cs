@@ -66,6 +66,10 @@ namespace JalvaNor.Bulldog.Game.Jass.AI
         /// known cards during round
         /// </summary>
         public List<JassCard> knownCards = new List<JassCard>();
+        /// <summary>
+        /// hash code of the player, printed by ToString to tell instances apart in logs
+        /// </summary>
+        int hashecode;
 
         /// <summary>
         /// Constructor
@@ -75,6 +79,7 @@ namespace JalvaNor.Bulldog.Game.Jass.AI
         {
             // teamMate is left null here and must be set before ToString, which reads its Id.
             this.player = player;
+            hashecode = player.GetHashCode();
         }
 
         /// <summary>
@@ -171,6 +176,7 @@ namespace JalvaNor.Bulldog.Game.Jass.AI
         public override string ToString()
         {
             string output = "PlayerCardInfo: [ ";
+            output += "HashCode = " + hashecode + ", ";
             output += "PlayerID = " + player.Id() + ", ";
             output += "TeamMateID = " + teamMate.Id() + ", ";
             output += "HasHighestCard = " + (hasHighestCard ? "true, " : "false, ");

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using JalvaNor.Bulldog.Game.Jass.Model;
-using JalvaNor.Cobra.Chest.Model;
-using JalvaNor.Cobra.DataCenter.TaskForce;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;

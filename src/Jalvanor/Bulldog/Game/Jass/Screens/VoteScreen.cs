@@ -1,7 +1,6 @@
 using JalvaNor.Bulldog.Game.Jass.Manager;
 using JalvaNor.Bulldog.Game.Jass.Model;
 using JalvaNor.Bulldog.Game.Klaverjassen.Model;
-using JalvaNor.Cobra.Core.Console;
 using UnityEngine;
 
 namespace JalvaNor.Bulldog.Game.Jass.Screens

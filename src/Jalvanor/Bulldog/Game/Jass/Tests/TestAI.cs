@@ -2,19 +2,12 @@ using System;
 using JalvaNor.Bulldog.Game.Jass.Manager;
 using JalvaNor.Bulldog.Game.Klaverjassen.AI;
 using JalvaNor.Bulldog.Game.Klaverjassen.Tests;
-using JalvaNor.Bulldog.Server;
-using JalvaNor.Bulldog.Server.Manager;
-using JalvaNor.Bulldog.Server.Server;
-using JalvaNor.Bulldog.Server.Statistics;
-using JalvaNor.Cobra.Connection.Manager;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Statistics;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using UnityEngine;
-using Card = JalvaNor.Cobra.Game.Manager.Card;
 using Random = UnityEngine.Random;
 
 namespace JalvaNor.Bulldog.Game.Jass.Tests

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using JalvaNor.Common;
-using JalvaNor.Common.Logger;
 
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.View.RegionObject;
@@ -10,14 +8,10 @@ using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
 using JalvaNor.Bulldog.Game.Jass.Manager;
 using JalvaNor.Bulldog.Game.Jass.Model;
-using JalvaNor.Bulldog.Game.Jass.View.Table;
-using JalvaNor.Bulldog.Game.Jass.Requests;
-using JalvaNor.Bulldog.Game.Jass.Responses;
 
 using JalvaNor.Bulldog.Game.Klaverjassen;
 using JalvaNor.Bulldog.Game.Klaverjassen.Tests;
 using JalvaNor.Bulldog.Game.Jass.Tests;
-using JalvaNor.Bulldog.Game.Jass.Requests.Jass;
 
 
 namespace JalvaNor.Bulldog.Game.Jass.Tests {

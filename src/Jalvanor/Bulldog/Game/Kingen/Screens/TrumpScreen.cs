@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JalvaNor.Cobra.Animations;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
 namespace JalvaNor.Bulldog.Game.Kingen.Screens

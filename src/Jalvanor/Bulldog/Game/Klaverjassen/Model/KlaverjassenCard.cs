@@ -1,8 +1,7 @@
 using UnityEngine;
-using JalvaNor.Bulldog.Game.Cribbage.Model.Cards;
 using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Util.Timer;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Cobra.Game.View.RegionObject;

@@ -4,7 +4,6 @@ using UnityEngine;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 

@@ -5,7 +5,6 @@ using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Bulldog.Game.Cribbage.Model.Cards;
 using JalvaNor.Bulldog.Game.Klaverjassen.Manager;
 using JalvaNor.Bulldog.Game.Klaverjassen.Model;
 
