@@ -1084,6 +1084,20 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 
 			return tmpCards;
 		}
+		protected override void DetermineAIHandling ()
+		{
+			// A new master resumes the active player's last action, or finishes a full trick.
+			if (!cgManager.IsMaster || cgManager.IsDealing || cgManager.ActivePlayer == null)
+				return;
+
+			if (cgManager.GetRegion (REGION_ID_TABLE).GetRegionObjectList ().Count == GameManager.Singleton.CurrentRoom.Players.Count) {
+				HandleCardOnTable ();
+				return;
+			}
+			float remainingTime = GetAvatar (cgManager.ActivePlayer).GetRemainingTime ();
+			ActivateAIHandling (cgManager.ActivePlayer, GetPlayerLastAction (cgManager.ActivePlayer), remainingTime);
+		}
+
 		protected override void ActivateAIHandling (CobraPlayer player, string action, float time)
 		{
 			if (!cgManager.IsMaster)

@@ -112,7 +112,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
             base.Awake();
 
             gameDataPath = "GameConfig/Layout/GinRummy";
-			deckDataPath = "GameConfig/deckData/GinRummy_data";
+			deckDataPath = "GameConfig/DeckData/GinRummy_data";
 			startRegion = REGION_ID_DECK;
 
 			gameStateUtil = new GameStateUtil("ginrummy", "1.0");
@@ -570,6 +570,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 					LogError("DetermineAI error! There are either less than 10 cards or more than 11 in one of the hand regions!");
 				}
 			}
+		}
+
+		public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
+		{
+			// Any card of the hand may be discarded.
+			return cgManager.GetRegion (player, REGION_NAME_HAND).GetRegionObjectList ();
 		}
 
 		protected override void ActivateAIHandling(CobraPlayer player, string action, float time)
