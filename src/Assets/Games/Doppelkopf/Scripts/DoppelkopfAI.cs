@@ -66,7 +66,7 @@ namespace Assets.Games.Doppelkopf.Scripts{
 		public List<IRegionObject> ChoosePovertyCards(List<IRegionObject> handCards){
 			List<IRegionObject> diamondCards = new List<IRegionObject> ();
 			foreach (IRegionObject o in handCards) {
-				if (((ClassicCard)o.GetData()).Suit == Suit.DIAMONDS) {
+				if (((ClassicCard)o.GetData()).Suit == SUIT.DIAMONDS) {
 					diamondCards.Add (o);
 					if (diamondCards.Count == 3) {
 						return diamondCards;
@@ -92,7 +92,7 @@ namespace Assets.Games.Doppelkopf.Scripts{
 			List<IRegionObject> diamondCards = new List<IRegionObject> ();
 			foreach (IRegionObject o in handCards)
 			{
-				if(((ClassicCard)o.GetData()).Suit==Suit.DIAMONDS)
+				if(((ClassicCard)o.GetData()).Suit==SUIT.DIAMONDS)
 					diamondCards.Add(o);
 				if(diamondCards.Count.Equals(3))
 					return diamondCards;
