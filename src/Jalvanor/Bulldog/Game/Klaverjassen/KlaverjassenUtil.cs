@@ -469,7 +469,7 @@ namespace JalvaNor.Bulldog.Game.Klaverjassen
         /// Cards are scored in consecutive groups of four, so the list must be in trick order and
         /// its length a multiple of four.
         /// </summary>
-        public static int CalculateMeld(List<IRegionObject> cards, SUIT trump, bool wonLastMove)
+        public static int CalculateMeld(List<IRegionObject> cards, SUIT trump, bool wonLastMove = false)
         {
             int totalMeld = 0;
 
