@@ -5,22 +5,15 @@ using System.Linq;
 using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Game.Model.Card.Classic;
 using JalvaNor.Cobra.Game.Model.Region;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.Region.Layout;
-using JalvaNor.Cobra.Game.View.CardObject;
-using JalvaNor.Bulldog.Game.GinRummy.Model.GinRummy;
 using System;
 using JalvaNor.Bulldog.Game.GinRummy.View;
-using JalvaNor.Bulldog.Game.GinRummy.Util;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Game.Util.ClassicGameUtils;
-using JalvaNor.Cobra.Game.Util.ClassicGameUtils.Combination;
 using JalvaNor.Cobra.Game.AI;
 using UnityEngine.UI;
 using TMPro;
@@ -119,7 +112,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
             base.Awake();
 
             gameDataPath = "GameConfig/Layout/GinRummy";
-			deckDataPath = "GameConfig/deckData/GinRummy_data";
+			deckDataPath = "GameConfig/DeckData/GinRummy_data";
 			startRegion = REGION_ID_DECK;
 
 			gameStateUtil = new GameStateUtil("ginrummy", "1.0");
@@ -577,6 +570,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 					LogError("DetermineAI error! There are either less than 10 cards or more than 11 in one of the hand regions!");
 				}
 			}
+		}
+
+		public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
+		{
+			// Any card of the hand may be discarded.
+			return cgManager.GetRegion (player, REGION_NAME_HAND).GetRegionObjectList ();
 		}
 
 		protected override void ActivateAIHandling(CobraPlayer player, string action, float time)
