@@ -10,13 +10,9 @@ using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.AIModel;
 using JalvaNor.Cobra.Game.AI;
-using JalvaNor.Cobra.Game.View.Manager;
-using JalvaNor.Cobra.Game.Controller.Strategy;
 
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
-using JalvaNor.Bulldog.Game.Kleurenwiezen.View;
 using JalvaNor.Bulldog.Game.Kleurenwiezen.AI;
 using JalvaNor.Bulldog.Game.AI;
 

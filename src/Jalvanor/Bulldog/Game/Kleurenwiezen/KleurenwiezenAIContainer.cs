@@ -2,7 +2,6 @@ using UnityEngine;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.AI;
 
-using JalvaNor.Cobra.Game.AIModel;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
 namespace JalvaNor.Bulldog.Game.Kleurenwiezen {

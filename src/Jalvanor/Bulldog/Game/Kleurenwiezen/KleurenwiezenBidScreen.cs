@@ -7,11 +7,9 @@ using UnityEngine.UI;
 using Jalvanor.Thylacine.Commons.Managers;
 using Jalvanor.Thylacine.Commons.Util;
 
-using JalvaNor.Cobra.Commons.UI.Pickers;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Control;
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
-using JalvaNor.Bulldog.Game.Kleurenwiezen.View;
 
 namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 {

@@ -15,7 +15,6 @@ using Jalvanor.Thylacine.Commons.Util;
 using Jalvanor.Thylacine.Commons.View;
 using UnityEngine;
 using JalvaNor.Cobra.Game.AI;
-using JalvaNor.Cobra.Core.Model.Interfaces;
 using System;
 
 namespace JalvaNor.Bulldog.Game.Kleurenwiezen

@@ -1,5 +1,4 @@
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
-using JalvaNor.Cobra.Bridge.StateUtil;
 using JalvaNor.Cobra.Core.Model;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
 using JalvaNor.Cobra.Core.Model;
 using UnityEngine;
-using JalvaNor.Bulldog.Data.Settings;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Bulldog.Game.Kleurenwiezen;

@@ -1,5 +1,4 @@
 using JalvaNor.Bulldog.Game.AI;
-using JalvaNor.Bulldog.Game.UI;
 using JalvaNor.Cobra.Core.Model;
 using System.Collections.Generic;
 using JalvaNor.Cobra.Game.AI;

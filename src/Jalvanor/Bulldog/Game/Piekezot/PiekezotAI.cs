@@ -7,7 +7,6 @@ using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Core.Event;
 using JalvaNor.Cobra.Core.Manager;
 
 namespace JalvaNor.Bulldog.Game.Piekezot

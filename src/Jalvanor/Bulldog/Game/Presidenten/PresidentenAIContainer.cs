@@ -1,4 +1,3 @@
-using JalvaNor.Cobra.Core.Interface;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using System.Collections.Generic;

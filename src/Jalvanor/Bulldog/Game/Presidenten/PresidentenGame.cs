@@ -5,28 +5,18 @@ using System.Linq;
 using UnityEngine;
 using JalvaNor.Bulldog.Game.Presidenten.View;
 using JalvaNor.Bulldog.Game.Presidenten.Utils;
-using JalvaNor.Bulldog.LoaderStatusMonitor;
 using Jalvanor.Thylacine.Commons.View;
 using Jalvanor.Thylacine.Commons.Managers;
-using Jalvanor.Thylacine.Commons.Model;
 
-using JalvaNor.Cobra.Core.Api;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.View.Animation;
-using JalvaNor.Cobra.Game.View.Layout;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.View.Event;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.Region.Layout;
-using JalvaNor.Cobra.Game.Factory;
 
-using JalvaNor.Bulldog.AIS;
 using JalvaNor.Cobra.Game.AI;
-using JalvaNor.Bulldog.CPS;
-using JalvaNor.Bulldog.SLS;
 
 namespace JalvaNor.Bulldog.Game.Presidenten
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JalvaNor.Bulldog.Game.AI;
-using JalvaNor.Cobra.Internal;
 using JalvaNor.Cobra.Core.Model;
 
 namespace JalvaNor.Bulldog.Game.Rage

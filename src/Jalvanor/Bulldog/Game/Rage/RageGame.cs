@@ -2,7 +2,6 @@ using JalvaNor.Bulldog;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.AI;

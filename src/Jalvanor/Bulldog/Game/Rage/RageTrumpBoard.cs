@@ -1,5 +1,4 @@
 using Jalvanor.Thylacine.Commons.View;
-using JalvaNor.Cobra.Core.Data;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalvaNor.Bulldog.Game.HighAndLow;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model.RegionObject;

@@ -6,13 +6,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using JalvaNor.Bulldog.Game.AI;
-using JalvaNor.Bulldog.Game.Localization;
 
-using JalvaNor.Cobra.Core.Logging;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Core.Controller.Entries;
-using JalvaNor.Cobra.Core.Controller.Input.Types;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
@@ -20,10 +16,7 @@ using JalvaNor.Cobra.Game.Model.Region;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using Jalvanor.Bulldog.Gameengine;
-using Jalvanor.Bulldog.Thylacine.Model;
 using Jalvanor.Thylacine.Commons.Util;
-using JalvaNor.Cobra.Game.Controller.Entries;
 
 namespace JalvaNor.Bulldog.Game.Rummy
 {

@@ -4,16 +4,9 @@ using System.Linq;
 using UnityEngine;
 using System.Collections;
 
-using JalvaNor.Cobra.Game.Presenter;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using Ixteren.CurrentDesign;
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
-using JalvaNor.Cobra.Game.View.Overlay;
-using JalvaNor.SmartFox.API.Game.Request;
-using JalvaNor.Cobra.Core.Event;
-using JalvaNor.Cobra.Game.View.RegionObject.PlayingCard;
-using Ixteren.TransformManagement;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Control;

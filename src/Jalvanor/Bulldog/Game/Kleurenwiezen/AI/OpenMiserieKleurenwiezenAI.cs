@@ -1,6 +1,5 @@
 using JalvaNor.Bulldog.Game.Kleurenwiezen.Control;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Core.View;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;

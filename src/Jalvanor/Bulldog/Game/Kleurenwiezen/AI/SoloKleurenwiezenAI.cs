@@ -2,16 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Manager.Sprite;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Model.RegionObject.Stack;
-using JalvaNor.Cobra.Game.Model.RegionObject.Stack.Classic;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Game.View.RegionObject.Stack;
-using JalvaNor.Cobra.Game.View.RegionObject.Stack.Classic;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Manager;

@@ -1,4 +1,4 @@
-using JalvaNor.Thylacine.Commons.Util;
+using Jalvanor.Thylacine.Commons.Util;
 using System;
 using TMPro;
 using UnityEngine;

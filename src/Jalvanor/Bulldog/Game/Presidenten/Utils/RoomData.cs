@@ -6,9 +6,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten.Utils
 	using JalvaNor.Cobra.Core;
 	using JalvaNor.Cobra.Core.Model;
 	using JalvaNor.Cobra.Game.View.Region.Sort;
-	using JalvaNor.Cobra.Game.View.RegionObject.Data;
 	using JalvaNor.Cobra.Game.View.RegionObject;
-	using JalvaNor.Cobra.Game.View.Region.Layout.Data;
 	using JalvaNor.Cobra.Game.Model;
 	using JalvaNor.Cobra.Game.Manager.Classic;
 
