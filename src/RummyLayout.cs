@@ -267,6 +267,15 @@ public class RummyLayout : ILayoutBehaviour
     }
 
     /// <summary>
+    /// Only the classic Rummy game registers this layout, so the state-game overload is never
+    /// called.
+    /// </summary>
+    public void Layout(CardRegionView regionView, IList<Card> cardList, PropertyBasedData properties, GameSizeInfo gameSizeInfo)
+    {
+        throw new NotSupportedException();
+    }
+
+    /// <summary>
     /// Sums the card counts of the non-empty slots in a row.
     /// </summary>
     private int GetObjectCountOfRow(int row)

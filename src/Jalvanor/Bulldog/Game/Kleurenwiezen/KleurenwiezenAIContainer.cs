@@ -1,6 +1,7 @@
 using UnityEngine;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.AI;
+using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
 
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 

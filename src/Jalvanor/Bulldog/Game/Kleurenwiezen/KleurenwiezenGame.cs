@@ -57,7 +57,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
         public BidWrapper Bids { get { return _bids; } }
         public int CardsPlayed { get { return _cardsPlayed; } }
 
-        public override Jalvanor.Thylacine.Commons.Managers.GameStateUtil GameStateUtil
+        public override GameStateUtil GameStateUtil
         {
             get
             {
@@ -236,7 +236,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                 }
             }
 
-            cgManager.ShuffleCards(REGION_ID_DECK);
+            cgManager.ShuffleCards(REGION_ID_DECK, JalvaNor.Cobra.Game.Manager.ShuffleType.FULL);
         }
 
         protected override void StartDealingCards()

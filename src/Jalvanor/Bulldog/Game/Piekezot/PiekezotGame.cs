@@ -830,6 +830,11 @@ namespace JalvaNor.Bulldog.Game.Piekezot
             }
         }
 
+        public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
+        {
+            return GetPlayableCards(player);
+        }
+
         private List<IRegionObject> GetPlayableCards(CobraPlayer player)
         {
             List<IRegionObject> hand = cgManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList();

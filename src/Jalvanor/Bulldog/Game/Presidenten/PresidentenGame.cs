@@ -973,7 +973,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
             // scum's DebtsPayed, which DetermineAIHandling compares with DebtAmount.
             if( card.GetOwner() == _roomData.FirstPlayer )
             {
-                gameStateUtil.SwitchCard( "scum-to-president", card );
+                (gameStateUtil as PresidentenStateUtil).SwitchCard( "scum-to-president", card );
                 Debt debt = _roomData.PlayerDebts[_roomData.LastPlayer.Id()];
                 debt.DebtsPayed++;
 
@@ -981,7 +981,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
             }
             else if( card.GetOwner() == _roomData.LastPlayer )
             {
-                gameStateUtil.SwitchCard( "president-to-scum", card );
+                (gameStateUtil as PresidentenStateUtil).SwitchCard( "president-to-scum", card );
                 Debt debt = _roomData.PlayerDebts[_roomData.FirstPlayer.Id()];
                 debt.DebtsPayed++;
 
