@@ -1,8 +1,8 @@
 using UnityEngine;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.AI;
+using JalvaNor.Bulldog.Game.Kleurenwiezen.Model;
 
-using JalvaNor.Cobra.Game.AIModel;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 
 namespace JalvaNor.Bulldog.Game.Kleurenwiezen {

@@ -6,11 +6,9 @@ using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game;
-using JalvaNor.Cobra.Game.Controller.CardTask;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Game.Model.Config;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using Jalvanor.Thylacine.Commons.Managers;
@@ -427,7 +425,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 				return;
 			}
 
-			time = GetPlayerTime(player, time);
+			time = GetPlayerTime(player, time, 8);
 
 			if (PLAYER_ACTION_CHOOSE_TRUMP.Equals(action)) {
 				if (cgManager.Dealer.IsAI() == true || QuickPlay() == true) {

@@ -2,13 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Jalvanor.Thylacine.Commons.Util;
-using JalvaNor.Bulldog.Game.Classic;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Service.Messages;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using UnityEngine;
@@ -830,6 +828,11 @@ namespace JalvaNor.Bulldog.Game.Piekezot
             {
                 EnableCard(playableCard);
             }
+        }
+
+        public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
+        {
+            return GetPlayableCards(player);
         }
 
         private List<IRegionObject> GetPlayableCards(CobraPlayer player)

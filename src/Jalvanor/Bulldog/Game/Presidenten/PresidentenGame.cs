@@ -5,28 +5,18 @@ using System.Linq;
 using UnityEngine;
 using JalvaNor.Bulldog.Game.Presidenten.View;
 using JalvaNor.Bulldog.Game.Presidenten.Utils;
-using JalvaNor.Bulldog.LoaderStatusMonitor;
 using Jalvanor.Thylacine.Commons.View;
 using Jalvanor.Thylacine.Commons.Managers;
-using Jalvanor.Thylacine.Commons.Model;
 
-using JalvaNor.Cobra.Core.Api;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.View.Animation;
-using JalvaNor.Cobra.Game.View.Layout;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.View.Event;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.Region.Layout;
-using JalvaNor.Cobra.Game.Factory;
 
-using JalvaNor.Bulldog.AIS;
 using JalvaNor.Cobra.Game.AI;
-using JalvaNor.Bulldog.CPS;
-using JalvaNor.Bulldog.SLS;
 
 namespace JalvaNor.Bulldog.Game.Presidenten
 {
@@ -983,7 +973,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
             // scum's DebtsPayed, which DetermineAIHandling compares with DebtAmount.
             if( card.GetOwner() == _roomData.FirstPlayer )
             {
-                gameStateUtil.SwitchCard( "scum-to-president", card );
+                (gameStateUtil as PresidentenStateUtil).SwitchCard( "scum-to-president", card );
                 Debt debt = _roomData.PlayerDebts[_roomData.LastPlayer.Id()];
                 debt.DebtsPayed++;
 
@@ -991,7 +981,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
             }
             else if( card.GetOwner() == _roomData.LastPlayer )
             {
-                gameStateUtil.SwitchCard( "president-to-scum", card );
+                (gameStateUtil as PresidentenStateUtil).SwitchCard( "president-to-scum", card );
                 Debt debt = _roomData.PlayerDebts[_roomData.FirstPlayer.Id()];
                 debt.DebtsPayed++;
 
