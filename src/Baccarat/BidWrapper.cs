@@ -2,18 +2,14 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.Api;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Cobra.Game.View.Model;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Util;
-using JalvaNor.Cobra.Game.Model.Extension;
 
 namespace Baccarat
 {

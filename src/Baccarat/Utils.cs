@@ -291,14 +291,14 @@ namespace Baccarat
             MoveTo(obj, pos, delay, duration, false);
         }
 
-        public static void MoveTo(GameObject obj, Vector3 pos, float delay, float duration, bool isLocal)
+        public static void MoveTo(this GameObject obj, Vector3 pos, float delay, float duration, bool isLocal)
         {
             // easeOutExpo: the move starts fast and settles slowly; isLocal picks local or world
             // position.
             iTween.MoveTo(obj, iTween.Hash("easeType", "easeOutExpo", "time", duration, "position", pos, "islocal", isLocal, "delay", delay));
         }
 
-        public static void ScaleTo(GameObject obj, Vector3 scale, float delay, float duration)
+        public static void ScaleTo(this GameObject obj, Vector3 scale, float delay, float duration)
         {
             iTween.ScaleTo(obj, iTween.Hash("easeType", "easeOutExpo", "time", duration, "scale", scale, "delay", delay));
         }

@@ -1,13 +1,9 @@
-using JalvaNor.Cobra.Game.Model.Action.Event;
 using System.Collections.Generic;
 using System.Linq;
 using JalvaNor.Bulldog.Game;
 using System.ComponentModel;
 using System;
-using JalvaNor.Bulldog.Schafkopf.Controller;
-using JalvaNor.Bulldog.Events;
 using Jalvanor.Thylacine.Commons.Managers;
-using JalvaNor.Bulldog.Managers;
 
 namespace JalvaNor.Bulldog.Game.Schafkopf
 {
@@ -41,7 +37,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 		/// Next game type above the given one in declared value order. First throws
 		/// InvalidOperationException when the given type is already the highest.
 		/// </summary>
-		public static SCHAFKOPFGAMETYPE GetHigherGameType(SCHAFKOPFGAMETYPE gameType)
+		public static SCHAFKOPFGAMETYPE GetHigherGameType(this SCHAFKOPFGAMETYPE gameType)
         {
             return Enum.GetValues(typeof(SCHAFKOPFGAMETYPE)).Cast<SCHAFKOPFGAMETYPE>().First(value => value > gameType);
         }

@@ -2,25 +2,15 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using JalvaNor.Bulldog.Game.Schafkopf.AI;
-using JalvaNor.Bulldog.Game.Schafkopf.Layout;
 using JalvaNor.Bulldog.Game.Schafkopf.Manager;
-using JalvaNor.Bulldog.Game.Schafkopf.View;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Core.NativeUtil;
-using JalvaNor.Cobra.Core.Network.Room;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Game.AI;
-using JalvaNor.Cobra.Game.Layout.Classic;
-using JalvaNor.Cobra.Game.Layout.ProvidedSorts.Classic;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.UnityUtil;
-using JalvaNor.Cobra.Game.View.Animation.Hex;
-using JalvaNor.Cobra.Game.View.Avatar;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using Jalvanor.Thylacine.Commons.Managers;
@@ -249,7 +239,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             {
                 cgManager.Dealer = cgManager.GetNextPlayer((CobraPlayer)null);
             }
-            cgManager.ShuffleCards(startRegion);
+            cgManager.ShuffleCards(startRegion, ShuffleType.FULL);
         }
 
         protected override void StartDealingCards()
@@ -279,7 +269,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 {
                     cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
                 }
-                ShowCards();
+                ShowCards(false);
                 CGManager.GetRegion(CGManager.Me, REGION_NAME_HAND).SetSort(SchafkopfGameManager.SCHAFKOPFSORT);
             }
         }
@@ -453,7 +443,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             {
                 return;
             }
-            time = GetPlayerTime(player, time);
+            time = GetPlayerTime(player, time, 8);
             if (PLAYER_ACTION_THROW_CARD.Equals(action))
             {
                 if (player.IsAI())
@@ -1239,7 +1229,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             DebugConsole.Log("OnTeamRegistered");
             teamsRegistered = true;
-            gameStateUtil.SetPlayerInfo(cgManager, forceTeams: true);
+            gameStateUtil.SetPlayerInfo(cgManager, true);
             if (chosenGametype == SCHAFKOPFGAMETYPE.SIE)
             {
                 if (cgManager.IsMaster)
@@ -1481,7 +1471,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             if (cgManager.IsMaster)
             {
-                gameStateUtil.AddNode("bid", null, "set-gametype", player, "gametype", SchafkopfGameTypeHelper.GetDescription(gametype));
+                gameStateUtil.AddNode("bid", null, "set-gametype", player, new string[] { "gametype", SchafkopfGameTypeHelper.GetDescription(gametype) });
                 CobraObject cobraObject = new CobraObject();
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_SET_GAMETYPE);
                 cobraObject.Put("player", player.ToCobraObject());
@@ -1503,7 +1493,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             if (cgManager.IsMaster)
             {
-                gameStateUtil.AddNode("bid", null, "choose-suit", player, "suit", SuitHelper.NameFromSuit(suit));
+                gameStateUtil.AddNode("bid", null, "choose-suit", player, new string[] { "suit", SuitHelper.NameFromSuit(suit) });
                 CobraObject cobraObject = new CobraObject();
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_CHOOSE_SUIT);
                 cobraObject.Put("player", player.ToCobraObject());
@@ -1581,7 +1571,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             yield return new WaitForSeconds(d2);
             if (cgManager.IsMaster)
             {
-                cgManager.ShuffleCards(REGION_ID_DECK);
+                cgManager.ShuffleCards(REGION_ID_DECK, ShuffleType.FULL);
             }
         }
 

@@ -1,12 +1,9 @@
-using JalvaNor.Cobra.Game.Model.Action.Event;
 using System.Collections.Generic;
-using JalvaNor.Bulldog.Managers;
 using System.Linq;
 using UnityEngine;
 using Jalvanor.Thylacine.Commons.Managers;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Bulldog.Sound;
 
 namespace JalvaNor.Bulldog.Game.Schafkopf
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using JalvaNor.Cobra.Core.Model.CardGame;
-using JalvaNor.Cobra.CorePCL.Foundation;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.View.RegionObject;
 

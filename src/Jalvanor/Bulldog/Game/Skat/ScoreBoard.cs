@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Bulldog.Game.Leagues;
 using JalvaNor.Cobra.Game.View;
 using Jalvanor.Thylacine.Commons.View;
 using SUIT = JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Client.SFSTransport.Model;
 
 namespace JalvaNor.Bulldog.Game.Skat{
   public class SkatAIContainer : AI.BaseAIContainer<SkatAI> {

@@ -1,4 +1,3 @@
-using JalvaNor.Bulldog.Common.Game.Skat;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Manager;

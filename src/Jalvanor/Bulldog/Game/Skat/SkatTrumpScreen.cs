@@ -1,7 +1,6 @@
 using UnityEngine;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.View;
-using JalvaNor.Bulldog.Game.Leagues;
 using System.Collections.Generic;
 using System;
 using Jalvanor.Thylacine.Commons.View;

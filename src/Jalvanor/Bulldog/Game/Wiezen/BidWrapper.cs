@@ -114,7 +114,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
         {
             if(!_playerBids.ContainsKey(oldPlayer.Id()) || _playerBids.ContainsKey(newPlayer.Id()))
             {
-                JalvaNor.Bulldog.DebugConsole.LogError("trying to switch from none existing bid or to existing");
+                DebugConsole.LogError("trying to switch from none existing bid or to existing");
                 return;
             }
             

@@ -15,10 +15,8 @@ using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
-using JalvaNor.Cobra.Game.View.Theme;
 using Jalvanor.Thylacine.Commons.View;
 using JalvaNor.Cobra.Game.View.RegionObject.Classic;
-using JalvaNor.Cobra.Core.Util.Load;
 
 namespace JalvaNor.Bulldog.Game.Wiezen
 {

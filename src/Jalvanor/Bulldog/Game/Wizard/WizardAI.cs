@@ -4,7 +4,6 @@ using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
-using JalvaNor.Cobra.Game.Model.Table;
 using JalvaNor.Cobra.Game.View;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;

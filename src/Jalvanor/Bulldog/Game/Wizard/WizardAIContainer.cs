@@ -1,4 +1,3 @@
-using JalvaNor.Bulldog.Game.Backgammon;
 using JalvaNor.Bulldog.Game.AI;
 using JalvaNor.Bulldog.Game.Rummy;
 using JalvaNor.Cobra.Core;

@@ -3,7 +3,6 @@ using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Manager.Base;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.Region;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalvanor.Thylacine.Commons.Managers.Languages;
 using JalvaNor.Cobra.Core.Model;
-using JalvaNor.Cobra.Game.Managers.CG;
 using JalvaNor.Cobra.Game.Model.RegionObject;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.RegionObject;

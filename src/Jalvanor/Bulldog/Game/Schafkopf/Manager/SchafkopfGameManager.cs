@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using JalvaNor.Bulldog.Game.Schafkopf.Sort;
 using JalvaNor.Cobra.Game.Manager.Classic;
-using JalvaNor.Cobra.Game.Manager.Sort;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using UnityEngine;
 

@@ -28,6 +28,14 @@ namespace JalvaNor.Bulldog.Game.Wiezen.Model {
 			Slam = 100
 		};
 
+		/// <summary>
+		/// Values of BidWrapper.GetColorBidStatus: Normal is a suit with an open ask, waiting for
+		/// an accept.
+		/// </summary>
+		public static class Color {
+			public const int Normal = 1;
+		}
+
 		private const int trickWeight = 4;
 #endregion
 
