@@ -22,6 +22,8 @@ public class GamesPart4Tests
     static ClassicCardGameManager LoadGame(string layout, string deck)
     {
         Host.Reset();
+        SceneTable.CameraRig();
+        JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = new BlankCardImages();
         GameObject container = new GameObject("game");
         ClassicCardGameManager manager = container.AddComponent<ClassicCardGameManager>();
         XmlDocument deckLayout = new XmlDocument();

@@ -13,3 +13,14 @@ static class TestHost
 
     public static PlayerHost Start() { return PlayerHost.Start(NewDataDir()); }
 }
+
+/// <summary>Card images for tests that lay out a game without the app's theme: each card gets a
+/// blank sprite, as the app's loader makes one from the texture it downloads.</summary>
+class BlankCardImages : JalvaNor.Cobra.Core.Manager.IResourceLoader
+{
+    public void GetTk2SpriteFromPath(string path, JalvaNor.Cobra.Core.Manager.CobraResourceManager.ResourceLoadedHandler complete)
+    {
+        UnityEngine.Texture2D blank = new UnityEngine.Texture2D(2, 3);
+        complete(tk2dSprite.CreateFromTexture<tk2dSprite>(blank, tk2dSpriteCollectionSize.Explicit(1, 768), new UnityEngine.Rect(0, 0, 2, 3), UnityEngine.Vector2.zero));
+    }
+}

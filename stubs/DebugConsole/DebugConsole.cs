@@ -22,13 +22,13 @@ public static class DebugConsole
 
     public static void LogWarning(object message) { Debug.LogWarning(message); }
 
-    public static void LogWarning(object message, UnityEngine.Object context) { Debug.LogWarning(message, context); }
+    public static void LogWarning(object message, object context) { Debug.LogWarning(message, context as UnityEngine.Object); }
 
     public static void LogError(object message) { Debug.LogError(message); }
 
-    public static void LogError(object message, UnityEngine.Object context) { Debug.LogError(message, context); }
+    public static void LogError(object message, object context) { Debug.LogError(message, context as UnityEngine.Object); }
 
     public static void LogException(Exception exception) { Debug.LogException(exception); }
 
-    public static void LogException(Exception exception, UnityEngine.Object context) { Debug.LogException(exception, context); }
+    public static void LogException(Exception exception, object context) { Debug.LogException(exception, context as UnityEngine.Object); }
 }

@@ -148,7 +148,7 @@ namespace JalvaNor.Bulldog.Game
 		/// Extra holds keys and values in turns, such as {"card", "7", "pos", "2"}, and every value
 		/// is stored as a string.
 		/// </summary>
-		public JSONObject AddNode(string contextName, string contextValue, string action, CobraPlayer player, string[] extra)
+		public JSONObject AddNode(string contextName, string contextValue, string action, CobraPlayer player, params string[] extra)
 		{
 			JSONObject node = this.CreateNode(contextName, contextValue, action, player);
 			if (extra != null)

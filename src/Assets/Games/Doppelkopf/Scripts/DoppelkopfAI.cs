@@ -41,7 +41,7 @@ namespace Assets.Games.Doppelkopf.Scripts{
 		/// certain-not for p.
 		/// </summary>
 		public void CheckOwnHands(CobraPlayer p){
-			ClassicCardGameManager ccgManager = game.CGManager;
+			ClassicCardGameManager ccgManager = (ClassicCardGameManager)game.CGManager;
 			foreach(var j in GameManager.Singleton.CurrentRoom.Players){
 				GetDoppelkopfCobraPlayerByID (j.Id ());
 			}

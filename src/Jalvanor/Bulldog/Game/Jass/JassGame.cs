@@ -17,6 +17,7 @@ using JalvaNor.Bulldog.Game.Jass.Model;
 using System.Collections;
 using JalvaNor.Cobra.Game.AI;
 using SUIT = JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT;
+using CardView = JalvaNor.Cobra.Game.View.RegionObject.CardView;
 
 namespace JalvaNor.Bulldog.Game.Jass
 {

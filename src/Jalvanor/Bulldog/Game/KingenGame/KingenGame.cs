@@ -188,28 +188,28 @@ namespace JalvaNor.Bulldog.Game.KingenGame {
                         // to the contract differs from the four-player table in some rounds, so
                         // the two switches are not interchangeable.
                         _currentContract = new LowTrickCountContract(CCGManager, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWTRICKCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWTRICKCOUNT);
                         showTricks = true;
                         break;
                     case 1: // all players have to make the smallest number of hearts
                         DebugConsole.Log("Mode: Least hearts");
                         _currentContract = new LowHeartsCountContract(CCGManager, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWHEARTSCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWHEARTSCOUNT);
                         break;
                     case 2: // all players have to make the smallest number of kings and jacks
                         DebugConsole.Log("Mode: Least kings and jacks");
                         _currentContract = new LowSpecificRankCountContract(CCGManager, new List<int>() {11, 13}, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWKINGANDJACKCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWKINGANDJACKCOUNT);
                         break;
                     case 3: // all players have to make the smallest number of queens
                         DebugConsole.Log("Mode: Least queens");
                         _currentContract = new LowSpecificRankCountContract(CCGManager, new List<int>() {12}, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWQUEENCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWQUEENCOUNT);
                         break;
                     case 4: // the player with the king of hearts has to make zero tricks
                         DebugConsole.Log("Mode: No king of hearts");
                         _currentContract = new NoKingOfHeartsContract(CCGManager, 4);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.NOKINGOFHEARTS);
+                        contractScreen.ShowCurrentContract(CONTRACT.NOKINGOFHEARTS);
                         break;
                     case 5: // the 10th and the 17th trick are penalized.
                         DebugConsole.Log("Mode: No 10th or 17th trick");
@@ -220,7 +220,7 @@ namespace JalvaNor.Bulldog.Game.KingenGame {
                         tricksWithRewardNotFullfilled[10] = -3;
                         tricksWithRewardNotFullfilled[17] = -2;
                         _currentContract = new NoSpecificTrickContract(CCGManager, tricksWithRewardNotFullfilled);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.NOSPECIFICTRICK);
+                        contractScreen.ShowCurrentContract(CONTRACT.NOSPECIFICTRICK);
                         break;
                     default: // player with highest card of trump has to make the most tricks. Trump is chosen first by the trump chooser.
                         DebugConsole.Log("Mode: Trump");
@@ -229,7 +229,7 @@ namespace JalvaNor.Bulldog.Game.KingenGame {
                         // the next player to trump choice. HandleSetTrump later replaces it with a
                         // TrumpContract.
                         _currentContract = null;
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.TRUMP);
+                        contractScreen.ShowCurrentContract(CONTRACT.TRUMP);
                         showTricks = true;
                         break;
                 }
@@ -241,28 +241,28 @@ namespace JalvaNor.Bulldog.Game.KingenGame {
                     case 0: // all players have to make the smallest number of tricks
                         DebugConsole.Log("Mode: Least tricks");
                         _currentContract = new LowTrickCountContract(CCGManager, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWTRICKCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWTRICKCOUNT);
                         showTricks = true;
                         break;
                     case 1: // all players have to make the smallest number of hearts
                         DebugConsole.Log("Mode: Least hearts");
                         _currentContract = new LowHeartsCountContract(CCGManager, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWHEARTSCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWHEARTSCOUNT);
                         break;
                     case 2: // all players have to make the smallest number of kings and jacks
                         DebugConsole.Log("Mode: Least kings and jacks");
                         _currentContract = new LowSpecificRankCountContract(CCGManager, new List<int>() {11, 13}, 1);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWKINGANDJACKCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWKINGANDJACKCOUNT);
                         break;
                     case 3: // all players have to make the smallest number of queens
                         DebugConsole.Log("Mode: Least queens");
                         _currentContract = new LowSpecificRankCountContract(CCGManager, new List<int>() {12}, 2);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.LOWQUEENCOUNT);
+                        contractScreen.ShowCurrentContract(CONTRACT.LOWQUEENCOUNT);
                         break;
                     case 4: // the player with the king of hearts has to make zero tricks
                         DebugConsole.Log("Mode: No king of hearts");
                         _currentContract = new NoKingOfHeartsContract(CCGManager, 5);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.NOKINGOFHEARTS);
+                        contractScreen.ShowCurrentContract(CONTRACT.NOKINGOFHEARTS);
                         break;
                     case 5: // the 7th and the 13th trick are penalized.
                         DebugConsole.Log("Mode: No 7th or 13th trick");
@@ -271,12 +271,12 @@ namespace JalvaNor.Bulldog.Game.KingenGame {
                         tricksWithRewardFullfilled[7] = -3;
                         tricksWithRewardFullfilled[13] = -2;
                         _currentContract = new NoSpecificTrickContract(CCGManager, tricksWithRewardFullfilled);
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.NOSPECIFICTRICK);
+                        contractScreen.ShowCurrentContract(CONTRACT.NOSPECIFICTRICK);
                         break;
                     default: // player with highest card of trump has to make the most tricks. Trump is chosen first by the trump chooser.
                         DebugConsole.Log("Mode: Trump");
                         _currentContract = null;
-                        contractScreen.ShowCurrentContract(BaseGame.CONTRACT.TRUMP);
+                        contractScreen.ShowCurrentContract(CONTRACT.TRUMP);
                         showTricks = true;
                         break;
                 }

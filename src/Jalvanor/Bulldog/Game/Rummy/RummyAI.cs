@@ -55,5 +55,13 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             return game.CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList()[0];
         }
+
+        /// <summary>
+        /// The card a turn ends with is the discard.
+        /// </summary>
+        public IRegionObject GetCardToPlay(CobraPlayer player, IRegion region)
+        {
+            return GetCardToDiscard(player);
+        }
     }
 }

@@ -1471,7 +1471,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             if (cgManager.IsMaster)
             {
-                gameStateUtil.AddNode("bid", null, "set-gametype", player, new string[] { "gametype", SchafkopfGameTypeHelper.GetDescription(gametype) });
+                gameStateUtil.AddNode("bid", null, "set-gametype", player, "gametype", SchafkopfGameTypeHelper.GetDescription(gametype));
                 CobraObject cobraObject = new CobraObject();
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_SET_GAMETYPE);
                 cobraObject.Put("player", player.ToCobraObject());
@@ -1493,7 +1493,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             if (cgManager.IsMaster)
             {
-                gameStateUtil.AddNode("bid", null, "choose-suit", player, new string[] { "suit", SuitHelper.NameFromSuit(suit) });
+                gameStateUtil.AddNode("bid", null, "choose-suit", player, "suit", SuitHelper.NameFromSuit(suit));
                 CobraObject cobraObject = new CobraObject();
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_CHOOSE_SUIT);
                 cobraObject.Put("player", player.ToCobraObject());

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.Region.Sort;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Bulldog.Game.Klaverjassen.Manager;

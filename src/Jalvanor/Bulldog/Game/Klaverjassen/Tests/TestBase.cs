@@ -172,7 +172,7 @@ namespace JalvaNor.Bulldog.Game.Klaverjassen.Tests
 
 		}
 
-		protected virtual void Assert(string message, object[] value, object[] expected, bool shouldBeSame = true, bool orderDoesntMatter = false )
+		protected virtual void Assert(string message, object[] value, object[] expected, bool shouldBeSame, bool orderDoesntMatter )
 		{
 			_testsDone++;
 
