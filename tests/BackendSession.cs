@@ -18,6 +18,7 @@ sealed class BackendSession : IDisposable
     {
         Server = BackendServer.Start();
         Host.Reset();
+        TestHost.RenewTimer();
         Services = NewServices();
     }
 

@@ -12,4 +12,12 @@ static class TestHost
     }
 
     public static PlayerHost Start() { return PlayerHost.Start(NewDataDir()); }
+
+    /// <summary>The app's timer utility makes its object once, when its class loads; after the
+    /// engine is reset, a new program would make a new one.</summary>
+    public static void RenewTimer()
+    {
+        typeof(JalvaNor.Cobra.Core.Util.TimerUtil).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(null, Activator.CreateInstance(typeof(JalvaNor.Cobra.Core.Util.TimerUtil), true));
+    }
 }
