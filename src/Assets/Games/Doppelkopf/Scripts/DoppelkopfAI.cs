@@ -41,7 +41,7 @@ namespace Assets.Games.Doppelkopf.Scripts{
 		/// certain-not for p.
 		/// </summary>
 		public void CheckOwnHands(CobraPlayer p){
-			ClassicCardGameManager ccgManager = game.CGManager;
+			ClassicCardGameManager ccgManager = (ClassicCardGameManager)game.CGManager;
 			foreach(var j in GameManager.Singleton.CurrentRoom.Players){
 				GetDoppelkopfCobraPlayerByID (j.Id ());
 			}
@@ -66,7 +66,7 @@ namespace Assets.Games.Doppelkopf.Scripts{
 		public List<IRegionObject> ChoosePovertyCards(List<IRegionObject> handCards){
 			List<IRegionObject> diamondCards = new List<IRegionObject> ();
 			foreach (IRegionObject o in handCards) {
-				if (((ClassicCard)o.GetData()).Suit == Suit.DIAMONDS) {
+				if (((ClassicCard)o.GetData()).Suit == SUIT.DIAMONDS) {
 					diamondCards.Add (o);
 					if (diamondCards.Count == 3) {
 						return diamondCards;
@@ -92,7 +92,7 @@ namespace Assets.Games.Doppelkopf.Scripts{
 			List<IRegionObject> diamondCards = new List<IRegionObject> ();
 			foreach (IRegionObject o in handCards)
 			{
-				if(((ClassicCard)o.GetData()).Suit==Suit.DIAMONDS)
+				if(((ClassicCard)o.GetData()).Suit==SUIT.DIAMONDS)
 					diamondCards.Add(o);
 				if(diamondCards.Count.Equals(3))
 					return diamondCards;

@@ -15,7 +15,6 @@ using Jalvanor.Thylacine.Commons.Util;
 using Jalvanor.Thylacine.Commons.View;
 using UnityEngine;
 using JalvaNor.Cobra.Game.AI;
-using JalvaNor.Cobra.Core.Model.Interfaces;
 using System;
 
 namespace JalvaNor.Bulldog.Game.Kleurenwiezen
@@ -58,7 +57,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
         public BidWrapper Bids { get { return _bids; } }
         public int CardsPlayed { get { return _cardsPlayed; } }
 
-        public override Jalvanor.Thylacine.Commons.Managers.GameStateUtil GameStateUtil
+        public override GameStateUtil GameStateUtil
         {
             get
             {
@@ -237,7 +236,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                 }
             }
 
-            cgManager.ShuffleCards(REGION_ID_DECK);
+            cgManager.ShuffleCards(REGION_ID_DECK, ShuffleType.FULL);
         }
 
         protected override void StartDealingCards()

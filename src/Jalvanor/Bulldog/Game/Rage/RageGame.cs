@@ -2,7 +2,6 @@ using JalvaNor.Bulldog;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.AI;
@@ -290,7 +289,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 // When prevDealer is still null on the first deal, the dealer is whatever
                 // GetNextPlayer returns for null. Later rounds pass the dealer to the next seat.
                 CGManager.Dealer = CGManager.GetNextPlayer(prevDealer);
-                CGManager.ShuffleCards(startRegion);
+                CGManager.ShuffleCards(startRegion, ShuffleType.FULL);
             }
         }
 
@@ -306,7 +305,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                           new int[] { 1 },
                           dealRegions.ToArray(),
                           DELAY_BETWEEN_EACH_DEALT_REGION,
-                          DELAY_BETWEEN_EACH_DEALT_CARD);
+                          DELAY_BETWEEN_EACH_DEALT_CARD, true, false, false);
         }
 
         protected override void CompleteDealIfNeeded()
@@ -416,7 +415,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 return;
             }
 
-            time = GetPlayerTime(player, time);
+            time = GetPlayerTime(player, time, numOfTricks);
             switch (action)
             {
                 case PLAYER_ACTION_THROW_CARD:

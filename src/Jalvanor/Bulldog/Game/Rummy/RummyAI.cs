@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JalvaNor.Bulldog.Game.HighAndLow;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.AI;
 using JalvaNor.Cobra.Game.Model.RegionObject;
@@ -55,6 +54,14 @@ namespace JalvaNor.Bulldog.Game.Rummy
         public IRegionObject GetCardToDiscard(CobraPlayer player)
         {
             return game.CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList()[0];
+        }
+
+        /// <summary>
+        /// The card a turn ends with is the discard.
+        /// </summary>
+        public IRegionObject GetCardToPlay(CobraPlayer player, IRegion region)
+        {
+            return GetCardToDiscard(player);
         }
     }
 }
