@@ -35,7 +35,7 @@ public static class SceneTable
         Scene("Themes", "Themes"),
         Scene("Messages", "Messages"),
         Scene("Settings", "Settings"),
-        Scene("Tournaments", "Tournaments"),
+        Scene("Tournaments", "Scenes/Tournaments"),
         Scene("InvitePlayers", "Scenes/InvitePlayers"),
         Scene("Buddies", "Scenes/Buddies"),
         Scene("FindBuddy", "FindBuddy"),
