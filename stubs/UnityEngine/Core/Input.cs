@@ -1,7 +1,7 @@
 // Stand-in for the engine's input, 2D/3D physics queries, camera and the plain-data components
 // (colliders, renderers, rigid bodies, animators, audio sources, canvas): a touch given by the
 // host goes through Input.touches; the colliders' world bounds answer the overlap tests; the
-// camera maps screen to world one to one.
+// camera maps screen to world orthographically.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -266,11 +266,21 @@ namespace UnityEngine
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 
-        public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
-        public Vector3 WorldToViewportPoint(Vector3 position) { return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 position) { return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z); }
-        public Ray ScreenPointToRay(Vector3 position) { return new Ray(new Vector3(position.x, position.y, -farClipPlane), Vector3.forward); }
+        // Orthographic: the view is twice orthographicSize high and the screen's aspect wide, around
+        // the camera's position; the screen's pixels span it.
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 c = transform.position;
+            return new Vector3((position.x - c.x) / (2f * orthographicSize * aspect) + 0.5f, (position.y - c.y) / (2f * orthographicSize) + 0.5f, position.z - c.z);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            Vector3 c = transform.position;
+            return new Vector3(c.x + (position.x - 0.5f) * 2f * orthographicSize * aspect, c.y + (position.y - 0.5f) * 2f * orthographicSize, c.z + position.z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 position) { Vector3 v = WorldToViewportPoint(position); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
+        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z)); }
+        public Ray ScreenPointToRay(Vector3 position) { Vector3 w = ScreenToWorldPoint(position); return new Ray(new Vector3(w.x, w.y, -farClipPlane), Vector3.forward); }
     }
 
 
