@@ -345,7 +345,7 @@ namespace JalvaNor.Bulldog.Game
 			return foundCards.Count;		
 		}
 		
-		public static List<List<IRegionObject>> CreateSameRankCombinations(List<IRegionObject> cards, int minAmountOfCards){
+		public static List<List<IRegionObject>> CreateSameRankCombinations(List<IRegionObject> cards, int minAmountOfCards = 3){
 			List<List<IRegionObject>> newSets = new List<List<IRegionObject>>();
 			for (int i = 0; i < cards.Count; i++)
 			{
@@ -405,7 +405,7 @@ namespace JalvaNor.Bulldog.Game
 			return foundCards.Count;		
 		}
 		
-		public static List<List<IRegionObject>> CreateSameSuitSequenceCombinations(List<IRegionObject> cards, int minAmountOfCards){
+		public static List<List<IRegionObject>> CreateSameSuitSequenceCombinations(List<IRegionObject> cards, int minAmountOfCards = 3){
 			List<List<IRegionObject>> newRuns = new List<List<IRegionObject>>();
 			for (int i = 0; i < cards.Count; i++)
 			{

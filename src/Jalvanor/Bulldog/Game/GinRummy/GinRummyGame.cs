@@ -381,8 +381,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 			{
 				case REGION_ID_MAIN_PLAYER:
 						//gamestate
-						CobraObject cardStateDataMePickupCard = new CobraObject();
-						cardStateDataMePickupCard.Put ("card", gameStateUtil.CreateCardNode (obj));
+						Dictionary<string, object> cardStateDataMePickupCard = new Dictionary<string, object>();
+						cardStateDataMePickupCard.Add ("card", gameStateUtil.CreateCardNode (obj));
 
 						gameStateUtil.AddDataToNode (gameStateUtil.AddNode ("gameflow", null, "pickup-card", obj.GetOwner()), cardStateDataMePickupCard);
 
@@ -399,8 +399,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 				break;
 
 				case REGION_ID_OTHER_PLAYER:
-					CobraObject cardStateDataOtherPlayerPickupCard = new CobraObject();
-					cardStateDataOtherPlayerPickupCard.Put ("card", gameStateUtil.CreateCardNode (obj));
+					Dictionary<string, object> cardStateDataOtherPlayerPickupCard = new Dictionary<string, object>();
+					cardStateDataOtherPlayerPickupCard.Add ("card", gameStateUtil.CreateCardNode (obj));
 					gameStateUtil.AddDataToNode (gameStateUtil.AddNode ("gameflow", null, "pickup-card", obj.GetOwner()), cardStateDataOtherPlayerPickupCard);
 
 					// Check for 11 cards in hand - show discard button
@@ -413,8 +413,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 					DisableAllCardsExceptTopOne(REGION_ID_DISCARD_PILE);
 
 					//gamestate
-					CobraObject cardStateDataDiscardCard = new CobraObject();
-					cardStateDataDiscardCard.Put ("card", gameStateUtil.CreateCardNode (obj));
+					Dictionary<string, object> cardStateDataDiscardCard = new Dictionary<string, object>();
+					cardStateDataDiscardCard.Add ("card", gameStateUtil.CreateCardNode (obj));
 					gameStateUtil.AddDataToNode (gameStateUtil.AddNode ("gameflow", null, "throw-card", obj.GetOwner()), cardStateDataDiscardCard);
 
 					// The first card to reach the discard pile is the upturn from the stock; only
