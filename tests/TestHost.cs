@@ -12,6 +12,14 @@ static class TestHost
     }
 
     public static PlayerHost Start() { return PlayerHost.Start(NewDataDir()); }
+
+    /// <summary>The app's timer utility makes its object once, when its class loads; after the
+    /// engine is reset, a new program would make a new one.</summary>
+    public static void RenewTimer()
+    {
+        typeof(JalvaNor.Cobra.Core.Util.TimerUtil).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(null, Activator.CreateInstance(typeof(JalvaNor.Cobra.Core.Util.TimerUtil), true));
+    }
 }
 
 /// <summary>Card images for tests that lay out a game without the app's theme: each card gets a

@@ -119,8 +119,8 @@ namespace JalvaNor.Bulldog.Game.Klaverjassen.Tests
 			cardsInTricks.Add( GetCard( SUIT.DIAMONDS, 9 ) );
 			cardsInTricks.Add( GetCard( SUIT.CLUBS, 9 ) );
 			cardsInTricks.Add( GetCard( SUIT.HEARTS, 9 ) );
-			// Expected meld values: four nines 100, four jacks 200.
-			Assert( "4 of a kind", KlaverjassenUtil.CalculateMeld( cardsInTricks, SUIT.CLUBS ), 100 );
+			// Four nines are no meld (only four jacks, 200, and four aces, tens, kings or queens, 100).
+			Assert( "4 of a kind", KlaverjassenUtil.CalculateMeld( cardsInTricks, SUIT.CLUBS ), 0 );
 
 
 			cardsInTricks.Clear();

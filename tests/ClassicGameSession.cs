@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using JalvaNor.Bulldog.Game;
+using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.Game.View.Region;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A practice game started as a person starts it: from the start through the dashboard
+/// and the game's dashboard, then played with the player's commands.</summary>
+sealed class ClassicGameSession : IDisposable
+{
+    public PlayerHost Host { get; private set; }
+    public string Scene { get; private set; }
+
+    public ClassicGameSession(string gameKey, string scene)
+    {
+        Scene = scene;
+        Host = AppShellHost.Start();
+        Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "EULA", 60));
+        Run("call Eula.ClickIAgree");
+        Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "First_Run", 20));
+        Run("call FirstRun.ContinueOfflineClick");
+        Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "Dashboard", 20));
+        // The game picked in the catalog carousel.
+        UnityEngine.Host.Advance(2);
+        GameManager.Singleton.SetCurrentGameByKey(gameKey);
+        BulldogAppManager.Singleton.LoadScene("Game_Dashboard");
+        Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "Game_Dashboard", 20));
+        UnityEngine.Host.Advance(1);
+        Run("call GameDashboard.PlayPracticeClick");
+        Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == scene, 20));
+    }
+
+    public string Run(string command) { return Host.Commands.Execute(command); }
+
+    public BaseGame Game { get { return UnityEngine.Object.FindObjectOfType<BaseGame>(); } }
+
+    /// <summary>A region of the table, once the game has laid it out.</summary>
+    public IRegion Region(string id)
+    {
+        BaseGame game = Game;
+        return game == null || game.CGManager == null || game.CGManager.GetRegions() == null ? null : game.CGManager.GetRegions().FirstOrDefault(r => r.GetData().Id == id);
+    }
+
+    public List<string> Cards(string regionId)
+    {
+        IRegion region = Region(regionId);
+        return region == null ? new List<string>() : region.GetRegionObjectList().Select(c => c.GetData().Id).ToList();
+    }
+
+    /// <summary>The cards of a region that the game lets the person touch.</summary>
+    public List<string> EnabledCards(string regionId)
+    {
+        IRegion region = Region(regionId);
+        return region == null ? new List<string>() : region.GetRegionObjectList().Where(c => c.IsEnabled()).Select(c => c.GetData().Id).ToList();
+    }
+
+    public bool MyTurn { get { return Game != null && Game.CGManager != null && Game.CGManager.ActivePlayer != null && Game.CGManager.ActivePlayer.IsMe(); } }
+
+    public string Drag(string card, string region) { return Run("drag " + card + " " + region); }
+
+    /// <summary>Runs game time until the condition holds.</summary>
+    public bool WaitFor(Func<bool> condition, float seconds) { return UnityEngine.Host.RunUntil(condition, seconds); }
+
+    public void Dispose() { AppShellHost.Stop(); }
+}
