@@ -1,5 +1,5 @@
 // The player's commands, one a line, so that a person or a script can use the app:
-// show, click PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit.
+// show, click PATH, drag PATH PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,11 +24,12 @@ public sealed class Commands
             {
                 case "show": return Show();
                 case "click": return Click(arg);
+                case "drag": return Drag(arg);
                 case "type": return TypeInto(arg);
                 case "call": return Call(arg);
                 case "wait": return Wait(arg);
                 case "quit": Host.Quit(); return "bye";
-                default: return "unknown command: " + parts[0] + " (show, click PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit)";
+                default: return "unknown command: " + parts[0] + " (show, click PATH, drag PATH PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit)";
             }
         }
         catch (Exception e)
@@ -133,6 +134,18 @@ public sealed class Commands
         return "touched " + PathOf(go) + " at " + screen.x.ToString("0", CultureInfo.InvariantCulture) + "," + screen.y.ToString("0", CultureInfo.InvariantCulture);
     }
 
+    /// <summary>A card dragged by a touch from its position to another object's (a region).</summary>
+    string Drag(string arg)
+    {
+        string[] parts = arg.Split(new[] { ' ' }, 2);
+        GameObject from = Find(parts[0]), to = parts.Length > 1 ? Find(parts[1]) : null;
+        if (from == null || to == null) return "nothing at " + (from == null ? parts[0] : parts.Length > 1 ? parts[1] : "(no target)");
+        Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position), b = Camera.main.WorldToScreenPoint(to.transform.position);
+        Input.Drag(new Vector2(a.x, a.y), new Vector2(b.x, b.y));
+        for (int i = 0; i < 44; i++) Host.Frame();
+        return "dragged " + PathOf(from) + " to " + PathOf(to);
+    }
+
     string TypeInto(string arg)
     {
         string[] parts = arg.Split(new[] { ' ' }, 2);
@@ -163,7 +176,7 @@ public sealed class Commands
         {
             System.Type t = mb.GetType();
             if (t.Name != typeName && t.FullName != typeName) continue;
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName))
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == methodName))
             {
                 ParameterInfo[] ps = m.GetParameters();
                 if (ps.Length != (value == null ? 0 : 1)) continue;

@@ -82,6 +82,8 @@ public static class SceneTable
     public static void CameraRig()
     {
         GameObject go = new GameObject("Main Camera") { tag = "MainCamera" };
+        // Ten units in front of the table, where the card input looks from.
+        go.transform.position = new Vector3(0f, 0f, -10f);
         go.AddComponent<Camera>().orthographicSize = 1f;
         go.AddComponent<tk2dCamera>();
         go.AddComponent<tk2dUICamera>();

@@ -247,6 +247,7 @@ namespace UnityEngine
                     Call(mb, "Start");
                 }
             }
+            Rigidbody2D.Simulate(FrameTime);
             foreach (string message in new[] { "FixedUpdate", "Update" })
             {
                 foreach (MonoBehaviour mb in behaviours)

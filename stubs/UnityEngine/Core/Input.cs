@@ -33,6 +33,16 @@ namespace UnityEngine
             queued.Enqueue(new[] { new Touch { fingerId = 0, position = position, phase = TouchPhase.Ended, tapCount = 1 } });
         }
 
+        /// <summary>A drag from one screen point to another: the touch begins next frame, moves
+        /// there over ten frames, rests there for a second and ends.</summary>
+        public static void Drag(Vector2 from, Vector2 to)
+        {
+            queued.Enqueue(new[] { new Touch { fingerId = 0, position = from, phase = TouchPhase.Began, tapCount = 1 } });
+            for (int i = 1; i <= 10; i++) queued.Enqueue(new[] { new Touch { fingerId = 0, position = Vector2.Lerp(from, to, i / 10f), phase = TouchPhase.Moved } });
+            for (int i = 0; i < 30; i++) queued.Enqueue(new[] { new Touch { fingerId = 0, position = to, phase = TouchPhase.Stationary } });
+            queued.Enqueue(new[] { new Touch { fingerId = 0, position = to, phase = TouchPhase.Ended } });
+        }
+
         /// <summary>A key pressed in the next frame (Escape is the back button).</summary>
         public static void PressKey(KeyCode key) { queuedKeys.Enqueue(key); }
 
@@ -158,15 +168,35 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A body that moves its object by its velocity each frame; forces change the
+    /// velocity over a physics step and the drag (the card prefab's) slows it.</summary>
     public class Rigidbody2D : Component
     {
+        static readonly HashSet<Rigidbody2D> moving = new HashSet<Rigidbody2D>();
+
         public float angularDrag;
+        public float drag = 10f;
         public Vector2 velocity;
         public bool fixedAngle;
         public bool isKinematic;
-        public void AddForce(Vector2 force) { velocity += force; }
-        public void AddForceAtPosition(Vector2 force, Vector2 position) { velocity += force; }
+        public void AddForce(Vector2 force) { velocity += force * Time.fixedDeltaTime; moving.Add(this); }
+        public void AddForceAtPosition(Vector2 force, Vector2 position) { AddForce(force); }
         public void Sleep() { velocity = Vector2.zero; }
+
+        internal static void Simulate(float dt)
+        {
+            foreach (Rigidbody2D body in moving.ToList())
+            {
+                if (body.destroyed || body.gameObject == null || body.velocity.sqrMagnitude < 1e-8f)
+                {
+                    moving.Remove(body);
+                    continue;
+                }
+                if (body.isKinematic) continue;
+                body.transform.position += (Vector3)(body.velocity * dt);
+                body.velocity *= Mathf.Max(0f, 1f - body.drag * dt);
+            }
+        }
     }
 
     public class Renderer : Component
@@ -266,11 +296,23 @@ namespace UnityEngine
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 
-        public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
-        public Vector3 WorldToViewportPoint(Vector3 position) { return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 position) { return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z); }
-        public Ray ScreenPointToRay(Vector3 position) { return new Ray(new Vector3(position.x, position.y, -farClipPlane), Vector3.forward); }
+        // An orthographic camera shows orthographicSize world units above and below its position
+        // over the screen's height; screen points count pixels from the lower left.
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 c = transform.position;
+            return new Vector3((position.x - c.x) / (orthographicSize * aspect) * pixelWidth / 2f + pixelWidth / 2f,
+                (position.y - c.y) / orthographicSize * pixelHeight / 2f + pixelHeight / 2f, position.z - c.z);
+        }
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            Vector3 c = transform.position;
+            return new Vector3(c.x + (position.x - pixelWidth / 2f) / (pixelWidth / 2f) * orthographicSize * aspect,
+                c.y + (position.y - pixelHeight / 2f) / (pixelHeight / 2f) * orthographicSize, c.z + position.z);
+        }
+        public Vector3 WorldToViewportPoint(Vector3 position) { Vector3 s = WorldToScreenPoint(position); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
+        public Vector3 ViewportToWorldPoint(Vector3 position) { return ScreenToWorldPoint(new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z)); }
+        public Ray ScreenPointToRay(Vector3 position) { Vector3 w = ScreenToWorldPoint(position); return new Ray(new Vector3(w.x, w.y, transform.position.z - farClipPlane), Vector3.forward); }
     }
 
 
