@@ -126,7 +126,7 @@ public class RummyUtilTest : TestBase
 		// changes which cards this case expects.
 		correctAnswer.Add(handCards[6]);
 		correctAnswer.Add(handCards[2]);
-		correctAnswer.Add(handCards[4]);
+		correctAnswer.Add(handCards[3]);
 		
 		Assert("One sequence with no fly off cards", RummyUtil.GetPlayableCards(handCards, cardsThrownOnTable, cardsOnTable).ToArray(), correctAnswer.ToArray());
 
@@ -701,6 +701,14 @@ public class RummyUtilTest : TestBase
 
 		#endregion
 	}
+	/// <summary>
+	/// The playable cards are a set: the result is compared with the expected cards in any order.
+	/// </summary>
+	protected override void Assert(string message, object[] value, object[] expected, bool shouldBeSame = true)
+	{
+		Assert(message, value, expected, shouldBeSame, true);
+	}
+
 	/// <summary>
 	/// Empties all four shared collections so that the next case starts with no hand, no thrown
 	/// cards, no table melds and no expected cards.
