@@ -1508,7 +1508,7 @@ namespace JalvaNor.Bulldog.Game
             return CGManager.UpdateAndGetPlayer(data.GetObject(fieldname));
         }
 
-        protected float GetPlayerTime(CobraPlayer player, float masterPlayerTime, int numCardsAtStart)
+        protected float GetPlayerTime(CobraPlayer player, float masterPlayerTime, int numCardsAtStart = 8)
         {
             float time = masterPlayerTime;
             if (player.IsAI())

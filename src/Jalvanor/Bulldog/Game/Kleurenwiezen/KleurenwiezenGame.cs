@@ -236,7 +236,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                 }
             }
 
-            cgManager.ShuffleCards(REGION_ID_DECK, ShuffleType.FULL);
+            cgManager.ShuffleCards(REGION_ID_DECK);
         }
 
         protected override void StartDealingCards()

@@ -425,7 +425,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 				return;
 			}
 
-			time = GetPlayerTime(player, time, 8);
+			time = GetPlayerTime(player, time);
 
 			if (PLAYER_ACTION_CHOOSE_TRUMP.Equals(action)) {
 				if (cgManager.Dealer.IsAI() == true || QuickPlay() == true) {

@@ -192,7 +192,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
                 GetDealPattern(),
                 GetDealRegionsInOrder().ToArray(),
                 BaseGame.DELAY_BETWEEN_EACH_DEALT_REGION,
-                BaseGame.DELAY_BETWEEN_EACH_DEALT_CARD, true, false, false);
+                BaseGame.DELAY_BETWEEN_EACH_DEALT_CARD);
         }
         
         protected override void CompleteDealIfNeeded()
@@ -253,7 +253,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
             else if (_lastPlayedCard == null)
             {
                 ActivateAIHandling(activePlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
-            } else if (MichiganUtil.IsStopCard(cgManager, _lastPlayedCard, true))
+            } else if (MichiganUtil.IsStopCard(cgManager, _lastPlayedCard))
             {
                 if (IsAPlayerOutOfCards()) return;
 
@@ -388,7 +388,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
             }
 
             CobraPlayer nextPlayerToPlay;
-            if (MichiganUtil.IsStopCard(cgManager, _lastPlayedCard, true)) {
+            if (MichiganUtil.IsStopCard(cgManager, _lastPlayedCard)) {
                 nextPlayerToPlay = cgManager.ActivePlayer;
                 _lastPlayedCard = null;
             } else {

@@ -36,7 +36,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
         /// one value higher is already in a table region. With checkWidowPlayer set, the widow
         /// region also counts.
         /// </summary>
-        public static bool IsStopCard(CardGameManager cgManager, IRegionObject card, bool checkWidowPlayer)
+        public static bool IsStopCard(CardGameManager cgManager, IRegionObject card, bool checkWidowPlayer = true)
         {
             List<IRegionObject> playedCardsInGame = new List<IRegionObject>();
             ClassicCard clickCard = (ClassicCard) card.GetData();

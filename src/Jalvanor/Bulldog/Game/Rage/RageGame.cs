@@ -289,7 +289,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 // When prevDealer is still null on the first deal, the dealer is whatever
                 // GetNextPlayer returns for null. Later rounds pass the dealer to the next seat.
                 CGManager.Dealer = CGManager.GetNextPlayer(prevDealer);
-                CGManager.ShuffleCards(startRegion, ShuffleType.FULL);
+                CGManager.ShuffleCards(startRegion);
             }
         }
 
@@ -305,7 +305,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                           new int[] { 1 },
                           dealRegions.ToArray(),
                           DELAY_BETWEEN_EACH_DEALT_REGION,
-                          DELAY_BETWEEN_EACH_DEALT_CARD, true, false, false);
+                          DELAY_BETWEEN_EACH_DEALT_CARD);
         }
 
         protected override void CompleteDealIfNeeded()
@@ -415,7 +415,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 return;
             }
 
-            time = GetPlayerTime(player, time, numOfTricks);
+            time = GetPlayerTime(player, time);
             switch (action)
             {
                 case PLAYER_ACTION_THROW_CARD:

@@ -984,7 +984,7 @@ namespace JalvaNor.Cobra.Game.Manager
         /// </summary>
         /// <param name="region">The region name for which the cards should be shuffled</param>
         /// <param name="shuffleType">How the cards should be shuffled</param>
-        public void ShuffleCards(string region, ShuffleType type) {
+        public void ShuffleCards(string region, ShuffleType type = ShuffleType.FULL) {
             IRegion regionInstance = GetRegion(region);
             ShuffleCards(regionInstance, type);
         }
