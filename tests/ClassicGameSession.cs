@@ -17,7 +17,8 @@ sealed class ClassicGameSession : IDisposable
     public ClassicGameSession(string gameKey, string scene)
     {
         Scene = scene;
-        Host = TestHost.Start();
+        // A fresh program each time (the app's singletons cleared), so sessions can follow each other.
+        Host = AppShellHost.Start();
         Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "EULA", 60));
         Run("call Eula.ClickIAgree");
         Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "First_Run", 20));
@@ -64,5 +65,5 @@ sealed class ClassicGameSession : IDisposable
     /// <summary>Runs game time until the condition holds.</summary>
     public bool WaitFor(Func<bool> condition, float seconds) { return UnityEngine.Host.RunUntil(condition, seconds); }
 
-    public void Dispose() { Host.Dispose(); }
+    public void Dispose() { AppShellHost.Stop(); }
 }

@@ -11,6 +11,8 @@ using Xunit;
 /// </summary>
 public class GamesPart4Tests
 {
+    const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
+
     static XmlDocument Xml(string resource)
     {
         XmlDocument doc = new XmlDocument();
@@ -18,38 +20,49 @@ public class GamesPart4Tests
         return doc;
     }
 
-    /// <summary>A card-game manager holding the game's regions and its whole deck in "deck".</summary>
-    static ClassicCardGameManager LoadGame(string layout, string deck)
+    /// <summary>A second card-game manager in the running game's scene, holding the game's regions
+    /// and its whole deck in "deck".</summary>
+    static ClassicCardGameManager LoadDeck(string layout, string deck)
     {
-        Host.Reset();
-        SceneTable.CameraRig();
+        JalvaNor.Cobra.Core.Manager.IResourceLoader loader = JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader;
         JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = new BlankCardImages();
-        GameObject container = new GameObject("game");
-        ClassicCardGameManager manager = container.AddComponent<ClassicCardGameManager>();
-        XmlDocument deckLayout = new XmlDocument();
-        deckLayout.LoadXml("<deck/>");
-        manager.LoadGameConfig(Xml(layout), Xml(deck), deckLayout, "CardGameEngine/Prefabs/Region", "CardGameEngine/Prefabs/ClassicCard");
-        manager.LayoutGame(container, "deck", 768);
-        Host.Frame();
-        return manager;
-    }
-
-    [Fact]
-    public void SkatSelfCheckReportsNoFailure()
-    {
-        ClassicCardGameManager manager = LoadGame("GameConfig/Layout/Skat", "GameConfig/DeckData/Skat_data");
-        List<string> lines = new List<string>();
-        Host.LogSink = (type, text) => { if (text.StartsWith("Test ")) lines.Add(text); };
         try
         {
-            new SkatUtilTest().Test(manager);
+            GameObject container = new GameObject("self-check");
+            ClassicCardGameManager manager = container.AddComponent<ClassicCardGameManager>();
+            XmlDocument deckLayout = new XmlDocument();
+            deckLayout.LoadXml("<deck/>");
+            manager.LoadGameConfig(Xml(layout), Xml(deck), deckLayout, "CardGameEngine/Prefabs/Region", "CardGameEngine/Prefabs/ClassicCard");
+            manager.LayoutGame(container, "deck", 768);
+            Host.Frame();
+            return manager;
         }
         finally
         {
-            Host.LogSink = null;
+            JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = loader;
         }
-        Assert.Equal(12, lines.Count);
-        Assert.All(lines, line => Assert.Contains(" yes", line));
+    }
+
+    /// <summary>The self-check reads the players of the room the practice game was started in.</summary>
+    [Fact]
+    public void SkatSelfCheckReportsNoFailure()
+    {
+        using (ClassicGameSession session = new ClassicGameSession(SkatKey, "Skat"))
+        {
+            ClassicCardGameManager manager = LoadDeck("GameConfig/Layout/Skat", "GameConfig/DeckData/Skat_data");
+            List<string> lines = new List<string>();
+            Host.LogSink = (type, text) => { if (text.StartsWith("Test ")) lines.Add(text); };
+            try
+            {
+                new SkatUtilTest().Test(manager);
+            }
+            finally
+            {
+                Host.LogSink = null;
+            }
+            Assert.Equal(12, lines.Count);
+            Assert.All(lines, line => Assert.Contains(" yes", line));
+        }
     }
 
     [Fact]
