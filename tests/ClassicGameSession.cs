@@ -17,6 +17,7 @@ sealed class ClassicGameSession : IDisposable
     public ClassicGameSession(string gameKey, string scene)
     {
         Scene = scene;
+        // A fresh program each time (the app's singletons cleared), so sessions can follow each other.
         Host = AppShellHost.Start();
         Assert.True(UnityEngine.Host.RunUntil(() => Application.loadedLevelName == "EULA", 60));
         Run("call Eula.ClickIAgree");
