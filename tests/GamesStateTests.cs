@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using JalvaNor.Bulldog.StateGame;
+using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.StateGame.General.Controller;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -26,7 +29,7 @@ public class GamesStateTests
                     && controller.Game.ActivePlayers.Contains(controller.Me) && (Button() != null || Card(controller) != null)), 120);
                 if (Application.loadedLevelName != "StateGame" || controller == null) break;
                 Button button = Button();
-                log.WriteLine("turn " + controller.CurrentState + " " + (button != null ? "button" : Card(controller).name));
+                log.WriteLine("turn " + controller.CurrentState + " " + (button != null ? "button" : Card(controller).name) + " acts=" + string.Join(";", controller.CurrentState.GetPossibleActions(controller.Me)) + " table=" + string.Join(",", controller.Game.GetRegion("table").Cards.Select(c => c.Data.Id)));
                 if (button != null) button.Press();
                 else if (Card(controller) != null) session.Run("click " + Card(controller).name);
                 session.WaitFor(() => false, 1);
@@ -42,11 +45,14 @@ public class GamesStateTests
             .FirstOrDefault(b => b.IsInteractable() && b.gameObject.activeInHierarchy && b.transform.parent.name == "contentPanel");
     }
 
-    /// <summary>A card in the person's hand that the game lets them play.</summary>
+    /// <summary>A card the game lets the person play: one an offered card action holds, or one of
+    /// their own hand that the game keeps touchable while cards of an action are being put down.</summary>
     static CardView Card(BaseController controller)
     {
-        return Object.FindObjectsOfType<CardView>().FirstOrDefault(v => v.IsEnabled && v.Model != null && v.Model.Region != null
-            && v.Model.Region.Owner == controller.Me && v.Model.Region.Name == "hand");
+        List<Card> offered = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().SelectMany(a => a.CardList).ToList();
+        CardView[] views = Object.FindObjectsOfType<CardView>().Where(v => v.IsEnabled && v.Model != null && v.Model.Region != null).ToArray();
+        return views.FirstOrDefault(v => offered.Contains(v.Model) && v.Model.Region.Name == "hand")
+            ?? views.FirstOrDefault(v => v.Model.Region.Owner == controller.Me && v.Model.Region.Name == "hand");
     }
 
     [Theory]

@@ -983,7 +983,6 @@ namespace JalvaNor.Bulldog.StateGame
 				cardView.CardInputManager = inputHandler;
 				cardView.Model = c;
 				cardView.OnStartFollow += HandleOnStartFollow;
-				cardView.OnClicked += HandleOnCardClicked;
 				cardViews.Add(cardView);
 			}
 		}
@@ -991,27 +990,6 @@ namespace JalvaNor.Bulldog.StateGame
 		private void HandleOnStartFollow(CardView cardView)
 		{
 			HandleOnCardHandlingSound(CardHandlingSoundType.TAKE_CARD, 1);
-		}
-
-		/// <summary>
-		/// A tap on one of the person's playable cards plays it as a drag would: the card goes to
-		/// the region that a possible card action takes it to. Other cards stay where they are.
-		/// </summary>
-		private void HandleOnCardClicked(CardView cardView)
-		{
-			if (CurrentState == null || Me == null || !Game.ActivePlayers.Contains(Me))
-			{
-				return;
-			}
-			foreach (GameAction action in CurrentState.GetPossibleActions(Me))
-			{
-				CardAction cardAction = action as CardAction;
-				if (cardAction != null && cardAction.CardList.Contains(cardView.Model) && cardAction.ToRegion != cardView.Model.Region)
-				{
-					GetView(cardAction.ToRegion).TryCardMove(cardView.Model);
-					return;
-				}
-			}
 		}
 
 		public CardView GetView(Card card)

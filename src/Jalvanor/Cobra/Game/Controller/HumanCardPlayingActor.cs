@@ -20,6 +20,7 @@ namespace JalvaNor.Cobra.Game.Controller
 		private List<GameAction> remainingActions = new List<GameAction>();
 		protected List<CardAction> filteredActions = new List<CardAction>();
 		private Card returnedCard;
+		private List<CardView> clickableViews = new List<CardView>();
 
 		public HumanCardPlayingActor(GamePlayer player, GameActor actor, CardGame game, IViewInfoSupplier viewSupplier, IHumanInteraction hi)
 			: base(player, actor, hi)
@@ -88,6 +89,16 @@ namespace JalvaNor.Cobra.Game.Controller
 
 			UpdateEnabledCards(currentActions);
 
+			foreach (CardRegion r in fromRegions)
+			{
+				foreach (Card c in r.Cards)
+				{
+					CardView view = viewSupplier.GetView(c);
+					view.OnClicked += HandleCardClicked;
+					clickableViews.Add(view);
+				}
+			}
+
 			base.VisualizeActions(state, remainingActions);
 		}
 
@@ -103,6 +114,11 @@ namespace JalvaNor.Cobra.Game.Controller
 		private void HandleCancelGetAction()
 		{
 			currentState = null;
+			foreach (CardView view in clickableViews)
+			{
+				view.OnClicked -= HandleCardClicked;
+			}
+			clickableViews.Clear();
 			foreach (CardRegion r in toRegions)
 			{
 				r.OnCardEnter -= HandleCardPlayed;
@@ -216,6 +232,21 @@ namespace JalvaNor.Cobra.Game.Controller
 			else {
 				// Empty list: more cards are needed before any action is complete.
 				base.VisualizeActions(currentState, new List<GameAction>());
+			}
+		}
+
+		/// <summary>
+		/// A tap on a card that an offered action holds plays it as a drag would: the card is put
+		/// over that action's region, where the end of the touch drops it.
+		/// </summary>
+		private void HandleCardClicked(CardView view)
+		{
+			IList<CardAction> actions = playedCards.Count > 0 ? filteredActions : currentActions;
+			CardAction ca = actions.FirstOrDefault(a => a.CardList.Contains(view.Model) && a.ToRegion != view.Model.Region);
+			if (ca != null)
+			{
+				UnityEngine.Vector3 target = viewSupplier.GetView(ca.ToRegion).transform.position;
+				view.transform.position = new UnityEngine.Vector3(target.x, target.y, view.transform.position.z);
 			}
 		}
 
