@@ -25,13 +25,15 @@ public class GamesStateTests
             for (int turn = 0; turn < 400 && Application.loadedLevelName == "StateGame"; turn++)
             {
                 BaseController controller = null;
-                session.WaitFor(() => Application.loadedLevelName != "StateGame" || ((controller = Object.FindObjectOfType<BaseController>()) != null && controller.CurrentState != null
-                    && controller.Game.ActivePlayers.Contains(controller.Me) && (Button() != null || Card(controller) != null)), 120);
-                if (Application.loadedLevelName != "StateGame" || controller == null) break;
-                Button button = Button();
-                log.WriteLine("turn " + controller.CurrentState + " " + (button != null ? "button" : Card(controller).name) + " acts=" + string.Join(";", controller.CurrentState.GetPossibleActions(controller.Me)) + " table=" + string.Join(",", controller.Game.GetRegion("table").Cards.Select(c => c.Data.Id)));
+                Button button = null;
+                CardView card = null;
+                session.WaitFor(() => Application.loadedLevelName != "StateGame" || ((controller = Object.FindObjectOfType<BaseController>()) != null
+                    && controller.CurrentState != null && controller.Game.ActivePlayers.Contains(controller.Me)
+                    && ((button = Button()) != null || (card = Card(controller)) != null)), 120);
                 if (button != null) button.Press();
-                else if (Card(controller) != null) session.Run("click " + Card(controller).name);
+                else if (card != null) session.Run("click " + card.name);
+                else break;
+                log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (button != null ? "button" : card.name));
                 session.WaitFor(() => false, 1);
             }
             return Application.loadedLevelName;

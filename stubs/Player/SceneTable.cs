@@ -42,7 +42,7 @@ public static class SceneTable
         Scene("JoinTournament", "JoinTournament"),
         Scene("Ranking", "Ranking"),
         Scene("SendFeedback", "SendFeedback"),
-        Scene("StateGame", "StateGame/GameScriptFactory", "StateGame/InteractionPanel", "CardInputManager"),
+        Scene("StateGame", "StateGame/GameScriptFactory", "Canvas", "StateGame/InteractionPanel", "CardInputManager"),
         Scene("Sample", "SampleGame"),
         Scene("Manillen", "JalvaNor.Bulldog.Game.Manillen.ManillenGame"),
         Scene("Kleurenwiezen", "KleurenwiezenGame"),

@@ -68,7 +68,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         {
             get
             {
-                return "GameConfig/Layout/Jass";
+                return "GameConfig/Layout/jass";
             }
         }
 
@@ -76,7 +76,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         {
             get
             {
-                return "GameConfig/DeckData/Jass_data";
+                return "GameConfig/DeckData/jass_data";
             }
         }
 
