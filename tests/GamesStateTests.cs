@@ -53,7 +53,7 @@ public class GamesStateTests
     {
         List<Card> offered = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().SelectMany(a => a.CardList).ToList();
         CardView[] views = Object.FindObjectsOfType<CardView>().Where(v => v.IsEnabled && v.Model != null && v.Model.Region != null).ToArray();
-        return views.FirstOrDefault(v => offered.Contains(v.Model) && v.Model.Region.Name == "hand")
+        return views.FirstOrDefault(v => offered.Contains(v.Model))
             ?? views.FirstOrDefault(v => v.Model.Region.Owner == controller.Me && v.Model.Region.Name == "hand");
     }
 
