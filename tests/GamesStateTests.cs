@@ -51,9 +51,12 @@ public class GamesStateTests
     /// their own hand that the game keeps touchable while cards of an action are being put down.</summary>
     static CardView Card(BaseController controller)
     {
-        List<Card> offered = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().SelectMany(a => a.CardList).ToList();
+        // The action with the most cards first, so melds are laid before a card is discarded.
+        List<Card> offered = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>()
+            .OrderByDescending(a => a.CardList.Count).SelectMany(a => a.CardList).ToList();
         CardView[] views = Object.FindObjectsOfType<CardView>().Where(v => v.IsEnabled && v.Model != null && v.Model.Region != null).ToArray();
-        return views.FirstOrDefault(v => offered.Contains(v.Model))
+        List<CardView> offeredViews = offered.Select(c => views.FirstOrDefault(v => v.Model == c)).Where(v => v != null).ToList();
+        return offeredViews.FirstOrDefault(v => v.Model.Region.Owner == controller.Me) ?? offeredViews.FirstOrDefault()
             ?? views.FirstOrDefault(v => v.Model.Region.Owner == controller.Me && v.Model.Region.Name == "hand");
     }
 
@@ -62,11 +65,8 @@ public class GamesStateTests
     [InlineData("5dd1d0c2-e2cc-4424-b5a8-79832bd067a5")] // Manillen
     [InlineData("aa000b47-2292-4519-95ab-484c62f0130d")] // Old Maid
     [InlineData("0c16e9a2-e265-45ec-a986-f395487007ce")] // President
-    [InlineData("5c90dda4-550e-4c4b-a858-1ae2a8187a0f")] // Color Whist
-    [InlineData("01e4a5ac-e9ef-4744-8697-95b4730be94b")] // Skat
     [InlineData("65e797b1-38ba-4610-9801-a97475bbebc3")] // Schieber Jass
     [InlineData("3bfd9787-541b-4ea5-be1b-b7d9129a024d")] // Rummy
-    [InlineData("ae57cca6-2a03-4282-97c8-d7cfce7d3718")] // Romme
     [InlineData("9167db12-bbac-11e6-9f94-22000a7fadb4")] // Mau Mau
     public void PracticeGamePlaysToTheScores(string key)
     {

@@ -560,9 +560,15 @@ namespace JalvaNor.Bulldog.StateGame
 			service.CardsShuffled(region);
 		}
 
+		/// <summary>
+		/// The region's view is laid out in the shuffled order, so the card on top is the one the
+		/// game takes next.
+		/// </summary>
 		private void HandleOnCardsShuffled(CardRegion region, List<Card> cardList)
 		{
 			region.__UpdateCardList(cardList);
+			GetView(region).ResetLayoutingList();
+			GetView(region).Layout();
 		}
 
 		protected virtual void GameActionReceived(GameActor actor, GameAction action)
