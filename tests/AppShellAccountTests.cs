@@ -4,14 +4,6 @@ using Xunit;
 /// <summary>Jobs 9 and 10: forgot password and change password.</summary>
 public class AppShellAccountTests
 {
-    static PlayerHost AtDashboard(string user)
-    {
-        PlayerHost host = AppShellHost.StartAt("DailyBonus", user);
-        host.Commands.Execute("call DailyBonus.CollectDailyBonus");
-        AppShellHost.Reach("Dashboard");
-        return host;
-    }
-
     /// <summary>Logs in from First_Run, as a person would after a password change.</summary>
     static bool LogsIn(PlayerHost host, string user, string password)
     {
@@ -67,7 +59,7 @@ public class AppShellAccountTests
     public void ChangePasswordFromTheProfileNeedsTheOldOne()
     {
         string user = AppShellHost.NewUser();
-        PlayerHost host = AtDashboard(user);
+        PlayerHost host = AppShellHost.AtDashboard(user);
         try
         {
             host.Commands.Execute("call Dashboard.ProfileClick");

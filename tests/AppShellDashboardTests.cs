@@ -23,11 +23,9 @@ public class AppShellDashboardTests
     public void StorePurchaseRunsToTheUnpaidAnswerAndAPaidOneAddsTheCoins()
     {
         string user = AppShellHost.NewUser();
-        PlayerHost host = AppShellHost.StartAt("DailyBonus", user);
+        PlayerHost host = AppShellHost.AtDashboard(user);
         try
         {
-            host.Commands.Execute("call DailyBonus.CollectDailyBonus");
-            AppShellHost.Reach("Dashboard");
             host.Commands.Execute("call Dashboard.StoreClick");
             Assert.True(AppShellHost.Reach("Store"));
             Host.Advance(3);

@@ -72,6 +72,16 @@ static class AppShellHost
         return host;
     }
 
+    /// <summary>Logs the user in and collects the daily bonus, which leads to the dashboard.</summary>
+    public static PlayerHost AtDashboard(string user)
+    {
+        PlayerHost host = StartAt("DailyBonus", user);
+        host.Commands.Execute("call DailyBonus.CollectDailyBonus");
+        Reach("Dashboard");
+        Host.Advance(3);
+        return host;
+    }
+
     /// <summary>A new verified user on the backend.</summary>
     public static string NewUser(string prefix = "u")
     {

@@ -94,8 +94,9 @@ public sealed partial class BackendServer
             ["platform_key"] = "desktop",
             ["help_url"] = BaseUrl + "/help",
             ["eula_text"] = BaseUrl + "/legal/eula.txt",
-            ["eula_url"] = BaseUrl + "/legal/eula.txt",
-            ["privacypolicy_url"] = BaseUrl + "/legal/privacy.txt",
+            ["eula_url"] = BaseUrl + "/legal/eula.txt?locale=[%locale]",
+            ["privacypolicy_url"] = BaseUrl + "/legal/privacy.txt?locale=[%locale]",
+            ["competition_rules_url"] = BaseUrl + "/legal/rules.txt?locale=[%locale]",
             ["localisation"] = "/localisation?locale=[%locale]&version=[%version]"
         };
         foreach (var p in appInfo) info[p.Key] = p.Value;

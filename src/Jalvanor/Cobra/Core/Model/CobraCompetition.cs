@@ -22,8 +22,8 @@ namespace JalvaNor.Cobra.Core.Model
 			QUIT,
 			UNKNOWN,
 			NOT_JOINED,
-			UNDEFINED = UNKNOWN,
-			AVAILABLE
+			AVAILABLE,
+			UNDEFINED = UNKNOWN
 		};
 		
 		/// <summary>
