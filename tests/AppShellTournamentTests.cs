@@ -41,7 +41,7 @@ public class AppShellTournamentTests
     }
 
     [Fact]
-    public void TooFewCoinsForTheEntranceFeeAreToldAndNothingIsJoined()
+    public void TooFewCoinsForTheEntranceFeeAreToldNothingIsJoinedAndTheStoreOffered()
     {
         string user = AppShellHost.NewUser();
         PlayerHost host = AtChosenTournament(user);
@@ -55,6 +55,8 @@ public class AppShellTournamentTests
             Assert.Equal("JoinTournament", Application.loadedLevelName);
             Assert.Contains("\"joincompetition.notenoughcoins\"", host.Commands.Execute("show"));
             Assert.Equal(50, AppShellHost.Server.GetUserValue(user, "coins"));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            Assert.True(AppShellHost.Reach("Store"));
         }
         finally { AppShellHost.Stop(); }
     }

@@ -41,7 +41,7 @@ public static class SceneTable
         Scene("FindBuddy", "FindBuddy"),
         Scene("JoinTournament", "JoinTournament"),
         Scene("Ranking", "Ranking"),
-        Scene("SendFeedback", "SendFeedback"),
+        Scene("SendFeedback", "Scenes/SendFeedback"),
         Scene("StateGame", "StateGame/GameScriptFactory", "StateGame/InteractionPanel", "CardInputManager"),
         Scene("Sample", "SampleGame"),
         Scene("Manillen", "JalvaNor.Bulldog.Game.Manillen.ManillenGame"),
