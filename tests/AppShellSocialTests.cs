@@ -24,4 +24,87 @@ public class AppShellSocialTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    [Fact]
+    public void BuddyIsFoundAndRequestedAndAnUnknownNameIsNotFound()
+    {
+        string other = AppShellHost.NewUser("b");
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Host.Advance(2);
+            host.Commands.Execute("call Buddies.FindFriendClick");
+            Assert.True(AppShellHost.Reach("FindBuddy"));
+            Host.Advance(2);
+            host.Commands.Execute("type FindBuddy/username nobody-such");
+            host.Commands.Execute("call FindBuddy.SearchClick");
+            Host.Advance(3);
+            Assert.Contains("\"findbuddy.nomatchfound\"", host.Commands.Execute("show"));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+
+            host.Commands.Execute("type FindBuddy/username " + other);
+            host.Commands.Execute("call FindBuddy.SearchClick");
+            Host.Advance(3);
+            host.Commands.Execute("call FindBuddy.SendRequest");
+            Host.Advance(3);
+            Assert.Contains("\"findbuddy.requestsuccess\"", host.Commands.Execute("show"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void BuddyRequestIsAcceptedFromTheBuddyList()
+    {
+        string other = AppShellHost.NewUser("b");
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            AppShellHost.Reach("Buddies");
+            Host.Advance(2);
+            host.Commands.Execute("call Buddies.FindFriendClick");
+            AppShellHost.Reach("FindBuddy");
+            Host.Advance(2);
+            host.Commands.Execute("type FindBuddy/username " + other);
+            host.Commands.Execute("call FindBuddy.SearchClick");
+            Host.Advance(3);
+            host.Commands.Execute("call FindBuddy.SendRequest");
+            Host.Advance(3);
+        }
+        finally { AppShellHost.Stop(); }
+
+        host = AppShellHost.AtDashboard(other);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Host.Advance(3);
+            Assert.Contains("FriendCell(Clone)", host.Commands.Execute("show"));
+            host.Commands.Execute("call FriendGridCell.OnAcceptClick");
+            Host.Advance(3);
+        }
+        finally { AppShellHost.Stop(); }
+
+        host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            AppShellHost.Reach("Buddies");
+            Host.Advance(2);
+            host.Commands.Execute("call Buddies.FindFriendClick");
+            AppShellHost.Reach("FindBuddy");
+            Host.Advance(2);
+            host.Commands.Execute("type FindBuddy/username " + other);
+            host.Commands.Execute("call FindBuddy.SearchClick");
+            Host.Advance(3);
+            host.Commands.Execute("call FindBuddy.SendRequest");
+            Host.Advance(2);
+            Assert.Contains("\"findbuddy.alreadyfriends\"", host.Commands.Execute("show"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }
