@@ -26,7 +26,7 @@ public static class SceneTable
         Scene("Dashboard", "Dashboard"),
         Scene("Kiosk_Dashboard", "KioskDashboard"),
         Scene("Game_Dashboard", "Scenes/GameDashboard"),
-        Scene("Game_Lobby", "GameLobby"),
+        Scene("Game_Lobby", "Scenes/GameLobby"),
         Scene("Game_Score", "Scenes/GameScore"),
         Scene("FullCatalog", "FullCatalog"),
         Scene("How_To_Play", "HowToPlay"),

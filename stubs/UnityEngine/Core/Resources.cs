@@ -150,8 +150,8 @@ namespace UnityEngine
         }
 
         /// <summary>"[Child: ]Class.field = value" sets a serialized field of that component: a
-        /// number, bool, enum or string; a component or object at a child path of the prefab; else
-        /// a Resources asset of that path.</summary>
+        /// number, bool, enum or string; a component or object at a child path of the prefab (a
+        /// list: at child paths, comma-separated); else a Resources asset of that path.</summary>
         static void SetField(GameObject template, GameObject target, string member, string value, string path)
         {
             int dot = member.LastIndexOf('.');
@@ -168,6 +168,18 @@ namespace UnityEngine
             else if (ft.IsEnum) v = Enum.Parse(ft, value, true);
             else if (ft == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
             else if (ft.IsPrimitive) v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
+            else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                // A list: the components (or objects) at the child paths given, comma-separated.
+                Type et = ft.GetGenericArguments()[0];
+                System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(ft);
+                foreach (string part in value.Split(','))
+                {
+                    Transform child = template.transform.Find(part.Trim());
+                    list.Add(et == typeof(GameObject) ? child.gameObject : (object)child.GetComponent(et));
+                }
+                v = list;
+            }
             else
             {
                 Transform child = template.transform.Find(value);
