@@ -1058,12 +1058,12 @@ namespace JalvaNor.Bulldog.Game.Jass
 				if (_trumpPassed)
 				{
 					CobraPlayer player = cgManager.GetNextPlayerByTeams(cgManager.ActivePlayer);
-					cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 				}
 				else
 				{
 					_ShouldSilentSwitchPlayer = true;
-					cgManager.ActivatePlayer(cgManager.ActivePlayer, PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(cgManager.ActivePlayer, PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 				}
 			}
 			else if (cgManager.IsMaster && cgManager.ActivePlayer.IsAI())
@@ -1071,11 +1071,11 @@ namespace JalvaNor.Bulldog.Game.Jass
 				if (_trumpPassed)
 				{
 					CobraPlayer player = cgManager.GetNextPlayerByTeams(cgManager.ActivePlayer);
-					cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 				}
 				else
 				{
-					cgManager.ActivatePlayer(cgManager.ActivePlayer, PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(cgManager.ActivePlayer, PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 				}
 			}
 		}
@@ -1120,7 +1120,7 @@ namespace JalvaNor.Bulldog.Game.Jass
 
 			CobraPlayer player = cgManager.GetNextPlayerByTeams(cgManager.ActivePlayer);
 			_trumpPassed = true;
-			cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_CHOOSE_TRUMP, DEFAULT_ACTION_TIME);
+			cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_CHOOSE_TRUMP, DEFAULT_ACTION_TIME, true);
 		}
 
 		private void SendRequestSetMeld(CobraPlayer player, MeldInfo meld)
@@ -1245,13 +1245,13 @@ namespace JalvaNor.Bulldog.Game.Jass
 					}
 					else
 					{
-						cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+						cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 					}
 				}
 				else
 				{
 					_isFirstVoteMeld = false;
-					cgManager.ActivatePlayer(previousHighestPlayer, PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(previousHighestPlayer, PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 				}
 			}
 			else
@@ -1267,12 +1267,12 @@ namespace JalvaNor.Bulldog.Game.Jass
 				{
 					if (_isFirstVoteMeld)
 					{
-						cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+						cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(player), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 					}
 					else
 					{
 						_isFirstVoteMeld = true;
-						cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(_highestMeldPlayer), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME);
+						cgManager.ActivatePlayer(cgManager.GetNextPlayerByTeams(_highestMeldPlayer), PLAYER_ACTION_VOTE_MELD, DEFAULT_ACTION_TIME, true);
 					}
 				}
 			}
