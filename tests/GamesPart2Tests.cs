@@ -104,6 +104,17 @@ public class GamesPart2Tests
         });
     }
 
+    [Fact]
+    public void KlaverjassenPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(KlaverjassenKey, "Klaverjassen", "table", s =>
+        {
+            if (!Shown<JalvaNor.Bulldog.Game.Klaverjassen.Screens.TrumpScreen>()) return false;
+            // The suit turned up is taken (its screen offers pass), else hearts is chosen.
+            return s.Run(GameObject.Find("PassButton(Clone)") != null ? "call KlaverjassenGame.ChooseTakeTrump" : "call KlaverjassenGame.ChooseTrumpHearts") != null;
+        });
+    }
+
     static void NoFailure(List<string> lines, int count)
     {
         Assert.Equal(count, lines.Count);
