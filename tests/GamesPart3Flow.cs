@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using JalvaNor.Bulldog.Game;
+using JalvaNor.Cobra.Game.View.Region;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>Part 3's games played as a person plays them: practice vs AI from the game's dashboard,
+/// cards by a touch, the game's screens by call, until Game_Score.</summary>
+public class GamesPart3Flow
+{
+    static PlayerHost app;
+    ITestOutputHelper o;
+    public GamesPart3Flow(ITestOutputHelper o) { this.o = o; }
+
+    static string Run(string command) { return app.Commands.Execute(command); }
+    static bool WaitFor(Func<bool> condition, float seconds) { return UnityEngine.Host.RunUntil(condition, seconds); }
+    static BaseGame Game { get { return UnityEngine.Object.FindObjectOfType<BaseGame>(); } }
+
+    /// <summary>The app started once (EULA, offline) and the game picked and started for practice.</summary>
+    static void StartPractice(string gameKey, string scene)
+    {
+        if (app == null)
+        {
+            app = TestHost.Start();
+            Assert.True(WaitFor(() => Application.loadedLevelName == "EULA", 60));
+            Run("call Eula.ClickIAgree");
+            Assert.True(WaitFor(() => Application.loadedLevelName == "First_Run", 20));
+            Run("call FirstRun.ContinueOfflineClick");
+        }
+        else
+        {
+            BulldogAppManager.Singleton.LoadScene("Dashboard");
+        }
+        Assert.True(WaitFor(() => Application.loadedLevelName == "Dashboard", 20));
+        UnityEngine.Host.Advance(2);
+        GameManager.Singleton.SetCurrentGameByKey(gameKey);
+        BulldogAppManager.Singleton.LoadScene("Game_Dashboard");
+        Assert.True(WaitFor(() => Application.loadedLevelName == "Game_Dashboard", 20));
+        UnityEngine.Host.Advance(1);
+        Run("call GameDashboard.PlayPracticeClick");
+        Assert.True(WaitFor(() => Application.loadedLevelName == scene, 20));
+    }
+
+    static IRegion MyHand(string name)
+    {
+        BaseGame g = Game;
+        return g == null || g.CGManager == null || g.CGManager.Me == null ? null : g.CGManager.GetRegion(g.CGManager.Me, name);
+    }
+
+    static bool MyTurn { get { BaseGame g = Game; return g != null && g.CGManager != null && g.CGManager.ActivePlayer != null && g.CGManager.ActivePlayer.IsMe(); } }
+
+    static List<string> Ids(IRegion r) { return r == null ? new List<string>() : r.GetRegionObjectList().Select(c => c.GetData().Id).ToList(); }
+
+    /// <summary>A region the person may drop a card on now (not the hand itself).</summary>
+    static IRegion Target(string hand)
+    {
+        BaseGame g = Game;
+        if (g == null || g.CGManager == null || g.CGManager.GetRegions() == null) return null;
+        IRegion mine = MyHand(hand);
+        return g.CGManager.GetRegions().FirstOrDefault(r => r != mine && r.GetData().CanDropCards);
+    }
+
+    static List<string> Enabled(IRegion r) { return r == null ? new List<string>() : r.GetRegionObjectList().Where(c => c.IsEnabled()).Select(c => c.GetData().Id).ToList(); }
+
+    /// <summary>A card dragged by a touch on its uncovered left edge (the hand's next card covers its
+    /// middle) to the middle of a region.</summary>
+    static void Drag(string card, IRegion region)
+    {
+        Vector3 c = Commands.Find(card).transform.position;
+        Vector3 from = Camera.main.WorldToScreenPoint(c + new Vector3(-0.1f, 0, 0) * ((Component)Commands.Find(card).transform).transform.lossyScale.x / 0.3f);
+        Vector3 to = Camera.main.WorldToScreenPoint(((Component)region).transform.position);
+        Input.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y));
+        for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
+    }
+
+    /// <summary>Plays the person's cards by touch (a refused card stays) until the game leaves its scene.</summary>
+    void PlayRound(string scene, string hand, float seconds, Action onTurn = null)
+    {
+        List<string> log = new List<string>();
+        UnityEngine.Host.LogSink = (t, x) => { if (t != LogType.Log && !x.Contains("AudioTrack") && !x.Contains("GoogleAnalytics")) log.Add(t + ": " + x); };
+        try
+        {
+            float end = Time.time + seconds;
+            int plays = 0;
+            while (Application.loadedLevelName == scene && Time.time < end)
+            {
+                if (!WaitFor(() => Application.loadedLevelName != scene || MyTurn && Enabled(MyHand(hand)).Count > 0 && Target(hand) != null, 120)) break;
+                if (Application.loadedLevelName != scene) break;
+                if (onTurn != null) onTurn();
+                IRegion r = MyHand(hand);
+                string refused = Ids(r).Except(Enabled(r)).FirstOrDefault();
+                if (refused != null)
+                {
+                    Drag(refused, Target(hand));
+                    UnityEngine.Host.Advance(0.5f);
+                    Assert.Contains(refused, Ids(MyHand(hand)));
+                }
+                List<string> enabled = Enabled(MyHand(hand));
+                if (enabled.Count == 0) continue;
+                string card = enabled[0];
+                IRegion target = Target(hand);
+                Drag(card, target);
+                Assert.True(WaitFor(() => !Ids(MyHand(hand)).Contains(card) || Application.loadedLevelName != scene, 10), "card " + card + " stays");
+                plays++;
+            }
+            o.WriteLine("plays " + plays + ", scene " + Application.loadedLevelName);
+        }
+        finally
+        {
+            UnityEngine.Host.LogSink = null;
+            foreach (string l in log.Distinct().Take(30)) o.WriteLine(l);
+            foreach (string l in UnityEngine.Host.Errors.Distinct().Take(10)) o.WriteLine("ERR " + l);
+        }
+    }
+
+    [Fact]
+    public void MichiganPracticeRound()
+    {
+        StartPractice("7aa2adf6-da0f-44e5-bbc3-6ea18c6cd265", "Michigan");
+        PlayRound("Michigan", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void ManillenPracticeRound()
+    {
+        StartPractice("32855ea8-59e8-11e4-9e61-1269db10bb79", "Manillen");
+        PlayRound("Manillen", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void KleurenwiezenPracticeRound()
+    {
+        StartPractice("23d38258-5a93-11e4-9e61-1269db10bb79", "Kleurenwiezen");
+        PlayRound("Kleurenwiezen", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void PiekezotPracticeRound()
+    {
+        StartPractice("1c7c1533-9ea1-4c80-acb7-bf8417c99419", "Piekezot");
+        PlayRound("Piekezot", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void PresidentenPracticeRound()
+    {
+        StartPractice("47f511f2-a78e-11e4-bcff-123139026e46", "Presidenten");
+        PlayRound("Presidenten", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void RagePracticeRound()
+    {
+        StartPractice("72485b7c-eb5a-11e5-9dba-22000a7fadb4", "Rage");
+        PlayRound("Rage", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void RummyPracticeRound()
+    {
+        StartPractice("2a5617b5-45b1-4360-8510-7108fe789449", "Rummy");
+        PlayRound("Rummy", "hand", 900);
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+    }
+}
