@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JalvaNor.Bulldog.Game;
+using JalvaNor.Bulldog.Game.Presidenten;
 using JalvaNor.Cobra.Game.View.Region;
+using JalvaNor.Cobra.Game.View.RegionObject;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -63,6 +65,8 @@ public class GamesPart3Flow
         return g.CGManager.GetRegions().FirstOrDefault(r => r != mine && r.GetData().CanDropCards);
     }
 
+    static int Value(string id) { return Game.CGManager.GetRegions().SelectMany(r => r.GetRegionObjectList()).First(c => c.GetData().Id == id).GetData().Value; }
+
     static List<string> Enabled(IRegion r) { return r == null ? new List<string>() : r.GetRegionObjectList().Where(c => c.IsEnabled()).Select(c => c.GetData().Id).ToList(); }
 
     /// <summary>A card dragged by a touch on its uncovered left edge (the hand's next card covers its
@@ -76,42 +80,48 @@ public class GamesPart3Flow
         for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
     }
 
-    /// <summary>Plays the person's cards by touch (a refused card stays) until the game leaves its scene.</summary>
-    void PlayRound(string scene, string hand, float seconds, Action onTurn = null)
+    static bool TrickReady() { return MyTurn && Enabled(MyHand("hand")).Count > 0 && Target("hand") != null; }
+
+    /// <summary>A trick turn: a card the rules refuse is dragged and stays, then a card they allow
+    /// leaves the hand.</summary>
+    static void TrickTurn()
+    {
+        IRegion r = MyHand("hand");
+        string refused = Ids(r).Except(Enabled(r)).FirstOrDefault();
+        if (refused != null)
+        {
+            Drag(refused, Target("hand"));
+            UnityEngine.Host.Advance(0.5f);
+            Assert.Contains(refused, Ids(MyHand("hand")));
+        }
+        List<string> enabled = Enabled(MyHand("hand"));
+        if (enabled.Count == 0) return;
+        string card = enabled[0];
+        Drag(card, Target("hand"));
+        Assert.True(WaitFor(() => Game == null || !Ids(MyHand("hand")).Contains(card), 10), "card " + card + " stays");
+    }
+
+    /// <summary>Plays the person's turns until the game leaves its scene.</summary>
+    void PlayRound(string scene, Func<bool> ready, Action turn)
     {
         List<string> log = new List<string>();
-        UnityEngine.Host.LogSink = (t, x) => { if (t != LogType.Log && !x.Contains("AudioTrack") && !x.Contains("GoogleAnalytics")) log.Add(t + ": " + x); };
+        UnityEngine.Host.LogSink = (t, x) => { if (!x.Contains("AudioTrack") && !x.Contains("GoogleAnalytics")) log.Add(t + ": " + x); };
         try
         {
-            float end = Time.time + seconds;
-            int plays = 0;
-            while (Application.loadedLevelName == scene && Time.time < end)
+            int turns = 0;
+            while (Application.loadedLevelName == scene && turns < 200)
             {
-                if (!WaitFor(() => Application.loadedLevelName != scene || MyTurn && Enabled(MyHand(hand)).Count > 0 && Target(hand) != null, 120)) break;
+                if (!WaitFor(() => Application.loadedLevelName != scene || ready(), 120)) break;
                 if (Application.loadedLevelName != scene) break;
-                if (onTurn != null) onTurn();
-                IRegion r = MyHand(hand);
-                string refused = Ids(r).Except(Enabled(r)).FirstOrDefault();
-                if (refused != null)
-                {
-                    Drag(refused, Target(hand));
-                    UnityEngine.Host.Advance(0.5f);
-                    Assert.Contains(refused, Ids(MyHand(hand)));
-                }
-                List<string> enabled = Enabled(MyHand(hand));
-                if (enabled.Count == 0) continue;
-                string card = enabled[0];
-                IRegion target = Target(hand);
-                Drag(card, target);
-                Assert.True(WaitFor(() => !Ids(MyHand(hand)).Contains(card) || Application.loadedLevelName != scene, 10), "card " + card + " stays");
-                plays++;
+                turn();
+                turns++;
             }
-            o.WriteLine("plays " + plays + ", scene " + Application.loadedLevelName);
+            o.WriteLine("turns " + turns + ", scene " + Application.loadedLevelName);
         }
         finally
         {
             UnityEngine.Host.LogSink = null;
-            foreach (string l in log.Distinct().Take(30)) o.WriteLine(l);
+            foreach (string l in log.Skip(Math.Max(0, log.Count - 60))) o.WriteLine(l);
             foreach (string l in UnityEngine.Host.Errors.Distinct().Take(10)) o.WriteLine("ERR " + l);
         }
     }
@@ -120,7 +130,7 @@ public class GamesPart3Flow
     public void MichiganPracticeRound()
     {
         StartPractice("7aa2adf6-da0f-44e5-bbc3-6ea18c6cd265", "Michigan");
-        PlayRound("Michigan", "hand", 900);
+        PlayRound("Michigan", TrickReady, TrickTurn);
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -128,7 +138,7 @@ public class GamesPart3Flow
     public void ManillenPracticeRound()
     {
         StartPractice("32855ea8-59e8-11e4-9e61-1269db10bb79", "Manillen");
-        PlayRound("Manillen", "hand", 900);
+        PlayRound("Manillen", TrickReady, TrickTurn);
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -136,7 +146,7 @@ public class GamesPart3Flow
     public void KleurenwiezenPracticeRound()
     {
         StartPractice("23d38258-5a93-11e4-9e61-1269db10bb79", "Kleurenwiezen");
-        PlayRound("Kleurenwiezen", "hand", 900);
+        PlayRound("Kleurenwiezen", TrickReady, TrickTurn);
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -144,7 +154,7 @@ public class GamesPart3Flow
     public void PiekezotPracticeRound()
     {
         StartPractice("1c7c1533-9ea1-4c80-acb7-bf8417c99419", "Piekezot");
-        PlayRound("Piekezot", "hand", 900);
+        PlayRound("Piekezot", TrickReady, TrickTurn);
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -152,7 +162,24 @@ public class GamesPart3Flow
     public void PresidentenPracticeRound()
     {
         StartPractice("47f511f2-a78e-11e4-bcff-123139026e46", "Presidenten");
-        PlayRound("Presidenten", "hand", 900);
+        // Cards of one value are laid until the turn may end, then Done; with none to lay, Pass.
+        PresidentenGame game = (PresidentenGame)Game;
+        PlayRound("Presidenten", () => MyTurn && (game._passButton.activeSelf || game._finishTurnButton.activeSelf || Enabled(MyHand("hand")).Count > 0 && Target("hand") != null), () =>
+        {
+            List<string> enabled = Enabled(MyHand("hand"));
+            if (game._finishTurnButton.activeSelf || enabled.Count == 0 || Target("hand") == null)
+            {
+                Run(game._finishTurnButton.activeSelf ? "call PresidentenGame.OnDoneTurn" : "call PresidentenGame.OnPass");
+                UnityEngine.Host.Advance(0.5f);
+                return;
+            }
+            // A card of the value this turn already laid, else the first allowed.
+            IRegionObject mine = Game.CGManager.GetRegion("table").GetRegionObjectList().LastOrDefault();
+            string card = mine != null && mine.GetOwner().IsMe() ? enabled.FirstOrDefault(id => Value(id) == mine.GetData().Value) ?? enabled[0] : enabled[0];
+            int count = Ids(MyHand("hand")).Count;
+            Drag(card, Target("hand"));
+            Assert.True(WaitFor(() => Game == null || Ids(MyHand("hand")).Count < count, 10), "card " + card + " stays");
+        });
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -160,7 +187,7 @@ public class GamesPart3Flow
     public void RagePracticeRound()
     {
         StartPractice("72485b7c-eb5a-11e5-9dba-22000a7fadb4", "Rage");
-        PlayRound("Rage", "hand", 900);
+        PlayRound("Rage", TrickReady, TrickTurn);
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -168,7 +195,7 @@ public class GamesPart3Flow
     public void RummyPracticeRound()
     {
         StartPractice("2a5617b5-45b1-4360-8510-7108fe789449", "Rummy");
-        PlayRound("Rummy", "hand", 900);
+        PlayRound("Rummy", TrickReady, TrickTurn);
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 }

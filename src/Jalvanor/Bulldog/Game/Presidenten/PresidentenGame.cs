@@ -741,7 +741,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
             CobraObject cmd = new CobraObject();
             cmd.Put( RoomCmd, RoomCmdRequestPass );
             cmd.Put( "player", player.ToCobraObject() );
-            cgManager.SendRoomMessage(cmd);
+            cgManager.SendRoomMessage(cmd, true);
 
         }
 
@@ -752,7 +752,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
                 CobraObject cmd = new CobraObject();
                 cmd.Put( RoomCmd, RoomCmdPass );
                 cmd.Put( "player", player.ToCobraObject() );
-                cgManager.SendRoomMessage(cmd);
+                cgManager.SendRoomMessage(cmd, true);
             }
         }
 
@@ -808,7 +808,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
             CobraObject cmd = new CobraObject();
             cmd.Put( RoomCmd, RoomCmdRequestEndTurn );
             cmd.Put( "player", player.ToCobraObject() );
-            cgManager.SendRoomMessage(cmd);
+            cgManager.SendRoomMessage(cmd, true);
         }
 
         private void HandleRequestEndTurn( CobraPlayer player )
@@ -818,7 +818,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
                 CobraObject cmd = new CobraObject();
                 cmd.Put( RoomCmd, RoomCmdEndTurn );
                 cmd.Put( "player", player.ToCobraObject() );
-                cgManager.SendRoomMessage(cmd);
+                cgManager.SendRoomMessage(cmd, true);
             }
         }
 
@@ -901,7 +901,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
                 tempFinOrder = _roomData.FinishedOrderByID;
             }
             cmd.Put("FinishedOrderByID", tempFinOrder.ToArray());
-            cgManager.SendRoomMessage(cmd);
+            cgManager.SendRoomMessage(cmd, true);
         }
 
         private void HandleUpdateFinishedOrder(List<int> finishedOrderByID)
@@ -922,7 +922,7 @@ namespace JalvaNor.Bulldog.Game.Presidenten
 
             CobraObject cmd = new CobraObject();
             cmd.Put( RoomCmd, RoomCmdEndTrick );
-            cgManager.SendRoomMessage(cmd);
+            cgManager.SendRoomMessage(cmd, true);
         }
 
         private void HandleEndTrick()
