@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
+using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.Schafkopf;
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Game.Manager.Classic;
@@ -12,6 +15,47 @@ using Xunit;
 public class GamesPart4Tests
 {
     const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
+    const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
+
+    /// <summary>The person's turns of a trick game: when it is their turn and the table takes cards,
+    /// a card the rules refuse is dragged first (it must stay in the hand), then the first card
+    /// allowed. <paramref name="other"/> answers the game's other questions (bids, trumps) and says
+    /// whether it did. Runs until the game leaves its scene.</summary>
+    static void PlayRound(ClassicGameSession s, string table = "table", Func<bool> other = null, int maxTurns = 80)
+    {
+        for (int turn = 0; turn < maxTurns; turn++)
+        {
+            Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other())
+                || s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0, 180), "stuck in " + s.Scene);
+            if (Application.loadedLevelName != s.Scene) return;
+            if (!(s.MyTurn && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0)) continue;
+            string refused = s.Cards("player-1").Except(s.EnabledCards("player-1")).FirstOrDefault();
+            if (refused != null)
+            {
+                s.Drag(refused, table);
+                Assert.Contains(refused, s.Cards("player-1"));
+            }
+            string card = s.EnabledCards("player-1")[0];
+            s.Drag(card, table);
+            Assert.DoesNotContain(card, s.Cards("player-1"));
+        }
+        Assert.Fail("the round did not end");
+    }
+
+    [Fact]
+    public void SampleRoundPlaysToTheScoreWithEveryCardCounted()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(SampleKey, "Sample"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 8, 60));
+            Assert.True(s.WaitFor(() => Enumerable.Range(1, 4).Sum(i => s.Cards("player-" + i).Count) + s.Cards("table").Count == 32, 30));
+            int values = s.Game.CGManager.GetRegions().SelectMany(r => r.GetRegionObjectList()).Sum(c => c.GetData().Value);
+            PlayRound(s);
+            Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 30));
+            // Each card's value went to the player who threw it.
+            Assert.Equal(values, GameManager.Singleton.CurrentRoom.Players.Sum(p => GameManager.Singleton.PointManager.GetPointsLastRound(p)));
+        }
+    }
 
     static XmlDocument Xml(string resource)
     {

@@ -339,7 +339,9 @@ namespace JalvaNor.Bulldog.Game.Sample
             // straight away, while the four cards are still on the table.
             if (cards.Count == 4)
             {
-                StartCoroutine(Discard(cards, "discard-pile-team-0"));
+                // A copy: the table's own list loses each card as it moves, and may gain the next
+                // player's card before the delay ends.
+                StartCoroutine(Discard(new List<IRegionObject>(cards), "discard-pile-team-0"));
 
                 // Check whether the player should pass the turn
                 int numCards = 0;
