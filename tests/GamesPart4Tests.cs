@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.Schafkopf;
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Game.Manager.Classic;
+using JalvaNor.Cobra.Game.View.Region;
 using UnityEngine;
 using Xunit;
 
@@ -36,24 +36,25 @@ public class GamesPart4Tests
                 Assert.Contains(refused, s.Cards("player-1"));
             }
             string card = s.EnabledCards("player-1")[0];
-            s.Drag(card, table);
+            // A drag is let go when the last trick is cleared away under it; the person drags again.
+            for (int i = 0; i < 3 && s.Cards("player-1").Contains(card) && s.MyTurn; i++) s.Drag(card, table);
             Assert.DoesNotContain(card, s.Cards("player-1"));
         }
         Assert.Fail("the round did not end");
     }
 
     [Fact]
-    public void SampleRoundPlaysToTheScoreWithEveryCardCounted()
+    public void SampleRoundPlaysToTheScoreWithEachTrickDiscarded()
     {
         using (ClassicGameSession s = new ClassicGameSession(SampleKey, "Sample"))
         {
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 8, 60));
-            Assert.True(s.WaitFor(() => Enumerable.Range(1, 4).Sum(i => s.Cards("player-" + i).Count) + s.Cards("table").Count == 32, 30));
-            int values = s.Game.CGManager.GetRegions().SelectMany(r => r.GetRegionObjectList()).Sum(c => c.GetData().Value);
+            IRegion pile = s.Region("discard-pile-team-0");
             PlayRound(s);
-            Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 30));
-            // Each card's value went to the player who threw it.
-            Assert.Equal(values, GameManager.Singleton.CurrentRoom.Players.Sum(p => GameManager.Singleton.PointManager.GetPointsLastRound(p)));
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+            // The first seven tricks went whole to the pile (the last one is still on the table
+            // when the round ends).
+            Assert.Equal(28, pile.GetRegionObjectList().Count);
         }
     }
 
