@@ -33,18 +33,21 @@ public class GamesStateTests
                 if (button != null) button.Press();
                 else if (card != null) session.Run("click " + card.name);
                 else break;
-                log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (button != null ? "button" : card.name));
+                log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (button != null ? "button " + string.Join("/", button.GetComponentsInChildren<LocalizedUIText>().Select(t => t.Key)) : card.name));
                 session.WaitFor(() => false, 1);
             }
             return Application.loadedLevelName;
         }
     }
 
-    /// <summary>A button of the interaction panel the person can press.</summary>
+    /// <summary>A button of the interaction panel (or of the game's own panel) the person can press,
+    /// not the panel's template of its buttons.</summary>
     static Button Button()
     {
-        return Object.FindObjectsOfType<ActionButton>().Select(b => b.GetComponent<Button>())
-            .FirstOrDefault(b => b.IsInteractable() && b.gameObject.activeInHierarchy && b.transform.parent.name == "contentPanel");
+        // In a bidding the person passes.
+        List<Button> buttons = Object.FindObjectsOfType<ActionButton>().Where(b => b.name != "prefabObject").Select(b => b.GetComponent<Button>())
+            .Where(b => b.IsInteractable() && b.gameObject.activeInHierarchy).ToList();
+        return buttons.FirstOrDefault(b => b.GetComponentsInChildren<LocalizedUIText>().Any(t => t.Key != null && t.Key.Contains("pass"))) ?? buttons.FirstOrDefault();
     }
 
     /// <summary>A card the game lets the person play: one an offered card action holds, or one of
@@ -65,6 +68,7 @@ public class GamesStateTests
     [InlineData("5dd1d0c2-e2cc-4424-b5a8-79832bd067a5")] // Manillen
     [InlineData("aa000b47-2292-4519-95ab-484c62f0130d")] // Old Maid
     [InlineData("0c16e9a2-e265-45ec-a986-f395487007ce")] // President
+    [InlineData("5c90dda4-550e-4c4b-a858-1ae2a8187a0f")] // Color Whist
     [InlineData("65e797b1-38ba-4610-9801-a97475bbebc3")] // Schieber Jass
     [InlineData("3bfd9787-541b-4ea5-be1b-b7d9129a024d")] // Rummy
     [InlineData("9167db12-bbac-11e6-9f94-22000a7fadb4")] // Mau Mau

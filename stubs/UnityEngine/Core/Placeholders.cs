@@ -1,5 +1,6 @@
 // Stand-in for what the scene and prefab files would hold: the engine's deserialised defaults
-// (empty strings, arrays and lists, serializable classes made) and, for a null field that refers
+// (empty strings and arrays, lists (of the components on the children of the object named after
+// the list), serializable classes made) and, for a null field that refers
 // to a game object or a component, a blank child object of that type named after the field, or
 // the scene's own component of that type where the scene holds one.
 using System;
@@ -24,7 +25,20 @@ namespace UnityEngine
                 object value = null;
                 if (t == typeof(string)) value = string.Empty;
                 else if (t.IsArray && t.GetArrayRank() == 1) value = Array.CreateInstance(t.GetElementType(), 0);
-                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    // A list of components holds those on the children of the object named after
+                    // the field under this component's object, in their order.
+                    System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(t);
+                    Transform holder = c.transform.Find(f.Name);
+                    Type item = t.GetGenericArguments()[0];
+                    for (int i = 0; holder != null && typeof(Component).IsAssignableFrom(item) && i < holder.childCount; i++)
+                    {
+                        Component ic = holder.GetChild(i).GetComponent(item);
+                        if (ic != null) list.Add(ic);
+                    }
+                    value = list;
+                }
                 else if (t == typeof(GameObject))
                 {
                     GameObject named = scene == null ? null : scene.Select(s => s.gameObject).FirstOrDefault(g => g.name == f.Name && g != c.gameObject && g.transform.IsChildOf(c.transform));
