@@ -107,4 +107,43 @@ public class AppShellSocialTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    [Fact]
+    public void BuddyRequestMessageIsListedUnreadAndMarkedRead()
+    {
+        string other = AppShellHost.NewUser("b");
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            AppShellHost.Reach("Buddies");
+            Host.Advance(2);
+            host.Commands.Execute("call Buddies.FindFriendClick");
+            AppShellHost.Reach("FindBuddy");
+            Host.Advance(2);
+            host.Commands.Execute("type FindBuddy/username " + other);
+            host.Commands.Execute("call FindBuddy.SearchClick");
+            Host.Advance(3);
+            host.Commands.Execute("call FindBuddy.SendRequest");
+            Host.Advance(3);
+        }
+        finally { AppShellHost.Stop(); }
+
+        host = AppShellHost.AtDashboard(other);
+        try
+        {
+            host.Commands.Execute("call Dashboard.MessagesClick");
+            Assert.True(AppShellHost.Reach("Messages"));
+            Host.Advance(3);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("MessageCell(Clone)", shown);
+            Assert.Contains("\"messages.friendrequest.content\"", shown);
+            Assert.Contains("        Read [", shown);
+            host.Commands.Execute("call MessageGridCell.InternalOnClick");
+            Host.Advance(3);
+            Assert.DoesNotContain("        Read [", host.Commands.Execute("show"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }

@@ -33,7 +33,7 @@ public static class SceneTable
         Scene("Achievements", "Achievements"),
         Scene("Reward", "Scenes/Reward"),
         Scene("Themes", "Themes"),
-        Scene("Messages", "Messages"),
+        Scene("Messages", "Scenes/Messages"),
         Scene("Settings", "Settings"),
         Scene("Tournaments", "Scenes/Tournaments"),
         Scene("InvitePlayers", "Scenes/InvitePlayers"),
