@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1-3 and 7: the start, the licence, the status notice, the log-in.</summary>
+/// <summary>Jobs 1, 2, 3 and 7: the start, the status notice, the licence, the log-in.</summary>
 public class AppShellStartTests
 {
     [Fact]
@@ -67,5 +67,29 @@ public class AppShellStartTests
             Assert.Contains("_textField", host.Commands.Execute("show"));
         }
         finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void StartUpNoticeIsReadOnPreloaderStatusAndContinues()
+    {
+        AppShellHost.Server.SetAppInfo("splash_title", "Maintenance tonight");
+        AppShellHost.Server.SetAppInfo("splash_text", "The games rest from 22:00 to 23:00.");
+        try
+        {
+            PlayerHost host = AppShellHost.StartAt("Preloader_Status");
+            Assert.Equal("Preloader_Status", Application.loadedLevelName);
+            Host.Advance(2);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("\"Maintenance tonight\"", shown);
+            Assert.Contains("\"The games rest from 22:00 to 23:00.\"", shown);
+            host.Commands.Execute("call PreloaderStatus.PrimaryButtonAction");
+            Assert.True(AppShellHost.Reach("First_Run"));
+        }
+        finally
+        {
+            AppShellHost.Stop();
+            AppShellHost.Server.SetAppInfo("splash_title", null);
+            AppShellHost.Server.SetAppInfo("splash_text", null);
+        }
     }
 }
