@@ -1,5 +1,5 @@
 // The player's commands, one a line, so that a person or a script can use the app:
-// show, click PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit.
+// show, click PATH, type PATH TEXT, call TYPE[#N].METHOD [ARG], wait SECONDS, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -159,10 +159,14 @@ public sealed class Commands
         if (dot <= 0) return "call TYPE.METHOD [ARG]";
         string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
         string value = parts.Length > 1 ? parts[1] : null;
+        // TYPE#N: the Nth active component of that type (a grid's Nth cell), else the first.
+        int hash = typeName.IndexOf('#'), nth = 1;
+        if (hash > 0 && int.TryParse(typeName.Substring(hash + 1), out nth)) typeName = typeName.Substring(0, hash);
         foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
         {
             System.Type t = mb.GetType();
             if (t.Name != typeName && t.FullName != typeName) continue;
+            if (--nth > 0) continue;
             foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName))
             {
                 ParameterInfo[] ps = m.GetParameters();

@@ -32,7 +32,7 @@ public static class SceneTable
         Scene("How_To_Play", "HowToPlay"),
         Scene("Achievements", "Achievements"),
         Scene("Reward", "Scenes/Reward"),
-        Scene("Themes", "Themes"),
+        Scene("Themes", "Scenes/Themes"),
         Scene("Messages", "Scenes/Messages"),
         Scene("Settings", "Settings"),
         Scene("Tournaments", "Scenes/Tournaments"),
