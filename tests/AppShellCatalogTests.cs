@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 16: themes listed, one unlocked for coins and chosen; the app reloads with it.</summary>
+/// <summary>Jobs 16, 17, 18 and 31: themes, the full catalog, a game's dashboard, its ranking.</summary>
 public class AppShellCatalogTests
 {
     static PlayerHost AtThemes(string user)
@@ -42,6 +42,41 @@ public class AppShellCatalogTests
             Host.Advance(5);
             Assert.Equal("Themes", Application.loadedLevelName);
             Assert.Equal(100, AppShellHost.Server.GetUserValue(user, "coins"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void CatalogIsSearchedAFavouriteKeptAndAGameOpensItsDashboardAndRanking()
+    {
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.CatalogClick");
+            Assert.True(AppShellHost.Reach("FullCatalog"));
+            Host.Advance(3);
+            Assert.Contains("\"Belote\"", host.Commands.Execute("show"));
+            host.Commands.Execute("type searchText heart");
+            host.Commands.Execute("call FullCatalog.SearchChanged");
+            Host.Advance(2);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("\"Hearts\"", shown);
+            Assert.DoesNotContain("\"Belote\"", shown);
+
+            host.Commands.Execute("call FullCatalogGameView.OnFavoriteValueChanged true");
+            Assert.True(GameManager.Singleton.IsFavoriteGame("02d2e075-b124-11e4-960b-123139026e46"));
+
+            host.Commands.Execute("call FullCatalogGameView.OnValueChanged true");
+            Assert.True(AppShellHost.Reach("Game_Dashboard"));
+            Host.Advance(3);
+            shown = host.Commands.Execute("show");
+            Assert.Contains("GameTitle [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Hearts\"", shown);
+            Assert.Contains("\"Hearts tournament\"", shown);
+            Assert.Contains("\"gamedashboard.price.free\"", shown);
+
+            host.Commands.Execute("call GameDashboard.RankingClick");
+            Assert.True(AppShellHost.Reach("Ranking"));
         }
         finally { AppShellHost.Stop(); }
     }

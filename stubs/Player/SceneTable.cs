@@ -25,7 +25,7 @@ public static class SceneTable
         Scene("Store", "StoreView"),
         Scene("Dashboard", "Scenes/Dashboard"),
         Scene("Kiosk_Dashboard", "KioskDashboard"),
-        Scene("Game_Dashboard", "GameDashboard"),
+        Scene("Game_Dashboard", "Scenes/GameDashboard"),
         Scene("Game_Lobby", "GameLobby"),
         Scene("Game_Score", "GameScore"),
         Scene("FullCatalog", "Scenes/FullCatalog"),

@@ -144,7 +144,10 @@ namespace UnityEngine
                 if (t == null) Debug.LogError("Prefab " + path + ": no class " + line);
                 else if (target.GetComponent(t) == null || t == typeof(Transform)) target.AddComponentSilently(t);
             }
-            foreach (Component c in template.GetComponentsInChildren<Component>(true)) Placeholders.Fill(c, template.GetComponentsInChildren<Component>(true).ToList(), 0);
+            // Only the components the file lists stand for one another; a blank made for one field
+            // is not taken for another.
+            List<Component> listed = template.GetComponentsInChildren<Component>(true).ToList();
+            foreach (Component c in listed) Placeholders.Fill(c, listed, 0);
             prefabs[path] = template;
             return template;
         }
