@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 16, 17, 18 and 31: themes, the full catalog, a game's dashboard, its ranking.</summary>
+/// <summary>Jobs 16, 17, 18, 24, 31 and 32: themes, the full catalog, a game's dashboard, achievements,
+/// ranking, how to play.</summary>
 public class AppShellCatalogTests
 {
     static PlayerHost AtThemes(string user)
@@ -77,6 +78,48 @@ public class AppShellCatalogTests
 
             host.Commands.Execute("call GameDashboard.RankingClick");
             Assert.True(AppShellHost.Reach("Ranking"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void AchievementGroupsAreListed()
+    {
+        PlayerHost host = AppShellHost.AtDashboard(AppShellHost.NewUser());
+        try
+        {
+            host.Commands.Execute("call Dashboard.AchievementsClick");
+            Assert.True(AppShellHost.Reach("Achievements"));
+            Host.Advance(3);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("GroupCell(Clone)", shown);
+            Assert.Contains("\"Games\"", shown);
+            Assert.Contains("\"Tournaments\"", shown);
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void HowToPlayShowsTheGamesChaptersAndTheirTexts()
+    {
+        PlayerHost host = AppShellHost.AtDashboard(AppShellHost.NewUser());
+        try
+        {
+            host.Commands.Execute("call Dashboard.CatalogClick");
+            AppShellHost.Reach("FullCatalog");
+            Host.Advance(3);
+            host.Commands.Execute("type searchText heart");
+            host.Commands.Execute("call FullCatalog.SearchChanged");
+            Host.Advance(2);
+            host.Commands.Execute("call FullCatalogGameView.OnValueChanged true");
+            AppShellHost.Reach("Game_Dashboard");
+            Host.Advance(3);
+            host.Commands.Execute("call GameDashboard.HowtoplayClick");
+            Assert.True(AppShellHost.Reach("How_To_Play"));
+            Host.Advance(5);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("label [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Goal\"", shown);
+            Assert.Contains("\"<b>Goal</b>\\nPlay your cards", shown);
         }
         finally { AppShellHost.Stop(); }
     }
