@@ -1,0 +1,64 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 5 and 6: register, the profile not yet validated, the verification resent.</summary>
+public class AppShellRegisterTests
+{
+    static void Fill(PlayerHost host, string user, string repeat)
+    {
+        host.Commands.Execute("call FirstRun.RegisterClick");
+        Assert.True(AppShellHost.Reach("Register"));
+        Host.Advance(2);
+        host.Commands.Execute("type usernameField " + user);
+        host.Commands.Execute("type passwordField secret1");
+        host.Commands.Execute("type repeatpasswordField " + repeat);
+        host.Commands.Execute("type firstnameField Alice");
+        host.Commands.Execute("type lastnameField Smith");
+        host.Commands.Execute("type emailField " + user + "@example.com");
+        host.Commands.Execute("click languagePickerField/_gridLayoutGroup/Item(Clone)");
+        host.Commands.Execute("click countryPickerField/_gridLayoutGroup/Item(Clone)");
+    }
+
+    [Fact]
+    public void RegisteredUserIsNotValidatedUntilTheVerificationIsResentThenLogsIn()
+    {
+        string user = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            Fill(host, user, "secret1");
+            host.Commands.Execute("call Register.DoneClick");
+            Assert.True(AppShellHost.Reach("Profile_Not_Validated"));
+            Host.Advance(2);
+
+            host.Commands.Execute("click retryButton");
+            Host.Advance(3);
+            Assert.Null(BulldogAppManager.Singleton.Service.Services.CurrentUser);
+
+            host.Commands.Execute("call ProfileNotValidated.ResendEmailClick");
+            Host.Advance(3);
+            Assert.Contains("\"unvalidatedprofile.popup.emailbeenresend\"", host.Commands.Execute("show"));
+            Assert.StartsWith("Verify your account", AppShellHost.Server.LastMail(user));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            host.Commands.Execute("click retryButton");
+            Assert.True(Host.RunUntil(() => BulldogAppManager.Singleton.Service.Services.CurrentUser != null, 20));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void PasswordsThatDifferKeepTheFormOpen()
+    {
+        string user = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            Fill(host, user, "other");
+            host.Commands.Execute("call Register.DoneClick");
+            Host.Advance(3);
+            Assert.Equal("Register", Application.loadedLevelName);
+            Assert.Null(AppShellHost.Server.LastMail(user));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+}
