@@ -92,4 +92,37 @@ public class AppShellStartTests
             AppShellHost.Server.SetAppInfo("splash_text", null);
         }
     }
+
+    [Fact]
+    public void FacebookLogInReachesTheDashboard()
+    {
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            host.Commands.Execute("call FirstRun.LoginClick");
+            AppShellHost.Reach("Login");
+            host.Commands.Execute("click facebookButton");
+            Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Dashboard" || Application.loadedLevelName == "DailyBonus", 60), Application.loadedLevelName);
+            Assert.Equal("facebook", BulldogAppManager.Singleton.Service.Services.CurrentUser.Type);
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void KioskProfileStartsOnTheKioskDashboard()
+    {
+        string user = "k" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        AppShellHost.Server.AddUser(user, "secret1", new System.Collections.Generic.Dictionary<string, string> { { "app-mode", "kiosk" } });
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            host.Commands.Execute("call FirstRun.LoginClick");
+            AppShellHost.Reach("Login");
+            host.Commands.Execute("type username " + user);
+            host.Commands.Execute("type password secret1");
+            host.Commands.Execute("click loginButton");
+            Assert.True(AppShellHost.Reach("Kiosk_Dashboard"), Application.loadedLevelName);
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }
