@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using JalvaNor.Bulldog.Game.Schafkopf;
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Game.Manager.Classic;
+using JalvaNor.Cobra.Game.View.Region;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +14,50 @@ using Xunit;
 /// </summary>
 public class GamesPart4Tests
 {
+    const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
+    const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
+
+    /// <summary>The person's turns of a trick game: when it is their turn and the table takes cards,
+    /// a card the rules refuse is dragged first (it must stay in the hand), then the first card
+    /// allowed. <paramref name="other"/> answers the game's other questions (bids, trumps) and says
+    /// whether it did. Runs until the game leaves its scene.</summary>
+    static void PlayRound(ClassicGameSession s, string table = "table", Func<bool> other = null, int maxTurns = 80)
+    {
+        for (int turn = 0; turn < maxTurns; turn++)
+        {
+            Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other())
+                || s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0, 180), "stuck in " + s.Scene);
+            if (Application.loadedLevelName != s.Scene) return;
+            if (!(s.MyTurn && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0)) continue;
+            string refused = s.Cards("player-1").Except(s.EnabledCards("player-1")).FirstOrDefault();
+            if (refused != null)
+            {
+                s.Drag(refused, table);
+                Assert.Contains(refused, s.Cards("player-1"));
+            }
+            string card = s.EnabledCards("player-1")[0];
+            // A drag is let go when the last trick is cleared away under it; the person drags again.
+            for (int i = 0; i < 3 && s.Cards("player-1").Contains(card) && s.MyTurn; i++) s.Drag(card, table);
+            Assert.DoesNotContain(card, s.Cards("player-1"));
+        }
+        Assert.Fail("the round did not end");
+    }
+
+    [Fact]
+    public void SampleRoundPlaysToTheScoreWithEachTrickDiscarded()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(SampleKey, "Sample"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 8, 60));
+            IRegion pile = s.Region("discard-pile-team-0");
+            PlayRound(s);
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+            // The first seven tricks went whole to the pile (the last one is still on the table
+            // when the round ends).
+            Assert.Equal(28, pile.GetRegionObjectList().Count);
+        }
+    }
+
     static XmlDocument Xml(string resource)
     {
         XmlDocument doc = new XmlDocument();
@@ -18,38 +65,49 @@ public class GamesPart4Tests
         return doc;
     }
 
-    /// <summary>A card-game manager holding the game's regions and its whole deck in "deck".</summary>
-    static ClassicCardGameManager LoadGame(string layout, string deck)
+    /// <summary>A second card-game manager in the running game's scene, holding the game's regions
+    /// and its whole deck in "deck".</summary>
+    static ClassicCardGameManager LoadDeck(string layout, string deck)
     {
-        Host.Reset();
-        SceneTable.CameraRig();
+        JalvaNor.Cobra.Core.Manager.IResourceLoader loader = JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader;
         JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = new BlankCardImages();
-        GameObject container = new GameObject("game");
-        ClassicCardGameManager manager = container.AddComponent<ClassicCardGameManager>();
-        XmlDocument deckLayout = new XmlDocument();
-        deckLayout.LoadXml("<deck/>");
-        manager.LoadGameConfig(Xml(layout), Xml(deck), deckLayout, "CardGameEngine/Prefabs/Region", "CardGameEngine/Prefabs/ClassicCard");
-        manager.LayoutGame(container, "deck", 768);
-        Host.Frame();
-        return manager;
-    }
-
-    [Fact]
-    public void SkatSelfCheckReportsNoFailure()
-    {
-        ClassicCardGameManager manager = LoadGame("GameConfig/Layout/Skat", "GameConfig/DeckData/Skat_data");
-        List<string> lines = new List<string>();
-        Host.LogSink = (type, text) => { if (text.StartsWith("Test ")) lines.Add(text); };
         try
         {
-            new SkatUtilTest().Test(manager);
+            GameObject container = new GameObject("self-check");
+            ClassicCardGameManager manager = container.AddComponent<ClassicCardGameManager>();
+            XmlDocument deckLayout = new XmlDocument();
+            deckLayout.LoadXml("<deck/>");
+            manager.LoadGameConfig(Xml(layout), Xml(deck), deckLayout, "CardGameEngine/Prefabs/Region", "CardGameEngine/Prefabs/ClassicCard");
+            manager.LayoutGame(container, "deck", 768);
+            Host.Frame();
+            return manager;
         }
         finally
         {
-            Host.LogSink = null;
+            JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = loader;
         }
-        Assert.Equal(12, lines.Count);
-        Assert.All(lines, line => Assert.Contains(" yes", line));
+    }
+
+    /// <summary>The self-check reads the players of the room the practice game was started in.</summary>
+    [Fact]
+    public void SkatSelfCheckReportsNoFailure()
+    {
+        using (ClassicGameSession session = new ClassicGameSession(SkatKey, "Skat"))
+        {
+            ClassicCardGameManager manager = LoadDeck("GameConfig/Layout/Skat", "GameConfig/DeckData/Skat_data");
+            List<string> lines = new List<string>();
+            Host.LogSink = (type, text) => { if (text.StartsWith("Test ")) lines.Add(text); };
+            try
+            {
+                new SkatUtilTest().Test(manager);
+            }
+            finally
+            {
+                Host.LogSink = null;
+            }
+            Assert.Equal(12, lines.Count);
+            Assert.All(lines, line => Assert.Contains(" yes", line));
+        }
     }
 
     [Fact]

@@ -1,5 +1,5 @@
 // The player's commands, one a line, so that a person or a script can use the app:
-// show, click PATH, type PATH TEXT, call TYPE[#N].METHOD [ARG], wait SECONDS, quit.
+// show, click PATH, drag PATH PATH, type PATH TEXT, call TYPE[#N].METHOD [ARG], wait SECONDS, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,11 +24,12 @@ public sealed class Commands
             {
                 case "show": return Show();
                 case "click": return Click(arg);
+                case "drag": return Drag(arg);
                 case "type": return TypeInto(arg);
                 case "call": return Call(arg);
                 case "wait": return Wait(arg);
                 case "quit": Host.Quit(); return "bye";
-                default: return "unknown command: " + parts[0] + " (show, click PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit)";
+                default: return "unknown command: " + parts[0] + " (show, click PATH, drag PATH PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit)";
             }
         }
         catch (Exception e)
@@ -125,12 +126,32 @@ public sealed class Commands
                 return (taken ? "clicked " : "not clickable (disabled or inactive): ") + PathOf(go);
             }
         }
-        // A card, a region or anything else: a touch at its position through the project's input code.
-        Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+        // A card, a region or anything else: a touch at its position through the project's input code,
+        // on the part of it that is seen (the first point across it where nothing lies over it).
+        Vector3 point = go.transform.position;
+        Collider2D own = go.GetComponent<Collider2D>();
+        for (int i = 1; own != null && i < 20; i++)
+        {
+            Vector2 p = new Vector2(Mathf.Lerp(own.bounds.min.x, own.bounds.max.x, i / 20f), own.bounds.center.y);
+            if (Physics2D.OverlapPoint(p) == own) { point = p; break; }
+        }
+        Vector3 screen = Camera.main.WorldToScreenPoint(point);
         Input.Tap(new Vector2(screen.x, screen.y));
         Host.Frame();
         Host.Frame();
         return "touched " + PathOf(go) + " at " + screen.x.ToString("0", CultureInfo.InvariantCulture) + "," + screen.y.ToString("0", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>A card dragged by a touch from its position to another object's (a region).</summary>
+    string Drag(string arg)
+    {
+        string[] parts = arg.Split(new[] { ' ' }, 2);
+        GameObject from = Find(parts[0]), to = parts.Length > 1 ? Find(parts[1]) : null;
+        if (from == null || to == null) return "nothing at " + (from == null ? parts[0] : parts.Length > 1 ? parts[1] : "(no target)");
+        Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position), b = Camera.main.WorldToScreenPoint(to.transform.position);
+        Input.Drag(new Vector2(a.x, a.y), new Vector2(b.x, b.y));
+        for (int i = 0; i < 44; i++) Host.Frame();
+        return "dragged " + PathOf(from) + " to " + PathOf(to);
     }
 
     string TypeInto(string arg)
@@ -167,7 +188,7 @@ public sealed class Commands
             System.Type t = mb.GetType();
             if (t.Name != typeName && t.FullName != typeName) continue;
             if (--nth > 0) continue;
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == methodName))
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == methodName))
             {
                 ParameterInfo[] ps = m.GetParameters();
                 if (ps.Length != (value == null ? 0 : 1)) continue;
