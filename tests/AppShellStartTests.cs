@@ -43,8 +43,9 @@ public class AppShellStartTests
         AppShellHost.Start(data);
         try
         {
-            Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Dashboard" || Application.loadedLevelName == "DailyBonus", 60), Application.loadedLevelName);
+            Assert.True(Host.RunUntil(() => BulldogAppManager.Singleton.Service.Services.CurrentUser != null, 60));
             Assert.Equal(user, BulldogAppManager.Singleton.Service.Services.CurrentUser.Username);
+            Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Dashboard" || Application.loadedLevelName == "DailyBonus", 60), Application.loadedLevelName);
         }
         finally { AppShellHost.Stop(); }
     }

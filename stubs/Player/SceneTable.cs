@@ -12,7 +12,7 @@ public static class SceneTable
         Scene("Init", "Init"),
         Scene("Preloader", "Preloader"),
         Scene("Preloader_Status", "PreloaderStatus"),
-        Scene("First_Run", "FirstRun"),
+        Scene("First_Run", "Scenes/FirstRun"),
         Scene("EULA", "Eula"),
         Scene("StandardPrivatePolicyChanged", "StandardPrivacyPolicyChanged"),
         Scene("Register", "Scenes/Register"),
