@@ -1,0 +1,135 @@
+using System.Linq;
+using JalvaNor.Bulldog.Game;
+using JalvaNor.Cobra.Game.View.Region;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 19-23: practice, quick match, invitations and the score screen, from a log-in,
+/// with Hearts.</summary>
+public class GameFlowTests
+{
+    const string Hearts = "02d2e075-b124-11e4-960b-123139026e46";
+
+    /// <summary>Logged in, the daily bonus collected, Hearts picked in the dashboard's catalog
+    /// (the app's own call of the catalog tile's click: the game set, its dashboard loaded).</summary>
+    static PlayerHost AtGameDashboard(string user)
+    {
+        PlayerHost host = AppShellHost.StartAt("DailyBonus", user);
+        host.Commands.Execute("call DailyBonus.CollectDailyBonus");
+        Assert.True(AppShellHost.Reach("Dashboard"));
+        Host.Advance(2);
+        GameManager.Singleton.SetCurrentGameByKey(Hearts);
+        BulldogAppManager.Singleton.LoadScene("Game_Dashboard");
+        Assert.True(AppShellHost.Reach("Game_Dashboard"));
+        Host.Advance(2);
+        return host;
+    }
+
+    /// <summary>A new verified user with a display name.</summary>
+    static string NewUser(string displayName)
+    {
+        string name = displayName.ToLowerInvariant() + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        AppShellHost.Server.AddUser(name, "secret1", new System.Collections.Generic.Dictionary<string, string> { { "display-name", displayName } });
+        return name;
+    }
+
+    static IRegion Region(string id)
+    {
+        BaseGame game = Object.FindObjectOfType<BaseGame>();
+        return game == null || game.CGManager == null || game.CGManager.GetRegions() == null ? null : game.CGManager.GetRegions().FirstOrDefault(r => r.GetData().Id == id);
+    }
+
+    static string[] Cards(string id, bool enabledOnly = false)
+    {
+        IRegion region = Region(id);
+        return region == null ? new string[0] : region.GetRegionObjectList().Where(c => !enabledOnly || c.IsEnabled()).Select(c => c.GetData().Id).ToArray();
+    }
+
+    /// <summary>A round of Hearts as the person plays it: three cards passed, then a card the
+    /// rules allow on each trick, by dragging them; ends on Game_Score.</summary>
+    static void PlayRound(PlayerHost host)
+    {
+        Assert.True(Host.RunUntil(() => Cards("player-1").Length == 13 && Region("card-passing-region-player-1").GetData().CanDropCards, 60));
+        foreach (string card in Cards("player-1").Take(3)) host.Commands.Execute("drag " + card + " card-passing-region-player-1");
+        host.Commands.Execute("call HeartsGame.OnDone");
+        while (Host.RunUntil(() => Application.loadedLevelName != "Hearts" || Region("table").GetData().CanDropCards && Object.FindObjectOfType<BaseGame>().CGManager.ActivePlayer.IsMe(), 120)
+            && Application.loadedLevelName == "Hearts")
+            host.Commands.Execute("drag " + Cards("player-1", true)[0] + " table");
+        Assert.True(AppShellHost.Reach("Game_Score", 120));
+        Host.Advance(1);
+    }
+
+    [Fact]
+    public void PracticeFromTheGameDashboardPlaysARoundAgainstAIAndShowsTheScoresForFree()
+    {
+        string user = NewUser("Nora");
+        PlayerHost host = AtGameDashboard(user);
+        try
+        {
+            int coins = AppShellHost.Server.GetUserValue(user, "coins");
+            host.Commands.Execute("call GameDashboard.PlayPracticeClick");
+            Assert.True(AppShellHost.Reach("Hearts"), Application.loadedLevelName + string.Join("\n", Host.Errors));
+            Assert.Equal(3, GameManager.Singleton.CurrentRoom.Players.Count(p => p.IsAI()));
+            PlayRound(host);
+
+            string shown = host.Commands.Execute("show");
+            // A column and a total for each of the four seats, the person's own name among them.
+            Assert.Equal(4, shown.Split('\n').Count(l => l.Contains("total1Text [")));
+            Assert.Contains("nicknameTextMesh [CanvasRenderer, TextMeshProUGUI] \"Nora\"", shown);
+            Assert.Equal(coins, AppShellHost.Server.GetUserValue(user, "coins"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void QuickMatchFillsTheLobbyWithAIPaysAndRecordsTheGameAndLeaves()
+    {
+        string user = NewUser("Otto");
+        PlayerHost host = AtGameDashboard(user);
+        try
+        {
+            int coins = AppShellHost.Server.GetUserValue(user, "coins");
+            host.Commands.Execute("call GameDashboard.PlayQuickplayClick");
+            Assert.True(AppShellHost.Reach("Game_Lobby"));
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("usernameText [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Otto\""), 5));
+            // Nobody else comes: the room closes and AI players take the other seats.
+            Assert.True(AppShellHost.Reach("Hearts"));
+            Assert.Equal(3, GameManager.Singleton.CurrentRoom.Players.Count(p => p.IsAI()));
+            int cost = GameManager.Singleton.CurrentGame.Theme.QuickplayCost, gain = GameManager.Singleton.CurrentGame.Theme.QuickplayGain;
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.GetUserValue(user, "coins") == coins - cost, 20));
+
+            PlayRound(host);
+            bool won = host.Commands.Execute("show").Contains("\"game.scorescreen.title.won\"");
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.GetUserValue(user, "coins") == coins - cost + (won ? gain : 0), 20));
+
+            host.Commands.Execute("call GameScore.QuitClickHandler");
+            Assert.True(AppShellHost.Reach("Game_Dashboard"));
+            Assert.True(Host.RunUntil(() => !BulldogAppManager.Singleton.Service.Services.Multiplayer.IsConnected, 5));
+            // The game entry the room's master sent shows in the game's statistics.
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("\"Games finished: 1\""), 10));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void QuickMatchWithTooFewCoinsAsksToGoToTheStore()
+    {
+        string user = NewUser("Pia");
+        PlayerHost host = AtGameDashboard(user);
+        try
+        {
+            AppShellHost.Server.SetUserValue(user, "coins", GameManager.Singleton.CurrentGame.Theme.QuickplayCost - 1);
+            host.Commands.Execute("call GameDashboard.PlayQuickplayClick");
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("\"choosegamemode.playonline.notenoughcoins\""), 10));
+            host.Commands.Execute("call UIAlertView.SecondaryButtonPressed");
+            Host.Advance(2);
+            Assert.Equal("Game_Dashboard", Application.loadedLevelName);
+            Assert.DoesNotContain("notenoughcoins", host.Commands.Execute("show"));
+            host.Commands.Execute("call GameDashboard.PlayQuickplayClick");
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("\"choosegamemode.playonline.notenoughcoins\""), 10));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            Assert.True(AppShellHost.Reach("Store"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+}
