@@ -132,4 +132,36 @@ public class GameFlowTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    static int Sum(string shown, string field)
+    {
+        return shown.Split('\n').Where(l => l.Contains(field + " [")).Sum(l => int.Parse(l.Substring(l.LastIndexOf(' ') + 1).Trim('"')));
+    }
+
+    [Fact]
+    public void ScoreScreenContinuesWithTheTotalsCarriedOnAndOpensTheFeedback()
+    {
+        string user = NewUser("Rita");
+        PlayerHost host = AtGameDashboard(user);
+        try
+        {
+            host.Commands.Execute("call GameDashboard.PlayPracticeClick");
+            Assert.True(AppShellHost.Reach("Hearts"));
+            PlayRound(host);
+            host.Commands.Execute("call GameScore.ContinueClickHandler");
+            // The AI players ask to continue too; then the next round is dealt.
+            Assert.True(AppShellHost.Reach("Hearts"));
+            PlayRound(host);
+            string shown = host.Commands.Execute("show");
+            Assert.True(Sum(shown, "total1Text") > Sum(shown, "line1Text"));
+
+            host.Commands.Execute("call GameScore.SendFeedbackClick");
+            Assert.Contains("\"sendfeedback.ingame\"", host.Commands.Execute("show"));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            // The feedback screen opens to return to the game's dashboard once sent.
+            Assert.True(AppShellHost.Reach("SendFeedback"));
+            Assert.True(SendFeedback.GoToGameDashboard);
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }
