@@ -12,7 +12,7 @@ public class GameFlowTests
 
     /// <summary>Logged in, the daily bonus collected, Hearts picked in the dashboard's catalog
     /// (the app's own call of the catalog tile's click: the game set, its dashboard loaded).</summary>
-    static PlayerHost AtGameDashboard(string user)
+    internal static PlayerHost AtGameDashboard(string user)
     {
         PlayerHost host = AppShellHost.StartAt("DailyBonus", user);
         host.Commands.Execute("call DailyBonus.CollectDailyBonus");
@@ -26,7 +26,7 @@ public class GameFlowTests
     }
 
     /// <summary>A new verified user with a display name.</summary>
-    static string NewUser(string displayName)
+    internal static string NewUser(string displayName)
     {
         string name = displayName.ToLowerInvariant() + System.Guid.NewGuid().ToString("N").Substring(0, 8);
         AppShellHost.Server.AddUser(name, "secret1", new System.Collections.Generic.Dictionary<string, string> { { "display-name", displayName } });

@@ -1,0 +1,134 @@
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using JalvaNor.Cobra.Core.Model;
+using JalvaNor.Cobra.Core.Service;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 21 and 22: inviting a friend to a game and answering an invitation. The friend
+/// is a second installation: the project's services logged in as another user on the same
+/// backend and game server. Pushes the backend sends reach the app as its push service hands
+/// them on (BulldogAppManager.HandleOnRemoteNotification with the push's custom data).</summary>
+public class GameInvitationTests
+{
+    const string Hearts = "02d2e075-b124-11e4-960b-123139026e46";
+
+    sealed class Friend
+    {
+        public readonly Services Services = new Services(true);
+        public readonly CobraUser User;
+        public CobraRoom Room;
+        public CobraInvitation2 Invitation;
+        public string Declined;
+
+        public Friend(string displayName)
+        {
+            string name = displayName.ToLowerInvariant() + Guid.NewGuid().ToString("N").Substring(0, 8);
+            AppShellHost.Server.AddUser(name, "secret1", new Dictionary<string, string> { { "display-name", displayName } });
+            Services.Init(AppShellHost.Server.Host + "/services", "http", BulldogAppManager.COBRA_APPLICATION_KEY, BulldogAppManager.COBRA_APPLICATION_VERSION, Guid.NewGuid().ToString(), null, "en_GB", "en", null);
+            CobraUser user = null;
+            Services.User.LoginUserWithCredentialsAsync(name, "secret1", (s, u) => user = u, (s, e) => { throw e; });
+            Assert.True(Host.RunUntil(() => user != null, 10));
+            User = user;
+            Services.Multiplayer.UserEnterQuickplayRoom += (s, room, player) => { if (player.IsMe()) Room = room; };
+            Services.Multiplayer.ReceiveInvitation += (s, invitation) => Invitation = invitation;
+            Services.Multiplayer.InvitationDeclined += (s, room, buddy, reason) => Declined = reason;
+            bool connected = false;
+            Services.Multiplayer.ConnectOnline(User, s => connected = true, (s, e) => { throw e; });
+            Assert.True(Host.RunUntil(() => connected, 10));
+        }
+
+        /// <summary>Runs frames until the condition holds. The app's own connection took over the
+        /// one event pump of the process, so this installation's events are pumped here.</summary>
+        public bool Until(Func<bool> condition, float seconds = 20)
+        {
+            return Host.RunUntil(() => { Services.Multiplayer.FixedUpdate(); return condition(); }, seconds);
+        }
+    }
+
+    /// <summary>The pushes the backend sends to a user, as the custom data the app reads.</summary>
+    sealed class Pushes : IDisposable
+    {
+        readonly ConcurrentQueue<(string, IDictionary)> sent = new ConcurrentQueue<(string, IDictionary)>();
+        readonly Action<string, IDictionary<string, string>> handler;
+
+        public Pushes()
+        {
+            handler = (userKey, push) =>
+            {
+                Dictionary<object, object> data = new Dictionary<object, object>();
+                foreach (JsonElement pair in JsonDocument.Parse(push["custom-dictionary"]).RootElement.EnumerateArray())
+                    data[pair.GetProperty("key").GetString()] = pair.GetProperty("value").GetString();
+                sent.Enqueue((userKey, data));
+            };
+            AppShellHost.Server.PushSent += handler;
+        }
+
+        public IDictionary For(string userKey)
+        {
+            (string, IDictionary) push = default;
+            Assert.True(Host.RunUntil(() => sent.TryDequeue(out push) && push.Item1 == userKey, 10));
+            return push.Item2;
+        }
+
+        public void Dispose() { AppShellHost.Server.PushSent -= handler; }
+    }
+
+    /// <summary>The friend opens an invite room and invites the person; the push reaches the
+    /// app, which fetches the invitation by its data token and asks.</summary>
+    static Friend Invited(PlayerHost host, Pushes pushes)
+    {
+        Friend tom = new Friend("Tom");
+        tom.Services.Multiplayer.CreateInviteRoom(Guid.NewGuid().ToString(), 4);
+        Assert.True(tom.Until(() => tom.Room != null));
+        tom.Services.Multiplayer.SendGameInvitation(GameManager.Singleton.MeAsBuddy, tom.Room, Hearts, "PLAY", "general.games.invite", new[] { "Tom", "Hearts" }, 0, "message.caf", s => { }, (s, e) => { throw e; });
+        BulldogAppManager.Singleton.HandleOnRemoteNotification(pushes.For(BulldogAppManager.Singleton.Service.Services.CurrentUser.Key));
+        Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("\"gamemanager.invitation.invited\"")));
+        return tom;
+    }
+
+    [Fact]
+    public void AnAcceptedInvitationJoinsTheFriendsLobbyAndTheGameStartsWithAIInTheFreeSeats()
+    {
+        PlayerHost host = GameFlowTests.AtGameDashboard(GameFlowTests.NewUser("Sara"));
+        using (Pushes pushes = new Pushes())
+        {
+            try
+            {
+                Friend tom = Invited(host, pushes);
+                host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+                Assert.True(tom.Until(() => Application.loadedLevelName == "Game_Lobby"));
+                Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("LocalizedUIText] \"Tom\"")));
+                // The friend starts: his room is closed and, as its master, he seats AI players.
+                tom.Services.Multiplayer.UpdateQuickplayRoom(tom.Room, Hearts + "_" + Guid.NewGuid() + "_closed", 2);
+                tom.Room.AddAIPlayer(CobraPlayer.CreateAIPlayer("Bot One"));
+                tom.Room.AddAIPlayer(CobraPlayer.CreateAIPlayer("Bot Two"));
+                Assert.True(tom.Until(() => Application.loadedLevelName == "Hearts", 30));
+                Assert.Equal(new[] { false, false, true, true }, GameManager.Singleton.CurrentRoom.Players.Select(p => p.IsAI()).OrderBy(a => a));
+            }
+            finally { AppShellHost.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void ADeclinedInvitationIsReportedToTheInviter()
+    {
+        PlayerHost host = GameFlowTests.AtGameDashboard(GameFlowTests.NewUser("Ute"));
+        using (Pushes pushes = new Pushes())
+        {
+            try
+            {
+                Friend tom = Invited(host, pushes);
+                host.Commands.Execute("call UIAlertView.SecondaryButtonPressed");
+                Assert.True(tom.Until(() => tom.Declined != null));
+                Assert.Equal("user-decline", tom.Declined);
+                Assert.Equal("Game_Dashboard", Application.loadedLevelName);
+            }
+            finally { AppShellHost.Stop(); }
+        }
+    }
+}
