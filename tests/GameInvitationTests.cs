@@ -131,4 +131,59 @@ public class GameInvitationTests
             finally { AppShellHost.Stop(); }
         }
     }
+
+    [Fact]
+    public void APersonInvitesABuddyWhoJoinsAndStartsTheGameWithAIInTheFreeSeats()
+    {
+        PlayerHost host = GameFlowTests.AtGameDashboard(GameFlowTests.NewUser("Vera"));
+        using (Pushes pushes = new Pushes())
+        {
+            try
+            {
+                Friend tom = new Friend("Tom");
+                Services mine = BulldogAppManager.Singleton.Service.Services;
+                bool asked = false, confirmed = false;
+                tom.Services.Multiplayer.RequestBuddyAsync(mine.CurrentUser.Key, "view", "You have a new friend invite", new string[0], 0, "friend_request.caf", "friend-request", "created", "{}", null, s => asked = true, (s, e) => { throw e; });
+                Assert.True(Host.RunUntil(() => asked, 10));
+                pushes.For(mine.CurrentUser.Key);
+                mine.Multiplayer.ConfirmBuddyRequestAsync(tom.User.Key, s => confirmed = true, (s, e) => { throw e; });
+                Assert.True(Host.RunUntil(() => confirmed, 10));
+
+                host.Commands.Execute("call GameDashboard.PlayWithFriendsClick");
+                Assert.True(tom.Until(() => Application.loadedLevelName == "InvitePlayers"));
+                Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("displayNameLabel [CanvasRenderer, TextMeshProUGUI] \"Tom\"")));
+                host.Commands.Execute("call FriendGridCell.OnInviteClick");
+                Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("invited(Clone) [FriendGridCell, Toggle]\n        background [CanvasRenderer, Image]\n        displayNameLabel [CanvasRenderer, TextMeshProUGUI] \"Tom\"")));
+                // The friend's device gets the push, fetches the invitation by its token and joins.
+                tom.Services.HandleRemoteNotification(pushes.For(tom.User.Key));
+                Assert.True(tom.Until(() => tom.Invitation != null));
+                Assert.Equal(Hearts, tom.Invitation.GameType);
+                tom.Services.Multiplayer.JoinQuickplayRoomWithInvitation(tom.Invitation);
+                Assert.True(tom.Until(() => tom.Room != null && GameManager.Singleton.CurrentRoom.Players.Count == 2));
+
+                host.Commands.Execute("call InvitePlayers.StartInvitePlay");
+                Assert.True(tom.Until(() => Application.loadedLevelName == "Hearts", 30));
+                Assert.Equal(new[] { false, false, true, true }, GameManager.Singleton.CurrentRoom.Players.Select(p => p.IsAI()).OrderBy(a => a));
+            }
+            finally { AppShellHost.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void AnInviteGameCannotStartBeforeAFriendHasAccepted()
+    {
+        PlayerHost host = GameFlowTests.AtGameDashboard(GameFlowTests.NewUser("Wim"));
+        try
+        {
+            host.Commands.Execute("call GameDashboard.PlayWithFriendsClick");
+            Assert.True(AppShellHost.Reach("InvitePlayers"));
+            Host.Advance(1);
+            host.Commands.Execute("call InvitePlayers.StartInvitePlay");
+            Assert.Contains("\"inviteplayers.atleastoneaccept\"", host.Commands.Execute("show"));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            Host.Advance(2);
+            Assert.Equal("InvitePlayers", Application.loadedLevelName);
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }
