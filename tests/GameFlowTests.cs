@@ -164,4 +164,53 @@ public class GameFlowTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    [Fact]
+    public void PracticeOfEveryCatalogGameOpensItsGameScene()
+    {
+        PlayerHost host = AtGameDashboard(NewUser("Ivo"));
+        try
+        {
+            foreach (BulldogCatalogGame game in GameManager.Singleton.Catalog.ToList())
+            {
+                GameManager.Singleton.SetCurrentGameByKey(game.Theme.Key);
+                BulldogAppManager.Singleton.LoadScene("Game_Dashboard");
+                Assert.True(AppShellHost.Reach("Game_Dashboard"));
+                Host.Advance(1);
+                host.Commands.Execute("call GameDashboard.PlayPracticeClick");
+                Assert.True(AppShellHost.Reach(game.GameScene, 20), game.Theme.Name);
+                // The classic game of the scene, or the state game's controller that the scene's
+                // factory adds.
+                MonoBehaviour played = null;
+                Assert.True(Host.RunUntil(() => (played = (MonoBehaviour)Object.FindObjectOfType<BaseGame>() ?? Object.FindObjectOfType<JalvaNor.Bulldog.StateGame.BaseController>()) != null, 5), game.Theme.Name);
+                Assert.Equal(game.ScriptType ?? played.GetType(), played.GetType());
+                // Back as the game's quit does it (its own abandon entry aside).
+                GameManager.Singleton.StopGame();
+                GameManager.Singleton.ExitGameScene();
+                Assert.True(AppShellHost.Reach("Game_Dashboard"), game.Theme.Name);
+            }
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void LeavingTheQuickMatchLobbyStopsMatchingWithoutPaying()
+    {
+        string user = NewUser("Jan");
+        PlayerHost host = AtGameDashboard(user);
+        try
+        {
+            int coins = AppShellHost.Server.GetUserValue(user, "coins");
+            host.Commands.Execute("call GameDashboard.PlayQuickplayClick");
+            Assert.True(AppShellHost.Reach("Game_Lobby"));
+            host.Commands.Execute("call GameLobby.BackClick");
+            Assert.True(AppShellHost.Reach("Game_Dashboard"));
+            Assert.True(Host.RunUntil(() => !BulldogAppManager.Singleton.Service.Services.Multiplayer.IsConnected, 5));
+            // The room would have been closed and filled by now; nothing starts and nothing is paid.
+            Host.Advance(GameManager.DELAY_BEFORE_AI_JOINS_EMPTY_SLOTS + GameManager.DELAY_BEFORE_GAME_BEGINS_AFTER_ROOM_FULL + 10);
+            Assert.Equal("Game_Dashboard", Application.loadedLevelName);
+            Assert.Equal(coins, AppShellHost.Server.GetUserValue(user, "coins"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }
