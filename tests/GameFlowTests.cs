@@ -52,7 +52,7 @@ public class GameFlowTests
         Assert.True(Host.RunUntil(() => Cards("player-1").Length == 13 && Region("card-passing-region-player-1").GetData().CanDropCards, 60));
         foreach (string card in Cards("player-1").Take(3)) host.Commands.Execute("drag " + card + " card-passing-region-player-1");
         host.Commands.Execute("call HeartsGame.OnDone");
-        while (Host.RunUntil(() => Application.loadedLevelName != "Hearts" || Region("table").GetData().CanDropCards && Object.FindObjectOfType<BaseGame>().CGManager.ActivePlayer.IsMe(), 120)
+        while (Host.RunUntil(() => Application.loadedLevelName != "Hearts" || Region("table").GetData().CanDropCards && Object.FindObjectOfType<BaseGame>().CGManager.ActivePlayer.IsMe() && Cards("player-1", true).Length > 0, 120)
             && Application.loadedLevelName == "Hearts")
             host.Commands.Execute("drag " + Cards("player-1", true)[0] + " table");
         Assert.True(AppShellHost.Reach("Game_Score", 120));
