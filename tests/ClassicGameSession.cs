@@ -57,6 +57,37 @@ sealed class ClassicGameSession : IDisposable
         return region == null ? new List<string>() : region.GetRegionObjectList().Where(c => c.IsEnabled()).Select(c => c.GetData().Id).ToList();
     }
 
+    JalvaNor.Cobra.Game.Manager.CardGameManager tracked;
+    string myAction;
+
+    /// <summary>What the game last asked the person to do, while it is their turn.</summary>
+    public string MyAction
+    {
+        get
+        {
+            BaseGame game = Game;
+            if (game != null && game.CGManager != null && game.CGManager != tracked)
+            {
+                tracked = game.CGManager;
+                tracked.OnPlayerActivatedWithAction += (player, action, time) => { myAction = player.IsMe() ? action : null; };
+            }
+            return MyTurn ? myAction : null;
+        }
+    }
+
+    /// <summary>Plays the person's card: tries the cards the game leaves enabled, by a drag to the
+    /// table, until one leaves the hand; a card refused stays in the hand.</summary>
+    public string PlayCard(string hand, string table)
+    {
+        myAction = null;
+        foreach (string card in EnabledCards(hand))
+        {
+            Drag(card, table);
+            if (!Cards(hand).Contains(card)) return card;
+        }
+        return null;
+    }
+
     public bool MyTurn { get { return Game != null && Game.CGManager != null && Game.CGManager.ActivePlayer != null && Game.CGManager.ActivePlayer.IsMe(); } }
 
     public string Drag(string card, string region) { return Run("drag " + card + " " + region); }

@@ -58,7 +58,7 @@ public static class SceneTable
         Scene("Skat", "JalvaNor.Bulldog.Game.Skat.SkatGame"),
         Scene("Jass", "JassGame"),
         Scene("Blackjack", "BlackjackGame"),
-        Scene("Botifarra", "BotifarraGame"),
+        Scene("Botifarra", "Games/Botifarra"),
         Scene("Kingen", "KingenGame"),
         Scene("Michigan", "MichiganGame"),
         Scene("Belote", "BeloteGame"),

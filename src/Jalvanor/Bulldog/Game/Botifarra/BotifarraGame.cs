@@ -841,7 +841,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			CobraObject sendObject = new CobraObject();
 			sendObject.Put(COMMAND, "NotTakeTrump");
 			sendObject.Put("player", player.ToCobraObject());
-			cgManager.SendRoomMessage(sendObject);
+			cgManager.SendRoomMessage(sendObject, true);
 		}
 
 		private void HandleNotTakeTrump()
@@ -1011,7 +1011,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			sendObject.Put(COMMAND, "RequestSetTrump");
 			sendObject.Put("suit", (int)trump);
 			sendObject.Put("player", player.ToCobraObject());
-			cgManager.SendRoomMessage(sendObject);
+			cgManager.SendRoomMessage(sendObject, true);
 		}
 
 		private void SendRequestPassTrump(CobraPlayer player)
@@ -1019,7 +1019,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			CobraObject sendObject = new CobraObject();
 			sendObject.Put(COMMAND, "RequestPassTrump");
 			sendObject.Put("player", player.ToCobraObject());
-			cgManager.SendRoomMessage(sendObject);
+			cgManager.SendRoomMessage(sendObject, true);
 		}
 
 		private IEnumerator AutoChooseTrump(float delay)
@@ -1060,7 +1060,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 				CobraObject sendObject = new CobraObject();
 				sendObject.Put(COMMAND, "SetTrump");
 				sendObject.Put("suit", (int)trump);
-				cgManager.SendRoomMessage(sendObject);
+				cgManager.SendRoomMessage(sendObject, true);
 			}
 		}
 
@@ -1315,7 +1315,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			CobraObject sendObject = new CobraObject();
 			sendObject.Put(COMMAND, "RequestRaise");
 			sendObject.Put("player", player.ToCobraObject());
-			cgManager.SendRoomMessage(sendObject);
+			cgManager.SendRoomMessage(sendObject, true);
 		}
 
 		private void SendRequestStopRaising(CobraPlayer player)
@@ -1323,7 +1323,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			CobraObject sendObject = new CobraObject();
 			sendObject.Put(COMMAND, "RequestStopRaising");
 			sendObject.Put("player", player.ToCobraObject());
-			cgManager.SendRoomMessage(sendObject);
+			cgManager.SendRoomMessage(sendObject, true);
 		}
 
 		private IEnumerator AutoSendRaise(CobraPlayer raisee, float delay)
@@ -1359,7 +1359,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 				CobraObject sendObject = new CobraObject();
 				sendObject.Put(COMMAND, "Raise");
 				sendObject.Put("player", player.ToCobraObject());
-				cgManager.SendRoomMessage(sendObject);
+				cgManager.SendRoomMessage(sendObject, true);
 			}
 		}
 
