@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JalvaNor.Gambina.Commons.Util;
 
 /// <summary>
 /// Text and button choices for a status message shown during startup, read from JSON.
@@ -32,7 +31,7 @@ public class PreloaderStatusObject {
 		this.SecondaryButtonAction = statusObj.SecondaryButtonAction;
 	}
 
-	public PreloaderStatusObject (string title, string text, string primaryButtonText, PreloaderStatus.ButtonAction primaryButtonAction, string secondaryButtonText, PreloaderStatus.ButtonAction secondaryButtonAction)
+	public PreloaderStatusObject (string title, string text, string primaryButtonText, PreloaderStatus.ButtonAction primaryButtonAction, string secondaryButtonText = "", PreloaderStatus.ButtonAction secondaryButtonAction = PreloaderStatus.ButtonAction.NONE)
 	{
 		this.Title = title;
 		this.Text = text;

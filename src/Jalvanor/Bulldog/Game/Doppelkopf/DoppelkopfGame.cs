@@ -9,10 +9,7 @@ using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Core.Util;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.Manager;
-using JalvaNor.Cobra.Game.Animation;
-using JalvaNor.Cobra.Game.View.Card;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.AI;
@@ -1087,6 +1084,20 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 
 			return tmpCards;
 		}
+		protected override void DetermineAIHandling ()
+		{
+			// A new master resumes the active player's last action, or finishes a full trick.
+			if (!cgManager.IsMaster || cgManager.IsDealing || cgManager.ActivePlayer == null)
+				return;
+
+			if (cgManager.GetRegion (REGION_ID_TABLE).GetRegionObjectList ().Count == GameManager.Singleton.CurrentRoom.Players.Count) {
+				HandleCardOnTable ();
+				return;
+			}
+			float remainingTime = GetAvatar (cgManager.ActivePlayer).GetRemainingTime ();
+			ActivateAIHandling (cgManager.ActivePlayer, GetPlayerLastAction (cgManager.ActivePlayer), remainingTime);
+		}
+
 		protected override void ActivateAIHandling (CobraPlayer player, string action, float time)
 		{
 			if (!cgManager.IsMaster)

@@ -5,22 +5,15 @@ using System.Linq;
 using Jalvanor.Thylacine.Commons.Util;
 using JalvaNor.Cobra.Game.Manager;
 using JalvaNor.Cobra.Game.Model;
-using JalvaNor.Cobra.Game.Model.Card.Classic;
 using JalvaNor.Cobra.Game.Model.Region;
-using JalvaNor.Cobra.Game.Util;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using JalvaNor.Cobra.Game.View.Region;
 using JalvaNor.Cobra.Game.View.Region.Layout;
-using JalvaNor.Cobra.Game.View.CardObject;
-using JalvaNor.Bulldog.Game.GinRummy.Model.GinRummy;
 using System;
 using JalvaNor.Bulldog.Game.GinRummy.View;
-using JalvaNor.Bulldog.Game.GinRummy.Util;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Core.Service;
-using JalvaNor.Cobra.Game.Util.ClassicGameUtils;
-using JalvaNor.Cobra.Game.Util.ClassicGameUtils.Combination;
 using JalvaNor.Cobra.Game.AI;
 using UnityEngine.UI;
 using TMPro;
@@ -119,7 +112,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
             base.Awake();
 
             gameDataPath = "GameConfig/Layout/GinRummy";
-			deckDataPath = "GameConfig/deckData/GinRummy_data";
+			deckDataPath = "GameConfig/DeckData/GinRummy_data";
 			startRegion = REGION_ID_DECK;
 
 			gameStateUtil = new GameStateUtil("ginrummy", "1.0");
@@ -388,8 +381,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 			{
 				case REGION_ID_MAIN_PLAYER:
 						//gamestate
-						CobraObject cardStateDataMePickupCard = new CobraObject();
-						cardStateDataMePickupCard.Put ("card", gameStateUtil.CreateCardNode (obj));
+						Dictionary<string, object> cardStateDataMePickupCard = new Dictionary<string, object>();
+						cardStateDataMePickupCard.Add ("card", gameStateUtil.CreateCardNode (obj));
 
 						gameStateUtil.AddDataToNode (gameStateUtil.AddNode ("gameflow", null, "pickup-card", obj.GetOwner()), cardStateDataMePickupCard);
 
@@ -406,8 +399,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 				break;
 
 				case REGION_ID_OTHER_PLAYER:
-					CobraObject cardStateDataOtherPlayerPickupCard = new CobraObject();
-					cardStateDataOtherPlayerPickupCard.Put ("card", gameStateUtil.CreateCardNode (obj));
+					Dictionary<string, object> cardStateDataOtherPlayerPickupCard = new Dictionary<string, object>();
+					cardStateDataOtherPlayerPickupCard.Add ("card", gameStateUtil.CreateCardNode (obj));
 					gameStateUtil.AddDataToNode (gameStateUtil.AddNode ("gameflow", null, "pickup-card", obj.GetOwner()), cardStateDataOtherPlayerPickupCard);
 
 					// Check for 11 cards in hand - show discard button
@@ -420,8 +413,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 					DisableAllCardsExceptTopOne(REGION_ID_DISCARD_PILE);
 
 					//gamestate
-					CobraObject cardStateDataDiscardCard = new CobraObject();
-					cardStateDataDiscardCard.Put ("card", gameStateUtil.CreateCardNode (obj));
+					Dictionary<string, object> cardStateDataDiscardCard = new Dictionary<string, object>();
+					cardStateDataDiscardCard.Add ("card", gameStateUtil.CreateCardNode (obj));
 					gameStateUtil.AddDataToNode (gameStateUtil.AddNode ("gameflow", null, "throw-card", obj.GetOwner()), cardStateDataDiscardCard);
 
 					// The first card to reach the discard pile is the upturn from the stock; only
@@ -577,6 +570,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 					LogError("DetermineAI error! There are either less than 10 cards or more than 11 in one of the hand regions!");
 				}
 			}
+		}
+
+		public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
+		{
+			// Any card of the hand may be discarded.
+			return cgManager.GetRegion (player, REGION_NAME_HAND).GetRegionObjectList ();
 		}
 
 		protected override void ActivateAIHandling(CobraPlayer player, string action, float time)
