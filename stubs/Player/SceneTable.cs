@@ -61,7 +61,7 @@ public static class SceneTable
         Scene("Botifarra", "Games/Botifarra"),
         Scene("Kingen", "KingenGame"),
         Scene("Michigan", "MichiganGame"),
-        Scene("Belote", "BeloteGame"),
+        Scene("Belote", "Games/Belote"),
         Scene("FrenchTarot", "FrenchTarotGame"),
         Scene("WizardGame", "WizardGame"),
         Scene("SixNimmt", "SixNimmtGame"),
