@@ -54,7 +54,7 @@ public static class SceneTable
         Scene("Hearts", "HeartsGame"),
         Scene("BigTwo", "BigTwoGame"),
         Scene("Bridge", "BridgeGame"),
-        Scene("Cribbage", "CribbageGame"),
+        Scene("Cribbage", "Games/Cribbage"),
         Scene("Skat", "JalvaNor.Bulldog.Game.Skat.SkatGame"),
         Scene("Jass", "JassGame"),
         Scene("Blackjack", "BlackjackGame"),

@@ -1,0 +1,34 @@
+using UnityEngine;
+using Xunit;
+
+public class GamesCribbageTests
+{
+    /// <summary>The next button, shown between the shows.</summary>
+    static bool NextShown()
+    {
+        GameObject next = Commands.Find("_nextButton/Button");
+        return next != null && next.activeInHierarchy;
+    }
+
+    [Fact]
+    public void PracticeRoundThrowsToTheCribPegsShowsAndScores()
+    {
+        using (ClassicGameSession s = new ClassicGameSession("9cd996d0-bd05-11e4-825f-123139026e46", "Cribbage"))
+        {
+            int steps = 0;
+            while (steps++ < 40 && s.WaitFor(() => Application.loadedLevelName != "Cribbage" || s.MyAction != null || NextShown(), 120))
+            {
+                if (Application.loadedLevelName != "Cribbage") break;
+                string action = s.MyAction;
+                // Crib cards and played cards are both laid on the table; the game moves the crib's.
+                if (action == "RequestThrowCribCard" || action == "RequestThrowPlayCard") Assert.NotNull(s.PlayCard("hand-player-1", "table"));
+                else
+                {
+                    s.Run("click _nextButton/Button");
+                    s.WaitFor(() => false, 1);
+                }
+            }
+            Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 120));
+        }
+    }
+}
