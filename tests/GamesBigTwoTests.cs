@@ -1,0 +1,50 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class GamesBigTwoTests
+{
+    static bool Shown(string path)
+    {
+        GameObject button = Commands.Find(path);
+        return button != null && button.activeInHierarchy;
+    }
+
+    [Fact]
+    public void PracticeRoundLaysSinglesPassesAndScores()
+    {
+        using (ClassicGameSession s = new ClassicGameSession("fee69bd9-b123-11e4-960b-123139026e46", "BigTwo"))
+        {
+            int turns = 0, laid = 0;
+            System.Collections.Generic.HashSet<string> refused = new System.Collections.Generic.HashSet<string>();
+            while (turns++ < 60 && s.WaitFor(() => Application.loadedLevelName != "BigTwo" || s.MyTurn && s.Region("table").GetData().CanDropCards, 120))
+            {
+                if (Application.loadedLevelName != "BigTwo") break;
+                bool done = false;
+                // A single card laid on the table shows Done when it beats the last play; else it
+                // goes back to the hand and the next one is tried.
+                foreach (string card in s.EnabledCards("hand-player-1").Except(refused).ToList())
+                {
+                    s.Drag(card, "table");
+                    if (s.Cards("hand-player-1").Contains(card)) continue;
+                    if (Shown("doneButton"))
+                    {
+                        s.Run("call BigTwoGame.OnFinish");
+                        s.WaitFor(() => false, 2);
+                        // A single that doesn't beat the table comes back to the hand.
+                        if (s.Cards("hand-player-1").Contains(card)) refused.Add(card);
+                        else laid++;
+                        done = !s.MyTurn;
+                        break;
+                    }
+                    s.Drag(card, "hand-player-1");
+                }
+                if (!done && s.MyTurn) s.Run("call BigTwoGame.OnPass");
+                if (!s.MyTurn) refused.Clear();
+                s.WaitFor(() => !s.MyTurn, 10);
+            }
+            Assert.True(laid > 0);
+            Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 120));
+        }
+    }
+}
