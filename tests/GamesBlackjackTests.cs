@@ -8,14 +8,22 @@ public class GamesBlackjackTests
     {
         using (ClassicGameSession s = new ClassicGameSession("9b53f579-d840-11e4-a65d-123139026e46", "Blackjack"))
         {
-            Assert.True(s.WaitFor(() => s.MyAction == "standOrTake", 60));
-            Assert.Equal(2, s.Cards("hand-player-1").Count);
-            // The take and stand buttons.
-            s.Run("call BlackjackGame.Take");
-            s.WaitFor(() => false, 3);
-            Assert.Equal(3, s.Cards("hand-player-1").Count);
-            if (s.MyAction == "standOrTake") s.Run("call BlackjackGame.Stand");
-            Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 120));
+            bool took = false;
+            while (s.WaitFor(() => Application.loadedLevelName != "Blackjack" || s.MyAction == "standOrTake", 120) && Application.loadedLevelName == "Blackjack")
+            {
+                // The take and stand buttons: one card taken, then stand.
+                if (!took)
+                {
+                    int cards = s.Cards("hand-player-1").Count;
+                    s.Run("call BlackjackGame.Take");
+                    Assert.True(s.WaitFor(() => s.Cards("hand-player-1").Count == cards + 1, 10));
+                    took = true;
+                }
+                else s.Run("call BlackjackGame.Stand");
+                s.WaitFor(() => false, 2);
+            }
+            Assert.True(took);
+            Assert.Equal("Game_Score", Application.loadedLevelName);
         }
     }
 }

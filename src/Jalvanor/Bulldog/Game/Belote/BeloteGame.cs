@@ -247,7 +247,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 					_gameStateUtil.SetPlayerInfo(cgManager, true);
 					
 					CobraPlayer nextPlayer = GetNextPlayerAfter(cgManager.Dealer);
-					cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 				}
 			}
 		}
@@ -321,7 +321,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 				}else if(HasThrownCard(cgManager.ActivePlayer)) {
 					DebugConsole.Log("The active player threw a card already so I'm just activating the next player.");
 					CobraPlayer nextPlayer = GetNextPlayerAfter(cgManager.ActivePlayer);
-					cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+					cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
 				}else if(cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList().Count == 0) { 
 							//if all hands have zero cards
 							//create new round
@@ -331,10 +331,10 @@ namespace JalvaNor.Bulldog.Game.Belote {
 							//if it's only the first trick after trump is chosen
 							else if (cgManager.ActivePlayer == null && _winnerLastTrick == null && AllPlayersHaveNumberOfCardsInHand(8)) {
 								CobraPlayer nextPlayer = cgManager.GetNextPlayerByTeams (cgManager.Dealer);
-								cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+								cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
 							//give round to the winner of the trick
 							}else if(_winnerLastTrick != null) {
-								cgManager.ActivatePlayer(_winnerLastTrick, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);	
+								cgManager.ActivatePlayer(_winnerLastTrick, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);	
 							}
 							return; 
 				}else {
@@ -1213,7 +1213,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 				else
 				{
 					DebugConsole.Log("ActivatePlayer: DiscardCardsAndActivatePlayer");
-					cgManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 				}
 				
 				HandleOnCardHandlingSound(CardHandlingSoundType.DISCARD_CARDS, 4);
@@ -1246,7 +1246,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 				DetermineScoreAndDiscard(cardsOnTable);
 
 			}else{
-				cgManager.ActivatePlayer(GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+				cgManager.ActivatePlayer(GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 			}
 		}
 
