@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using JalvaNor.Bulldog.Game.Schafkopf;
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Game.Manager.Classic;
+using JalvaNor.Cobra.Game.View.Region;
 using UnityEngine;
 using Xunit;
 
@@ -12,6 +15,48 @@ using Xunit;
 public class GamesPart4Tests
 {
     const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
+    const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
+
+    /// <summary>The person's turns of a trick game: when it is their turn and the table takes cards,
+    /// a card the rules refuse is dragged first (it must stay in the hand), then the first card
+    /// allowed. <paramref name="other"/> answers the game's other questions (bids, trumps) and says
+    /// whether it did. Runs until the game leaves its scene.</summary>
+    static void PlayRound(ClassicGameSession s, string table = "table", Func<bool> other = null, int maxTurns = 80)
+    {
+        for (int turn = 0; turn < maxTurns; turn++)
+        {
+            Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other())
+                || s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0, 180), "stuck in " + s.Scene);
+            if (Application.loadedLevelName != s.Scene) return;
+            if (!(s.MyTurn && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0)) continue;
+            string refused = s.Cards("player-1").Except(s.EnabledCards("player-1")).FirstOrDefault();
+            if (refused != null)
+            {
+                s.Drag(refused, table);
+                Assert.Contains(refused, s.Cards("player-1"));
+            }
+            string card = s.EnabledCards("player-1")[0];
+            // A drag is let go when the last trick is cleared away under it; the person drags again.
+            for (int i = 0; i < 3 && s.Cards("player-1").Contains(card) && s.MyTurn; i++) s.Drag(card, table);
+            Assert.DoesNotContain(card, s.Cards("player-1"));
+        }
+        Assert.Fail("the round did not end");
+    }
+
+    [Fact]
+    public void SampleRoundPlaysToTheScoreWithEachTrickDiscarded()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(SampleKey, "Sample"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 8, 60));
+            IRegion pile = s.Region("discard-pile-team-0");
+            PlayRound(s);
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+            // The first seven tricks went whole to the pile (the last one is still on the table
+            // when the round ends).
+            Assert.Equal(28, pile.GetRegionObjectList().Count);
+        }
+    }
 
     static XmlDocument Xml(string resource)
     {
