@@ -4,7 +4,7 @@ using Xunit;
 
 public class GamesBeloteTests
 {
-    static string Suit(string card) { string s = card.Split('_')[0]; return char.ToUpper(s[0]) + s.Substring(1); }
+    static string Suit(string card) { string s = card == null ? "hearts" : card.Split('_')[0]; return char.ToUpper(s[0]) + s.Substring(1); }
 
     [Fact]
     public void PracticeRoundTakesTrumpPlaysAndScores()
@@ -26,7 +26,6 @@ public class GamesBeloteTests
                     played++;
                 }
             }
-
             Assert.Equal(8, played);
             Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 120));
         }

@@ -203,6 +203,8 @@ public sealed class Commands
         if (type == typeof(string)) return value;
         if (type.IsEnum) return Enum.Parse(type, value, true);
         if (type == typeof(bool)) return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+        // An object's component, as a button that sends its click by name passes itself.
+        if (typeof(Component).IsAssignableFrom(type)) { GameObject go = Find(value); return go == null ? null : go.GetComponent(type); }
         return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
     }
 

@@ -53,7 +53,7 @@ public static class SceneTable
         Scene("Klaverjassen", "KlaverjassenGame"),
         Scene("Hearts", "HeartsGame"),
         Scene("BigTwo", "BigTwoGame"),
-        Scene("Bridge", "BridgeGame"),
+        Scene("Bridge", "Games/Bridge"),
         Scene("Cribbage", "Games/Cribbage"),
         Scene("Skat", "JalvaNor.Bulldog.Game.Skat.SkatGame"),
         Scene("Jass", "JassGame"),

@@ -104,7 +104,8 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab file lists the component classes that the prefab holds, one a line;
-        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer. The template stays out of the scene.</summary>
+        /// "Child/Path: Class" puts one on a child object, "Class field=Value" sets its fields (a list
+        /// with commas); "@layer Name" sets its layer. The template stays out of the scene.</summary>
         static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached) && cached) return cached;
@@ -140,9 +141,19 @@ namespace UnityEngine
                     SetField(template, target, line, value, path);
                     continue;
                 }
-                Type t = Host.FindType(line);
+                // "Class field=Value ..." also sets serialized fields of that component.
+                string[] words = line.Split(' ');
+                Type t = Host.FindType(words[0]);
                 if (t == null) Debug.LogError("Prefab " + path + ": no class " + line);
                 else if (target.GetComponent(t) == null || t == typeof(Transform)) target.AddComponentSilently(t);
+                for (int i = 1; t != null && i < words.Length; i++)
+                {
+                    string[] kv = words[i].Split('=');
+                    FieldInfo f = kv.Length == 2 ? t.GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+                    if (f == null) Debug.LogError("Prefab " + path + ": no field " + words[i] + " in " + t.Name);
+                    else f.SetValue(target.GetComponent(t), f.FieldType.IsEnum ? Enum.Parse(f.FieldType, kv[1]) : f.FieldType == typeof(string[]) ? kv[1].Split(',')
+                        : Convert.ChangeType(kv[1], f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                }
             }
             foreach (Component c in template.GetComponentsInChildren<Component>(true)) Placeholders.Fill(c, template.GetComponentsInChildren<Component>(true).ToList(), 0);
             prefabs[path] = template;
