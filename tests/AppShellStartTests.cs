@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1-3 and 7: the start, the licence, the status notice, the log-in.</summary>
+/// <summary>Jobs 1, 2, 3 and 7: the start, the status notice, the licence, the log-in.</summary>
 public class AppShellStartTests
 {
     [Fact]
@@ -43,8 +43,9 @@ public class AppShellStartTests
         AppShellHost.Start(data);
         try
         {
-            Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Dashboard" || Application.loadedLevelName == "DailyBonus", 60), Application.loadedLevelName);
+            Assert.True(Host.RunUntil(() => BulldogAppManager.Singleton.Service.Services.CurrentUser != null, 60));
             Assert.Equal(user, BulldogAppManager.Singleton.Service.Services.CurrentUser.Username);
+            Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Dashboard" || Application.loadedLevelName == "DailyBonus", 60), Application.loadedLevelName);
         }
         finally { AppShellHost.Stop(); }
     }
@@ -65,6 +66,63 @@ public class AppShellStartTests
             Assert.Equal("Login", Application.loadedLevelName);
             Assert.Null(BulldogAppManager.Singleton.Service.Services.CurrentUser);
             Assert.Contains("_textField", host.Commands.Execute("show"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void StartUpNoticeIsReadOnPreloaderStatusAndContinues()
+    {
+        AppShellHost.Server.SetAppInfo("splash_title", "Maintenance tonight");
+        AppShellHost.Server.SetAppInfo("splash_text", "The games rest from 22:00 to 23:00.");
+        try
+        {
+            PlayerHost host = AppShellHost.StartAt("Preloader_Status");
+            Assert.Equal("Preloader_Status", Application.loadedLevelName);
+            Host.Advance(2);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("\"Maintenance tonight\"", shown);
+            Assert.Contains("\"The games rest from 22:00 to 23:00.\"", shown);
+            host.Commands.Execute("call PreloaderStatus.PrimaryButtonAction");
+            Assert.True(AppShellHost.Reach("First_Run"));
+        }
+        finally
+        {
+            AppShellHost.Stop();
+            AppShellHost.Server.SetAppInfo("splash_title", null);
+            AppShellHost.Server.SetAppInfo("splash_text", null);
+        }
+    }
+
+    [Fact]
+    public void FacebookLogInReachesTheDashboard()
+    {
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            host.Commands.Execute("call FirstRun.LoginClick");
+            AppShellHost.Reach("Login");
+            host.Commands.Execute("click facebookButton");
+            Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Dashboard" || Application.loadedLevelName == "DailyBonus", 60), Application.loadedLevelName);
+            Assert.Equal("facebook", BulldogAppManager.Singleton.Service.Services.CurrentUser.Type);
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void KioskProfileStartsOnTheKioskDashboard()
+    {
+        string user = "k" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        AppShellHost.Server.AddUser(user, "secret1", new System.Collections.Generic.Dictionary<string, string> { { "app-mode", "kiosk" } });
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            host.Commands.Execute("call FirstRun.LoginClick");
+            AppShellHost.Reach("Login");
+            host.Commands.Execute("type username " + user);
+            host.Commands.Execute("type password secret1");
+            host.Commands.Execute("click loginButton");
+            Assert.True(AppShellHost.Reach("Kiosk_Dashboard"), Application.loadedLevelName);
         }
         finally { AppShellHost.Stop(); }
     }
