@@ -104,8 +104,7 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab file lists the component classes that the prefab holds, one a line;
-        /// "Child/Path: Class" puts one on a child object, "Class field=Value" sets its fields (a list
-        /// with commas); "@layer Name" sets its layer. The template stays out of the scene.</summary>
+        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer. The template stays out of the scene.</summary>
         static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached) && cached) return cached;
@@ -141,19 +140,9 @@ namespace UnityEngine
                     SetField(template, target, line, value, path);
                     continue;
                 }
-                // "Class field=Value ..." also sets serialized fields of that component.
-                string[] words = line.Split(' ');
-                Type t = Host.FindType(words[0]);
+                Type t = Host.FindType(line);
                 if (t == null) Debug.LogError("Prefab " + path + ": no class " + line);
                 else if (target.GetComponent(t) == null || t == typeof(Transform)) target.AddComponentSilently(t);
-                for (int i = 1; t != null && i < words.Length; i++)
-                {
-                    string[] kv = words[i].Split('=');
-                    FieldInfo f = kv.Length == 2 ? t.GetField(kv[0], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
-                    if (f == null) Debug.LogError("Prefab " + path + ": no field " + words[i] + " in " + t.Name);
-                    else f.SetValue(target.GetComponent(t), f.FieldType.IsEnum ? Enum.Parse(f.FieldType, kv[1]) : f.FieldType == typeof(string[]) ? kv[1].Split(',')
-                        : Convert.ChangeType(kv[1], f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
-                }
             }
             // Only the components the file lists stand for one another; a blank made for one field
             // is not taken for another.
@@ -182,6 +171,7 @@ namespace UnityEngine
             else if (ft.IsEnum) v = Enum.Parse(ft, value, true);
             else if (ft == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
             else if (ft.IsPrimitive) v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
+            else if (ft == typeof(string[])) v = value.Split(',');
             else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
             {
                 // A list: the components (or objects) at the child paths given, comma-separated.
