@@ -171,6 +171,7 @@ namespace UnityEngine
             else if (ft.IsEnum) v = Enum.Parse(ft, value, true);
             else if (ft == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
             else if (ft.IsPrimitive) v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
+            else if (ft == typeof(string[])) v = value.Split(',');
             else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
             {
                 // A list: the components (or objects) at the child paths given, comma-separated.
