@@ -48,6 +48,29 @@ public class GamesPart2Tests
     }
 
     /// <summary>
+    /// A card of a fanned hand dragged by a touch where it shows (the card next to it lies over its
+    /// middle), to a region.
+    /// </summary>
+    static void Drag(string card, string region)
+    {
+        GameObject go = GameObject.Find(card);
+        Bounds b = go.GetComponent<Collider2D>().bounds;
+        Vector3 at = go.transform.position;
+        for (float x = b.min.x + 0.01f; x < b.max.x; x += 0.01f)
+        {
+            Collider2D hit = Physics2D.OverlapPoint(new Vector2(x, b.center.y), LayerMask.GetMask("Card"));
+            if (hit != null && hit.gameObject == go)
+            {
+                at = new Vector3(x, b.center.y, go.transform.position.z);
+                break;
+            }
+        }
+        Vector3 from = Camera.main.WorldToScreenPoint(at), to = Camera.main.WorldToScreenPoint(GameObject.Find(region).transform.position);
+        Input.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y));
+        for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
+    }
+
+    /// <summary>
     /// Plays one practice round: when it is the person's turn, answer (a call on the game's
     /// screens) goes first; else, where the table takes cards, a card the game refuses is dragged
     /// to it and stays in the hand, then an allowed one is played. Ends on Game_Score, which
@@ -80,11 +103,11 @@ public class GamesPart2Tests
                 string refused = s.Cards(hand()).Except(allowed).FirstOrDefault();
                 if (refused != null)
                 {
-                    s.Drag(refused, table);
+                    Drag(refused, table);
                     Assert.Contains(refused, s.Cards(hand()));
                     s.WaitFor(() => false, 1);
                 }
-                s.Drag(allowed[0], table);
+                Drag(allowed[0], table);
                 Assert.DoesNotContain(allowed[0], s.Cards(hand()));
             }
             Assert.Equal("Game_Score", Application.loadedLevelName);
@@ -113,6 +136,13 @@ public class GamesPart2Tests
             // The suit turned up is taken (its screen offers pass), else hearts is chosen.
             return s.Run(GameObject.Find("PassButton(Clone)") != null ? "call KlaverjassenGame.ChooseTakeTrump" : "call KlaverjassenGame.ChooseTrumpHearts") != null;
         });
+    }
+
+    [Fact]
+    public void KingenPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(KingenKey, "Kingen", "table", s =>
+            Shown<JalvaNor.Bulldog.Game.Kingen.Screens.TrumpScreen>() && s.Run("call KingenGame.ChooseTrumpHearts") != null);
     }
 
     static void NoFailure(List<string> lines, int count)

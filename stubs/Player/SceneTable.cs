@@ -59,7 +59,7 @@ public static class SceneTable
         Scene("Jass", "JassGame"),
         Scene("Blackjack", "BlackjackGame"),
         Scene("Botifarra", "BotifarraGame"),
-        Scene("Kingen", "KingenGame"),
+        Scene("Kingen", "Scenes/Kingen"),
         Scene("Michigan", "MichiganGame"),
         Scene("Belote", "BeloteGame"),
         Scene("FrenchTarot", "FrenchTarotGame"),

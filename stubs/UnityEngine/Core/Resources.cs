@@ -104,7 +104,7 @@ namespace UnityEngine
         }
 
         /// <summary>A prefab file lists the component classes that the prefab holds, one a line;
-        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer. The template stays out of the scene.</summary>
+        /// "Child/Path: Class" puts one on a child object; "@layer Name" sets its layer; "[Child: ]@inactive" saves that object hidden. The template stays out of the scene.</summary>
         static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached) && cached) return cached;
@@ -134,6 +134,11 @@ namespace UnityEngine
                     target = Child(template, line.Substring(0, colon).Trim());
                     line = line.Substring(colon + 1).Trim();
                     if (line.Length == 0) continue;
+                }
+                if (line == "@inactive")
+                {
+                    target.activeSelfFlag = false;
+                    continue;
                 }
                 if (value != null)
                 {
