@@ -69,7 +69,7 @@ public static class SceneTable
         Scene("Rummy", "JalvaNor.Bulldog.Game.Rummy.RummyGame"),
         Scene("Schafkopf", "SchafkopfGame"),
         Scene("Schatzmeister", "SchatzmeisterGame"),
-        Scene("Doppelkopf", "DoppelkopfGame"),
+        Scene("Doppelkopf", "Scenes/Doppelkopf"),
     };
 
     static KeyValuePair<string, string[]> Scene(string name, params string[] components)

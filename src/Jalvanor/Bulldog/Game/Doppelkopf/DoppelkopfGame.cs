@@ -322,7 +322,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 			aiContainer.CheckOwnHands();
 			gameStateUtil.SetPlayerInfo (cgManager, true);
 			if (cgManager.IsMaster)
-				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.Dealer), PLAYER_ACTION_CHOOSE_BID, DEFAULT_ACTION_TIME);
+				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.Dealer), PLAYER_ACTION_CHOOSE_BID, DEFAULT_ACTION_TIME, true);
 
 			deckDataPath = "GameConfig/DeckData/doppelkopf_normal";
 			ReloadDeckData ();
@@ -815,7 +815,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 					MakeSoloTeams();
 				}
 				else if(gametype == BID.POVERTY){
-					cgManager.ActivatePlayer (highestBidPlayer, PLAYER_ACTION_CHOOSE_POVERTYCARDS, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer (highestBidPlayer, PLAYER_ACTION_CHOOSE_POVERTYCARDS, DEFAULT_ACTION_TIME, true);
 				}
 				else if(gametype == BID.MARRIAGE){
 					MarriageFirstTeamInit();
@@ -823,10 +823,10 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				else if (gametype == BID.NORMAL)
 				{
 					MakeNormalTeam();
-					cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.Dealer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.Dealer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 				}
 			} else if(cgManager.IsMaster){
-				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_CHOOSE_BID, DEFAULT_ACTION_TIME);
+				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_CHOOSE_BID, DEFAULT_ACTION_TIME, true);
 			}
 		}
 
@@ -857,7 +857,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 		private void MakeSoloTeams(){
 			MakeTeam (highestBidPlayer, null);
 			if (cgManager.IsMaster) {
-				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 			}
 
 		}
@@ -970,7 +970,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 								return;
 							}
 							else {
-								cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_LOOKING_FOR_TEAMMATE, DEFAULT_ACTION_TIME);
+								cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_LOOKING_FOR_TEAMMATE, DEFAULT_ACTION_TIME, true);
 							}
 						}
 					}
@@ -1056,7 +1056,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				yield return new WaitForSeconds(DELAY_BETWEEN_EACH_CARD_DISCARD);
 				cgManager.MoveCardToRegion(povertyCards[i], toRegion);
 			}
-			cgManager.ActivatePlayer(cgManager.ActivePlayer, PLAYER_ACTION_CHOOSE_POVERTYCARDS_FOR_TEAMMATE, DEFAULT_ACTION_TIME);
+			cgManager.ActivatePlayer(cgManager.ActivePlayer, PLAYER_ACTION_CHOOSE_POVERTYCARDS_FOR_TEAMMATE, DEFAULT_ACTION_TIME, true);
 		}
 
 		IEnumerator MoveCardsToHandPoverty()
@@ -1070,12 +1070,12 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				yield return new WaitForSeconds(DELAY_BETWEEN_EACH_CARD_DISCARD);
 				cgManager.MoveCardToRegion(povertyCards[i], toRegion);
 			}
-			cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+			cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 		}
 
 		private void lookingForTeamMate(){
 			if(cgManager.IsMaster)
-				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_LOOKING_FOR_TEAMMATE, DEFAULT_ACTION_TIME);
+				cgManager.ActivatePlayer (cgManager.GetNextPlayer (cgManager.ActivePlayer), PLAYER_ACTION_LOOKING_FOR_TEAMMATE, DEFAULT_ACTION_TIME, true);
 		}
 
 		public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
@@ -1433,7 +1433,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				FullTrickEndHandling (cardList);
 			} else if (cgManager.IsMaster) {
 				CobraPlayer nextPlayer = cgManager.GetNextPlayer (cgManager.ActivePlayer);
-				cgManager.ActivatePlayer (nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+				cgManager.ActivatePlayer (nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 			}
 
 		}
@@ -1471,7 +1471,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				if (cgManager.GetRegion(cgManager.ActivePlayer, REGION_NAME_HAND).GetRegionObjectList().Count == 0)
 					SendRoundFinishedMessage();
 				else
-					cgManager.ActivatePlayer (winningPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+					cgManager.ActivatePlayer (winningPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 						
 				HandleOnCardHandlingSound(CardHandlingSoundType.DISCARD_CARDS, GameManager.Singleton.CurrentRoom.Players.Count);
 			}
