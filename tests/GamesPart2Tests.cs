@@ -17,6 +17,8 @@ public class GamesPart2Tests
 {
     const string JassKey = "8faa88e7-d840-11e4-a65d-123139026e46";
     const string KlaverjassenKey = "0741ca8f-b124-11e4-960b-123139026e46";
+    const string DoppelkopfKey = "2ceb8f8e-6504-4075-870d-bf2b21e2c5b4";
+    const string FrenchTarotKey = "20d15f53-8e9b-426c-a04e-340530450b0a";
     const string KingenKey = "50ea1feb-4203-4f9c-923f-85903e6712de";
 
     /// <summary>The "Test N: ..." lines the self-checks log while run.</summary>
@@ -95,7 +97,9 @@ public class GamesPart2Tests
                 // A screen that closes fades out first; the game takes no card while it shows.
                 s.WaitFor(() => !UnityEngine.Object.FindObjectsOfType<BaseGameScreen>().Any(g => g.gameObject.activeInHierarchy), 3);
                 List<string> allowed = s.EnabledCards(hand());
-                if (!s.Region(table).GetData().CanDropCards || allowed.Count == 0)
+                // While the person's card of the last trick still lies on the table, the trick is being taken in.
+                bool mineOnTable = s.Region(table).GetRegionObjectList().Any(c => c.GetOwner() != null && c.GetOwner().IsMe());
+                if (!s.Region(table).GetData().CanDropCards || allowed.Count == 0 || mineOnTable)
                 {
                     s.WaitFor(() => false, 1);
                     continue;
@@ -143,6 +147,23 @@ public class GamesPart2Tests
     {
         PlayRound(KingenKey, "Kingen", "table", s =>
             Shown<JalvaNor.Bulldog.Game.Kingen.Screens.TrumpScreen>() && s.Run("call KingenGame.ChooseTrumpHearts") != null);
+    }
+
+    [Fact]
+    public void DoppelkopfPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
+            GameObject.Find("HealthyButton(Clone)") != null && s.Run("call DoppelkopfGame.ChooseHealthy") != null);
+    }
+
+    [Fact]
+    public void FrenchTarotPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(FrenchTarotKey, "FrenchTarot", "table", s =>
+        {
+            if (GameObject.Find("NoButton(Clone)") != null) return s.Run("call FrenchTarotGame.OnNoPoignee") != null;
+            return GameObject.Find("PassButton(Clone)") != null && s.Run("call FrenchTarotGame.PassBid") != null;
+        });
     }
 
     static void NoFailure(List<string> lines, int count)

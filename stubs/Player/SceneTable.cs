@@ -48,7 +48,7 @@ public static class SceneTable
         Scene("Kleurenwiezen", "KleurenwiezenGame"),
         Scene("Presidenten", "PresidentenGame"),
         Scene("Piekezot", "PiekezotGame"),
-        Scene("GinRummy", "GinRummyGame"),
+        Scene("GinRummy", "Scenes/GinRummy"),
         Scene("Wiezen", "WiezenGame"),
         Scene("Klaverjassen", "KlaverjassenGame"),
         Scene("Hearts", "HeartsGame"),

@@ -1700,7 +1700,8 @@ namespace JalvaNor.Cobra.Game.Manager
             List<IRegion> regions = new List<IRegion>();
             for (int i = 0; i < regionList.Count; i++)
             {
-                if (regionList[i].GetData().TeamId == teamId)
+                // -1 marks a region of no team, so a team id that maps below 0 owns no region.
+                if (teamId >= 0 && regionList[i].GetData().TeamId == teamId)
                 {
                     regions.Add(regionList[i]);
                 }
