@@ -19,6 +19,7 @@ public class GamesPart2Tests
     const string KlaverjassenKey = "0741ca8f-b124-11e4-960b-123139026e46";
     const string DoppelkopfKey = "2ceb8f8e-6504-4075-870d-bf2b21e2c5b4";
     const string FrenchTarotKey = "20d15f53-8e9b-426c-a04e-340530450b0a";
+    const string GinRummyKey = "ee2392e0-b123-11e4-960b-123139026e46";
     const string KingenKey = "50ea1feb-4203-4f9c-923f-85903e6712de";
 
     /// <summary>The "Test N: ..." lines the self-checks log while run.</summary>
@@ -164,6 +165,50 @@ public class GamesPart2Tests
             if (GameObject.Find("NoButton(Clone)") != null) return s.Run("call FrenchTarotGame.OnNoPoignee") != null;
             return GameObject.Find("PassButton(Clone)") != null && s.Run("call FrenchTarotGame.PassBid") != null;
         });
+    }
+
+    static bool Active(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        return go != null && go.activeInHierarchy;
+    }
+
+    /// <summary>Gin Rummy: the person passes the first upturn, then takes the top of the discard
+    /// pile and discards by drag, knocks when the game offers it and goes on after a knock.</summary>
+    [Fact]
+    public void GinRummyPracticeRoundPlaysToTheScore()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(GinRummyKey, "GinRummy"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-0").Count >= 10, 60), "dealt");
+            int drawn = 0, discarded = 0;
+            for (int step = 0; step < 400 && Application.loadedLevelName == "GinRummy"; step++)
+            {
+                Assert.True(s.WaitFor(() => Application.loadedLevelName != "GinRummy" || Active("ContinueButton") || s.MyTurn, 600), "turn");
+                if (Application.loadedLevelName != "GinRummy") break;
+                s.WaitFor(() => false, 1);
+                int held = s.Cards("player-0").Count;
+                if (Active("ContinueButton")) s.Run("call GinRummyGame.OnContinue");
+                else if (Active("KnockButton")) s.Run("call GinRummyGame.OnKnock");
+                else if (Active("PassButton")) s.Run("call GinRummyGame.OnPass");
+                else if (held == 10)
+                {
+                    // The top card of a pile is the one a touch on the pile meets.
+                    Vector3 pile = GameObject.Find("discard-pile").transform.position;
+                    Drag(Physics2D.OverlapPoint(new Vector2(pile.x, pile.y), LayerMask.GetMask("Card")).gameObject.name, "player-0");
+                    if (s.Cards("player-0").Count == 11) drawn++;
+                }
+                else if (held == 11)
+                {
+                    Drag(s.EnabledCards("player-0").First(), "discard-pile");
+                    if (s.Cards("player-0").Count == 10) discarded++;
+                }
+            }
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+            Assert.True(drawn > 0 && discarded > 0);
+            s.WaitFor(() => false, 1);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
+        }
     }
 
     static void NoFailure(List<string> lines, int count)
