@@ -211,6 +211,27 @@ public class GamesPart2Tests
         }
     }
 
+    /// <summary>Gin Rummy's meld choice: a card that fits both a run and a set goes where it
+    /// leaves the least deadwood, and two cards are no meld.</summary>
+    [Fact]
+    public void GinRummyHandLeavesTheLeastDeadwood()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(GinRummyKey, "GinRummy"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-0").Count >= 10, 60), "dealt");
+            List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> all = JalvaNor.Bulldog.Game.GinRummy.GinRummyUtil.GetAllCardsInTheGame((ClassicCardGameManager)s.Game.CGManager);
+            Func<string[], List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject>> cards = ids => ids.Select(id => all.First(c => c.GetData().Id == id)).ToList();
+            // 4-5-6 of hearts or three sixes: the sixes leave 4 + 5 of deadwood, the run 6 + 6.
+            List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> hand = cards(new[] { "hearts_4", "hearts_5", "hearts_6", "clubs_6", "spades_6", "diamonds_12", "diamonds_13" });
+            Dictionary<int, List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject>> groups = new JalvaNor.Bulldog.Game.GinRummy.View.GinRummySort().GetGroupedObjList(s.Game.CGManager, hand);
+            JalvaNor.Bulldog.Game.GinRummy.View.GinRummyHand best = JalvaNor.Bulldog.Game.GinRummy.GinRummyUtil.GetMostOptimalHand(hand,
+                CombinationUtil.CreateSameSuitSequenceCombinations(hand), CombinationUtil.CreateSameRankCombinations(hand));
+            Assert.Equal(new[] { "diamonds_12", "diamonds_13", "hearts_4", "hearts_5" }, best.DeadwoodCards.Select(c => c.GetData().Id).OrderBy(id => id));
+            Assert.Equal(4 + 5 + 10 + 10, JalvaNor.Bulldog.Game.GinRummy.GinRummyUtil.GetDeadwoodValue(best.DeadwoodCards));
+            Assert.Contains(groups.Values, g => g.Count == 3 && g.All(c => ((JalvaNor.Cobra.Game.Model.RegionObject.Classic.ClassicCard)c.GetData()).Rank == 6));
+        }
+    }
+
     static void NoFailure(List<string> lines, int count)
     {
         Assert.Equal(count, lines.Count);
