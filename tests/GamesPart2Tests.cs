@@ -17,6 +17,9 @@ public class GamesPart2Tests
 {
     const string JassKey = "8faa88e7-d840-11e4-a65d-123139026e46";
     const string KlaverjassenKey = "0741ca8f-b124-11e4-960b-123139026e46";
+    const string DoppelkopfKey = "2ceb8f8e-6504-4075-870d-bf2b21e2c5b4";
+    const string FrenchTarotKey = "20d15f53-8e9b-426c-a04e-340530450b0a";
+    const string GinRummyKey = "ee2392e0-b123-11e4-960b-123139026e46";
     const string KingenKey = "50ea1feb-4203-4f9c-923f-85903e6712de";
 
     /// <summary>The "Test N: ..." lines the self-checks log while run.</summary>
@@ -48,6 +51,29 @@ public class GamesPart2Tests
     }
 
     /// <summary>
+    /// A card of a fanned hand dragged by a touch where it shows (the card next to it lies over its
+    /// middle), to a region.
+    /// </summary>
+    static void Drag(string card, string region)
+    {
+        GameObject go = GameObject.Find(card);
+        Bounds b = go.GetComponent<Collider2D>().bounds;
+        Vector3 at = go.transform.position;
+        for (float x = b.min.x + 0.01f; x < b.max.x; x += 0.01f)
+        {
+            Collider2D hit = Physics2D.OverlapPoint(new Vector2(x, b.center.y), LayerMask.GetMask("Card"));
+            if (hit != null && hit.gameObject == go)
+            {
+                at = new Vector3(x, b.center.y, go.transform.position.z);
+                break;
+            }
+        }
+        Vector3 from = Camera.main.WorldToScreenPoint(at), to = Camera.main.WorldToScreenPoint(GameObject.Find(region).transform.position);
+        Input.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y));
+        for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
+    }
+
+    /// <summary>
     /// Plays one practice round: when it is the person's turn, answer (a call on the game's
     /// screens) goes first; else, where the table takes cards, a card the game refuses is dragged
     /// to it and stays in the hand, then an allowed one is played. Ends on Game_Score, which
@@ -72,7 +98,9 @@ public class GamesPart2Tests
                 // A screen that closes fades out first; the game takes no card while it shows.
                 s.WaitFor(() => !UnityEngine.Object.FindObjectsOfType<BaseGameScreen>().Any(g => g.gameObject.activeInHierarchy), 3);
                 List<string> allowed = s.EnabledCards(hand());
-                if (!s.Region(table).GetData().CanDropCards || allowed.Count == 0)
+                // While the person's card of the last trick still lies on the table, the trick is being taken in.
+                bool mineOnTable = s.Region(table).GetRegionObjectList().Any(c => c.GetOwner() != null && c.GetOwner().IsMe());
+                if (!s.Region(table).GetData().CanDropCards || allowed.Count == 0 || mineOnTable)
                 {
                     s.WaitFor(() => false, 1);
                     continue;
@@ -80,11 +108,11 @@ public class GamesPart2Tests
                 string refused = s.Cards(hand()).Except(allowed).FirstOrDefault();
                 if (refused != null)
                 {
-                    s.Drag(refused, table);
+                    Drag(refused, table);
                     Assert.Contains(refused, s.Cards(hand()));
                     s.WaitFor(() => false, 1);
                 }
-                s.Drag(allowed[0], table);
+                Drag(allowed[0], table);
                 Assert.DoesNotContain(allowed[0], s.Cards(hand()));
             }
             Assert.Equal("Game_Score", Application.loadedLevelName);
@@ -113,6 +141,95 @@ public class GamesPart2Tests
             // The suit turned up is taken (its screen offers pass), else hearts is chosen.
             return s.Run(GameObject.Find("PassButton(Clone)") != null ? "call KlaverjassenGame.ChooseTakeTrump" : "call KlaverjassenGame.ChooseTrumpHearts") != null;
         });
+    }
+
+    [Fact]
+    public void KingenPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(KingenKey, "Kingen", "table", s =>
+            Shown<JalvaNor.Bulldog.Game.Kingen.Screens.TrumpScreen>() && s.Run("call KingenGame.ChooseTrumpHearts") != null);
+    }
+
+    [Fact]
+    public void DoppelkopfPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
+            GameObject.Find("HealthyButton(Clone)") != null && s.Run("call DoppelkopfGame.ChooseHealthy") != null);
+    }
+
+    [Fact]
+    public void FrenchTarotPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(FrenchTarotKey, "FrenchTarot", "table", s =>
+        {
+            if (GameObject.Find("NoButton(Clone)") != null) return s.Run("call FrenchTarotGame.OnNoPoignee") != null;
+            return GameObject.Find("PassButton(Clone)") != null && s.Run("call FrenchTarotGame.PassBid") != null;
+        });
+    }
+
+    static bool Active(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        return go != null && go.activeInHierarchy;
+    }
+
+    /// <summary>Gin Rummy: the person passes the first upturn, then takes the top of the discard
+    /// pile and discards by drag, knocks when the game offers it and goes on after a knock.</summary>
+    [Fact]
+    public void GinRummyPracticeRoundPlaysToTheScore()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(GinRummyKey, "GinRummy"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-0").Count >= 10, 60), "dealt");
+            int drawn = 0, discarded = 0;
+            for (int step = 0; step < 400 && Application.loadedLevelName == "GinRummy"; step++)
+            {
+                Assert.True(s.WaitFor(() => Application.loadedLevelName != "GinRummy" || Active("ContinueButton") || s.MyTurn, 600), "turn");
+                if (Application.loadedLevelName != "GinRummy") break;
+                s.WaitFor(() => false, 1);
+                int held = s.Cards("player-0").Count;
+                if (Active("ContinueButton")) s.Run("call GinRummyGame.OnContinue");
+                else if (Active("KnockButton")) s.Run("call GinRummyGame.OnKnock");
+                else if (Active("PassButton")) s.Run("call GinRummyGame.OnPass");
+                else if (held == 10)
+                {
+                    // The top card of a pile is the one a touch on the pile meets.
+                    Vector3 pile = GameObject.Find("discard-pile").transform.position;
+                    Drag(Physics2D.OverlapPoint(new Vector2(pile.x, pile.y), LayerMask.GetMask("Card")).gameObject.name, "player-0");
+                    if (s.Cards("player-0").Count == 11) drawn++;
+                }
+                else if (held == 11)
+                {
+                    Drag(s.EnabledCards("player-0").First(), "discard-pile");
+                    if (s.Cards("player-0").Count == 10) discarded++;
+                }
+            }
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+            Assert.True(drawn > 0 && discarded > 0);
+            s.WaitFor(() => false, 1);
+            Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
+        }
+    }
+
+    /// <summary>Gin Rummy's meld choice: a card that fits both a run and a set goes where it
+    /// leaves the least deadwood, and two cards are no meld.</summary>
+    [Fact]
+    public void GinRummyHandLeavesTheLeastDeadwood()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(GinRummyKey, "GinRummy"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-0").Count >= 10, 60), "dealt");
+            List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> all = JalvaNor.Bulldog.Game.GinRummy.GinRummyUtil.GetAllCardsInTheGame((ClassicCardGameManager)s.Game.CGManager);
+            Func<string[], List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject>> cards = ids => ids.Select(id => all.First(c => c.GetData().Id == id)).ToList();
+            // 4-5-6 of hearts or three sixes: the sixes leave 4 + 5 of deadwood, the run 6 + 6.
+            List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> hand = cards(new[] { "hearts_4", "hearts_5", "hearts_6", "clubs_6", "spades_6", "diamonds_12", "diamonds_13" });
+            Dictionary<int, List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject>> groups = new JalvaNor.Bulldog.Game.GinRummy.View.GinRummySort().GetGroupedObjList(s.Game.CGManager, hand);
+            JalvaNor.Bulldog.Game.GinRummy.View.GinRummyHand best = JalvaNor.Bulldog.Game.GinRummy.GinRummyUtil.GetMostOptimalHand(hand,
+                CombinationUtil.CreateSameSuitSequenceCombinations(hand), CombinationUtil.CreateSameRankCombinations(hand));
+            Assert.Equal(new[] { "diamonds_12", "diamonds_13", "hearts_4", "hearts_5" }, best.DeadwoodCards.Select(c => c.GetData().Id).OrderBy(id => id));
+            Assert.Equal(4 + 5 + 10 + 10, JalvaNor.Bulldog.Game.GinRummy.GinRummyUtil.GetDeadwoodValue(best.DeadwoodCards));
+            Assert.Contains(groups.Values, g => g.Count == 3 && g.All(c => ((JalvaNor.Cobra.Game.Model.RegionObject.Classic.ClassicCard)c.GetData()).Rank == 6));
+        }
     }
 
     static void NoFailure(List<string> lines, int count)

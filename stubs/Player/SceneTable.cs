@@ -48,7 +48,7 @@ public static class SceneTable
         Scene("Kleurenwiezen", "KleurenwiezenGame"),
         Scene("Presidenten", "PresidentenGame"),
         Scene("Piekezot", "PiekezotGame"),
-        Scene("GinRummy", "GinRummyGame"),
+        Scene("GinRummy", "Scenes/GinRummy"),
         Scene("Wiezen", "WiezenGame"),
         Scene("Klaverjassen", "KlaverjassenGame"),
         Scene("Hearts", "HeartsGame"),
@@ -59,7 +59,7 @@ public static class SceneTable
         Scene("Jass", "JassGame"),
         Scene("Blackjack", "BlackjackGame"),
         Scene("Botifarra", "Scenes/Botifarra"),
-        Scene("Kingen", "KingenGame"),
+        Scene("Kingen", "Scenes/Kingen"),
         Scene("Michigan", "MichiganGame"),
         Scene("Belote", "Scenes/Belote"),
         Scene("FrenchTarot", "FrenchTarotGame"),
@@ -69,7 +69,7 @@ public static class SceneTable
         Scene("Rummy", "JalvaNor.Bulldog.Game.Rummy.RummyGame"),
         Scene("Schafkopf", "SchafkopfGame"),
         Scene("Schatzmeister", "SchatzmeisterGame"),
-        Scene("Doppelkopf", "DoppelkopfGame"),
+        Scene("Doppelkopf", "Scenes/Doppelkopf"),
     };
 
     static KeyValuePair<string, string[]> Scene(string name, params string[] components)
