@@ -26,7 +26,16 @@ public class GamesPart3Flow
     {
         if (app == null)
         {
+            // Another test may have started the app in this process: the singletons' once-only
+            // set-up runs again for this one, as in a new process.
+            foreach (System.Type t in typeof(Init).Assembly.GetTypes())
+                for (System.Type b = t.BaseType; b != null; b = b.BaseType)
+                    if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Jalvanor.Thylacine.Commons.Util.MonoSingleton<>) && !b.ContainsGenericParameters)
+                        b.GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             app = TestHost.Start();
+            // (the timers' host object, made once per process, went with the engine's reset)
+            System.Type timer = typeof(JalvaNor.Cobra.Core.Util.TimerUtil);
+            timer.GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, Activator.CreateInstance(timer, true));
             Assert.True(WaitFor(() => Application.loadedLevelName == "EULA", 60));
             Run("call Eula.ClickIAgree");
             Assert.True(WaitFor(() => Application.loadedLevelName == "First_Run", 20));
