@@ -115,7 +115,7 @@ public class GamesPart3Flow
         if (enabled.Count == 0) return;
         string card = enabled[0];
         Drag(card, Target("hand"));
-        Assert.True(WaitFor(() => Game == null || !Ids(MyHand("hand")).Contains(card), 10), "card " + card + " stays");
+        if (!WaitFor(() => Game == null || !Ids(MyHand("hand")).Contains(card), 10)) Assert.Fail("card " + card + " stays; " + lastDrag + "; hand " + string.Join(",", Ids(MyHand("hand"))) + " enabled " + string.Join(",", Enabled(MyHand("hand"))) + " target " + Target("hand").GetData().Id);
     }
 
     /// <summary>Plays the person's turns until the game leaves its scene.</summary>
@@ -167,11 +167,19 @@ public class GamesPart3Flow
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
-    [Fact(Skip = "the bid screen's buttons are not in the scene yet")]
+    [Fact]
     public void KleurenwiezenPracticeRound()
     {
         StartPractice("23d38258-5a93-11e4-9e61-1269db10bb79", "Kleurenwiezen");
-        PlayRound("Kleurenwiezen", TrickReady, TrickTurn);
+        // The person passes when it is theirs to bid; tricks by touch.
+        JalvaNor.Bulldog.Game.Kleurenwiezen.KleurenwiezenBidScreen bids = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Kleurenwiezen.KleurenwiezenBidScreen>();
+        PlayRound("Kleurenwiezen", () => TrickReady() || bids.Interactable, () =>
+        {
+            if (!bids.Interactable) { TrickTurn(); return; }
+            string r = Run("call KleurenwiezenBidScreen.ChoosePass PassButton/Button");
+            Assert.True(r.StartsWith("called"), r + " active " + bids.isActiveAndEnabled + " " + bids.gameObject.activeInHierarchy + " " + bids.transform.parent?.name + " pass " + Commands.Find("PassButton/Button"));
+            UnityEngine.Host.Advance(1f);
+        });
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
@@ -232,11 +240,24 @@ public class GamesPart3Flow
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 
-    [Fact(Skip = "the trump board and bid screen are not in the scene yet")]
+    [Fact]
     public void RagePracticeRound()
     {
         StartPractice("72485b7c-eb5a-11e5-9dba-22000a7fadb4", "Rage");
-        PlayRound("Rage", TrickReady, TrickTurn);
+        // The person bids one trick more than the least (higher, then bid) and picks the first
+        // suit when the trump is theirs to choose; tricks by touch.
+        JalvaNor.Bulldog.Game.Rage.RageBidScreen bids = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Rage.RageBidScreen>();
+        PlayRound("Rage", () => TrickReady() || MyTurn && bids.Interactable, () =>
+        {
+            if (!bids.Interactable) { TrickTurn(); return; }
+            if (Commands.Find("bidButton(Clone)") != null)
+            {
+                Run("call RageBidScreen.IncreaseBid");
+                Assert.StartsWith("called", Run("call RageBidScreen.PlaceBid"));
+            }
+            else Assert.StartsWith("called", Run("call RageBidScreen.ChooseSuit0 bidScreen/NoneButton/Button"));
+            UnityEngine.Host.Advance(1f);
+        });
         Assert.Equal("Game_Score", Application.loadedLevelName);
     }
 

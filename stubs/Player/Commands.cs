@@ -195,6 +195,8 @@ public sealed class Commands
         if (type == typeof(string)) return value;
         if (type.IsEnum) return Enum.Parse(type, value, true);
         if (type == typeof(bool)) return value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+        // A handler of a button press takes the pressed item: the object at that path.
+        if (typeof(Component).IsAssignableFrom(type)) return Find(value) == null ? null : Find(value).GetComponent(type);
         return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
     }
 

@@ -543,7 +543,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                     // This can happen if the player is in a bind, *must* play a card, but the cards in his hand
                     // are all higher than that of the other teamplayer on the table.
                     // The server never gets an 'AutoPlay' for this, so it should be handled client side.
-                    cgManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                    cgManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                 }
                 else
                 {
@@ -1065,7 +1065,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                         LogError("the start player is not supposed to be NULL", gameObject);
                     }
                     cgManager.ActivatePlayer(firstPlayer, PLAYER_ACTION_THROW_CARD,
-                                               DEFAULT_ACTION_TIME);
+                                               DEFAULT_ACTION_TIME, true);
                 }
             }
         }
@@ -1087,7 +1087,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
             {
                 this.Log("CheckNextBiddingPlayer: " + firstPlayer);
                 cgManager.ActivatePlayer(firstPlayer, PLAYER_ACTION_DETERMINE_BID,
-                                                DELAY_BEFORE_AUTO_DETERMINE_BID);
+                                                DELAY_BEFORE_AUTO_DETERMINE_BID, true);
             }
             else
             {
@@ -1212,7 +1212,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                 else
                 {
                     this.Log("HandleCardOnTable: ActivatePlayer");
-                    CGManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                    CGManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                 }
             }
         }
@@ -1259,7 +1259,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                 _canViewLastTrick = true;
 
                 cgManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD,
-                                           DEFAULT_ACTION_TIME);
+                                           DEFAULT_ACTION_TIME, true);
             }
 
             MonoSingleton<AudioManager>.Instance.ChannelGameEngine.Play("Sounds/cardhandling/discard_4_cards_0" + UnityEngine.Random.Range(1, 3), null);
