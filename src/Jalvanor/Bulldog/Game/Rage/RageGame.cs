@@ -338,7 +338,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 if (CGManager.IsMaster)
                 {
                     var nextPlayer = CGManager.GetNextPlayer(CGManager.Dealer);
-                    CGManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_CHOOSE_TRICKS, DEFAULT_ACTION_TIME);
+                    CGManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_CHOOSE_TRICKS, DEFAULT_ACTION_TIME, true);
                     
                 }
             }));
@@ -381,7 +381,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                         nextAction = PLAYER_ACTION_THROW_CARD;
                     }
                     DebugConsole.Log("The active player did choose the amount of tricks, so activate the next player with " + nextAction);
-                    CGManager.ActivatePlayer(nextPlayer, nextAction, DEFAULT_ACTION_TIME);
+                    CGManager.ActivatePlayer(nextPlayer, nextAction, DEFAULT_ACTION_TIME, true);
                 }
                 else
                 {
@@ -606,7 +606,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 {
                     nextAction = PLAYER_ACTION_THROW_CARD;
                 }
-                CGManager.ActivatePlayer(nextPlayer, nextAction, DEFAULT_ACTION_TIME);
+                CGManager.ActivatePlayer(nextPlayer, nextAction, DEFAULT_ACTION_TIME, true);
             }
         }
 
@@ -831,7 +831,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                     // if player does not have a follow suit, he can chose any suit he wants
                     if (string.IsNullOrEmpty(suitToFollow))
                     {
-                        CGManager.ActivatePlayer(owner, PLAYER_ACTION_CHOOSE_SUIT, DEFAULT_ACTION_TIME);
+                        CGManager.ActivatePlayer(owner, PLAYER_ACTION_CHOOSE_SUIT, DEFAULT_ACTION_TIME, true);
                     }
                     else
                     {
@@ -891,7 +891,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                 {
                     // activate next player
                     var nextPlayer = CGManager.GetNextPlayer();
-                    CGManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                    CGManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                 }
             }
         }
