@@ -172,12 +172,11 @@ public class GamesPart3Flow
     {
         StartPractice("23d38258-5a93-11e4-9e61-1269db10bb79", "Kleurenwiezen");
         // The person passes when it is theirs to bid; tricks by touch.
-        JalvaNor.Bulldog.Game.Kleurenwiezen.KleurenwiezenBidScreen bids = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Kleurenwiezen.KleurenwiezenBidScreen>();
-        PlayRound("Kleurenwiezen", () => TrickReady() || bids.Interactable, () =>
+        Func<JalvaNor.Bulldog.Game.Kleurenwiezen.KleurenwiezenBidScreen> bids = () => UnityEngine.Object.FindObjectsOfType<JalvaNor.Bulldog.Game.Kleurenwiezen.KleurenwiezenBidScreen>().FirstOrDefault(b => b.isActiveAndEnabled && b.Interactable);
+        PlayRound("Kleurenwiezen", () => TrickReady() || bids() != null, () =>
         {
-            if (!bids.Interactable) { TrickTurn(); return; }
-            string r = Run("call KleurenwiezenBidScreen.ChoosePass PassButton/Button");
-            Assert.True(r.StartsWith("called"), r + " active " + bids.isActiveAndEnabled + " " + bids.gameObject.activeInHierarchy + " " + bids.transform.parent?.name + " pass " + Commands.Find("PassButton/Button"));
+            if (bids() == null) { TrickTurn(); return; }
+            Assert.StartsWith("called", Run("call KleurenwiezenBidScreen.ChoosePass PassButton/Button"));
             UnityEngine.Host.Advance(1f);
         });
         Assert.Equal("Game_Score", Application.loadedLevelName);
@@ -246,10 +245,10 @@ public class GamesPart3Flow
         StartPractice("72485b7c-eb5a-11e5-9dba-22000a7fadb4", "Rage");
         // The person bids one trick more than the least (higher, then bid) and picks the first
         // suit when the trump is theirs to choose; tricks by touch.
-        JalvaNor.Bulldog.Game.Rage.RageBidScreen bids = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Rage.RageBidScreen>();
-        PlayRound("Rage", () => TrickReady() || MyTurn && bids.Interactable, () =>
+        Func<JalvaNor.Bulldog.Game.Rage.RageBidScreen> bids = () => UnityEngine.Object.FindObjectsOfType<JalvaNor.Bulldog.Game.Rage.RageBidScreen>().FirstOrDefault(b => b.isActiveAndEnabled && b.Interactable);
+        PlayRound("Rage", () => TrickReady() || MyTurn && bids() != null, () =>
         {
-            if (!bids.Interactable) { TrickTurn(); return; }
+            if (bids() == null) { TrickTurn(); return; }
             if (Commands.Find("bidButton(Clone)") != null)
             {
                 Run("call RageBidScreen.IncreaseBid");
