@@ -97,6 +97,13 @@ public class GamesPart3Flow
         for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
     }
 
+    /// <summary>Game_Score shows the round's scores (a row of points).</summary>
+    static void ScoreShown()
+    {
+        Assert.Equal("Game_Score", Application.loadedLevelName);
+        Assert.NotNull(Commands.Find("teamPref(Clone)/line1Text"));
+    }
+
     static bool TrickReady() { return MyTurn && Enabled(MyHand("hand")).Count > 0 && Target("hand") != null; }
 
     /// <summary>A trick turn: a card the rules refuse is dragged and stays, then a card they allow
@@ -142,6 +149,7 @@ public class GamesPart3Flow
                 turns++;
             }
             o.WriteLine("turns " + turns + ", scene " + Application.loadedLevelName);
+            if (Application.loadedLevelName == "Game_Score") UnityEngine.Host.Advance(2);
         }
         finally
         {
@@ -156,7 +164,7 @@ public class GamesPart3Flow
     {
         StartPractice("7aa2adf6-da0f-44e5-bbc3-6ea18c6cd265", "Michigan");
         PlayRound("Michigan", TrickReady, TrickTurn);
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 
     [Fact]
@@ -164,7 +172,7 @@ public class GamesPart3Flow
     {
         StartPractice("32855ea8-59e8-11e4-9e61-1269db10bb79", "Manillen");
         PlayRound("Manillen", TrickReady, TrickTurn);
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 
     [Fact]
@@ -179,7 +187,7 @@ public class GamesPart3Flow
             Assert.StartsWith("called", Run("call KleurenwiezenBidScreen.ChoosePass PassButton/Button"));
             UnityEngine.Host.Advance(1f);
         });
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 
     [Fact(Skip = "a pair card dragged to the table sometimes stays in the hand")]
@@ -211,7 +219,7 @@ public class GamesPart3Flow
                     Assert.Fail("pair card stays " + card + " hand " + string.Join(",", Ids(MyHand("hand"))) + " enabled " + string.Join(",", Enabled(MyHand("hand"))) + " take " + MyHand("hand").GetData().CanTakeCards + " drop " + table().GetData().CanDropCards + " active " + game.CGManager.ActivePlayers.Count + " " + lastDrag + " now at " + Commands.Find(card).transform.position + " objects " + string.Join(";", UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == card).Select(g => g.transform.position + " " + (g.transform.parent == null ? "" : g.transform.parent.name) + " " + string.Join(",", g.GetComponents<Component>().Select(x => x.GetType().Name)))) + " in " + string.Join(",", Game.CGManager.GetRegions().Where(r => Ids(r).Contains(card)).Select(r => r.GetData().Id)));
             }
         });
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 
     [Fact]
@@ -236,7 +244,7 @@ public class GamesPart3Flow
             Drag(card, Target("hand"));
             Assert.True(WaitFor(() => Game == null || Ids(MyHand("hand")).Count < count, 10), "card " + card + " stays");
         });
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 
     [Fact]
@@ -257,7 +265,7 @@ public class GamesPart3Flow
             else Assert.StartsWith("called", Run("call RageBidScreen.ChooseSuit0 bidScreen/NoneButton/Button"));
             UnityEngine.Host.Advance(1f);
         });
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 
     [Fact(Skip = "the person's draw, meld and discard are not driven yet")]
@@ -265,6 +273,6 @@ public class GamesPart3Flow
     {
         StartPractice("2a5617b5-45b1-4360-8510-7108fe789449", "Rummy");
         PlayRound("Rummy", TrickReady, TrickTurn);
-        Assert.Equal("Game_Score", Application.loadedLevelName);
+        ScoreShown();
     }
 }
