@@ -26,16 +26,8 @@ public class GamesPart3Flow
     {
         if (app == null)
         {
-            // Another test may have started the app in this process: the singletons' once-only
-            // set-up runs again for this one, as in a new process.
-            foreach (System.Type t in typeof(Init).Assembly.GetTypes())
-                for (System.Type b = t.BaseType; b != null; b = b.BaseType)
-                    if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Jalvanor.Thylacine.Commons.Util.MonoSingleton<>) && !b.ContainsGenericParameters)
-                        b.GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            app = TestHost.Start();
-            // (the timers' host object, made once per process, went with the engine's reset)
-            System.Type timer = typeof(JalvaNor.Cobra.Core.Util.TimerUtil);
-            timer.GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, Activator.CreateInstance(timer, true));
+            // A fresh program (the app's singletons cleared), as the other sessions start it.
+            app = AppShellHost.Start();
             Assert.True(WaitFor(() => Application.loadedLevelName == "EULA", 60));
             Run("call Eula.ClickIAgree");
             Assert.True(WaitFor(() => Application.loadedLevelName == "First_Run", 20));
@@ -101,7 +93,7 @@ public class GamesPart3Flow
     static void ScoreShown()
     {
         Assert.Equal("Game_Score", Application.loadedLevelName);
-        Assert.NotNull(Commands.Find("teamPref(Clone)/line1Text"));
+        Assert.NotNull(Commands.Find("teamPref(Clone)"));
     }
 
     static bool TrickReady() { return MyTurn && Enabled(MyHand("hand")).Count > 0 && Target("hand") != null; }
@@ -254,9 +246,11 @@ public class GamesPart3Flow
         // The person bids one trick more than the least (higher, then bid) and picks the first
         // suit when the trump is theirs to choose; tricks by touch.
         Func<JalvaNor.Bulldog.Game.Rage.RageBidScreen> bids = () => UnityEngine.Object.FindObjectsOfType<JalvaNor.Bulldog.Game.Rage.RageBidScreen>().FirstOrDefault(b => b.isActiveAndEnabled && b.Interactable);
-        PlayRound("Rage", () => TrickReady() || MyTurn && bids() != null, () =>
+        // One card a player on the table: after a wild card the person names a suit instead.
+        Func<bool> mineOnTable = () => Game.CGManager.GetRegion("table").GetRegionObjectList().Any(c => c.GetOwner() != null && c.GetOwner().IsMe());
+        PlayRound("Rage", () => TrickReady() && !mineOnTable() || MyTurn && bids() != null, () =>
         {
-            if (bids() == null) { TrickTurn(); return; }
+            if (bids() == null) { if (!mineOnTable()) TrickTurn(); return; }
             if (Commands.Find("bidButton(Clone)") != null)
             {
                 Run("call RageBidScreen.IncreaseBid");

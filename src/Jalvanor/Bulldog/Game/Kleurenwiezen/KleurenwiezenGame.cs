@@ -970,12 +970,12 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
             CobraPlayer troelPlayer = Bids.CheckTroel();
             if (troelPlayer != null)
             {
-                cgManager.ActivatePlayer(troelPlayer, PLAYER_ACTION_BID_TROEL, DELAY_BEFORE_AUTO_DETERMINE_BID);
+                cgManager.ActivatePlayer(troelPlayer, PLAYER_ACTION_BID_TROEL, DELAY_BEFORE_AUTO_DETERMINE_BID, true);
             }
             else
             {
                 troelPlayer = Bids.GetNextPlayer();
-                cgManager.ActivatePlayer(troelPlayer, PLAYER_ACTION_DETERMINE_BID, DELAY_BEFORE_AUTO_DETERMINE_BID);
+                cgManager.ActivatePlayer(troelPlayer, PLAYER_ACTION_DETERMINE_BID, DELAY_BEFORE_AUTO_DETERMINE_BID, true);
             }
         }
 
