@@ -16,6 +16,7 @@ public class GamesPart4Tests
 {
     const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
     const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
+    const string SixNimmtKey = "3c043fa1-9adc-48c4-86e6-8e3943a055b1";
 
     /// <summary>The person's turns of a trick game: when it is their turn and the table takes cards,
     /// a card the rules refuse is dragged first (it must stay in the hand), then the first card
@@ -26,7 +27,7 @@ public class GamesPart4Tests
         for (int turn = 0; turn < maxTurns; turn++)
         {
             Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other())
-                || s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0, 180), "stuck in " + s.Scene);
+                || s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0, 180), "stuck in " + s.Scene + Describe(s));
             if (Application.loadedLevelName != s.Scene) return;
             if (!(s.MyTurn && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0)) continue;
             string refused = s.Cards("player-1").Except(s.EnabledCards("player-1")).FirstOrDefault();
@@ -43,6 +44,14 @@ public class GamesPart4Tests
         Assert.Fail("the round did not end");
     }
 
+    static string Describe(ClassicGameSession s)
+    {
+        if (s.Game == null || s.Game.CGManager == null) return "";
+        return ": my turn " + s.MyTurn + ", active " + string.Join(",", s.Game.CGManager.ActivePlayers.Select(p => p.Name())) + "; "
+            + string.Join("; ", s.Game.CGManager.GetRegions().Where(r => r.GetRegionObjectList().Count > 0 || r.GetData().CanDropCards)
+                .Select(r => r.GetData().Id + (r.GetData().CanDropCards ? " (drop)" : "") + " " + string.Join(",", r.GetRegionObjectList().Select(c => c.GetData().Id + (c.IsEnabled() ? "" : "-")))));
+    }
+
     [Fact]
     public void SampleRoundPlaysToTheScoreWithEachTrickDiscarded()
     {
@@ -55,6 +64,28 @@ public class GamesPart4Tests
             // The first seven tricks went whole to the pile (the last one is still on the table
             // when the round ends).
             Assert.Equal(28, pile.GetRegionObjectList().Count);
+        }
+    }
+
+    /// <summary>Everyone picks a card at once; a card lower than every row's last card makes its
+    /// owner take a row, which the person does by clicking it.</summary>
+    [Fact]
+    public void SixNimmtRoundPlaysToTheScoreWithRowsTakenByClick()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(SixNimmtKey, "SixNimmt"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 10 && Enumerable.Range(1, 4).All(i => s.Cards("row-" + i).Count == 1), 60));
+            PlayRound(s, other: () =>
+            {
+                // The person's card is the one waiting for a row that it fits none of.
+                if (!s.MyTurn || s.Region("table").GetData().CanDropCards || s.Cards("played-card-player-1").Count == 0) return false;
+                s.Run("click row-1");
+                if (!s.WaitFor(() => s.Cards("played-card-player-1").Count == 0, 10)) return false;
+                // The row's cards go to the person's bullhead stack; their card starts the row.
+                Assert.True(s.WaitFor(() => s.Cards("row-1").Count == 1, 10), "row-1 " + string.Join(",", s.Cards("row-1")));
+                return true;
+            });
+            Assert.Equal("Game_Score", Application.loadedLevelName);
         }
     }
 

@@ -52,6 +52,25 @@ namespace UnityEngine
             if (queuedKeys.Count > 0) keysDown.Add(queuedKeys.Dequeue());
             current = queued.Count > 0 ? queued.Dequeue() : new Touch[0];
             if (current.Length > 0) mousePosition = current[0].position;
+            MouseMessages();
+        }
+
+        static GameObject pressed;
+
+        /// <summary>The first touch also acts as the mouse: a collider under it that is released
+        /// where it was pressed gets OnMouseUpAsButton.</summary>
+        static void MouseMessages()
+        {
+            if (current.Length == 0 || Camera.main == null) return;
+            if (current[0].phase != TouchPhase.Began && current[0].phase != TouchPhase.Ended) return;
+            RaycastHit hit;
+            GameObject under = Physics.Raycast(Camera.main.ScreenPointToRay(current[0].position), out hit) ? hit.collider.gameObject : null;
+            if (current[0].phase == TouchPhase.Began) pressed = under;
+            else
+            {
+                if (under != null && under == pressed) under.SendMessage("OnMouseUpAsButton", null, SendMessageOptions.DontRequireReceiver);
+                pressed = null;
+            }
         }
 
         internal static void Reset()
@@ -60,6 +79,7 @@ namespace UnityEngine
             queuedKeys.Clear();
             keysDown.Clear();
             current = new Touch[0];
+            pressed = null;
         }
     }
 

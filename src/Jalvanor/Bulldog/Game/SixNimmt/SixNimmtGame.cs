@@ -454,7 +454,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
         {
             CobraObject data = new CobraObject();
             data.Put(BaseGame.COMMAND, CMD_DEAL_FINISHED);
-            CGManager.SendRoomMessage(data);
+            CGManager.SendRoomMessage(data, true);
         }
 
         private void HandleDealFinishedMessage()
@@ -488,7 +488,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
             CobraObject data = new CobraObject();
             data.Put(BaseGame.COMMAND, CMD_SET_STATE);
             data.Put("state", state);
-            CGManager.SendRoomMessage(data);
+            CGManager.SendRoomMessage(data, true);
         }
 
         private void HandleSetState(string state)
@@ -500,7 +500,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
         {
             CobraObject data = new CobraObject();
             data.Put(BaseGame.COMMAND, CMD_INIT_LABELS);
-            CGManager.SendRoomMessage(data);
+            CGManager.SendRoomMessage(data, true);
         }
 
         private void HandleInitLabels()
@@ -526,7 +526,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
             CobraObject data = new CobraObject();
             data.Put(BaseGame.COMMAND, CMD_SHOW_ROW_SELECT_UI);
             data.Put("player", this.cardWithoutRow.GetOwner().ToCobraObject());
-            CGManager.SendRoomMessage(data);
+            CGManager.SendRoomMessage(data, true);
         }
 
         private void HandleRowSelectUI()
@@ -546,7 +546,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
             this.regionSelect = false;
             CobraObject data = new CobraObject();
             data.Put(BaseGame.COMMAND, CMD_HIDE_ROW_SELECT_UI);
-            CGManager.SendRoomMessage(data);
+            CGManager.SendRoomMessage(data, true);
         }
 
         private void HandleHideRowSelectUI()
@@ -567,7 +567,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
             data.Put(BaseGame.COMMAND, CMD_REQUEST_CHOOSE_ROW);
             data.Put("player", player.ToCobraObject());
             data.Put("rowId", rowId);
-            CGManager.SendRoomMessage(data);
+            CGManager.SendRoomMessage(data, true);
         }
         
         private void HandleRequestChooseRow(CobraPlayer player, string rowId)
@@ -583,7 +583,7 @@ namespace JalvaNor.Bulldog.Game.SixNimmt
                 data.Put(BaseGame.COMMAND, CMD_CHOOSE_ROW);
                 data.Put("player", player.ToCobraObject());
                 data.Put("rowId", rowId);
-                CGManager.SendRoomMessage(data);
+                CGManager.SendRoomMessage(data, true);
             }
             else
             {
