@@ -17,6 +17,8 @@ public class GamesPart4Tests
     const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
     const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
     const string SixNimmtKey = "3c043fa1-9adc-48c4-86e6-8e3943a055b1";
+    const string WizardKey = "dded5f57-dfe5-4f55-994d-5e28b79511c4";
+    const string SchatzmeisterKey = "9fc3b5c4-a0b4-47bf-972e-29a756ed13d7";
 
     /// <summary>The person's turns of a trick game: when it is their turn and the table takes cards,
     /// a card the rules refuse is dragged first (it must stay in the hand), then the first card
@@ -88,6 +90,43 @@ public class GamesPart4Tests
             Assert.Equal("Game_Score", Application.loadedLevelName);
         }
     }
+
+    /// <summary>Each player bids the tricks they will take, on the bid screen (up, down, confirm);
+    /// a dealer who turns up a wizard names the trump there.</summary>
+    static void PlayWizardRound(string key, string scene, string game)
+    {
+        using (ClassicGameSession s = new ClassicGameSession(key, scene))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count >= 1, 60));
+            int bids = 0;
+            PlayRound(s, other: () =>
+            {
+                JalvaNor.Bulldog.Game.Wizard.WizardBidScreen screen = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Wizard.WizardBidScreen>();
+                if (GameObject.Find("BidButton(Clone)") != null && s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me))
+                {
+                    s.Run("call " + game + ".IncreaseBidValue");
+                    Assert.Equal(1, screen.currentBidValue);
+                    s.Run("call " + game + ".ConfirmBidValue");
+                    bids++;
+                    return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me) || s.Region("table").GetData().CanDropCards, 10);
+                }
+                if (screen != null && screen.Interactable && s.MyTurn && !s.Region("table").GetData().CanDropCards)
+                {
+                    s.Run("call " + game + ".ChooseTrumpSpades");
+                    return true;
+                }
+                return false;
+            });
+            Assert.True(bids > 0, "no bid asked of the person");
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+        }
+    }
+
+    [Fact]
+    public void WizardRoundBidsPlaysAndScores() { PlayWizardRound(WizardKey, "WizardGame", "WizardGame"); }
+
+    [Fact]
+    public void SchatzmeisterRoundBidsPlaysAndScores() { PlayWizardRound(SchatzmeisterKey, "Schatzmeister", "SchatzmeisterGame"); }
 
     static XmlDocument Xml(string resource)
     {

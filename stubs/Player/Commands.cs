@@ -176,7 +176,8 @@ public sealed class Commands
         {
             System.Type t = mb.GetType();
             if (t.Name != typeName && t.FullName != typeName) continue;
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == methodName))
+            // As a message sent by name, a private handler of a base class is reached too.
+            foreach (MethodInfo m in Hierarchy(t).SelectMany(b => b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)).Where(m => m.Name == methodName))
             {
                 ParameterInfo[] ps = m.GetParameters();
                 if (ps.Length != (value == null ? 0 : 1)) continue;
@@ -188,6 +189,11 @@ public sealed class Commands
             }
         }
         return "no active " + typeName + " with " + methodName;
+    }
+
+    static IEnumerable<System.Type> Hierarchy(System.Type t)
+    {
+        for (; t != null && t != typeof(MonoBehaviour); t = t.BaseType) yield return t;
     }
 
     static object Convert(string value, System.Type type)

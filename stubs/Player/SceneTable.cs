@@ -63,12 +63,12 @@ public static class SceneTable
         Scene("Michigan", "MichiganGame"),
         Scene("Belote", "BeloteGame"),
         Scene("FrenchTarot", "FrenchTarotGame"),
-        Scene("WizardGame", "WizardGame"),
+        Scene("WizardGame", "Scenes/WizardGame"),
         Scene("SixNimmt", "SixNimmtGame"),
         Scene("Rage", "RageGame"),
         Scene("Rummy", "JalvaNor.Bulldog.Game.Rummy.RummyGame"),
         Scene("Schafkopf", "SchafkopfGame"),
-        Scene("Schatzmeister", "SchatzmeisterGame"),
+        Scene("Schatzmeister", "Scenes/Schatzmeister"),
         Scene("Doppelkopf", "DoppelkopfGame"),
     };
 
