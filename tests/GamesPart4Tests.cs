@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using JalvaNor.Bulldog.Game;
 using JalvaNor.Bulldog.Game.Schafkopf;
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Game.Manager.Classic;
@@ -17,6 +18,7 @@ public class GamesPart4Tests
     const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
     const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
     const string SixNimmtKey = "3c043fa1-9adc-48c4-86e6-8e3943a055b1";
+    const string WiezenKey = "0e095bee-b124-11e4-960b-123139026e46";
     const string WizardKey = "dded5f57-dfe5-4f55-994d-5e28b79511c4";
     const string SchatzmeisterKey = "9fc3b5c4-a0b4-47bf-972e-29a756ed13d7";
 
@@ -26,12 +28,13 @@ public class GamesPart4Tests
     /// whether it did. Runs until the game leaves its scene.</summary>
     static void PlayRound(ClassicGameSession s, string table = "table", Func<bool> other = null, int maxTurns = 80)
     {
+        Func<bool> mine = () => s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0
+            && (LastAction(s) == null || LastAction(s) == BaseGame.PLAYER_ACTION_THROW_CARD);
         for (int turn = 0; turn < maxTurns; turn++)
         {
-            Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other())
-                || s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0, 180), "stuck in " + s.Scene + Describe(s));
+            Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other()) || mine(), 180), "stuck in " + s.Scene + Describe(s));
             if (Application.loadedLevelName != s.Scene) return;
-            if (!(s.MyTurn && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0)) continue;
+            if (!mine()) continue;
             string refused = s.Cards("player-1").Except(s.EnabledCards("player-1")).FirstOrDefault();
             if (refused != null)
             {
@@ -41,15 +44,23 @@ public class GamesPart4Tests
             string card = s.EnabledCards("player-1")[0];
             // A drag is let go when the last trick is cleared away under it; the person drags again.
             for (int i = 0; i < 3 && s.Cards("player-1").Contains(card) && s.MyTurn; i++) s.Drag(card, table);
-            Assert.DoesNotContain(card, s.Cards("player-1"));
+            Assert.False(s.Cards("player-1").Contains(card), card + " stayed in the hand" + Describe(s));
         }
         Assert.Fail("the round did not end");
+    }
+
+    /// <summary>What the game last asked of the person (a bid, a trump, a card).</summary>
+    static string LastAction(ClassicGameSession s)
+    {
+        Dictionary<int, string> actions = (Dictionary<int, string>)typeof(BaseGame).GetField("lastAction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Game);
+        string action;
+        return actions.TryGetValue(s.Game.CGManager.Me.Id(), out action) ? action : null;
     }
 
     static string Describe(ClassicGameSession s)
     {
         if (s.Game == null || s.Game.CGManager == null) return "";
-        return ": my turn " + s.MyTurn + ", active " + string.Join(",", s.Game.CGManager.ActivePlayers.Select(p => p.Name())) + "; "
+        return ": my turn " + s.MyTurn + " (" + LastAction(s) + "), active " + string.Join(",", s.Game.CGManager.ActivePlayers.Select(p => p.Name())) + "; "
             + string.Join("; ", s.Game.CGManager.GetRegions().Where(r => r.GetRegionObjectList().Count > 0 || r.GetData().CanDropCards)
                 .Select(r => r.GetData().Id + (r.GetData().CanDropCards ? " (drop)" : "") + " " + string.Join(",", r.GetRegionObjectList().Select(c => c.GetData().Id + (c.IsEnabled() ? "" : "-")))));
     }
@@ -127,6 +138,45 @@ public class GamesPart4Tests
 
     [Fact]
     public void SchatzmeisterRoundBidsPlaysAndScores() { PlayWizardRound(SchatzmeisterKey, "Schatzmeister", "SchatzmeisterGame"); }
+
+    /// <summary>The person asks once in the turned-up trump suit (clicking its button on the bid
+    /// screen), passes after that, and names hearts when a bid of theirs needs a trump.</summary>
+    [Fact]
+    public void WiezenRoundBidsPlaysAndScores()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(WiezenKey, "Wiezen"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 13, 60));
+            int asks = 0, passes = 0;
+            PlayRound(s, other: () =>
+            {
+                JalvaNor.Bulldog.Game.Wiezen.BidScreen screen = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Wiezen.BidScreen>();
+                // Bids may be asked of several players at once.
+                Func<bool> asked = () => s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me) && screen.Interactable;
+                if (screen == null || !asked()) return false;
+                string[] suits = { "HeartsButton", "ClubsButton", "DiamondsButton", "SpadesButton" };
+                GameObject suit = suits.Select(n => GameObject.Find(n + "(Clone)/Button")).FirstOrDefault(b => b != null);
+                if (GameObject.Find("PassButton(Clone)") == null)
+                {
+                    if (suit == null) return false;
+                    s.Run("call BidScreen.ChooseBid " + suit.transform.parent.name + "/Button");
+                }
+                else if (asks == 0 && suit != null && suit.GetComponent<BoxCollider>().enabled)
+                {
+                    s.Run("call BidScreen.ChooseBid " + suit.transform.parent.name + "/Button");
+                    asks++;
+                }
+                else
+                {
+                    s.Run("call BidScreen.ChooseBid PassButton(Clone)/Button");
+                    passes++;
+                }
+                return s.WaitFor(() => !asked(), 10);
+            });
+            Assert.True(asks + passes > 0, "no bid asked of the person");
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+        }
+    }
 
     static XmlDocument Xml(string resource)
     {

@@ -181,7 +181,8 @@ public sealed class Commands
             {
                 ParameterInfo[] ps = m.GetParameters();
                 if (ps.Length != (value == null ? 0 : 1)) continue;
-                object[] args = ps.Length == 0 ? null : new[] { Convert(value, ps[0].ParameterType) };
+                // A handler that takes the pressed button (a component) gets the one at the path ARG.
+                object[] args = ps.Length == 0 ? null : new[] { typeof(Component).IsAssignableFrom(ps[0].ParameterType) ? (Find(value) == null ? null : Find(value).GetComponent(ps[0].ParameterType)) : Convert(value, ps[0].ParameterType) };
                 object result = m.Invoke(mb, args);
                 if (result is System.Collections.IEnumerator) mb.StartCoroutine((System.Collections.IEnumerator)result);
                 Host.Frame();

@@ -49,7 +49,7 @@ public static class SceneTable
         Scene("Presidenten", "PresidentenGame"),
         Scene("Piekezot", "PiekezotGame"),
         Scene("GinRummy", "GinRummyGame"),
-        Scene("Wiezen", "WiezenGame"),
+        Scene("Wiezen", "Scenes/Wiezen"),
         Scene("Klaverjassen", "KlaverjassenGame"),
         Scene("Hearts", "HeartsGame"),
         Scene("BigTwo", "BigTwoGame"),

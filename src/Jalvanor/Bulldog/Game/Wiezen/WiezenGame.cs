@@ -518,7 +518,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 // the AI play twice.
                 if (util.HasThrownCard(CGManager.ActivePlayer))
                 {
-                    CGManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                    CGManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                 }
                 else
                 {
@@ -621,7 +621,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                                 cbo.Put(data.Get("player"));
                                 cbo.Put(data.Get("bid"));
                                 cbo.Put("currentBidRound", Bids.CurrentBidRound);
-                                CGManager.SendRoomMessage(cbo);
+                                CGManager.SendRoomMessage(cbo, true);
                             }
                         }
                         break;
@@ -657,7 +657,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                                 cbo.Put(COMMAND, CMD_MAKETRUMP);
                                 cbo.Put(data.Get("player"));
                                 cbo.Put(data.Get("suit"));
-                                CGManager.SendRoomMessage(cbo);
+                                CGManager.SendRoomMessage(cbo, true);
                             }
                         }
                         break;
@@ -770,7 +770,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             {
                 // With no troel, bidding opens on the next bidder with the default bid delay.
                 troelPlayer = Bids.GetNextPlayer();
-                cgManager.ActivatePlayer(troelPlayer, PLAYER_ACTION_DETERMINE_BID, DELAY_BEFORE_AUTO_DETERMINE_BID);
+                cgManager.ActivatePlayer(troelPlayer, PLAYER_ACTION_DETERMINE_BID, DELAY_BEFORE_AUTO_DETERMINE_BID, true);
             }
         }
 
@@ -823,7 +823,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 {
                     DebugConsole.LogError("the start player is not supposed to be NULL", this.gameObject);
                 }
-                CGManager.ActivatePlayer(startPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                CGManager.ActivatePlayer(startPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
             }
 
 
@@ -847,7 +847,9 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             if (nextBiddingPlayer != null)
             {
                 DebugConsole.Log("CheckNextBiddingPlayer: " + nextBiddingPlayer);
-                CGManager.ActivatePlayer(nextBiddingPlayer, PLAYER_ACTION_DETERMINE_BID, DELAY_BEFORE_AUTO_DETERMINE_BID);
+                // The bidder before stays active until told otherwise; a player asked again while
+                // still active would get no turn.
+                CGManager.ActivatePlayer(nextBiddingPlayer, PLAYER_ACTION_DETERMINE_BID, DELAY_BEFORE_AUTO_DETERMINE_BID, true);
             }
             else
             {
@@ -861,7 +863,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                         if (Bids.WinningBid.suit == SUIT.NONE)
                         {
                             nextBiddingPlayer = Bids.GetWinningPlayer();
-                            CGManager.ActivatePlayer(nextBiddingPlayer, PLAYER_ACTION_DETERMINE_TRUMP, DELAY_BEFORE_AUTO_DETERMINE_BID);
+                            CGManager.ActivatePlayer(nextBiddingPlayer, PLAYER_ACTION_DETERMINE_TRUMP, DELAY_BEFORE_AUTO_DETERMINE_BID, true);
                             return;
                         }
                     }
@@ -876,7 +878,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                         CobraObject cbo = new CobraObject();
                         cbo.Put(COMMAND, CMD_SETTROELPARTNER);
                         cbo.Put("player", troelPartner.ToCobraObject());
-                        CGManager.SendRoomMessage(cbo);
+                        CGManager.SendRoomMessage(cbo, true);
                     }
 
                     Bids.RegisterPlayingTeams();
@@ -886,7 +888,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                     DisableAllAvatars();
                     CobraObject cbo = new CobraObject();
                     cbo.Put(COMMAND, CMD_REDEAL);
-                    CGManager.SendRoomMessage(cbo);
+                    CGManager.SendRoomMessage(cbo, true);
                 }
 
             }
@@ -914,7 +916,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             cbo.Put(COMMAND, CMD_REQUESTMAKEBID);
             cbo.Put("player", player.ToCobraObject());
             cbo.Put("bid", b.ToCobraObject());
-            CGManager.SendRoomMessage(cbo);
+            CGManager.SendRoomMessage(cbo, true);
 
         }
 
@@ -930,7 +932,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             cbo.Put(COMMAND, CMD_REQUESTMAKETRUMP);
             cbo.Put("player", player.ToCobraObject());
             cbo.Put("suit", (int)s);
-            CGManager.SendRoomMessage(cbo);
+            CGManager.SendRoomMessage(cbo, true);
 
         }
 
@@ -976,7 +978,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 else
                 {
                     DebugConsole.Log("HandleCardOnTable: ActivatePlayer");
-                    CGManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                    CGManager.ActivatePlayer(CGManager.GetNextPlayer(), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                 }
             }
         }
@@ -1011,12 +1013,12 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 // push toplayer to player when he/she has played 3 cards //#2291
                 CobraObject cbo = new CobraObject();
                 cbo.Put(COMMAND, CMD_CANCELTOUCHONHOLDINGCARDS);
-                CGManager.SendRoomMessage(cbo);
+                CGManager.SendRoomMessage(cbo, true);
 
                 // Viewing is allowed again only after the trick has reached the pile, and the
                 // winner leads next.
                 canViewLastTrick = true;
-                CGManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                CGManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
             }
             // Range(1, 3) on integers returns 1 or 2, so one of two discard sounds plays.
             Jalvanor.Thylacine.Commons.Util.MonoSingleton<AudioManager>.Instance.ChannelGameEngine.Play("Sounds/cardhandling/discard_4_cards_0" + UnityEngine.Random.Range(1, 3));
