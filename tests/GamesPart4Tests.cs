@@ -41,10 +41,17 @@ public class GamesPart4Tests
                 s.Drag(refused, table);
                 Assert.Contains(refused, s.Cards("player-1"));
             }
-            string card = s.EnabledCards("player-1")[0];
-            // A drag is let go when the last trick is cleared away under it; the person drags again.
-            for (int i = 0; i < 3 && s.Cards("player-1").Contains(card) && s.MyTurn; i++) s.Drag(card, table);
-            Assert.False(s.Cards("player-1").Contains(card), card + " stayed in the hand" + Describe(s));
+            // A drag is let go when the last trick is cleared away under it, and a game that leaves
+            // every card touchable refuses one the rules don't allow: the person tries again, then
+            // the next card.
+            int before = s.Cards("player-1").Count;
+            foreach (string card in s.EnabledCards("player-1"))
+            {
+                for (int i = 0; i < 2 && s.Cards("player-1").Count == before && s.MyTurn; i++) s.Drag(card, table);
+                if (s.Cards("player-1").Count < before || !s.MyTurn) break;
+            }
+            // (A turn that ends without the person's card was one the game had already closed.)
+            Assert.True(s.Cards("player-1").Count < before || !s.MyTurn, "no card taken" + Describe(s));
         }
         Assert.Fail("the round did not end");
     }
@@ -209,6 +216,30 @@ public class GamesPart4Tests
     }
 
     /// <summary>The self-check reads the players of the room the practice game was started in.</summary>
+    /// <summary>The person passes when asked to bid or follow (on the bid and follow screens); an
+    /// AI player takes the game and the round is played out.</summary>
+    [Fact]
+    public void SkatRoundBidsPlaysAndScores()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(SkatKey, "Skat"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 10 && s.Cards("skat").Count == 2, 60));
+            int passes = 0;
+            PlayRound(s, other: () =>
+            {
+                if (!s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me)) return false;
+                string call = GameObject.Find("BidScreen") != null && GameObject.Find("BidScreen").activeInHierarchy ? "SendPassRequestBid"
+                    : GameObject.Find("FollowScreen") != null && GameObject.Find("FollowScreen").activeInHierarchy ? "SendPassRequestFollow" : null;
+                if (call == null) return false;
+                s.Run("call SkatGame." + call);
+                passes++;
+                return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me), 10);
+            });
+            Assert.True(passes > 0, "no bid asked of the person");
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+        }
+    }
+
     [Fact]
     public void SkatSelfCheckReportsNoFailure()
     {

@@ -55,7 +55,7 @@ public static class SceneTable
         Scene("BigTwo", "BigTwoGame"),
         Scene("Bridge", "BridgeGame"),
         Scene("Cribbage", "CribbageGame"),
-        Scene("Skat", "JalvaNor.Bulldog.Game.Skat.SkatGame"),
+        Scene("Skat", "Scenes/Skat"),
         Scene("Jass", "JassGame"),
         Scene("Blackjack", "BlackjackGame"),
         Scene("Botifarra", "BotifarraGame"),
