@@ -67,7 +67,7 @@ public static class SceneTable
         Scene("SixNimmt", "SixNimmtGame"),
         Scene("Rage", "RageGame"),
         Scene("Rummy", "JalvaNor.Bulldog.Game.Rummy.RummyGame"),
-        Scene("Schafkopf", "SchafkopfGame"),
+        Scene("Schafkopf", "Scenes/Schafkopf"),
         Scene("Schatzmeister", "Scenes/Schatzmeister"),
         Scene("Doppelkopf", "DoppelkopfGame"),
     };

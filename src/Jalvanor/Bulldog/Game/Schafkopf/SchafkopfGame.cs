@@ -267,7 +267,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 base.HandleOnDealFinished(fromRegion);
                 if (cgManager.IsMaster)
                 {
-                    cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                    cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                 }
                 ShowCards(false);
                 CGManager.GetRegion(CGManager.Me, REGION_NAME_HAND).SetSort(SchafkopfGameManager.SCHAFKOPFSORT);
@@ -407,7 +407,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 {
                     DebugConsole.Log("The active player threw a card already so I'm just activating the next player.");
                     CobraPlayer nextPlayerByTeams = cgManager.GetNextPlayerByTeams();
-                    cgManager.ActivatePlayer(nextPlayerByTeams, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+                    cgManager.ActivatePlayer(nextPlayerByTeams, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
                 }
                 else if (table.GetRegionObjectList().Count == 0)
                 {
@@ -419,13 +419,13 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                     if (cgManager.ActivePlayer == null && _winnerLastTrick == null && AllPlayersHaveNumberOfCardsInHand(8))
                     {
                         CobraPlayer firstPlayer = cgManager.GetNextPlayerByTeams(cgManager.Dealer);
-                        cgManager.ActivatePlayer(firstPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+                        cgManager.ActivatePlayer(firstPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
                         return;
                     }
                     DebugConsole.Log("SchafkopfGame : DetermineAI : LastTrickWinner : " + _winnerLastTrick);
                     if (_winnerLastTrick != null)
                     {
-                        cgManager.ActivatePlayer(_winnerLastTrick, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+                        cgManager.ActivatePlayer(_winnerLastTrick, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
                     }
                 }
                 else
@@ -666,23 +666,23 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                     {
                         if (numberOfPasses == 3)
                         {
-                            cgManager.ActivatePlayer(announcingPlayer, PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(announcingPlayer, PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK, true);
                         }
                         else if (allPlayingPlayers.Count == 1)
                         {
                             CobraPlayer nextPlayer = cgManager.GetNextPlayer();
-                            cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                         }
                         else if (lowestGameToPlay == SCHAFKOPFGAMETYPE.SIE && allPlayingPlayers[0] == announcingPlayer)
                         {
                             lowestGameToPlay = SCHAFKOPFGAMETYPE.SUITSOLOTOUT;
                             aiContainer.SetLowestGametypeToPlay(lowestGameToPlay);
-                            cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_GAMETYPE,DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_GAMETYPE,DELAY_BEFORE_AUTO_PICK, true);
                         }
                         else
                         {
                             cgManager.ActivatePlayer(allPlayingPlayers.Find((CobraPlayer p) => p != announcingPlayer), 
-                                PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                                PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                         }
                     }
                 }
@@ -712,35 +712,35 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                         {
                             if (allPlayingPlayers.Count <= 1)
                             {
-                                cgManager.ActivatePlayer(cgManager.GetNextPlayer(), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                                cgManager.ActivatePlayer(cgManager.GetNextPlayer(), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                             }
                             else if (allPlayingPlayers.Count == 2)
                             {
                                 if (passingPlayer == allPlayingPlayers[0])
                                 {
-                                    cgManager.ActivatePlayer(cgManager.GetNextPlayer(allPlayingPlayers[1]), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                                    cgManager.ActivatePlayer(cgManager.GetNextPlayer(allPlayingPlayers[1]), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                                 }
                                 else
                                 {
-                                    cgManager.ActivatePlayer(cgManager.GetNextPlayer(), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                                    cgManager.ActivatePlayer(cgManager.GetNextPlayer(), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                                 }
                             }
                         }
                         else if (allPlayingPlayers.Count == 0)
                         {
-                            cgManager.ActivatePlayer(cgManager.GetNextPlayer(), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(cgManager.GetNextPlayer(), PLAYER_ACTION_ANNOUNCE_GAME, DELAY_BEFORE_AUTO_PICK, true);
                         }
                         else if (allPlayingPlayers.Count == 1)
                         {
-                            cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK, true);
                         }
                         else if (passingPlayer == allPlayingPlayers[0])
                         {
-                            cgManager.ActivatePlayer(allPlayingPlayers[1], PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(allPlayingPlayers[1], PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK, true);
                         }
                         else
                         {
-                            cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_GAMETYPE, DELAY_BEFORE_AUTO_PICK, true);
                         }
                     }
                     allPlayingPlayers.Remove(passingPlayer);
@@ -762,14 +762,14 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                     {
                         if (cgManager.IsMaster)
                         {
-                            cgManager.ActivatePlayer(declaringPlayer, PLAYER_ACTION_CALL_ACE, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(declaringPlayer, PLAYER_ACTION_CALL_ACE, DELAY_BEFORE_AUTO_PICK, true);
                         }
                     }
                     else if (chosenGametype == SCHAFKOPFGAMETYPE.SUITSOLO || chosenGametype == SCHAFKOPFGAMETYPE.SUITSOLOTOUT)
                     {
                         if (cgManager.IsMaster)
                         {
-                            cgManager.ActivatePlayer(declaringPlayer, PLAYER_ACTION_CHOOSE_SUIT, DELAY_BEFORE_AUTO_PICK);
+                            cgManager.ActivatePlayer(declaringPlayer, PLAYER_ACTION_CHOOSE_SUIT, DELAY_BEFORE_AUTO_PICK, true);
                         }
                     }
                     else
@@ -817,7 +817,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                         QuickChat.Instance.Send(cgManager.ActivePlayer, QuickChat.QuickChatType.AUTOMATED_MESSAGE, "game.schafkopf.passcontra");
 
                         CobraPlayer nextPlayer = cgManager.GetNextPlayer();
-                        cgManager.ActivatePlayer(nextPlayer != allPlayingPlayers[0] ? nextPlayer : cgManager.GetNextPlayer(nextPlayer), PLAYER_ACTION_CHOOSE_CONTRA, DELAY_BEFORE_AUTO_PICK);
+                        cgManager.ActivatePlayer(nextPlayer != allPlayingPlayers[0] ? nextPlayer : cgManager.GetNextPlayer(nextPlayer), PLAYER_ACTION_CHOOSE_CONTRA, DELAY_BEFORE_AUTO_PICK, true);
                     }
                     else
                     {
@@ -827,7 +827,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                             gameStateUtil.AddNode("raise", "contra", "pass", cgManager.ActivePlayer);
                             QuickChat.Instance.Send(cgManager.ActivePlayer, QuickChat.QuickChatType.AUTOMATED_MESSAGE, "game.schafkopf.passcontra");
                             List<IRegionObject> tableCards = cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList();
-                            cgManager.ActivatePlayer(cgManager.GetNextPlayer(tableCards[0].GetOwner()), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                            cgManager.ActivatePlayer(cgManager.GetNextPlayer(tableCards[0].GetOwner()), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                         }
                     }
                 }
@@ -838,7 +838,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                     {
                         gameStateUtil.AddNode("raise", "contra", "choose-contra", cgManager.ActivePlayer);
                         QuickChat.Instance.Send(cgManager.ActivePlayer, QuickChat.QuickChatType.AUTOMATED_MESSAGE, "game.schafkopf.contra");
-                        cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_RETOUR, DEFAULT_ACTION_TIME);
+                        cgManager.ActivatePlayer(allPlayingPlayers[0], PLAYER_ACTION_CHOOSE_RETOUR, DEFAULT_ACTION_TIME, true);
                     }
                 }
                 else if (command == REQUEST_CHOOSE_RETOUR)
@@ -850,7 +850,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                         gameStateUtil.AddNode("raise", "retour", "choose-retour", cgManager.ActivePlayer);
                         QuickChat.Instance.Send(cgManager.ActivePlayer, QuickChat.QuickChatType.AUTOMATED_MESSAGE, "game.schafkopf.retour");
                         List<IRegionObject> tableCards = cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList();
-                        cgManager.ActivatePlayer(cgManager.GetNextPlayer(tableCards[0].GetOwner()), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                        cgManager.ActivatePlayer(cgManager.GetNextPlayer(tableCards[0].GetOwner()), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
                     }
                 }
                 else if (command == REQUEST_PASS_RETOUR)
@@ -862,7 +862,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                         gameStateUtil.AddNode("raise", "retour", "pass-retour", cgManager.ActivePlayer);
                         QuickChat.Instance.Send(cgManager.ActivePlayer, QuickChat.QuickChatType.AUTOMATED_MESSAGE, "game.schafkopf.passretour");
                         List<IRegionObject> tableCards = cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList();
-                        cgManager.ActivatePlayer(cgManager.GetNextPlayer(tableCards[0].GetOwner()), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                        cgManager.ActivatePlayer(cgManager.GetNextPlayer(tableCards[0].GetOwner()), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
 
                     }
                 }
@@ -1180,11 +1180,11 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 CobraPlayer nextPlayer = cgManager.GetNextPlayer();
                 if (numberOfContraPasses != 3 && !contra)
                 {
-                    cgManager.ActivatePlayer((tableCards[0].GetOwner() != allPlayingPlayers[0]) ? tableCards[0].GetOwner() : nextPlayer, PLAYER_ACTION_CHOOSE_CONTRA, DELAY_BEFORE_AUTO_PICK);
+                    cgManager.ActivatePlayer((tableCards[0].GetOwner() != allPlayingPlayers[0]) ? tableCards[0].GetOwner() : nextPlayer, PLAYER_ACTION_CHOOSE_CONTRA, DELAY_BEFORE_AUTO_PICK, true);
                 }
                 else
                 {
-                    cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+                    cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
                 }
             }
         }
@@ -1219,7 +1219,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 }
                 else
                 {
-                    cgManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK);
+                    cgManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
                 }
                 HandleOnCardHandlingSound(CardHandlingSoundType.DISCARD_CARDS, 4);
             }
@@ -1242,7 +1242,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             }
             if (cgManager.IsMaster)
             {
-                cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                cgManager.ActivatePlayer(cgManager.GetNextPlayer(cgManager.Dealer), PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
             }
         }
 
@@ -1409,7 +1409,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_PLAY);
             cobraObject.Put("player", player.ToCobraObject());
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void HandleRequestPlay(CobraPlayer player)
@@ -1433,7 +1433,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 CobraObject cobraObject = new CobraObject();
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_PLAY);
                 cobraObject.Put("player", player.ToCobraObject());
-                cgManager.SendRoomMessage(cobraObject);
+                cgManager.SendRoomMessage(cobraObject, true);
             }
         }
 
@@ -1442,7 +1442,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_PASS);
             cobraObject.Put("player", player.ToCobraObject());
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void HandleRequestPass(CobraPlayer player)
@@ -1454,7 +1454,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 CobraObject cobraObject = new CobraObject();
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_PASS);
                 cobraObject.Put("player", player.ToCobraObject());
-                cgManager.SendRoomMessage(cobraObject);
+                cgManager.SendRoomMessage(cobraObject, true);
             }
         }
 
@@ -1464,7 +1464,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             cobraObject.Put(COMMAND, REQUEST_SET_GAMETYPE);
             cobraObject.Put("player", player.ToCobraObject());
             cobraObject.Put("gametype", (int)gametype);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void HandleRequestSetGametype(CobraPlayer player, SCHAFKOPFGAMETYPE gametype)
@@ -1476,7 +1476,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_SET_GAMETYPE);
                 cobraObject.Put("player", player.ToCobraObject());
                 cobraObject.Put("gametype", (int)gametype);
-                cgManager.SendRoomMessage(cobraObject);
+                cgManager.SendRoomMessage(cobraObject, true);
             }
         }
 
@@ -1486,7 +1486,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             cobraObject.Put(COMMAND, REQUEST_CHOOSE_SUIT);
             cobraObject.Put("player", player.ToCobraObject());
             cobraObject.Put("suit", (int)suit);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void HandleRequestChooseSuit(CobraPlayer player, SUIT suit)
@@ -1498,7 +1498,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 cobraObject.Put(COMMAND, HANDLE_REQUEST_CHOOSE_SUIT);
                 cobraObject.Put("player", player.ToCobraObject());
                 cobraObject.Put("suit", (int)suit);
-                cgManager.SendRoomMessage(cobraObject);
+                cgManager.SendRoomMessage(cobraObject, true);
             }
         }
 
@@ -1506,42 +1506,42 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_CALLED_ACE_FALLEN);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void SendRequestRedeal()
         {
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_REDEAL);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void SendRequestPassContra()
         {
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_PASS_CONTRA);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void SendRequestChooseContra()
         {
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_CHOOSE_CONTRA);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void SendRequestChooseRetour()
         {
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_CHOOSE_RETOUR);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void SendRequestPassRetour()
         {
             CobraObject cobraObject = new CobraObject();
             cobraObject.Put(COMMAND, REQUEST_PASS_RETOUR);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void RedealCards()
