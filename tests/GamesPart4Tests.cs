@@ -40,6 +40,7 @@ public class GamesPart4Tests
             if (refused != null)
             {
                 s.Drag(refused, table);
+                s.WaitFor(() => !s.Cards("player-1").Contains(refused), 1);
                 Assert.Contains(refused, s.Cards("player-1"));
             }
             // A drag is let go when the last trick is cleared away under it, and a game that leaves
@@ -48,11 +49,19 @@ public class GamesPart4Tests
             int before = s.Cards("player-1").Count;
             foreach (string card in s.EnabledCards("player-1"))
             {
-                for (int i = 0; i < 2 && s.Cards("player-1").Count == before && s.MyTurn; i++) s.Drag(card, table);
+                for (int i = 0; i < 2 && s.Cards("player-1").Count == before && s.MyTurn; i++)
+                {
+                    s.Drag(card, table);
+                    // The game may take a moment to take the card; the person watches before trying again.
+                    s.WaitFor(() => s.Cards("player-1").Count < before || !s.MyTurn, 3);
+                }
                 if (s.Cards("player-1").Count < before || !s.MyTurn) break;
             }
             // (A turn that ends without the person's card was one the game had already closed.)
             Assert.True(s.Cards("player-1").Count < before || !s.MyTurn, "no card taken" + Describe(s));
+            // The person waits for the turn to pass on (or the trick to be taken) before playing again.
+            int onTable = s.Cards(table).Count;
+            s.WaitFor(() => Application.loadedLevelName != s.Scene || !s.MyTurn || s.Cards(table).Count != onTable, 15);
         }
         Assert.Fail("the round did not end");
     }
@@ -243,7 +252,7 @@ public class GamesPart4Tests
 
     /// <summary>The person passes when asked whether they play and lets a contra go (on the trump
     /// screen, whose game-type button declines once teams stand); an AI player's game is played out.</summary>
-    [Fact(Skip = "about one run in three a seat is passed over in the tricks (an AI seat runs out of cards while another keeps two), and the round stops")]
+    [Fact(Skip = "now and then an AI seat plays out of turn in the tricks (one runs out of cards while another keeps two) and the round stops")]
     public void SchafkopfRoundAnnouncesPlaysAndScores()
     {
         using (ClassicGameSession s = new ClassicGameSession(SchafkopfKey, "Schafkopf"))
