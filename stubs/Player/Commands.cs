@@ -1,5 +1,5 @@
 // The player's commands, one a line, so that a person or a script can use the app:
-// show, click PATH, drag PATH PATH, type PATH TEXT, call TYPE.METHOD [ARG], wait SECONDS, quit.
+// show, click PATH, drag PATH PATH, type PATH TEXT, call TYPE[#N].METHOD [ARG], wait SECONDS, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -126,8 +126,16 @@ public sealed class Commands
                 return (taken ? "clicked " : "not clickable (disabled or inactive): ") + PathOf(go);
             }
         }
-        // A card, a region or anything else: a touch at its position through the project's input code.
-        Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+        // A card, a region or anything else: a touch at its position through the project's input code,
+        // on the part of it that is seen (the first point across it where nothing lies over it).
+        Vector3 point = go.transform.position;
+        Collider2D own = go.GetComponent<Collider2D>();
+        for (int i = 1; own != null && i < 20; i++)
+        {
+            Vector2 p = new Vector2(Mathf.Lerp(own.bounds.min.x, own.bounds.max.x, i / 20f), own.bounds.center.y);
+            if (Physics2D.OverlapPoint(p) == own) { point = p; break; }
+        }
+        Vector3 screen = Camera.main.WorldToScreenPoint(point);
         Input.Tap(new Vector2(screen.x, screen.y));
         Host.Frame();
         Host.Frame();
@@ -172,10 +180,14 @@ public sealed class Commands
         if (dot <= 0) return "call TYPE.METHOD [ARG]";
         string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
         string value = parts.Length > 1 ? parts[1] : null;
+        // TYPE#N: the Nth active component of that type (a grid's Nth cell), else the first.
+        int hash = typeName.IndexOf('#'), nth = 1;
+        if (hash > 0 && int.TryParse(typeName.Substring(hash + 1), out nth)) typeName = typeName.Substring(0, hash);
         foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
         {
             System.Type t = mb.GetType();
             if (t.Name != typeName && t.FullName != typeName) continue;
+            if (--nth > 0) continue;
             // As a message sent by name, a private handler of a base class is reached too.
             foreach (MethodInfo m in Hierarchy(t).SelectMany(b => b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)).Where(m => m.Name == methodName))
             {

@@ -1,7 +1,7 @@
 // Stand-in for the engine's input, 2D/3D physics queries, camera and the plain-data components
 // (colliders, renderers, rigid bodies, animators, audio sources, canvas): a touch given by the
 // host goes through Input.touches; the colliders' world bounds answer the overlap tests; the
-// camera maps screen to world one to one.
+// camera maps screen to world orthographically.
 using System;
 using System.Collections.Generic;
 using System.Linq;
