@@ -188,11 +188,13 @@ public sealed class Commands
             System.Type t = mb.GetType();
             if (t.Name != typeName && t.FullName != typeName) continue;
             if (--nth > 0) continue;
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == methodName))
+            // As a message sent by name, a private handler of a base class is reached too.
+            foreach (MethodInfo m in Hierarchy(t).SelectMany(b => b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)).Where(m => m.Name == methodName))
             {
                 ParameterInfo[] ps = m.GetParameters();
                 if (ps.Length != (value == null ? 0 : 1)) continue;
-                object[] args = ps.Length == 0 ? null : new[] { Convert(value, ps[0].ParameterType) };
+                // A handler that takes the pressed button (a component) gets the one at the path ARG.
+                object[] args = ps.Length == 0 ? null : new[] { typeof(Component).IsAssignableFrom(ps[0].ParameterType) ? (Find(value) == null ? null : Find(value).GetComponent(ps[0].ParameterType)) : Convert(value, ps[0].ParameterType) };
                 object result = m.Invoke(mb, args);
                 if (result is System.Collections.IEnumerator) mb.StartCoroutine((System.Collections.IEnumerator)result);
                 Host.Frame();
@@ -200,6 +202,11 @@ public sealed class Commands
             }
         }
         return "no active " + typeName + " with " + methodName;
+    }
+
+    static IEnumerable<System.Type> Hierarchy(System.Type t)
+    {
+        for (; t != null && t != typeof(MonoBehaviour); t = t.BaseType) yield return t;
     }
 
     static object Convert(string value, System.Type type)
