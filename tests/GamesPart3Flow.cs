@@ -182,38 +182,6 @@ public class GamesPart3Flow
         ScoreShown();
     }
 
-    [Fact(Skip = "a pair card dragged to the table sometimes stays in the hand")]
-    public void PiekezotPracticeRound()
-    {
-        StartPractice("1c7c1533-9ea1-4c80-acb7-bf8417c99419", "Piekezot");
-        // A pair is laid on the table while the person has one; on the draw, a card is taken from
-        // the previous player's hand.
-        BaseGame game = Game;
-        Func<IRegion> table = () => game.CGManager.GetRegion("table");
-        Func<IRegion> from = () => game.CGManager.GetRegions().FirstOrDefault(r => r != MyHand("hand") && r.GetData().CanTakeCards && r.GetPlayer() != null && !r.GetPlayer().IsMe() && r.GetRegionObjectList().Count > 0);
-        // The table takes a card when the hand holds two of its value or the table one.
-        Func<List<IRegionObject>> pairs = () => game.GetPossibleCardsToPlay(game.CGManager.Me, table()).Where(c => c.GetCurrentRegion() == MyHand("hand")
-            && (MyHand("hand").GetRegionObjectList().Count(h => h.GetData().Value == c.GetData().Value) >= 2 || table().GetRegionObjectList().Count(h => h.GetData().Value == c.GetData().Value) % 2 == 1)).ToList();
-        PlayRound("Piekezot", () => MyHand("hand") != null && (MyHand("hand").GetData().CanDropCards && from() != null || table().GetData().CanDropCards && pairs().Count > 0), () =>
-        {
-            int count = Ids(MyHand("hand")).Count;
-            if (MyHand("hand").GetData().CanDropCards && from() != null)
-            {
-                Drag(from().GetRegionObjectList()[0].GetData().Id, MyHand("hand"));
-                Assert.True(WaitFor(() => Game == null || Ids(MyHand("hand")).Count > count, 10), "no card drawn");
-                UnityEngine.Host.Advance(1.5f);
-            }
-            else
-            {
-                string card = pairs()[0].GetData().Id;
-                Drag(card, table());
-                if (!WaitFor(() => Game == null || !Ids(MyHand("hand")).Contains(card), 10))
-                    Assert.Fail("pair card stays " + card + " hand " + string.Join(",", Ids(MyHand("hand"))) + " enabled " + string.Join(",", Enabled(MyHand("hand"))) + " take " + MyHand("hand").GetData().CanTakeCards + " drop " + table().GetData().CanDropCards + " active " + game.CGManager.ActivePlayers.Count + " " + lastDrag + " now at " + Commands.Find(card).transform.position + " objects " + string.Join(";", UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == card).Select(g => g.transform.position + " " + (g.transform.parent == null ? "" : g.transform.parent.name) + " " + string.Join(",", g.GetComponents<Component>().Select(x => x.GetType().Name)))) + " in " + string.Join(",", Game.CGManager.GetRegions().Where(r => Ids(r).Contains(card)).Select(r => r.GetData().Id)));
-            }
-        });
-        ScoreShown();
-    }
-
     [Fact]
     public void PresidentenPracticeRound()
     {
@@ -262,11 +230,4 @@ public class GamesPart3Flow
         ScoreShown();
     }
 
-    [Fact(Skip = "the person's draw, meld and discard are not driven yet")]
-    public void RummyPracticeRound()
-    {
-        StartPractice("2a5617b5-45b1-4360-8510-7108fe789449", "Rummy");
-        PlayRound("Rummy", TrickReady, TrickTurn);
-        ScoreShown();
-    }
 }

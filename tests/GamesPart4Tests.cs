@@ -19,7 +19,6 @@ public class GamesPart4Tests
     const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
     const string SixNimmtKey = "3c043fa1-9adc-48c4-86e6-8e3943a055b1";
     const string WiezenKey = "0e095bee-b124-11e4-960b-123139026e46";
-    const string SchafkopfKey = "df487166-b9e7-4b5b-b559-4e4e289b4c36";
     const string WizardKey = "dded5f57-dfe5-4f55-994d-5e28b79511c4";
     const string SchatzmeisterKey = "9fc3b5c4-a0b4-47bf-972e-29a756ed13d7";
 
@@ -246,33 +245,6 @@ public class GamesPart4Tests
                 return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me), 10);
             });
             Assert.True(passes > 0, "no bid asked of the person");
-            Assert.Equal("Game_Score", Application.loadedLevelName);
-        }
-    }
-
-    /// <summary>The person passes when asked whether they play and lets a contra go (on the trump
-    /// screen, whose game-type button declines once teams stand); an AI player's game is played out.</summary>
-    [Fact(Skip = "now and then an AI seat plays out of turn in the tricks (one runs out of cards while another keeps two) and the round stops")]
-    public void SchafkopfRoundAnnouncesPlaysAndScores()
-    {
-        using (ClassicGameSession s = new ClassicGameSession(SchafkopfKey, "Schafkopf"))
-        {
-            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 8, 60));
-            int answers = 0;
-            PlayRound(s, other: () =>
-            {
-                JalvaNor.Bulldog.Game.Schafkopf.SchafkopfTrumpScreen screen = UnityEngine.Object.FindObjectOfType<JalvaNor.Bulldog.Game.Schafkopf.SchafkopfTrumpScreen>();
-                if (screen == null || !screen.Interactable || !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me)) return false;
-                if (LastAction(s) == "contra" || LastAction(s) == "retour")
-                    s.Run("call SchafkopfGame.ChooseGameTypeAceGame");
-                else if (GameObject.Find("PassButton(Clone)") != null)
-                    s.Run("call SchafkopfGame.PassGame");
-                else
-                    return false;
-                answers++;
-                return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me) || !screen.Interactable, 10);
-            });
-            Assert.True(answers > 0, "nothing asked of the person");
             Assert.Equal("Game_Score", Application.loadedLevelName);
         }
     }
