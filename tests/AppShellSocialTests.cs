@@ -55,6 +55,21 @@ public class AppShellSocialTests
         finally { AppShellHost.Stop(); }
     }
 
+    /// <summary>From the dashboard to FindBuddy, where the other user is searched and asked.</summary>
+    static void SendBuddyRequest(PlayerHost host, string other)
+    {
+        host.Commands.Execute("call Dashboard.BuddiesClick");
+        AppShellHost.Reach("Buddies");
+        Host.Advance(2);
+        host.Commands.Execute("call Buddies.FindFriendClick");
+        AppShellHost.Reach("FindBuddy");
+        Host.Advance(2);
+        host.Commands.Execute("type FindBuddy/username " + other);
+        host.Commands.Execute("call FindBuddy.SearchClick");
+        Host.Advance(3);
+        host.Commands.Execute("call FindBuddy.SendRequest");
+    }
+
     [Fact]
     public void BuddyRequestIsAcceptedFromTheBuddyList()
     {
@@ -63,16 +78,7 @@ public class AppShellSocialTests
         PlayerHost host = AppShellHost.AtDashboard(user);
         try
         {
-            host.Commands.Execute("call Dashboard.BuddiesClick");
-            AppShellHost.Reach("Buddies");
-            Host.Advance(2);
-            host.Commands.Execute("call Buddies.FindFriendClick");
-            AppShellHost.Reach("FindBuddy");
-            Host.Advance(2);
-            host.Commands.Execute("type FindBuddy/username " + other);
-            host.Commands.Execute("call FindBuddy.SearchClick");
-            Host.Advance(3);
-            host.Commands.Execute("call FindBuddy.SendRequest");
+            SendBuddyRequest(host, other);
             Host.Advance(3);
         }
         finally { AppShellHost.Stop(); }
@@ -92,16 +98,7 @@ public class AppShellSocialTests
         host = AppShellHost.AtDashboard(user);
         try
         {
-            host.Commands.Execute("call Dashboard.BuddiesClick");
-            AppShellHost.Reach("Buddies");
-            Host.Advance(2);
-            host.Commands.Execute("call Buddies.FindFriendClick");
-            AppShellHost.Reach("FindBuddy");
-            Host.Advance(2);
-            host.Commands.Execute("type FindBuddy/username " + other);
-            host.Commands.Execute("call FindBuddy.SearchClick");
-            Host.Advance(3);
-            host.Commands.Execute("call FindBuddy.SendRequest");
+            SendBuddyRequest(host, other);
             Host.Advance(2);
             Assert.Contains("\"findbuddy.alreadyfriends\"", host.Commands.Execute("show"));
         }
@@ -116,16 +113,7 @@ public class AppShellSocialTests
         PlayerHost host = AppShellHost.AtDashboard(user);
         try
         {
-            host.Commands.Execute("call Dashboard.BuddiesClick");
-            AppShellHost.Reach("Buddies");
-            Host.Advance(2);
-            host.Commands.Execute("call Buddies.FindFriendClick");
-            AppShellHost.Reach("FindBuddy");
-            Host.Advance(2);
-            host.Commands.Execute("type FindBuddy/username " + other);
-            host.Commands.Execute("call FindBuddy.SearchClick");
-            Host.Advance(3);
-            host.Commands.Execute("call FindBuddy.SendRequest");
+            SendBuddyRequest(host, other);
             Host.Advance(3);
         }
         finally { AppShellHost.Stop(); }
