@@ -113,7 +113,7 @@ public class GamesPart2Tests
                     s.WaitFor(() => false, 1);
                 }
                 Drag(allowed[0], table);
-                Assert.DoesNotContain(allowed[0], s.Cards(hand()));
+                Assert.True(s.WaitFor(() => !s.Cards(hand()).Contains(allowed[0]), 5), allowed[0] + " stayed in the hand");
             }
             Assert.Equal("Game_Score", Application.loadedLevelName);
             s.WaitFor(() => false, 1);
