@@ -33,6 +33,7 @@ static class AppShellHost
         typeof(Facebook.Unity.FB).GetProperty("IsInitialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         Facebook.Unity.FB.LogOut();
         BulldogAppManager.sessionStoredUsername = BulldogAppManager.sessionStoredPassword = string.Empty;
+        SendFeedback.GoToGameDashboard = false;
         PlayerHost host = PlayerHost.Start(dataDir ?? TestHost.NewDataDir(), Server, false);
         TestHost.RenewTimer();
         Host.LoadScene("Init");
