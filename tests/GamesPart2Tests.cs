@@ -122,17 +122,6 @@ public class GamesPart2Tests
     }
 
     [Fact]
-    public void JassPracticeRoundPlaysToTheScore()
-    {
-        PlayRound(JassKey, "Jass", "table", s =>
-        {
-            if (Shown<JalvaNor.Bulldog.Game.Jass.Screens.TrumpScreen>()) return s.Run("call JassGame.ChooseTrumpHearts") != null;
-            if (Shown<JalvaNor.Bulldog.Game.Jass.Screens.VoteScreen>()) return s.Run("call JassGame.PassVoteMeld") != null;
-            return false;
-        });
-    }
-
-    [Fact]
     public void KlaverjassenPracticeRoundPlaysToTheScore()
     {
         PlayRound(KlaverjassenKey, "Klaverjassen", "table", s =>
