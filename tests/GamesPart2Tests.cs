@@ -52,9 +52,9 @@ public class GamesPart2Tests
 
     /// <summary>
     /// A card of a fanned hand dragged by a touch where it shows (the card next to it lies over its
-    /// middle), to a region.
+    /// middle), to a region or onto another card.
     /// </summary>
-    static void Drag(string card, string region)
+    internal static void Drag(string card, string region)
     {
         GameObject go = GameObject.Find(card);
         Bounds b = go.GetComponent<Collider2D>().bounds;
@@ -68,7 +68,8 @@ public class GamesPart2Tests
                 break;
             }
         }
-        Vector3 from = Camera.main.WorldToScreenPoint(at), to = Camera.main.WorldToScreenPoint(GameObject.Find(region).transform.position);
+        // The touch ends where the card's middle lies on the target, as a person aims a card.
+        Vector3 from = Camera.main.WorldToScreenPoint(at), to = Camera.main.WorldToScreenPoint(GameObject.Find(region).transform.position + at - go.transform.position);
         Input.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y));
         for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
     }
