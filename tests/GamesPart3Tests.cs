@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using JalvaNor.Bulldog.Game.Rummy;
 using JalvaNor.Cobra.Game.Manager.Classic;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View.RegionObject;
 using UnityEngine;
 using Xunit;
@@ -56,9 +58,9 @@ public class GamesPart3Tests
 
     /// <summary>
     /// A Rummy practice round as a person plays it: a card drawn by a drag from the stock, or from
-    /// the discard pile when its top card makes a meld; melds laid on the table and confirmed,
-    /// cards added to the table's melds, a card discarded; the AI plays its seat until a hand is
-    /// empty and Game_Score shows the scores.
+    /// the discard pile when its top card may come to a meld; melds laid on the table and
+    /// confirmed, cards added to the table's melds, a card discarded (not the one just taken from
+    /// the discard pile); the AI plays its seat until a hand is empty and Game_Score shows the scores.
     /// </summary>
     [Fact]
     public void RummyPracticeRoundPlaysToTheScore()
@@ -67,8 +69,11 @@ public class GamesPart3Tests
         {
             Assert.True(s.WaitFor(() => s.Cards("hand-player-0").Count == 10 && s.Cards("stock-pile").Count > 0, 60), "dealt");
             int drawn = 0, laid = 0, discarded = 0;
-            string lastLog = "";
-            UnityEngine.Host.LogSink = (type, text) => { if (text.StartsWith("Request") || type != LogType.Log) lastLog += " | " + text.Replace("\n", " "); };
+            Func<IRegionObject, ClassicCard> card = c => (ClassicCard)c.GetData();
+            // Cards that may come to a meld together: one rank, or one suit two ranks apart at most.
+            Func<IRegionObject, IRegionObject, bool> near = (a, b) => a != b && (card(a).InternalValue == card(b).InternalValue || card(a).Suit == card(b).Suit && Math.Abs(card(a).InternalValue - card(b).InternalValue) <= 2);
+            List<string> meld = new List<string>();
+            string taken = null;
             for (int step = 0; step < 3000 && Application.loadedLevelName == "Rummy"; step++)
             {
                 Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.MyAction != null, 600), "turn");
@@ -76,39 +81,53 @@ public class GamesPart3Tests
                 string action = s.MyAction;
                 if (action == null) continue;
                 List<IRegionObject> hand = s.Region("hand-player-0").GetRegionObjectList().ToList();
+                List<string> allowed = s.EnabledCards("hand-player-0");
                 int held = hand.Count;
+                var melds = s.Region("table").GetRegionObjectList().GroupBy(c => c.GetData().GetProperty("group")).Select(g => g.ToList()).ToList();
+                Func<IRegionObject, List<IRegionObject>> layOff = c => melds.FirstOrDefault(m => RummyUtil.IsValidGroupLayOff(m, c) || RummyUtil.IsValidSequenceLayOff(m, c));
+                // A hand is laid out to its end, or to its last card to discard, or keeps two cards
+                // after the discard to wait for a third: a single card waits on the table's melds.
+                Func<int, bool> mayLay = count => held - count != 2;
                 if (action == "player_action_pick_card")
                 {
                     IRegionObject top = s.Region("discard-pile").GetRegionObjectList().Last();
-                    GamesPart2Tests.Drag(RummyUtil.IsCardPartOfGroupOrSequel(hand, top) ? top.GetData().Id : s.Cards("stock-pile").Last(), "hand-player-0");
+                    taken = layOff(top) != null || hand.Any(c => near(c, top)) ? top.GetData().Id : null;
+                    GamesPart2Tests.Drag(taken ?? s.Cards("stock-pile").Last(), "hand-player-0");
                     Assert.True(s.WaitFor(() => s.MyAction != action, 5), "not drawn");
                     drawn++;
+                    meld.Clear();
                 }
                 else if (action == "player_action_discard_card" || GameObject.Find("PassButton") == null && GameObject.Find("ContinueButton") == null)
                 {
-                    List<string> allowed = s.EnabledCards("hand-player-0");
-                    GamesPart2Tests.Drag(allowed.FirstOrDefault(id => !RummyUtil.IsCardPartOfGroupOrSequel(hand.Where(c => c.GetData().Id != id).ToList(), hand.First(c => c.GetData().Id == id))) ?? allowed[0], "discard-pile");
+                    Assert.False(taken != null && allowed.Contains(taken), "the card taken from the discard pile may go back");
+                    // The card with the fewest others near it goes.
+                    GamesPart2Tests.Drag(allowed.OrderBy(id => hand.Count(c => near(c, hand.First(h => h.GetData().Id == id)))).First(), "discard-pile");
                     Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), "not discarded");
                     discarded++;
                 }
-                else if (GameObject.Find("ContinueButton") != null)
-                    s.Run("call RummyGame.OnDone");
                 else
                 {
-                    // A card that adds to a meld on the table is dropped on that meld; else the
-                    // cards of a meld in the hand, one by one as the game allows them.
-                    List<string> allowed = s.EnabledCards("hand-player-0");
-                    var melds = s.Region("table").GetRegionObjectList().GroupBy(c => c.GetData().GetProperty("group")).Select(g => g.ToList());
-                    var layOff = hand.SelectMany(c => melds.Where(m => RummyUtil.IsValidGroupLayOff(m, c) || RummyUtil.IsValidSequenceLayOff(m, c)).Select(m => new { c, m })).FirstOrDefault(x => allowed.Contains(x.c.GetData().Id));
-                    string card = layOff != null ? layOff.c.GetData().Id : RummyUtil.GetGroupsAndSequences(hand).Keys.SelectMany(m => m).Select(c => c.GetData().Id).Concat(allowed).FirstOrDefault(allowed.Contains);
-                    if (card == null)
+                    // The cards of a meld chosen in the hand are laid one by one as the game allows
+                    // them and confirmed; a card that adds to a meld on the table is dropped on it.
+                    string next = meld.FirstOrDefault(allowed.Contains);
+                    IRegionObject extra = next != null ? null : hand.FirstOrDefault(c => allowed.Contains(c.GetData().Id) && layOff(c) != null && mayLay(1));
+                    List<IRegionObject> chosen = next != null || extra != null ? null : RummyUtil.GetGroupsAndSequences(hand).Keys.FirstOrDefault(m => mayLay(m.Count));
+                    if (next == null && GameObject.Find("ContinueButton") != null)
                     {
-                        s.Run("call RummyGame.OnPass");
-                        continue;
+                        s.Run("call RummyGame.OnDone");
+                        meld.Clear();
                     }
-                    GamesPart2Tests.Drag(card, layOff != null ? layOff.m[0].GetData().Id : "table");
-                    Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), card + " not laid" + (layOff != null ? " layoff on " + string.Join(",", layOff.m.Select(c => c.GetData().Id + "@" + c.GetData().GetProperty("group") + ((Component)c).transform.position)) : "") + " hand " + string.Join(",", s.Cards("hand-player-0")) + " allowed " + string.Join(",", allowed) + " table " + string.Join(",", s.Region("table").GetRegionObjectList().Select(c => c.GetData().Id + "@" + c.GetData().GetProperty("group") + ((Component)c).transform.position)) + " card at " + GameObject.Find(card).transform.position + " " + lastLog);
-                    laid++;
+                    else if (next == null && extra == null && chosen == null)
+                        s.Run("call RummyGame.OnPass");
+                    else if (chosen != null)
+                        meld = chosen.OrderBy(c => layOff(c) != null).Select(c => c.GetData().Id).ToList();
+                    else
+                    {
+                        GamesPart2Tests.Drag(next ?? extra.GetData().Id, next != null ? "table" : layOff(extra)[0].GetData().Id);
+                        Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), (next ?? extra.GetData().Id) + " not laid");
+                        meld.Remove(next);
+                        laid++;
+                    }
                 }
             }
             Assert.Equal("Game_Score", Application.loadedLevelName);

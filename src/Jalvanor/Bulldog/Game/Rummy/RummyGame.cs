@@ -555,11 +555,15 @@ namespace JalvaNor.Bulldog.Game.Rummy
                             List<IRegionObject> playerCards = playerHand.GetRegionObjectList();
                             foreach (IRegionObject card in playerCards)
                             {
-                                // The card taken from the discard pile stays disabled, which
+                                // The card taken from the discard pile is disabled, which
                                 // matches the move check that blocks discarding it.
                                 if (lastDrawnCard == null || card.GetData().Id != lastDrawnCard.GetData().Id)
                                 {
                                     EnableCard( card );
+                                }
+                                else
+                                {
+                                    DisableCard( card );
                                 }
                             }
                         }
