@@ -4,7 +4,6 @@
 // to a box gets sizes that grow with the text. The project's own TMPro file holds the other enums.
 using System;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -64,54 +63,6 @@ namespace TMPro
         protected override float UnitsPerPoint { get { return 1f; } }
     }
 
-    /// <summary>The text field; as with the UI InputField the host types through Type().</summary>
-    public class TMP_InputField : Selectable
-    {
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string> { }
-
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
-
-        [SerializeField] string m_Text = string.Empty;
-        OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        SubmitEvent m_OnEndEdit = new SubmitEvent();
-        bool focused;
-
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-
-        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-
-        public bool isFocused { get { return focused; } }
-
-        /// <summary>Setting the text fires onValueChanged when it changed.</summary>
-        public string text
-        {
-            get { return m_Text; }
-            set
-            {
-                string v = value ?? string.Empty;
-                if (v == m_Text) return;
-                m_Text = v;
-                m_OnValueChanged.Invoke(v);
-            }
-        }
-
-        /// <summary>A person typing into the field and leaving it: focus, the new text, then
-        /// onEndEdit. Returns false when the field is inactive or not interactable.</summary>
-        public bool Type(string value)
-        {
-            if (!IsActive() || !IsInteractable()) return false;
-            Execute(() =>
-            {
-                focused = true;
-                text = value;
-                focused = false;
-                m_OnEndEdit.Invoke(m_Text);
-            });
-            return true;
-        }
-
-        protected virtual void OnDisable() { focused = false; }
-    }
+    /// <summary>The text field: the UI InputField's text, events and typing through Type().</summary>
+    public class TMP_InputField : UnityEngine.UI.InputField { }
 }
