@@ -19,6 +19,7 @@ public class GamesPart4Tests
     const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";
     const string SixNimmtKey = "3c043fa1-9adc-48c4-86e6-8e3943a055b1";
     const string WiezenKey = "0e095bee-b124-11e4-960b-123139026e46";
+    const string SchafkopfKey = "df487166-b9e7-4b5b-b559-4e4e289b4c36";
     const string WizardKey = "dded5f57-dfe5-4f55-994d-5e28b79511c4";
     const string SchatzmeisterKey = "9fc3b5c4-a0b4-47bf-972e-29a756ed13d7";
 
@@ -245,6 +246,39 @@ public class GamesPart4Tests
                 return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me), 10);
             });
             Assert.True(passes > 0, "no bid asked of the person");
+            Assert.Equal("Game_Score", Application.loadedLevelName);
+        }
+    }
+
+    /// <summary>The person announces a game the first time they are asked (on the trump screen),
+    /// takes the first game type and suit the screen offers when the game is theirs, passes when
+    /// asked again and lets a contra or retour go (the game-type button declines once teams stand).</summary>
+    [Fact]
+    public void SchafkopfRoundAnnouncesPlaysAndScores()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(SchafkopfKey, "Schafkopf"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 8, 60));
+            int answers = 0;
+            PlayRound(s, other: () =>
+            {
+                SchafkopfTrumpScreen screen = UnityEngine.Object.FindObjectOfType<SchafkopfTrumpScreen>();
+                if (screen == null || !screen.Interactable || !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me)) return false;
+                string action = LastAction(s);
+                if (action == "announce_game")
+                    s.Run(answers++ == 0 ? "call SchafkopfGame.AnnouncePlayGame" : "call SchafkopfGame.PassGame");
+                else if (action == "choose_gametype")
+                    s.Run("call SchafkopfGame.ChooseGameType" + new[] { "AceGame", "Wenz", "SuitSolo", "WenzTout", "SuitSoloTout", "Sie" }
+                        .First(g => GameObject.Find(g.Replace("Game", "") + "GameButton(Clone)") != null));
+                else if (action == "call_ace" || action == "choose_suit")
+                    s.Run("call SchafkopfGame.ChooseSuit" + new[] { "Hearts", "Clubs", "Diamonds", "Spades" }.First(g => GameObject.Find(g + "Button(Clone)") != null));
+                else if (action == "contra" || action == "retour")
+                    s.Run("call SchafkopfGame.ChooseGameTypeAceGame");
+                else
+                    return false;
+                return s.WaitFor(() => LastAction(s) != action, 10);
+            });
+            Assert.True(answers > 0, "nothing asked of the person");
             Assert.Equal("Game_Score", Application.loadedLevelName);
         }
     }

@@ -964,16 +964,15 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             List<Team> teamList = new List<Team>();
             Team team = new Team(0, "wieder");
             Team otherTeam = new Team(1, "zieder");
-            int memberIndex = 0;
             if (chosenGametype == SCHAFKOPFGAMETYPE.ACEGAME)
             {
-                team.AddMember(new TeamMember(allPlayingPlayers[0], memberIndex++));
+                team.AddMember(new TeamMember(allPlayingPlayers[0], GameManager.Singleton.CurrentRoom.Players.IndexOf(allPlayingPlayers[0])));
                 foreach (CobraPlayer player in GameManager.Singleton.CurrentRoom.Players)
                 {
                     List<IRegionObject> handCards = cgManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList();
                     if (handCards.Exists((IRegionObject c) => ((ClassicCard)c.GetData()).Rank == 1 && ((ClassicCard)c.GetData()).Suit == chosenSuit))
                     {
-                        team.AddMember(new TeamMember(player, memberIndex++));
+                        team.AddMember(new TeamMember(player, GameManager.Singleton.CurrentRoom.Players.IndexOf(player)));
                         break;
                     }
                 }
@@ -981,19 +980,19 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 {
                     if (!team.MemberList.ToList().Exists((TeamMember m) => m.Player == otherPlayer))
                     {
-                        otherTeam.AddMember(new TeamMember(otherPlayer, memberIndex++));
+                        otherTeam.AddMember(new TeamMember(otherPlayer, GameManager.Singleton.CurrentRoom.Players.IndexOf(otherPlayer)));
                     }
                 }
             }
             else
             {
 
-                team.AddMember(new TeamMember(allPlayingPlayers[0], memberIndex++));
+                team.AddMember(new TeamMember(allPlayingPlayers[0], GameManager.Singleton.CurrentRoom.Players.IndexOf(allPlayingPlayers[0])));
                 foreach (CobraPlayer player in GameManager.Singleton.CurrentRoom.Players)
                 {
                     if (player != allPlayingPlayers[0])
                     {
-                        otherTeam.AddMember(new TeamMember(player, memberIndex++));
+                        otherTeam.AddMember(new TeamMember(player, GameManager.Singleton.CurrentRoom.Players.IndexOf(player)));
                     }
                 }
             }
