@@ -122,6 +122,21 @@ public class GamesPart2Tests
     }
 
     [Fact]
+    public void JassPracticeRoundPlaysToTheScore()
+    {
+        PlayRound(JassKey, "Jass", "table", s =>
+        {
+            // The vote screen waits for its meld's card image before it takes a vote; the game
+            // takes no card while a screen shows, not even while it fades out.
+            s.WaitFor(() => Shown<JalvaNor.Bulldog.Game.Jass.Screens.TrumpScreen>() || Shown<JalvaNor.Bulldog.Game.Jass.Screens.VoteScreen>()
+                || !UnityEngine.Object.FindObjectsOfType<BaseGameScreen>().Any(g => g.gameObject.activeSelf), 30);
+            if (Shown<JalvaNor.Bulldog.Game.Jass.Screens.TrumpScreen>()) return s.Run("call JassGame.ChooseTrumpHearts") != null;
+            if (Shown<JalvaNor.Bulldog.Game.Jass.Screens.VoteScreen>()) return s.Run("call JassGame.PassVoteMeld") != null;
+            return false;
+        });
+    }
+
+    [Fact]
     public void KlaverjassenPracticeRoundPlaysToTheScore()
     {
         PlayRound(KlaverjassenKey, "Klaverjassen", "table", s =>

@@ -183,6 +183,31 @@ public class GamesPart3Flow
     }
 
     [Fact]
+    public void PiekezotPracticeRound()
+    {
+        StartPractice("1c7c1533-9ea1-4c80-acb7-bf8417c99419", "Piekezot");
+        // The person lays the pairs the game leaves enabled on the table; on the draw, a card is
+        // taken from the previous player's hand.
+        Func<IRegion> table = () => Game.CGManager.GetRegion("table");
+        Func<IRegion> from = () => Game.CGManager.GetRegions().FirstOrDefault(r => r != MyHand("hand") && r.GetData().CanTakeCards && r.GetPlayer() != null && !r.GetPlayer().IsMe() && r.GetRegionObjectList().Count > 0);
+        Func<bool> draw = () => MyHand("hand").GetData().CanDropCards && from() != null;
+        PlayRound("Piekezot", () => MyHand("hand") != null && Game.CGManager.ActivePlayers.Contains(Game.CGManager.Me) && (draw() || table().GetData().CanDropCards && Enabled(MyHand("hand")).Count > 0), () =>
+        {
+            int count = Ids(MyHand("hand")).Count;
+            if (draw())
+            {
+                Drag(from().GetRegionObjectList()[0].GetData().Id, MyHand("hand"));
+                Assert.True(WaitFor(() => Game == null || Ids(MyHand("hand")).Count > count, 10), "no card drawn");
+                return;
+            }
+            string card = Enabled(MyHand("hand"))[0];
+            Drag(card, table());
+            Assert.True(WaitFor(() => Game == null || !Ids(MyHand("hand")).Contains(card), 10), card + " stays in the hand; " + lastDrag);
+        });
+        ScoreShown();
+    }
+
+    [Fact]
     public void PresidentenPracticeRound()
     {
         StartPractice("47f511f2-a78e-11e4-bcff-123139026e46", "Presidenten");

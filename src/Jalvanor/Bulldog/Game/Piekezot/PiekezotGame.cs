@@ -356,9 +356,9 @@ namespace JalvaNor.Bulldog.Game.Piekezot
                     }
                 }
 
-                // A table drop is allowed when the hand holds a pair of this value, or when the
-                // table holds a pair of it half laid (an odd count).
-                return (sameHand >= 2 || sameGround % 2 == 1);
+                // A table drop is allowed when the hand holds exactly two cards of this value, or
+                // when the table holds exactly one. Three of a value in hand is refused here.
+                return (sameHand == 2 || sameGround == 1);
             }
 
             if (REGION_NAME_HAND.Equals(region.GetData().Name))
@@ -864,13 +864,12 @@ namespace JalvaNor.Bulldog.Game.Piekezot
 
                 if (!cardsToDiscard.Contains(cardA))
                 {
-                    // Only a pair half laid (an odd count of the value on the table) takes the
-                    // card. DiscardCards would then replay that table card onto the table.
+                    // A table match can add table cards to this list. DiscardCards would then
+                    // replay those table cards onto the table.
                     List<IRegionObject> table = cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList();
                     foreach (IRegionObject cardB in table)
                     {
-                        if (((ClassicCard)cardA.GetData()).InternalValue == ((ClassicCard)cardB.GetData()).InternalValue
-                            && table.Count(value => ((ClassicCard)value.GetData()).InternalValue == ((ClassicCard)cardA.GetData()).InternalValue) % 2 == 1)
+                        if (((ClassicCard)cardA.GetData()).InternalValue == ((ClassicCard)cardB.GetData()).InternalValue)
                         {
                             cardsToDiscard.Add(cardA);
                             cardsToDiscard.Add(cardB);
