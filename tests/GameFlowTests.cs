@@ -50,7 +50,14 @@ public class GameFlowTests
     static void PlayRound(PlayerHost host)
     {
         Assert.True(Host.RunUntil(() => Cards("player-1").Length == 13 && Region("card-passing-region-player-1").GetData().CanDropCards, 60));
-        foreach (string card in Cards("player-1").Take(3)) host.Commands.Execute("drag " + card + " card-passing-region-player-1");
+        // Three cards on the passing pile, as Done asks; a card that didn't take is dragged again.
+        for (int tries = 0; tries < 6 && Cards("card-passing-region-player-1").Length < 3; tries++)
+        {
+            int onPile = Cards("card-passing-region-player-1").Length;
+            host.Commands.Execute("drag " + Cards("player-1")[tries] + " card-passing-region-player-1");
+            Host.RunUntil(() => Cards("card-passing-region-player-1").Length > onPile, 5);
+        }
+        Assert.Equal(3, Cards("card-passing-region-player-1").Length);
         host.Commands.Execute("call HeartsGame.OnDone");
         while (Host.RunUntil(() => Application.loadedLevelName != "Hearts" || Region("table").GetData().CanDropCards && Object.FindObjectOfType<BaseGame>().CGManager.ActivePlayer.IsMe() && Cards("player-1", true).Length > 0, 120)
             && Application.loadedLevelName == "Hearts")
@@ -99,7 +106,8 @@ public class GameFlowTests
             Assert.True(Host.RunUntil(() => AppShellHost.Server.GetUserValue(user, "coins") == coins - cost, 20));
 
             PlayRound(host);
-            bool won = host.Commands.Execute("show").Contains("\"game.scorescreen.title.won\"");
+            PointManager points = GameManager.Singleton.PointManager;
+            bool won = GameManager.Singleton.CurrentRoom.Players.All(p => points.GetPointsLastRound(GameManager.Singleton.CurrentRoom.Me) <= points.GetPointsLastRound(p));
             Assert.True(Host.RunUntil(() => AppShellHost.Server.GetUserValue(user, "coins") == coins - cost + (won ? gain : 0), 20));
 
             host.Commands.Execute("call GameScore.QuitClickHandler");
