@@ -74,6 +74,8 @@ public class GamesPart3Tests
             Func<IRegionObject, IRegionObject, bool> near = (a, b) => a != b && (card(a).InternalValue == card(b).InternalValue || card(a).Suit == card(b).Suit && Math.Abs(card(a).InternalValue - card(b).InternalValue) <= 2);
             List<string> meld = new List<string>();
             string taken = null;
+            // The draw at which each card came to the hand: a pair waited on too long is given up.
+            Dictionary<string, int> since = new Dictionary<string, int>();
             for (int step = 0; step < 3000 && Application.loadedLevelName == "Rummy"; step++)
             {
                 Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.MyAction != null, 600), "turn");
@@ -83,6 +85,7 @@ public class GamesPart3Tests
                 List<IRegionObject> hand = s.Region("hand-player-0").GetRegionObjectList().ToList();
                 List<string> allowed = s.EnabledCards("hand-player-0");
                 int held = hand.Count;
+                hand.ForEach(c => since[c.GetData().Id] = since.ContainsKey(c.GetData().Id) ? since[c.GetData().Id] : drawn);
                 var melds = s.Region("table").GetRegionObjectList().GroupBy(c => c.GetData().GetProperty("group")).Select(g => g.ToList()).ToList();
                 Func<IRegionObject, List<IRegionObject>> layOff = c => melds.FirstOrDefault(m => RummyUtil.IsValidGroupLayOff(m, c) || RummyUtil.IsValidSequenceLayOff(m, c));
                 // A hand is laid out to its end, or to its last card to discard, or keeps two cards
@@ -100,8 +103,10 @@ public class GamesPart3Tests
                 else if (action == "player_action_discard_card" || GameObject.Find("PassButton") == null && GameObject.Find("ContinueButton") == null)
                 {
                     Assert.False(taken != null && allowed.Contains(taken), "the card taken from the discard pile may go back");
-                    // The card with the fewest others near it goes.
-                    GamesPart2Tests.Drag(allowed.OrderBy(id => hand.Count(c => near(c, hand.First(h => h.GetData().Id == id)))).First(), "discard-pile");
+                    // The card with the fewest others near it goes, or one held for many turns.
+                    string gone = allowed.OrderBy(id => hand.Count(c => near(c, hand.First(h => h.GetData().Id == id))) * 10 + since[id] - drawn).First();
+                    GamesPart2Tests.Drag(gone, "discard-pile");
+                    since.Remove(gone);
                     Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), "not discarded");
                     discarded++;
                 }
