@@ -56,7 +56,7 @@ public class AppShellSocialTests
     }
 
     /// <summary>From the dashboard to FindBuddy, where the other user is searched and asked.</summary>
-    static void SendBuddyRequest(PlayerHost host, string other)
+    internal static void SendBuddyRequest(PlayerHost host, string other)
     {
         host.Commands.Execute("call Dashboard.BuddiesClick");
         AppShellHost.Reach("Buddies");

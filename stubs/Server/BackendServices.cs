@@ -365,7 +365,8 @@ public sealed partial class BackendServer
                 SetBuddies(me, other, a["status"], a["status"]);
                 break;
             case "blocked":
-                SetBuddies(me, other, "blocked", theirs == null ? null : "removed");
+                // The blocked user sees the block too, so the app answers his requests itself.
+                SetBuddies(me, other, "blocked", theirs == null ? null : "blocked");
                 break;
             case "removed":
                 if (mine == null)

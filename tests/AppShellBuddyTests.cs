@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 26, 27, 28 and 36: answering buddies, inviting Facebook friends, messages kept
+/// read, and what runs in the background (status, push token, pushes).</summary>
+public class AppShellBuddyTests
+{
+    /// <summary>A new verified user whose display name is its username.</summary>
+    static string Named(string prefix)
+    {
+        string name = prefix + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+        AppShellHost.Server.AddUser(name, "secret1", new Dictionary<string, string> { { "display-name", name } });
+        return name;
+    }
+
+    [Fact]
+    public void BuddiesAreRejectedBlockedAndRemovedFromTheBuddyList()
+    {
+        string me = Named("me"), ann = Named("ann"), bob = Named("bob"), cid = Named("cid");
+        foreach (string asker in new[] { ann, bob })
+        {
+            PlayerHost h = AppShellHost.AtDashboard(asker);
+            try { AppShellSocialTests.SendBuddyRequest(h, me); Host.Advance(3); }
+            finally { AppShellHost.Stop(); }
+        }
+        PlayerHost host = AppShellHost.AtDashboard(me);
+        try
+        {
+            AppShellSocialTests.SendBuddyRequest(host, cid);
+            Host.Advance(3);
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            host.Commands.Execute("call FindBuddy.BackClick");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Host.Advance(3);
+            string shown = host.Commands.Execute("show");
+            Assert.Contains("\"" + ann + "\"", shown);
+            Assert.Contains("\"buddies.friendrequest\"", shown);
+            Assert.Contains("\"buddies.pending\"", shown);
+            // ann's request rejected, bob's rejected and bob blocked, the request to cid removed.
+            host.Commands.Execute("call FriendGridCell.OnRejectClick");
+            host.Commands.Execute("call FriendGridCell.OnRejectAndBlockClick");
+            host.Commands.Execute("call FriendGridCell.OnDeleteClick");
+            Host.Advance(3);
+            host.Commands.Execute("call Buddies.BackClick");
+            Assert.True(AppShellHost.Reach("Dashboard"));
+            Host.Advance(2);
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Host.Advance(3);
+            shown = host.Commands.Execute("show");
+            Assert.Contains("\"" + ann + "\"", shown);
+            Assert.DoesNotContain("\"buddies.friendrequest\"", shown);
+            Assert.DoesNotContain("\"" + bob + "\"", shown);
+            Assert.DoesNotContain("\"" + cid + "\"", shown);
+        }
+        finally { AppShellHost.Stop(); }
+
+        // The blocked user's new request is answered as sent, but is not sent.
+        host = AppShellHost.AtDashboard(bob);
+        try
+        {
+            AppShellSocialTests.SendBuddyRequest(host, me);
+            Host.Advance(3);
+            Assert.Contains("\"findbuddy.requestsuccess\"", host.Commands.Execute("show"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+}
