@@ -66,4 +66,54 @@ public class AppShellBuddyTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    [Fact]
+    public void AMessageReadStaysReadOnTheNextStart()
+    {
+        string other = AppShellHost.NewUser("b");
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try { AppShellSocialTests.SendBuddyRequest(host, other); Host.Advance(3); }
+        finally { AppShellHost.Stop(); }
+
+        for (int start = 0; start < 2; start++)
+        {
+            host = AppShellHost.AtDashboard(other);
+            try
+            {
+                host.Commands.Execute("call Dashboard.MessagesClick");
+                Assert.True(AppShellHost.Reach("Messages"));
+                Host.Advance(3);
+                string shown = host.Commands.Execute("show");
+                Assert.Contains("MessageCell(Clone)", shown);
+                Assert.Equal(start == 0, shown.Contains("        Read ["));
+                host.Commands.Execute("call MessageGridCell.InternalOnClick");
+                Host.Advance(3);
+            }
+            finally { AppShellHost.Stop(); }
+        }
+    }
+
+    [Fact]
+    public void FacebookFriendsAreInvitedForCoins()
+    {
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Host.Advance(2);
+            host.Commands.Execute("call Buddies.InviteFacebookFriendClick");
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("\"Facebook friend 3\""), 20));
+            // Two friends are chosen, as their toggles would, and invited.
+            foreach (FriendGridCell cell in Object.FindObjectsOfType<FriendGridCell>())
+                if (cell.displayNameLabel.text == "Facebook friend 1" || cell.displayNameLabel.text == "Facebook friend 3")
+                    cell.OnValueChanged(true);
+            int coins = AppShellHost.Server.GetUserValue(user, "coins");
+            host.Commands.Execute("call Buddies.FindFriendClick");
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.GetUserValue(user, "coins") == coins + 2 * 50, 10));
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }

@@ -249,7 +249,9 @@ public sealed partial class BackendServer
         var me = NeedUser(a["user-key"]);
         return Wrap(El("buddy-list", users.Values
             .Where(u => u.Type == "facebook" && u.Key != me.Key)
-            .Select(u => BuddyXml(u, BuddyStatus(me, u) ?? "facebook"))));
+            .Select(u => BuddyXml(u, BuddyStatus(me, u) ?? "facebook"))
+            .Concat(facebookFriends.Select(f => El("buddy", El("key", f.Key), El("username", string.Empty), El("status", "facebook"), El("user-status", 0),
+                El("user-data", ProfileJson(new Dictionary<string, string> { { "data-string-display-name", f.Value } })))))));
     }
 
     object ConvertExternalFriends(Args a)

@@ -103,6 +103,8 @@ public sealed partial class BackendServer
     /// <summary>Coins per store product id, from the theme package's purchase lists.</summary>
     readonly Dictionary<string, int> products = new Dictionary<string, int>();
     readonly List<CatalogGame> catalog = new List<CatalogGame>();
+    /// <summary>The Facebook friends (id, name) of a Facebook sign-in who do not use the app.</summary>
+    readonly Dictionary<string, string> facebookFriends = new Dictionary<string, string>();
 
     const string ThemePackage = "/theme/package.json";
 
@@ -152,6 +154,8 @@ public sealed partial class BackendServer
         });
 
         AddToken("WELCOME", 500);
+        for (int i = 2; i <= 4; i++)
+            facebookFriends["10000000000000" + i] = "Facebook friend " + (i - 1);
     }
 
     User NewUser(string type, string username, string locale)
