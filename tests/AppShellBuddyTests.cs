@@ -116,4 +116,30 @@ public class AppShellBuddyTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    [Fact]
+    public void TheAppStaysOnlineGetsPushesAndABuddyRequestPushLeadsToTheBuddies()
+    {
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            string key = BulldogAppManager.Singleton.Service.Services.CurrentUser.Key;
+            // Its status update has it online, and its push token is set.
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.IsOnline(key) && AppShellHost.Server.DeviceTokens(key).Count == 1, 10));
+            // Another person asks the user to be his buddy; the push reaches the app, which asks.
+            GameInvitationTests.Friend tom = new GameInvitationTests.Friend("Tom");
+            tom.Services.Multiplayer.RequestBuddyAsync(key, "view", "You have a new friend invite", new string[0], 0, "friend_request.caf", "friend-request", "created", "{}", null, s => { }, (s, e) => throw e);
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("wants to be your friend"), 20));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("\"buddies.friendrequest\""), 10));
+
+            // Signed out (as the profile screen does once the profile is saved), the app goes
+            // offline and its push token is cleared.
+            BulldogAppManager.Singleton.SignOut();
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.DeviceTokens(key).Count == 0 && !AppShellHost.Server.IsOnline(key), 20));
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }

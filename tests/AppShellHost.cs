@@ -34,6 +34,7 @@ static class AppShellHost
         Facebook.Unity.FB.LogOut();
         BulldogAppManager.sessionStoredUsername = BulldogAppManager.sessionStoredPassword = string.Empty;
         SendFeedback.GoToGameDashboard = false;
+        Buddies.SceneMode = "buddies";
         PlayerHost host = PlayerHost.Start(dataDir ?? TestHost.NewDataDir(), Server, false);
         TestHost.RenewTimer();
         Host.LoadScene("Init");

@@ -11,13 +11,12 @@ using Xunit;
 
 /// <summary>Jobs 21 and 22: inviting a friend to a game and answering an invitation. The friend
 /// is a second installation: the project's services logged in as another user on the same
-/// backend and game server. Pushes the backend sends reach the app as its push service hands
-/// them on (BulldogAppManager.HandleOnRemoteNotification with the push's custom data).</summary>
+/// backend and game server. Pushes the backend sends reach the app through its push service.</summary>
 public class GameInvitationTests
 {
     const string Hearts = "02d2e075-b124-11e4-960b-123139026e46";
 
-    sealed class Friend
+    internal sealed class Friend
     {
         public readonly Services Services = new Services(true);
         public readonly CobraUser User;
@@ -86,7 +85,8 @@ public class GameInvitationTests
         tom.Services.Multiplayer.CreateInviteRoom(Guid.NewGuid().ToString(), 4);
         Assert.True(tom.Until(() => tom.Room != null));
         tom.Services.Multiplayer.SendGameInvitation(GameManager.Singleton.MeAsBuddy, tom.Room, Hearts, "PLAY", "general.games.invite", new[] { "Tom", "Hearts" }, 0, "message.caf", s => { }, (s, e) => { throw e; });
-        BulldogAppManager.Singleton.HandleOnRemoteNotification(pushes.For(BulldogAppManager.Singleton.Service.Services.CurrentUser.Key));
+        // The push reaches the app through its push service.
+        pushes.For(BulldogAppManager.Singleton.Service.Services.CurrentUser.Key);
         Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("\"gamemanager.invitation.invited\"")));
         return tom;
     }

@@ -217,6 +217,17 @@ public sealed partial class BackendServer : IDisposable
         }
     }
 
+    /// <summary>The push tokens ("type:token") of a user's devices.</summary>
+    public IReadOnlyList<string> DeviceTokens(string userKey)
+    {
+        lock (gate) return UserByKey(userKey)?.DeviceTokens.ToList() ?? new List<string>();
+    }
+
+    public bool IsOnline(string userKey)
+    {
+        lock (gate) return UserByKey(userKey)?.Online == true;
+    }
+
     public void SetUserValue(string username, string key, int value)
     {
         lock (gate) UserNamed(username).Values[key] = value;

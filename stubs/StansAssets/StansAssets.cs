@@ -1,6 +1,9 @@
 // Stand-in for Stan's Assets' Android native plug-in: EventDispatcher, SA_Singleton<T>, the Google
-// Cloud Messaging service and the Google purchase record. There is no push service on this
-// platform, so registering a device fails and no message arrives.
+// Cloud Messaging service and the Google purchase record. The push service is local: registering
+// gives the device an id (a frame later, as the service answers), and a message that the host
+// delivers to that id is handed out by the next LoadLastMessage.
+using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -52,9 +55,32 @@ public class GoogleCloudMessageService : SA_Singleton<GoogleCloudMessageService>
 
     public string lastMessage { get; private set; } = string.Empty;
 
-    public void RgisterDevice() { dispatch(CLOUD_MESSAGE_SERVICE_REGISTRATION_FAILED); }
+    /// <summary>Messages sent to a registration id and not yet loaded.</summary>
+    static readonly ConcurrentDictionary<string, ConcurrentQueue<string>> sent = new ConcurrentDictionary<string, ConcurrentQueue<string>>();
 
-    public void LoadLastMessage() { }
+    /// <summary>Sends a message ("json={...}", as the service's bundle reads) to a device.</summary>
+    public static void Deliver(string registrationId, string message)
+    {
+        sent.GetOrAdd(registrationId, id => new ConcurrentQueue<string>()).Enqueue(message);
+    }
+
+    void Awake() { DontDestroyOnLoad(gameObject); }
+
+    public void RgisterDevice() { StartCoroutine(Register()); }
+
+    IEnumerator Register()
+    {
+        yield return null;
+        registrationId = "gcm-" + System.Guid.NewGuid().ToString("N");
+        dispatch(CLOUD_MESSAGE_SERVICE_REGISTRATION_RECIVED);
+    }
+
+    public void LoadLastMessage()
+    {
+        if (!sent.TryGetValue(registrationId, out ConcurrentQueue<string> queue) || !queue.TryDequeue(out string message)) return;
+        lastMessage = message;
+        dispatch(CLOUD_MESSAGE_LOADED);
+    }
 }
 
 /// <summary>A purchase made through Google Play; the scripts only hand it on.</summary>

@@ -120,7 +120,7 @@ namespace Jalvanor.Thylacine.Commons.Managers
 				// (escaped quotes removed) and '[' and ']' counts match. This keeps a '}' inside a
 				// string or array from ending the object early. If no later '}' exists, the
 				// message is dropped.
-				while( GeneralUtil.Count( msg.Replace( "\\\"", string.Empty ), '"', iIndex0, iIndex1 ) % 2 != 0 || 
+				while( GeneralUtil.Count( msg.Substring( iIndex0, iIndex1 - iIndex0 ).Replace( "\\\"", string.Empty ), '"' ) % 2 != 0 || 
 				       GeneralUtil.Count( msg, '[', iIndex0, iIndex1 ) != GeneralUtil.Count( msg, ']', iIndex0, iIndex1 ) )
 				{
 					iIndex1 = msg.IndexOf( "}", iIndex1 + 1 );
