@@ -24,7 +24,7 @@ public sealed class PlayerHost : IDisposable
     public static PlayerHost Start(string dataDir, BackendServer server = null, bool loadInit = true)
     {
         PlayerHost host = new PlayerHost();
-        host.Server = server ?? BackendServer.Start();
+        host.Server = server ?? BackendServer.Start(Path.Combine(dataDir, "backend.json"));
         if (PushedBy.Add(host.Server))
         {
             BackendServer pushing = host.Server;

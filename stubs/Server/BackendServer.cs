@@ -37,15 +37,23 @@ public sealed partial class BackendServer : IDisposable
     /// the push fields (action-loc-key, alert-loc-key, custom-dictionary, ...).</summary>
     public event Action<string, IDictionary<string, string>> PushSent;
 
-    BackendServer(HttpListener listener, int port)
+    /// <summary>Where the state is kept between starts, or null.</summary>
+    readonly string stateFile;
+
+    BackendServer(HttpListener listener, int port, string stateFile)
     {
         this.listener = listener;
         Port = port;
         www = Path.Combine(AppContext.BaseDirectory, "www");
         Seed();
+        this.stateFile = stateFile;
+        if (stateFile != null && File.Exists(stateFile))
+            Load(stateFile);
     }
 
-    public static BackendServer Start()
+    /// <summary>Starts the server; with a state file, the state it kept there at its last stop is
+    /// taken up again, as a backend's database outlives a run of the app.</summary>
+    public static BackendServer Start(string stateFile = null)
     {
         for (int attempt = 0; ; attempt++)
         {
@@ -64,7 +72,7 @@ public sealed partial class BackendServer : IDisposable
                 l.Close();
                 continue;
             }
-            var server = new BackendServer(l, port);
+            var server = new BackendServer(l, port, stateFile);
             Task.Run(server.Loop);
             return server;
         }
@@ -73,6 +81,36 @@ public sealed partial class BackendServer : IDisposable
     public void Dispose()
     {
         try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+        if (stateFile != null)
+            lock (gate) File.WriteAllText(stateFile, JsonSerializer.Serialize(Kept.ToDictionary(n => n, n => StateField(n).GetValue(this)), StateJson));
+    }
+
+    // ---- state kept between starts ---------------------------------------------------------
+
+    static readonly string[] Kept = { "users", "buddies", "messages", "entries", "campaigns", "themeUnlocks", "campaignUnlocks",
+        "competitions", "leaderboards", "tokens", "dataTokens", "feedback", "receipts" };
+
+    static readonly JsonSerializerOptions StateJson = new JsonSerializerOptions { IncludeFields = true, Converters = { new PairKey() } };
+
+    static System.Reflection.FieldInfo StateField(string name) =>
+        typeof(BackendServer).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+    void Load(string file)
+    {
+        using (var doc = JsonDocument.Parse(File.ReadAllText(file)))
+            foreach (string name in Kept)
+                if (doc.RootElement.TryGetProperty(name, out JsonElement value))
+                    StateField(name).SetValue(this, value.Deserialize(StateField(name).FieldType, StateJson));
+    }
+
+    /// <summary>A pair of keys (user and buddy, user and theme) as one JSON property name.</summary>
+    sealed class PairKey : System.Text.Json.Serialization.JsonConverter<(string, string)>
+    {
+        public override (string, string) Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) => Split(reader.GetString());
+        public override void Write(Utf8JsonWriter writer, (string, string) value, JsonSerializerOptions options) => writer.WriteStringValue(value.Item1 + " " + value.Item2);
+        public override (string, string) ReadAsPropertyName(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options) => Split(reader.GetString());
+        public override void WriteAsPropertyName(Utf8JsonWriter writer, (string, string) value, JsonSerializerOptions options) => writer.WritePropertyName(value.Item1 + " " + value.Item2);
+        static (string, string) Split(string s) { int at = s.IndexOf(' '); return (s.Substring(0, at), s.Substring(at + 1)); }
     }
 
     async Task Loop()
