@@ -126,20 +126,25 @@ public sealed class Commands
                 return (taken ? "clicked " : "not clickable (disabled or inactive): ") + PathOf(go);
             }
         }
-        // A card, a region or anything else: a touch at its position through the project's input code,
-        // on the part of it that is seen (the first point across it where nothing lies over it).
-        Vector3 point = go.transform.position;
-        Collider2D own = go.GetComponent<Collider2D>();
-        for (int i = 1; own != null && i < 20; i++)
-        {
-            Vector2 p = new Vector2(Mathf.Lerp(own.bounds.min.x, own.bounds.max.x, i / 20f), own.bounds.center.y);
-            if (Physics2D.OverlapPoint(p) == own) { point = p; break; }
-        }
-        Vector3 screen = Camera.main.WorldToScreenPoint(point);
+        // A card, a region or anything else: a touch at its position through the project's input code.
+        Vector3 screen = Camera.main.WorldToScreenPoint(SeenPoint(go));
         Input.Tap(new Vector2(screen.x, screen.y));
         Host.Frame();
         Host.Frame();
         return "touched " + PathOf(go) + " at " + screen.x.ToString("0", CultureInfo.InvariantCulture) + "," + screen.y.ToString("0", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The part of an object that is seen: the first point across it where nothing lies
+    /// over it, else its position.</summary>
+    static Vector3 SeenPoint(GameObject go)
+    {
+        Collider2D own = go.GetComponent<Collider2D>();
+        for (int i = 1; own != null && i < 20; i++)
+        {
+            Vector2 p = new Vector2(Mathf.Lerp(own.bounds.min.x, own.bounds.max.x, i / 20f), own.bounds.center.y);
+            if (Physics2D.OverlapPoint(p) == own) return p;
+        }
+        return go.transform.position;
     }
 
     /// <summary>A card dragged by a touch from its position to another object's (a region).</summary>
@@ -148,7 +153,7 @@ public sealed class Commands
         string[] parts = arg.Split(new[] { ' ' }, 2);
         GameObject from = Find(parts[0]), to = parts.Length > 1 ? Find(parts[1]) : null;
         if (from == null || to == null) return "nothing at " + (from == null ? parts[0] : parts.Length > 1 ? parts[1] : "(no target)");
-        Vector3 a = Camera.main.WorldToScreenPoint(from.transform.position), b = Camera.main.WorldToScreenPoint(to.transform.position);
+        Vector3 a = Camera.main.WorldToScreenPoint(SeenPoint(from)), b = Camera.main.WorldToScreenPoint(to.transform.position);
         Input.Drag(new Vector2(a.x, a.y), new Vector2(b.x, b.y));
         for (int i = 0; i < 44; i++) Host.Frame();
         return "dragged " + PathOf(from) + " to " + PathOf(to);
