@@ -162,41 +162,53 @@ public class GamesPart2Tests
         return go != null && go.activeInHierarchy;
     }
 
-    /// <summary>Gin Rummy: the person passes the first upturn, then takes the top of the discard
-    /// pile and discards by drag, knocks when the game offers it and goes on after a knock.</summary>
+    /// <summary>Gin Rummy: the person passes the first upturn, then draws from the stock and from
+    /// the discard pile in turn (the top card a touch on the pile meets) and discards by drag,
+    /// knocks when the game offers it once both were drawn from and goes on after a knock; a
+    /// round ended before that is followed by the next.</summary>
     [Fact]
     public void GinRummyPracticeRoundPlaysToTheScore()
     {
         using (ClassicGameSession s = new ClassicGameSession(GinRummyKey, "GinRummy"))
         {
-            Assert.True(s.WaitFor(() => s.Cards("player-0").Count >= 10, 60), "dealt");
-            int drawn = 0, discarded = 0;
-            for (int step = 0; step < 400 && Application.loadedLevelName == "GinRummy"; step++)
+            int fromStock = 0, fromDiscard = 0, discarded = 0;
+            for (int round = 0; round < 5 && (fromStock == 0 || fromDiscard == 0); round++)
             {
-                Assert.True(s.WaitFor(() => Application.loadedLevelName != "GinRummy" || Active("ContinueButton") || s.MyTurn, 600), "turn");
-                if (Application.loadedLevelName != "GinRummy") break;
+                if (round > 0)
+                {
+                    s.Run("call GameScore.ContinueClickHandler");
+                    Assert.True(s.WaitFor(() => Application.loadedLevelName == "GinRummy", 60), "next round");
+                }
+                Assert.True(s.WaitFor(() => s.Cards("player-0").Count >= 10, 60), "dealt");
+                for (int step = 0; step < 400 && Application.loadedLevelName == "GinRummy"; step++)
+                {
+                    Assert.True(s.WaitFor(() => Application.loadedLevelName != "GinRummy" || Active("ContinueButton") || s.MyTurn, 600), "turn");
+                    if (Application.loadedLevelName != "GinRummy") break;
+                    s.WaitFor(() => false, 1);
+                    int held = s.Cards("player-0").Count;
+                    if (Active("ContinueButton")) s.Run("call GinRummyGame.OnContinue");
+                    else if (Active("KnockButton") && fromStock > 0 && fromDiscard > 0) s.Run("call GinRummyGame.OnKnock");
+                    else if (Active("PassButton")) s.Run("call GinRummyGame.OnPass");
+                    // After two passes the first card is drawn from the stock for the person.
+                    else if (held == 10 && s.Region("stock-pile").GetData().CanTakeCards)
+                    {
+                        string pile = fromStock <= fromDiscard ? "stock-pile" : "discard-pile";
+                        Vector3 at = GameObject.Find(pile).transform.position;
+                        Drag(Physics2D.OverlapPoint(new Vector2(at.x, at.y), LayerMask.GetMask("Card")).gameObject.name, "player-0");
+                        Assert.Equal(11, s.Cards("player-0").Count);
+                        if (pile == "stock-pile") fromStock++; else fromDiscard++;
+                    }
+                    else if (held == 11)
+                    {
+                        Drag(s.EnabledCards("player-0").First(), "discard-pile");
+                        if (s.Cards("player-0").Count == 10) discarded++;
+                    }
+                }
+                Assert.Equal("Game_Score", Application.loadedLevelName);
                 s.WaitFor(() => false, 1);
-                int held = s.Cards("player-0").Count;
-                if (Active("ContinueButton")) s.Run("call GinRummyGame.OnContinue");
-                else if (Active("KnockButton")) s.Run("call GinRummyGame.OnKnock");
-                else if (Active("PassButton")) s.Run("call GinRummyGame.OnPass");
-                else if (held == 10)
-                {
-                    // The top card of a pile is the one a touch on the pile meets.
-                    Vector3 pile = GameObject.Find("discard-pile").transform.position;
-                    Drag(Physics2D.OverlapPoint(new Vector2(pile.x, pile.y), LayerMask.GetMask("Card")).gameObject.name, "player-0");
-                    if (s.Cards("player-0").Count == 11) drawn++;
-                }
-                else if (held == 11)
-                {
-                    Drag(s.EnabledCards("player-0").First(), "discard-pile");
-                    if (s.Cards("player-0").Count == 10) discarded++;
-                }
+                Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
             }
-            Assert.Equal("Game_Score", Application.loadedLevelName);
-            Assert.True(drawn > 0 && discarded > 0);
-            s.WaitFor(() => false, 1);
-            Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
+            Assert.True(fromStock > 0 && fromDiscard > 0 && discarded > 0);
         }
     }
 

@@ -18,7 +18,9 @@ namespace UnityEngine
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly HashSet<MonoBehaviour> live = new HashSet<MonoBehaviour>();
+        // Live behaviours run in the order they were made, as a hash set's order shifts with what
+        // was destroyed before (a card's new tween could start first and give way to a stale one).
+        static readonly SortedSet<MonoBehaviour> live = new SortedSet<MonoBehaviour>(Comparer<MonoBehaviour>.Create((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID())));
         static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
         static string pendingScene;
