@@ -5,6 +5,8 @@ using JalvaNor.Bulldog.Game.Jass.Manager;
 using JalvaNor.Bulldog.Game.Klaverjassen.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Bulldog.Game;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
+using Jalvanor.Thylacine.Commons.View;
 using UnityEngine;
 using Xunit;
 
@@ -144,6 +146,31 @@ public class GamesPart2Tests
     {
         PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
             GameObject.Find("HealthyButton(Clone)") != null && s.Run("call DoppelkopfGame.ChooseHealthy") != null);
+    }
+
+    /// <summary>Doppelkopf's specials, on the game's own screens: the person opens the specials of
+    /// the bid screen and picks the jack solo in its picker; the game reloads the solo's cards (only
+    /// the jacks are trump, the queens follow their suits) and the person plays alone against the
+    /// three others. On their turn the game offers Kontra; once announced, it offers No 90.</summary>
+    [Fact]
+    public void DoppelkopfJackSoloAndKontraAreMadeOnTheGamesScreens()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(DoppelkopfKey, "Doppelkopf"))
+        {
+            Assert.True(s.WaitFor(() => GameObject.Find("HealthyButton(Clone)") != null, 120), "bid");
+            s.Run("call DoppelkopfGame.ClickSpecials");
+            s.Run("call UILegacyPickerView.SetActiveByStringValue jack");
+            Assert.True(s.WaitFor(() => s.Game.CGManager.TeamList != null, 60), "teams");
+            Assert.Equal(new[] { true }, s.Game.CGManager.TeamList[1].MemberList.Select(m => m.Player.IsMe()));
+            Func<string, SUIT> suit = id => ((ClassicCard)s.Game.CGManager.GetRegions().SelectMany(r => r.GetRegionObjectList()).First(c => c.GetData().Id == id).GetData()).Suit;
+            Assert.Equal(SUIT.NONE, suit("clubs_11_a"));
+            Assert.Equal(SUIT.CLUBS, suit("clubs_12_a"));
+            LocalizedTextMeshPro label = ((JalvaNor.Bulldog.Game.Doppelkopf.DoppelkopfGame)s.Game).InGameBidButton.GetComponentsInChildren<LocalizedTextMeshPro>(true)[0];
+            Assert.True(s.WaitFor(() => s.MyTurn && Active("InGameBidButton"), 120), "offered");
+            Assert.Equal("game.doppelkopf.kontra", label.Key);
+            s.Run("call DoppelkopfGame.OnSpecialButtonClicked");
+            Assert.True(s.WaitFor(() => label.Key == "game.doppelkopf.no90", 5), label.Key);
+        }
     }
 
     [Fact]

@@ -92,6 +92,8 @@ namespace Assets.Games.Doppelkopf.Scripts
 							DoBid (DoppelkopfGame.BID.SOLOCLUBS);
 						} else if (stringVal == "queen") {
 							DoBid (DoppelkopfGame.BID.SOLOQUEEN);
+						} else if (stringVal == "jack") {
+							DoBid (DoppelkopfGame.BID.SOLOJACK);
 						} else if (stringVal == "fleshless") {
 							DoBid (DoppelkopfGame.BID.SOLOACE);
 						} 
