@@ -151,9 +151,9 @@ public class GamesPart2Tests
     /// <summary>Doppelkopf's specials, on the game's own screens: the person opens the specials of
     /// the bid screen and picks the jack solo in its picker; the game reloads the solo's cards (only
     /// the jacks are trump, the queens follow their suits) and the person plays alone against the
-    /// three others. On their turn the game offers Kontra; once announced, it offers No 90.</summary>
+    /// three others. On their turn the game offers the soloist Re; once announced, it offers No 90.</summary>
     [Fact]
-    public void DoppelkopfJackSoloAndKontraAreMadeOnTheGamesScreens()
+    public void DoppelkopfJackSoloAndReAreMadeOnTheGamesScreens()
     {
         using (ClassicGameSession s = new ClassicGameSession(DoppelkopfKey, "Doppelkopf"))
         {
@@ -167,7 +167,7 @@ public class GamesPart2Tests
             Assert.Equal(SUIT.CLUBS, suit("clubs_12_a"));
             LocalizedTextMeshPro label = ((JalvaNor.Bulldog.Game.Doppelkopf.DoppelkopfGame)s.Game).InGameBidButton.GetComponentsInChildren<LocalizedTextMeshPro>(true)[0];
             Assert.True(s.WaitFor(() => s.MyTurn && Active("InGameBidButton"), 120), "offered");
-            Assert.Equal("game.doppelkopf.kontra", label.Key);
+            Assert.Equal("game.doppelkopf.re", label.Key);
             s.Run("call DoppelkopfGame.OnSpecialButtonClicked");
             Assert.True(s.WaitFor(() => label.Key == "game.doppelkopf.no90", 5), label.Key);
         }

@@ -491,7 +491,8 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 			}
 			else if (regionObjectList.Count + mariageTrickCount >= InGameBidsRestrictions [0] && currentPlayerBid.GetBidBack() == InGameBids.NONE) {
 				if (CGManager.TeamList != null) {
-					if (CGManager.TeamList [0].Contains (player)) {
+					// team2 is the Re side (the clubs queens, the soloist), as counters and scores take it.
+					if (CGManager.TeamList [1].Contains (player)) {
 						SetInGameBidButtonStateAndKey (player, true, DoppelkopfEnumHelper.DescriptionAttr(InGameBids.Re));
 						DictionarySetWithRoomMessage (player, new OnReClickAction ());
 					}
