@@ -52,28 +52,8 @@ public class GamesPart2Tests
         return screen != null && screen.gameObject.activeInHierarchy && screen.Interactable;
     }
 
-    /// <summary>
-    /// A card of a fanned hand dragged by a touch where it shows (the card next to it lies over its
-    /// middle), to a region.
-    /// </summary>
-    static void Drag(string card, string region)
-    {
-        GameObject go = GameObject.Find(card);
-        Bounds b = go.GetComponent<Collider2D>().bounds;
-        Vector3 at = go.transform.position;
-        for (float x = b.min.x + 0.01f; x < b.max.x; x += 0.01f)
-        {
-            Collider2D hit = Physics2D.OverlapPoint(new Vector2(x, b.center.y), LayerMask.GetMask("Card"));
-            if (hit != null && hit.gameObject == go)
-            {
-                at = new Vector3(x, b.center.y, go.transform.position.z);
-                break;
-            }
-        }
-        Vector3 from = Camera.main.WorldToScreenPoint(at), to = Camera.main.WorldToScreenPoint(GameObject.Find(region).transform.position);
-        Input.Drag(new Vector2(from.x, from.y), new Vector2(to.x, to.y));
-        for (int i = 0; i < 44; i++) UnityEngine.Host.Frame();
-    }
+    /// <summary>A card dragged to a region by the player's command (it takes the card where it shows).</summary>
+    static void Drag(string card, string region) { new Commands().Execute("drag " + card + " " + region); }
 
     /// <summary>
     /// Plays one practice round: when it is the person's turn, answer (a call on the game's
