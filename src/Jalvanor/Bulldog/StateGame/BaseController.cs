@@ -42,7 +42,8 @@ namespace JalvaNor.Bulldog.StateGame
 
 		private IHumanInteraction interactionPanel;
 
-		private Dictionary<string, Type> layouts;
+		// Made here, so a game can register its own layouts before Start builds the regions.
+		private Dictionary<string, Type> layouts = new Dictionary<string, Type>();
 
 		private Dictionary<string, Type> sorts;
 
@@ -222,7 +223,6 @@ namespace JalvaNor.Bulldog.StateGame
 			service.OnAction += HandleOnAction;
 			service.OnPlayerReplaced += HandleOnPlayerReplaced;
 
-			layouts = new Dictionary<string, Type>();
 			sorts = new Dictionary<string, Type>();
 			// Custom sorts are registered before the built-in ones. Duplicates are logged and
 			// ignored, so a custom sort keeps any name it claims first.

@@ -116,8 +116,8 @@ namespace JalvaNor.Bulldog.StateGame.Romme
                 "13"
             }));
             
-            base.Start();
             AddLayout("romme_layout", typeof(RommeLayout));
+            base.Start();
         }
 
         protected override void Init(Dictionary<string, object> gameData)

@@ -74,9 +74,9 @@ namespace JalvaNor.Bulldog.StateGame.Rummy {
 			// as 13.
 			Game.SetSortIndex("rank", new List<string>() { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13" });
 
-			base.Start();
-
 			AddLayout("rummy_layout", typeof(RummyLayout));
+
+			base.Start();
 		}
         
         protected override void Init(Dictionary<string, object> gameData) {
