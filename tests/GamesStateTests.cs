@@ -22,18 +22,22 @@ public class GamesStateTests
         using (ClassicGameSession session = new ClassicGameSession(key, "StateGame"))
         {
             Host.LogSink = (t, m) => { if ((t == LogType.Exception || t == LogType.Error) && !m.StartsWith("AudioTrack")) lock (log) log.WriteLine(m); };
+            List<Card> meld = new List<Card>();
             for (int turn = 0; turn < 400 && Application.loadedLevelName == "StateGame"; turn++)
             {
                 BaseController controller = null;
+                Toggle row = null;
                 Button button = null;
                 CardView card = null;
                 session.WaitFor(() => Application.loadedLevelName != "StateGame" || ((controller = Object.FindObjectOfType<BaseController>()) != null
                     && controller.CurrentState != null && controller.Game.ActivePlayers.Contains(controller.Me)
-                    && ((button = Button()) != null || (card = Card(controller)) != null)), 120);
-                if (button != null) button.Press();
+                    && ((row = Row()) != null || (button = Button()) != null || (card = Card(controller, meld)) != null)), 120);
+                if (row != null) row.Press();
+                else if (button != null) button.Press();
                 else if (card != null) session.Run("click " + card.name);
                 else break;
-                log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (button != null ? "button " + string.Join("/", button.GetComponentsInChildren<LocalizedUIText>().Select(t => t.Key)) : card.name));
+                log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (row != null ? "row " + row.GetComponent<UIPickerViewItem>().label.Key
+                    : button != null ? "button " + string.Join("/", button.GetComponentsInChildren<LocalizedUIText>().Select(t => t.Key)) : card.name));
                 session.WaitFor(() => false, 1);
             }
             return Application.loadedLevelName;
@@ -44,19 +48,32 @@ public class GamesStateTests
     /// not the panel's template of its buttons.</summary>
     static Button Button()
     {
-        // In a bidding the person passes.
+        // In a bidding the person passes, but bids where the game has a bid picker (Skat, which deals
+        // anew while all pass); a choice made in a picker is confirmed.
         List<Button> buttons = Object.FindObjectsOfType<ActionButton>().Where(b => b.name != "prefabObject").Select(b => b.GetComponent<Button>())
             .Where(b => b.IsInteractable() && b.gameObject.activeInHierarchy).ToList();
-        return buttons.FirstOrDefault(b => b.GetComponentsInChildren<LocalizedUIText>().Any(t => t.Key != null && t.Key.Contains("pass"))) ?? buttons.FirstOrDefault();
+        return new[] { "bidButton", "pass", "confirm" }.Select(key => buttons.FirstOrDefault(b => b.GetComponentsInChildren<LocalizedUIText>().Any(t => t.Key != null && t.Key.Contains(key))))
+            .FirstOrDefault(b => b != null) ?? buttons.FirstOrDefault();
+    }
+
+    /// <summary>A row of a picker that a button opened (the bids), not yet picked.</summary>
+    static Toggle Row()
+    {
+        return Object.FindObjectsOfType<UIPickerViewItem>().Select(i => i.GetComponent<Toggle>()).FirstOrDefault(t => t.IsActive() && t.IsInteractable() && !t.isOn);
     }
 
     /// <summary>A card the game lets the person play: one an offered card action holds, or one of
     /// their own hand that the game keeps touchable while cards of an action are being put down.</summary>
-    static CardView Card(BaseController controller)
+    static CardView Card(BaseController controller, List<Card> meld)
     {
         // The action with the most cards first, so melds are laid before a card is discarded.
-        List<Card> offered = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>()
-            .OrderByDescending(a => a.CardList.Count).SelectMany(a => a.CardList).ToList();
+        List<CardAction> actions = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().OrderByDescending(a => a.CardList.Count).ToList();
+        List<Card> offered = actions.SelectMany(a => a.CardList).ToList();
+        // A meld is put down card by card in its action's order (Romme): once its first card has
+        // left the hand, its other cards go next.
+        System.Func<Card, bool> inHand = c => c.Region.Owner == controller.Me && c.Region.Name == "hand";
+        if (meld.Count > 0 && !inHand(meld[0]) && meld.Any(inHand)) offered = meld.Where(inHand).ToList();
+        else { meld.Clear(); if (actions.Count > 0 && actions[0].CardList.Count > 1) meld.AddRange(actions[0].CardList); }
         CardView[] views = Object.FindObjectsOfType<CardView>().Where(v => v.IsEnabled && v.Model != null && v.Model.Region != null).ToArray();
         List<CardView> offeredViews = offered.Select(c => views.FirstOrDefault(v => v.Model == c)).Where(v => v != null).ToList();
         return offeredViews.FirstOrDefault(v => v.Model.Region.Owner == controller.Me) ?? offeredViews.FirstOrDefault()
@@ -72,6 +89,8 @@ public class GamesStateTests
     [InlineData("65e797b1-38ba-4610-9801-a97475bbebc3")] // Schieber Jass
     [InlineData("3bfd9787-541b-4ea5-be1b-b7d9129a024d")] // Rummy
     [InlineData("9167db12-bbac-11e6-9f94-22000a7fadb4")] // Mau Mau
+    [InlineData("01e4a5ac-e9ef-4744-8697-95b4730be94b")] // Skat
+    [InlineData("ae57cca6-2a03-4282-97c8-d7cfce7d3718")] // Romme
     public void PracticeGamePlaysToTheScores(string key)
     {
         StringWriter log = new StringWriter();
