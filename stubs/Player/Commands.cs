@@ -127,13 +127,14 @@ public sealed class Commands
             }
         }
         // A card, a region or anything else: a touch at its position through the project's input code,
-        // on the part of it that is seen (the first point across it where nothing lies over it).
+        // on the part of it that is seen (the first point across it where nothing of its layer lies over
+        // it: the input code looks for a card among the cards, not under a region's bounds).
         Vector3 point = go.transform.position;
         Collider2D own = go.GetComponent<Collider2D>();
         for (int i = 1; own != null && i < 20; i++)
         {
             Vector2 p = new Vector2(Mathf.Lerp(own.bounds.min.x, own.bounds.max.x, i / 20f), own.bounds.center.y);
-            if (Physics2D.OverlapPoint(p) == own) { point = p; break; }
+            if (Physics2D.OverlapPoint(p, 1 << go.layer) == own) { point = p; break; }
         }
         Vector3 screen = Camera.main.WorldToScreenPoint(point);
         Input.Tap(new Vector2(screen.x, screen.y));
