@@ -34,7 +34,14 @@ public class GamesStateTests
                     && ((row = Row()) != null || (button = Button()) != null || (card = Card(controller, meld)) != null)), 120);
                 if (row != null) row.Press();
                 else if (button != null) button.Press();
-                else if (card != null) session.Run("click " + card.name);
+                else if (card != null)
+                {
+                    // A tapped card is put over its action's region and dropped there once it settles.
+                    Card model = card.Model;
+                    CardRegion from = model.Region;
+                    session.Run("click " + card.name);
+                    session.WaitFor(() => model.Region != from, 5);
+                }
                 else break;
                 log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (row != null ? "row " + row.GetComponent<UIPickerViewItem>().label.Key
                     : button != null ? "button " + string.Join("/", button.GetComponentsInChildren<LocalizedUIText>().Select(t => t.Key)) : card.name));
@@ -66,6 +73,8 @@ public class GamesStateTests
     /// their own hand that the game keeps touchable while cards of an action are being put down.</summary>
     static CardView Card(BaseController controller, List<Card> meld)
     {
+        // A card is tapped once the cards have come to rest, as a person sees where it lies.
+        if (Object.FindObjectsOfType<iTween>().Any(t => t != null && t.GetComponentInParent<CardView>() != null)) return null;
         // The action with the most cards first, so melds are laid before a card is discarded.
         List<CardAction> actions = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().OrderByDescending(a => a.CardList.Count).ToList();
         List<Card> offered = actions.SelectMany(a => a.CardList).ToList();
