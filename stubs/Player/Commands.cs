@@ -134,15 +134,16 @@ public sealed class Commands
         return "touched " + PathOf(go) + " at " + screen.x.ToString("0", CultureInfo.InvariantCulture) + "," + screen.y.ToString("0", CultureInfo.InvariantCulture);
     }
 
-    /// <summary>The part of an object that is seen: the first point across it where nothing lies
-    /// over it, else its position.</summary>
+    /// <summary>The part of an object that is seen: the first point across it where nothing of its
+    /// layer lies over it (the input code looks for a card among the cards, not under a region's
+    /// bounds), else its position.</summary>
     static Vector3 SeenPoint(GameObject go)
     {
         Collider2D own = go.GetComponent<Collider2D>();
         for (int i = 1; own != null && i < 20; i++)
         {
             Vector2 p = new Vector2(Mathf.Lerp(own.bounds.min.x, own.bounds.max.x, i / 20f), own.bounds.center.y);
-            if (Physics2D.OverlapPoint(p) == own) return p;
+            if (Physics2D.OverlapPoint(p, 1 << go.layer) == own) return p;
         }
         return go.transform.position;
     }
