@@ -95,7 +95,7 @@ public class GamesPart3Tests
                 {
                     IRegionObject top = s.Region("discard-pile").GetRegionObjectList().Last();
                     taken = layOff(top) != null || hand.Any(c => near(c, top)) ? top.GetData().Id : null;
-                    GamesPart2Tests.Drag(taken ?? s.Cards("stock-pile").Last(), "hand-player-0");
+                    s.Drag(taken ?? s.Cards("stock-pile").Last(), "hand-player-0");
                     Assert.True(s.WaitFor(() => s.MyAction != action, 5), "not drawn");
                     drawn++;
                     meld.Clear();
@@ -105,7 +105,7 @@ public class GamesPart3Tests
                     Assert.False(taken != null && allowed.Contains(taken), "the card taken from the discard pile may go back");
                     // The card with the fewest others near it goes, or one held for many turns.
                     string gone = allowed.OrderBy(id => hand.Count(c => near(c, hand.First(h => h.GetData().Id == id))) * 10 + since[id] - drawn).First();
-                    GamesPart2Tests.Drag(gone, "discard-pile");
+                    s.Drag(gone, "discard-pile");
                     since.Remove(gone);
                     Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), "not discarded");
                     discarded++;
@@ -113,7 +113,8 @@ public class GamesPart3Tests
                 else
                 {
                     // The cards of a meld chosen in the hand are laid one by one as the game allows
-                    // them and confirmed; a card that adds to a meld on the table is dropped on it.
+                    // them and confirmed; a card that adds to a meld on the table is dropped on it
+                    // (on its first card: the drag holds a card by its seen left edge).
                     string next = meld.FirstOrDefault(allowed.Contains);
                     IRegionObject extra = next != null ? null : hand.FirstOrDefault(c => allowed.Contains(c.GetData().Id) && layOff(c) != null && mayLay(1));
                     List<IRegionObject> chosen = next != null || extra != null ? null : RummyUtil.GetGroupsAndSequences(hand).Keys.FirstOrDefault(m => mayLay(m.Count));
@@ -128,7 +129,7 @@ public class GamesPart3Tests
                         meld = chosen.OrderBy(c => layOff(c) != null).Select(c => c.GetData().Id).ToList();
                     else
                     {
-                        GamesPart2Tests.Drag(next ?? extra.GetData().Id, next != null ? "table" : layOff(extra)[0].GetData().Id);
+                        s.Drag(next ?? extra.GetData().Id, next != null ? "table" : layOff(extra).OrderBy(c => c.GetPos().x).First().GetData().Id);
                         Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), (next ?? extra.GetData().Id) + " not laid");
                         meld.Remove(next);
                         laid++;
