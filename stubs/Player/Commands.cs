@@ -148,13 +148,15 @@ public sealed class Commands
         return go.transform.position;
     }
 
-    /// <summary>A card dragged by a touch from its position to another object's (a region).</summary>
+    /// <summary>A card dragged by a touch from where it shows, so that it lands on another object's
+    /// position (a region).</summary>
     string Drag(string arg)
     {
         string[] parts = arg.Split(new[] { ' ' }, 2);
         GameObject from = Find(parts[0]), to = parts.Length > 1 ? Find(parts[1]) : null;
         if (from == null || to == null) return "nothing at " + (from == null ? parts[0] : parts.Length > 1 ? parts[1] : "(no target)");
-        Vector3 a = Camera.main.WorldToScreenPoint(SeenPoint(from)), b = Camera.main.WorldToScreenPoint(to.transform.position);
+        Vector3 seen = SeenPoint(from), grip = seen - from.transform.position;
+        Vector3 a = Camera.main.WorldToScreenPoint(seen), b = Camera.main.WorldToScreenPoint(to.transform.position + new Vector3(grip.x, grip.y, 0f));
         Input.Drag(new Vector2(a.x, a.y), new Vector2(b.x, b.y));
         for (int i = 0; i < 44; i++) Host.Frame();
         return "dragged " + PathOf(from) + " to " + PathOf(to);
