@@ -113,8 +113,8 @@ public class GamesPart3Tests
                 else
                 {
                     // The cards of a meld chosen in the hand are laid one by one as the game allows
-                    // them and confirmed; a card that adds to a meld on the table is dropped on it
-                    // (on its first card: the drag holds a card by its seen left edge).
+                    // them and confirmed; a card that adds to a meld on the table is dropped on its
+                    // first card.
                     string next = meld.FirstOrDefault(allowed.Contains);
                     IRegionObject extra = next != null ? null : hand.FirstOrDefault(c => allowed.Contains(c.GetData().Id) && layOff(c) != null && mayLay(1));
                     List<IRegionObject> chosen = next != null || extra != null ? null : RummyUtil.GetGroupsAndSequences(hand).Keys.FirstOrDefault(m => mayLay(m.Count));
