@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using JalvaNor.Bulldog.Game.Bridge;
 using JalvaNor.Bulldog.Game.Bridge.View;
 using UnityEngine;
 using Xunit;
@@ -29,6 +31,8 @@ public class GamesBridgeTests
                 }
                 // As declarer the person plays the dummy's cards (the partner's seat) when asked to.
                 string hand = s.MyAction == "leader-playcard" ? "hand-player-3" : "hand-player-1";
+                // The cards are touched where they lie, once the table has laid them out.
+                Assert.True(s.WaitFor(() => s.Region(hand).GetRegionObjectList().All(c => ((Component)c).GetComponent<iTween>() == null), 10));
                 string refused = s.Cards(hand).Except(s.EnabledCards(hand)).FirstOrDefault();
                 if (refused != null)
                 {
@@ -48,5 +52,16 @@ public class GamesBridgeTests
             Assert.Equal(2, points.Length);
             Assert.Equal(0, points.Sum());
         }
+    }
+
+    [Fact]
+    public void BiddingEndsOnThreePassesAfterTheLastBid()
+    {
+        List<IBridgeBid> calls = new List<IBridgeBid> { new BridgePass(), new BridgePass(), new BridgePass(), new BridgeBid(), new BridgePass() };
+        // The opening passes don't count: the other two players still call.
+        Assert.False(BridgeBidUtil.CheckEndBidRound(calls));
+        calls.Add(new BridgePass());
+        calls.Add(new BridgePass());
+        Assert.True(BridgeBidUtil.CheckEndBidRound(calls));
     }
 }

@@ -1383,8 +1383,7 @@ namespace JalvaNor.Bulldog.Game.Bridge
 		/// <summary>
 		/// Returns the matching bid if it is still available. If the same bid was already made, it
 		/// returns redouble when our side made it and it was doubled, or double when the opponents
-		/// made it and it is undoubled. Otherwise it returns pass. The Find calls return null when
-		/// double or redouble is not on offer.
+		/// made it and it is undoubled, or pass when that is not on offer. Otherwise it returns pass.
 		/// </summary>
 		private IBridgeBid GetBidInSuitOrPass(int trick, SUIT suit, List<IBridgeBid> possibleBids, List<IBridgeBid> chosenBids, CobraPlayer player)
 		{
@@ -1410,13 +1409,13 @@ namespace JalvaNor.Bulldog.Game.Bridge
 							if ( ((BridgeBid) item).IsDoubled)
 							{
 								// Our own contract has been doubled, so redouble.
-								return possibleBids.Find(b => b.GetType().Equals(typeof(BridgeRedoubled)));
+								return possibleBids.Find(b => b.GetType().Equals(typeof(BridgeRedoubled))) ?? GetPassObject(possibleBids);
 							}
 						}
 
 						if (((BridgeBid) item).Player.Id() != player.Id() && !game.CGManager.AreTeamMates(((BridgeBid) item).Player.Id(), player.Id()) && !((BridgeBid) item).IsDoubled)
 						{
-							return possibleBids.Find(b => b.GetType().Equals(typeof(BridgeDouble)));
+							return possibleBids.Find(b => b.GetType().Equals(typeof(BridgeDouble))) ?? GetPassObject(possibleBids);
 						}
 					}
 				}

@@ -53,17 +53,13 @@ namespace JalvaNor.Bulldog.Game.Bridge {
 				foreach( IBridgeBid bid in choosenBids ){
 					if( bid.GetType().Equals(typeof(BridgePass) ) ){
 						passCounter++;
-						
-						if( passCounter == 3 ){
-							return true;
-						}
 					}else{
-						// Any non-pass resets the run, so only three consecutive passes count.
+						// Any non-pass resets the run, so only the passes after the last bid count.
 						passCounter = 0;
 					}
 				}
 				
-				return false;
+				return passCounter >= 3;
 			}
 			return false;
 		}
