@@ -22,7 +22,7 @@ public class GamesStateTests
         using (ClassicGameSession session = new ClassicGameSession(key, "StateGame"))
         {
             Host.LogSink = (t, m) => { if ((t == LogType.Exception || t == LogType.Error) && !m.StartsWith("AudioTrack")) lock (log) log.WriteLine(m); };
-            List<Card> meld = new List<Card>();
+            List<Card> meld = new List<Card>(), notTaken = new List<Card>();
             for (int turn = 0; turn < 400 && Application.loadedLevelName == "StateGame"; turn++)
             {
                 BaseController controller = null;
@@ -31,16 +31,20 @@ public class GamesStateTests
                 CardView card = null;
                 session.WaitFor(() => Application.loadedLevelName != "StateGame" || ((controller = Object.FindObjectOfType<BaseController>()) != null
                     && controller.CurrentState != null && controller.Game.ActivePlayers.Contains(controller.Me)
-                    && ((row = Row()) != null || (button = Button()) != null || (card = Card(controller, meld)) != null)), 120);
+                    && ((row = Row()) != null || (button = Button()) != null || (card = Card(controller, meld, notTaken)) != null)), 120);
                 if (row != null) row.Press();
                 else if (button != null) button.Press();
                 else if (card != null)
                 {
-                    // A tapped card is put over its action's region and dropped there once it settles.
+                    // A tapped card is put over its action's region and dropped there once it settles
+                    // (the farther it came, the longer that takes).
                     Card model = card.Model;
                     CardRegion from = model.Region;
                     session.Run("click " + card.name);
-                    session.WaitFor(() => model.Region != from, 5);
+                    // A card a tap doesn't take is left for another choice: a penalty card laid on a
+                    // Mau Mau penalty isn't taken, and the person takes the cards instead.
+                    if (session.WaitFor(() => model.Region != from, 15)) notTaken.Clear();
+                    else notTaken.Add(model);
                 }
                 else break;
                 log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (row != null ? "row " + row.GetComponent<UIPickerViewItem>().label.Key
@@ -71,13 +75,13 @@ public class GamesStateTests
 
     /// <summary>A card the game lets the person play: one an offered card action holds, or one of
     /// their own hand that the game keeps touchable while cards of an action are being put down.</summary>
-    static CardView Card(BaseController controller, List<Card> meld)
+    static CardView Card(BaseController controller, List<Card> meld, List<Card> notTaken)
     {
         // A card is tapped once the cards have come to rest, as a person sees where it lies.
         if (Object.FindObjectsOfType<iTween>().Any(t => t != null && t.GetComponentInParent<CardView>() != null)) return null;
         // The action with the most cards first, so melds are laid before a card is discarded.
         List<CardAction> actions = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().OrderByDescending(a => a.CardList.Count).ToList();
-        List<Card> offered = actions.SelectMany(a => a.CardList).ToList();
+        List<Card> offered = actions.SelectMany(a => a.CardList).Except(notTaken).ToList();
         // A meld is put down card by card in its action's order (Romme): once its first card has
         // left the hand, its other cards go next.
         System.Func<Card, bool> inHand = c => c.Region.Owner == controller.Me && c.Region.Name == "hand";
