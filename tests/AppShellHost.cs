@@ -36,6 +36,10 @@ static class AppShellHost
         SendFeedback.GoToGameDashboard = false;
         PlayerHost host = PlayerHost.Start(dataDir ?? TestHost.NewDataDir(), Server, false);
         TestHost.RenewTimer();
+        // The keyboard also makes its object when its class loads (at its first use, so it is kept).
+        GameObject keyboard = new GameObject("Keyboard");
+        UnityEngine.Object.DontDestroyOnLoad(keyboard);
+        typeof(Jalvanor.Thylacine.Commons.View.Keyboard).GetField("_keyboard", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, keyboard);
         Host.LoadScene("Init");
         return host;
     }

@@ -170,6 +170,12 @@ public sealed class Commands
                 return (taken ? "typed into " : "not editable: ") + PathOf(go);
             }
         }
+        // A field that a tap opens the touch keyboard for: tap it, type, press Done.
+        if (Click(parts[0]).StartsWith("clicked") && TouchScreenKeyboard.Type(text))
+        {
+            Host.Frame();
+            return "typed on the keyboard into " + PathOf(go);
+        }
         return "no input field at " + PathOf(go);
     }
 

@@ -20,7 +20,7 @@ public static class SceneTable
         Scene("DailyBonus", "DailyBonus"),
         Scene("Change_Password", "ChangePassword"),
         Scene("Forgot_Password", "ForgotPassword"),
-        Scene("Edit_Profile", "Scenes/EditProfile"),
+        Scene("Edit_Profile", "Scenes/EditProfile", "Scenes/Logo"),
         Scene("Profile_Not_Validated", "Scenes/ProfileNotValidated"),
         Scene("Store", "StoreView"),
         Scene("Dashboard", "Scenes/Dashboard"),

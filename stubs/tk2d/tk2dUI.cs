@@ -1,7 +1,7 @@
 // Stand-in for 2D Toolkit's text, camera and UI parts: tk2dTextMesh, tk2dFontData, tk2dCamera,
 // tk2dCameraAnchor, tk2dUICamera and tk2dUIItem. Texts keep their strings; an anchor sits at its
 // point of the camera's view; there is no pointer, so the host clicks an item with SimulateClick(),
-// which raises the item's events as a press and release on it would.
+// which raises the item's events (and sends its click message) as a press and release on it would.
 using System;
 using UnityEngine;
 
@@ -74,6 +74,9 @@ public class tk2dUICamera : MonoBehaviour
 public class tk2dUIItem : MonoBehaviour
 {
     public event Action OnDown, OnUp, OnClick;
+    /// <summary>The object that a click is also sent to by name (a scene's wiring).</summary>
+    public GameObject sendMessageTarget = null;
+    public string SendMessageOnClickMethodName = "";
 
     /// <summary>A click: press then release on the item, when it is enabled and active and its
     /// layer is one that a UI camera raycasts (where there is a UI camera). Returns whether the
@@ -88,6 +91,7 @@ public class tk2dUIItem : MonoBehaviour
         {
             if (OnUp != null) OnUp();
             if (OnClick != null) OnClick();
+            if (sendMessageTarget != null && SendMessageOnClickMethodName.Length > 0) sendMessageTarget.SendMessage(SendMessageOnClickMethodName, this, SendMessageOptions.RequireReceiver);
         });
         return true;
     }

@@ -364,9 +364,22 @@ namespace UnityEngine
         public bool done { get; set; }
         public bool wasCanceled { get; set; }
 
+        static TouchScreenKeyboard shown;
+
+        /// <summary>The keyboard shows until the person presses Done (see Type).</summary>
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
         {
-            return new TouchScreenKeyboard { text = text, active = false, done = true };
+            return shown = new TouchScreenKeyboard { text = text, active = true };
+        }
+
+        /// <summary>The host's typing: the text on the keyboard that shows, then Done. Returns
+        /// whether a keyboard was showing.</summary>
+        public static bool Type(string text)
+        {
+            if (shown == null || !shown.active || shown.done) return false;
+            shown.text = text;
+            shown.done = true;
+            return true;
         }
     }
 

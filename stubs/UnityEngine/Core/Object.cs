@@ -208,6 +208,7 @@ namespace UnityEngine
                 object v = f.GetValue(from);
                 Object uo = v as Object;
                 if (uo != null && map != null && map.TryGetValue(uo, out Object mapped)) v = mapped;
+                else if (v is Events.UnityEventBase) v = ((Events.UnityEventBase)v).CloneMapped(o => map != null && map.TryGetValue(o, out Object m) ? m : o);
                 else if (v is System.Collections.IList && map != null && !(v is Array && !(((Array)v).GetType().GetElementType().IsSubclassOf(typeof(Object)))))
                 {
                     v = MapList((System.Collections.IList)v, map);

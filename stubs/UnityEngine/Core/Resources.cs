@@ -158,7 +158,7 @@ namespace UnityEngine
         }
 
         /// <summary>"[Child: ]Class.field = value" sets a serialized field of that component: a
-        /// number, bool, enum or string; a component or object at a child path of the prefab (a
+        /// number, bool, enum or string; an event's wired call ("Class.Method"); a component or object at a child path of the prefab (a
         /// list: at child paths, comma-separated); else a Resources asset of that path.</summary>
         static void SetField(GameObject template, GameObject target, string member, string value, string path)
         {
@@ -172,6 +172,14 @@ namespace UnityEngine
             }
             Type ft = f.FieldType;
             object v;
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(ft))
+            {
+                // A wired call: "Class.Method" of the first component of that class in the prefab.
+                int m = value.LastIndexOf('.');
+                Component wired = template.GetComponentsInChildren<Component>(true).FirstOrDefault(x => x.GetType().Name == value.Substring(0, m) || x.GetType().FullName == value.Substring(0, m));
+                ((Events.UnityEventBase)f.GetValue(c)).persistent.Add(new KeyValuePair<Object, string>(wired, value.Substring(m + 1)));
+                return;
+            }
             if (ft == typeof(string)) v = value;
             else if (ft.IsEnum) v = Enum.Parse(ft, value, true);
             else if (ft == typeof(bool)) v = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
