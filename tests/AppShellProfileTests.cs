@@ -27,6 +27,12 @@ public class AppShellProfileTests
             Assert.True(AppShellHost.Reach("Reward"));
             Host.Advance(2);
             Assert.Contains("Description [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"500 coins\"", Show(host));
+
+            // Collecting needs a user: the alert offers to log in.
+            host.Commands.Execute("click CollectButton");
+            Assert.Contains("\"Please log in to use this.\"", Show(host));
+            host.Commands.Execute("click UIAlertView(Clone)/_canvas/_primaryButton");
+            Assert.True(AppShellHost.Reach("First_Run"));
         }
         finally { AppShellHost.Stop(); }
     }
@@ -73,6 +79,35 @@ public class AppShellProfileTests
     }
 
     [Fact]
+    public void RewardUnlockedForTheUserIsOfferedOnTheDashboardAndCollected()
+    {
+        string user = "u" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        string key = AppShellHost.Server.AddUser(user, "secret1");
+        // The site where the user redeemed a code leaves them a message with it.
+        using (System.Net.Http.HttpClient site = new System.Net.Http.HttpClient())
+        {
+            site.PostAsync("http://" + AppShellHost.Server.Host + "/1.0/multiplayer/message/update", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>
+                { { "receiver-key", key }, { "type", "unlocked-token" }, { "data", "{\"token-code\":\"WELCOME\"}" } })).Result.EnsureSuccessStatusCode();
+        }
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try
+        {
+            Assert.True(Host.RunUntil(() => UIAlertView.Singleton.Visible, 20));
+            Assert.Contains("\"reward.messages.unlockedoneviasite\"", Show(host));
+            host.Commands.Execute("click UIAlertView(Clone)/_canvas/_primaryButton");
+            Assert.True(AppShellHost.Reach("Reward"));
+            Host.Advance(2);
+            Assert.Contains("Description [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"500 coins\"", Show(host));
+            host.Commands.Execute("click CollectButton");
+            Assert.True(AppShellHost.Reach("Dashboard"));
+            // Read now, the message is not offered again.
+            Host.Advance(3);
+            Assert.False(UIAlertView.Singleton.Visible);
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
     public void DashboardShowsTheCoinsAndACatalogTileOpensItsGame()
     {
         string user = AppShellHost.NewUser();
@@ -89,3 +124,4 @@ public class AppShellProfileTests
         finally { AppShellHost.Stop(); }
     }
 }
+

@@ -199,6 +199,10 @@ public sealed partial class BackendServer
                     user.External = access;
                     user.Verified = true;
                     user.Profile["data-string-display-name"] = "Facebook user " + n;
+                    // The names and e-mail address that the account's Facebook profile gives.
+                    user.Profile["data-string-firstname"] = "Facebook";
+                    user.Profile["data-string-lastname"] = "User " + n;
+                    user.Profile["data-email-email"] = "facebook" + n + "@example.com";
                 }
                 break;
             default:
