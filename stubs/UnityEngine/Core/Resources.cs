@@ -158,8 +158,9 @@ namespace UnityEngine
         }
 
         /// <summary>"[Child: ]Class.field = value" sets a serialized field of that component: a
-        /// number, bool, enum or string; an event's wired call ("Class.Method"); a component or object at a child path of the prefab (a
-        /// list: at child paths, comma-separated); else a Resources asset of that path.</summary>
+        /// number, bool, enum or string; an event's wired call ("Class.Method"); a component or
+        /// object at a child path of the prefab (a list: at child paths, comma-separated); else a
+        /// Resources asset of that path.</summary>
         static void SetField(GameObject template, GameObject target, string member, string value, string path)
         {
             int dot = member.LastIndexOf('.');
@@ -177,6 +178,7 @@ namespace UnityEngine
                 // A wired call: "Class.Method" of the first component of that class in the prefab.
                 int m = value.LastIndexOf('.');
                 Component wired = template.GetComponentsInChildren<Component>(true).FirstOrDefault(x => x.GetType().Name == value.Substring(0, m) || x.GetType().FullName == value.Substring(0, m));
+                if (wired == null) Debug.LogError("Prefab " + path + ": no component for " + value);
                 ((Events.UnityEventBase)f.GetValue(c)).persistent.Add(new KeyValuePair<Object, string>(wired, value.Substring(m + 1)));
                 return;
             }
