@@ -95,6 +95,8 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        static long count;
+        internal readonly long made = System.Threading.Interlocked.Increment(ref count);
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<Host.Invocation> invocations = new List<Host.Invocation>();
 

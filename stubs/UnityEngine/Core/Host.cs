@@ -18,7 +18,9 @@ namespace UnityEngine
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly HashSet<MonoBehaviour> live = new HashSet<MonoBehaviour>();
+        // In the order the behaviours were made, whatever was made and destroyed before them, so a
+        // scene's frames run the same way after any earlier scene.
+        static readonly SortedSet<MonoBehaviour> live = new SortedSet<MonoBehaviour>(Comparer<MonoBehaviour>.Create((a, b) => a.made.CompareTo(b.made)));
         static readonly ConcurrentQueue<Action> mainThreadQueue = new ConcurrentQueue<Action>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
         static string pendingScene;
