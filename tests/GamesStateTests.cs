@@ -22,7 +22,7 @@ public class GamesStateTests
         using (ClassicGameSession session = new ClassicGameSession(key, "StateGame"))
         {
             Host.LogSink = (t, m) => { if ((t == LogType.Exception || t == LogType.Error) && !m.StartsWith("AudioTrack")) lock (log) log.WriteLine(m); };
-            List<Card> meld = new List<Card>(), notTaken = new List<Card>();
+            List<Card> meld = new List<Card>();
             for (int turn = 0; turn < 400 && Application.loadedLevelName == "StateGame"; turn++)
             {
                 BaseController controller = null;
@@ -31,7 +31,7 @@ public class GamesStateTests
                 CardView card = null;
                 session.WaitFor(() => Application.loadedLevelName != "StateGame" || ((controller = Object.FindObjectOfType<BaseController>()) != null
                     && controller.CurrentState != null && controller.Game.ActivePlayers.Contains(controller.Me)
-                    && ((row = Row()) != null || (button = Button()) != null || (card = Card(controller, meld, notTaken)) != null)), 120);
+                    && ((row = Row()) != null || (button = Button()) != null || (card = Card(controller, meld)) != null)), 120);
                 if (row != null) row.Press();
                 else if (button != null) button.Press();
                 else if (card != null)
@@ -41,10 +41,7 @@ public class GamesStateTests
                     Card model = card.Model;
                     CardRegion from = model.Region;
                     session.Run("click " + card.name);
-                    // A card a tap doesn't take is left for another choice: a penalty card laid on a
-                    // Mau Mau penalty isn't taken, and the person takes the cards instead.
-                    if (session.WaitFor(() => model.Region != from, 15)) notTaken.Clear();
-                    else notTaken.Add(model);
+                    session.WaitFor(() => model.Region != from, 15);
                 }
                 else break;
                 log.WriteLine("turn " + controller.CurrentState.GetType().Name + " " + (row != null ? "row " + row.GetComponent<UIPickerViewItem>().label.Key
@@ -75,17 +72,17 @@ public class GamesStateTests
 
     /// <summary>A card the game lets the person play: one an offered card action holds, or one of
     /// their own hand that the game keeps touchable while cards of an action are being put down.</summary>
-    static CardView Card(BaseController controller, List<Card> meld, List<Card> notTaken)
+    static CardView Card(BaseController controller, List<Card> meld)
     {
         // A card is tapped once the cards have come to rest, as a person sees where it lies.
         if (Object.FindObjectsOfType<iTween>().Any(t => t != null && t.GetComponentInParent<CardView>() != null)) return null;
         // The action with the most cards first, so melds are laid before a card is discarded.
         List<CardAction> actions = controller.CurrentState.GetPossibleActions(controller.Me).OfType<CardAction>().OrderByDescending(a => a.CardList.Count).ToList();
-        List<Card> offered = actions.SelectMany(a => a.CardList).Except(notTaken).ToList();
-        // A meld is put down card by card in its action's order (Romme): once its first card has
-        // left the hand, its other cards go next.
-        System.Func<Card, bool> inHand = c => c.Region.Owner == controller.Me && c.Region.Name == "hand";
-        if (meld.Count > 0 && !inHand(meld[0]) && meld.Any(inHand)) offered = meld.Where(inHand).ToList();
+        List<Card> offered = actions.SelectMany(a => a.CardList).ToList();
+        // A meld is put down card by card in its action's order (Romme), and cards taken are taken
+        // so (Mau Mau): once its first card has left where its last still lies, its other cards
+        // there go next.
+        if (meld.Count > 0 && meld[0].Region != meld[meld.Count - 1].Region) offered = meld.Where(c => c.Region == meld[meld.Count - 1].Region).ToList();
         else { meld.Clear(); if (actions.Count > 0 && actions[0].CardList.Count > 1) meld.AddRange(actions[0].CardList); }
         CardView[] views = Object.FindObjectsOfType<CardView>().Where(v => v.IsEnabled && v.Model != null && v.Model.Region != null).ToArray();
         List<CardView> offeredViews = offered.Select(c => views.FirstOrDefault(v => v.Model == c)).Where(v => v != null).ToList();
