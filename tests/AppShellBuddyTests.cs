@@ -18,12 +18,7 @@ public class AppShellBuddyTests
     public void BuddiesAreRejectedBlockedAndRemovedFromTheBuddyList()
     {
         string me = Named("me"), ann = Named("ann"), bob = Named("bob"), cid = Named("cid");
-        foreach (string asker in new[] { ann, bob })
-        {
-            PlayerHost h = AppShellHost.AtDashboard(asker);
-            try { AppShellSocialTests.SendBuddyRequest(h, me); Host.Advance(3); }
-            finally { AppShellHost.Stop(); }
-        }
+        foreach (string asker in new[] { ann, bob }) AppShellSocialTests.AsksToBeBuddies(asker, me);
         PlayerHost host = AppShellHost.AtDashboard(me);
         try
         {
@@ -72,13 +67,11 @@ public class AppShellBuddyTests
     {
         string other = AppShellHost.NewUser("b");
         string user = AppShellHost.NewUser();
-        PlayerHost host = AppShellHost.AtDashboard(user);
-        try { AppShellSocialTests.SendBuddyRequest(host, other); Host.Advance(3); }
-        finally { AppShellHost.Stop(); }
+        AppShellSocialTests.AsksToBeBuddies(user, other);
 
         for (int start = 0; start < 2; start++)
         {
-            host = AppShellHost.AtDashboard(other);
+            PlayerHost host = AppShellHost.AtDashboard(other);
             try
             {
                 host.Commands.Execute("call Dashboard.MessagesClick");

@@ -55,6 +55,14 @@ public class AppShellSocialTests
         finally { AppShellHost.Stop(); }
     }
 
+    /// <summary>The user, in a start of their own, asks the other to be buddies.</summary>
+    internal static void AsksToBeBuddies(string user, string other)
+    {
+        PlayerHost host = AppShellHost.AtDashboard(user);
+        try { SendBuddyRequest(host, other); Host.Advance(3); }
+        finally { AppShellHost.Stop(); }
+    }
+
     /// <summary>From the dashboard to FindBuddy, where the other user is searched and asked.</summary>
     internal static void SendBuddyRequest(PlayerHost host, string other)
     {
@@ -75,15 +83,9 @@ public class AppShellSocialTests
     {
         string other = AppShellHost.NewUser("b");
         string user = AppShellHost.NewUser();
-        PlayerHost host = AppShellHost.AtDashboard(user);
-        try
-        {
-            SendBuddyRequest(host, other);
-            Host.Advance(3);
-        }
-        finally { AppShellHost.Stop(); }
+        AsksToBeBuddies(user, other);
 
-        host = AppShellHost.AtDashboard(other);
+        PlayerHost host = AppShellHost.AtDashboard(other);
         try
         {
             host.Commands.Execute("call Dashboard.BuddiesClick");
@@ -110,15 +112,9 @@ public class AppShellSocialTests
     {
         string other = AppShellHost.NewUser("b");
         string user = AppShellHost.NewUser();
-        PlayerHost host = AppShellHost.AtDashboard(user);
-        try
-        {
-            SendBuddyRequest(host, other);
-            Host.Advance(3);
-        }
-        finally { AppShellHost.Stop(); }
+        AsksToBeBuddies(user, other);
 
-        host = AppShellHost.AtDashboard(other);
+        PlayerHost host = AppShellHost.AtDashboard(other);
         try
         {
             host.Commands.Execute("call Dashboard.MessagesClick");
