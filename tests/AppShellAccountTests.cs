@@ -7,9 +7,7 @@ public class AppShellAccountTests
     /// <summary>Logs in from First_Run, as a person would after a password change.</summary>
     static bool LogsIn(PlayerHost host, string user, string password)
     {
-        host.Commands.Execute("type username " + user);
-        host.Commands.Execute("type password " + password);
-        host.Commands.Execute("click loginButton");
+        AppShellHost.LogIn(host, user, password);
         return Host.RunUntil(() => BulldogAppManager.Singleton.Service.Services.CurrentUser != null, 20);
     }
 

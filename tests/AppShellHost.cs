@@ -70,12 +70,18 @@ static class AppShellHost
         {
             host.Commands.Execute("call FirstRun.LoginClick");
             Reach("Login");
-            host.Commands.Execute("type username " + user);
-            host.Commands.Execute("type password " + password);
-            host.Commands.Execute("click loginButton");
+            LogIn(host, user, password);
         }
         Reach(scene);
         return host;
+    }
+
+    /// <summary>Fills the Login screen's form and presses its button, as a person logs in.</summary>
+    public static void LogIn(PlayerHost host, string user, string password = "secret1")
+    {
+        host.Commands.Execute("type username " + user);
+        host.Commands.Execute("type password " + password);
+        host.Commands.Execute("click loginButton");
     }
 
     /// <summary>Logs the user in and collects the daily bonus, which leads to the dashboard.</summary>

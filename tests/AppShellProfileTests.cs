@@ -66,9 +66,7 @@ public class AppShellProfileTests
             // Logged in again, the profile shows what the backend kept.
             host.Commands.Execute("call FirstRun.LoginClick");
             AppShellHost.Reach("Login");
-            host.Commands.Execute("type username " + user);
-            host.Commands.Execute("type password secret1");
-            host.Commands.Execute("click loginButton");
+            AppShellHost.LogIn(host, user);
             Assert.True(AppShellHost.Reach("Dashboard"));
             host.Commands.Execute("call Dashboard.ProfileClick");
             Assert.True(AppShellHost.Reach("Edit_Profile"));

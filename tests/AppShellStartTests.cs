@@ -33,9 +33,7 @@ public class AppShellStartTests
             AppShellHost.Reach("First_Run");
             host.Commands.Execute("call FirstRun.LoginClick");
             Assert.True(AppShellHost.Reach("Login"));
-            host.Commands.Execute("type username " + user);
-            host.Commands.Execute("type password secret1");
-            host.Commands.Execute("click loginButton");
+            AppShellHost.LogIn(host, user);
             Assert.True(AppShellHost.Reach("Dashboard") || Application.loadedLevelName == "DailyBonus", Application.loadedLevelName);
         }
         finally { AppShellHost.Stop(); }
@@ -59,9 +57,7 @@ public class AppShellStartTests
         {
             host.Commands.Execute("call FirstRun.LoginClick");
             AppShellHost.Reach("Login");
-            host.Commands.Execute("type username " + user);
-            host.Commands.Execute("type password wrong");
-            host.Commands.Execute("click loginButton");
+            AppShellHost.LogIn(host, user, "wrong");
             Host.Advance(5);
             Assert.Equal("Login", Application.loadedLevelName);
             Assert.Null(BulldogAppManager.Singleton.Service.Services.CurrentUser);
@@ -119,9 +115,7 @@ public class AppShellStartTests
         {
             host.Commands.Execute("call FirstRun.LoginClick");
             AppShellHost.Reach("Login");
-            host.Commands.Execute("type username " + user);
-            host.Commands.Execute("type password secret1");
-            host.Commands.Execute("click loginButton");
+            AppShellHost.LogIn(host, user);
             Assert.True(AppShellHost.Reach("Kiosk_Dashboard"), Application.loadedLevelName);
         }
         finally { AppShellHost.Stop(); }

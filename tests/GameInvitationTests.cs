@@ -26,8 +26,7 @@ public class GameInvitationTests
 
         public Friend(string displayName)
         {
-            string name = displayName.ToLowerInvariant() + Guid.NewGuid().ToString("N").Substring(0, 8);
-            AppShellHost.Server.AddUser(name, "secret1", new Dictionary<string, string> { { "display-name", displayName } });
+            string name = GameFlowTests.NewUser(displayName);
             Services.Init(AppShellHost.Server.Host + "/services", "http", BulldogAppManager.COBRA_APPLICATION_KEY, BulldogAppManager.COBRA_APPLICATION_VERSION, Guid.NewGuid().ToString(), null, "en_GB", "en", null);
             CobraUser user = null;
             Services.User.LoginUserWithCredentialsAsync(name, "secret1", (s, u) => user = u, (s, e) => { throw e; });
