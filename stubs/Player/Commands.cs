@@ -71,6 +71,8 @@ public sealed class Commands
             bool? interactable = Interactable(c);
             if (interactable == false) sb.Append(" (disabled)");
             if (c is Behaviour && !((Behaviour)c).enabled) sb.Append(" (" + c.GetType().Name + " off)");
+            string seen = Seen(c);
+            if (seen != null) sb.Append(" {").Append(seen).Append('}');
         }
         sb.Append('\n');
         foreach (Transform child in go.transform) Describe(child.gameObject, depth + 1, sb);
@@ -81,6 +83,34 @@ public sealed class Commands
         PropertyInfo p = c.GetType().GetProperty("text", BindingFlags.Instance | BindingFlags.Public);
         if (p == null || p.PropertyType != typeof(string) || c.GetType().Assembly != typeof(Host).Assembly) return null;
         try { return (string)p.GetValue(c); } catch { return null; }
+    }
+
+    /// <summary>What a person sees of a card: its face (the card's id) or its back, whether the
+    /// game has greyed it out, and the region it lies in.</summary>
+    static string Seen(Component c)
+    {
+        bool faceUp, enabled;
+        string id, region;
+        if (c is JalvaNor.Cobra.Game.View.RegionObject.CardView)
+        {
+            JalvaNor.Cobra.Game.View.RegionObject.CardView card = (JalvaNor.Cobra.Game.View.RegionObject.CardView)c;
+            if (card.GetData() == null) return null;
+            faceUp = card.IsFaceUp();
+            enabled = card.IsEnabled();
+            id = card.GetData().Id;
+            region = card.GetCurrentRegion() == null ? null : card.GetCurrentRegion().GetData().Id;
+        }
+        else if (c is JalvaNor.Cobra.Game.View.CardView)
+        {
+            JalvaNor.Cobra.Game.View.CardView card = (JalvaNor.Cobra.Game.View.CardView)c;
+            if (card.Model == null) return null;
+            faceUp = card.Model.IsFacingUp;
+            enabled = card.IsEnabled;
+            id = card.Model.Data.Id;
+            region = card.Model.Region == null ? null : card.Model.Region.Id;
+        }
+        else return null;
+        return (faceUp ? id : "back") + (enabled ? "" : ", greyed") + (region == null ? "" : ", in " + region);
     }
 
     static bool? Interactable(Component c)
