@@ -236,7 +236,9 @@ namespace JalvaNor.Bulldog.StateGame
 			AddLayout("openstack", typeof(OpenStackLayout));
 			AddLayout("groupedhand", typeof(GroupHandLayout));
 			AddLayout("dirtyhand", typeof(DirtyHandLayout));
-			AddLayout("crosslayout", typeof(CrossLayout));
+			// CrossLayout lays out only the classic game's regions, so a state table that names it
+			// is piled like the other state tables.
+			AddLayout("crosslayout", typeof(PileLayout));
 			AddSort("no_sort", typeof(NoSort));
 			AddSort("suit", typeof(SuitSort));
 			AddSort("rank", typeof(RankSort));
