@@ -12,7 +12,9 @@ using CardView = JalvaNor.Cobra.Game.View.CardView;
 /// <summary>
 /// Each state game played as a person plays it: practice vs AI from its dashboard, the person's
 /// playable cards tapped (through the card input and the human actor), the interaction panel's
-/// buttons pressed, until Game_Score shows the scores.
+/// buttons pressed, until Game_Score shows the scores, with no exception on the way. When the
+/// person first plays a card, `show` tells the person's hand by its faces and the others' hands
+/// by their backs.
 /// </summary>
 public class GamesStateTests
 {
@@ -23,6 +25,7 @@ public class GamesStateTests
         {
             Host.LogSink = (t, m) => { if ((t == LogType.Exception || t == LogType.Error) && !m.StartsWith("AudioTrack")) lock (log) log.WriteLine(m); };
             List<Card> meld = new List<Card>();
+            bool played = false;
             for (int turn = 0; turn < 400 && Application.loadedLevelName == "StateGame"; turn++)
             {
                 BaseController controller = null;
@@ -38,6 +41,8 @@ public class GamesStateTests
                 {
                     // A tapped card is put over its action's region and dropped there once it settles
                     // (the farther it came, the longer that takes).
+                    if (!played) HandsSeen(controller, session.Run("show"));
+                    played = true;
                     Card model = card.Model;
                     CardRegion from = model.Region;
                     session.Run("click " + card.name);
@@ -50,6 +55,16 @@ public class GamesStateTests
             }
             return Application.loadedLevelName;
         }
+    }
+
+    /// <summary>Checks what `show` tells of each hand's cards: the person's by their faces, the
+    /// others' by their backs.</summary>
+    static void HandsSeen(BaseController controller, string shown)
+    {
+        Dictionary<string, string> seen = PlayerTests.Seen(shown);
+        foreach (CardRegion hand in controller.Game.Regions.Where(r => r.Name == "hand"))
+            foreach (Card c in hand.Cards)
+                Assert.Equal((hand.Owner == controller.Me ? c.Data.Id : "back") + ", in " + hand.Id, seen[controller.GetView(c).name].Replace(", greyed", ""));
     }
 
     /// <summary>A button of the interaction panel (or of the game's own panel) the person can press,
@@ -105,6 +120,6 @@ public class GamesStateTests
     {
         StringWriter log = new StringWriter();
         string scene = PlayPractice(key, log);
-        Assert.True(scene == "Game_Score", "ended in " + scene + ":\n" + log);
+        Assert.True(scene == "Game_Score" && !log.ToString().Contains("Exception"), "ended in " + scene + ":\n" + log);
     }
 }

@@ -54,7 +54,7 @@ public class PlayerTests
     }
 
     /// <summary>What `show` says is seen of each card, by the card's object name.</summary>
-    static Dictionary<string, string> Seen(string shown)
+    internal static Dictionary<string, string> Seen(string shown)
     {
         return Regex.Matches(shown, @"^\s*(\S+) \[[^\]]*CardView[^\]]*\].* \{([^}]*)\}$", RegexOptions.Multiline)
             .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
