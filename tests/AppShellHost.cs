@@ -35,7 +35,8 @@ static class AppShellHost
         BulldogAppManager.sessionStoredUsername = BulldogAppManager.sessionStoredPassword = string.Empty;
         SendFeedback.GoToGameDashboard = false;
         Buddies.SceneMode = "buddies";
-        PlayerHost host = PlayerHost.Start(dataDir ?? TestHost.NewDataDir(), Server, false);
+        // The app uses the backend by its address, as a player started with --backend does.
+        PlayerHost host = PlayerHost.Start(dataDir ?? TestHost.NewDataDir(), null, false, Server.BaseUrl);
         TestHost.RenewTimer();
         // The keyboard also makes its object when its class loads (at its first use, so it is kept).
         GameObject keyboard = new GameObject("Keyboard");

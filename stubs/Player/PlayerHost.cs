@@ -1,14 +1,10 @@
-// The host's part: plays the role of the Unity player. Starts the backend stand-in on 127.0.0.1,
-// points the app's backend setting at it, hands the pushes it sends to the devices' push service,
-// gives the engine stand-in the scene table, loads scene Init and runs frames. Used by Program and
-// by the tests.
+// The host's part: plays the role of the Unity player. Starts the backend stand-in on 127.0.0.1
+// (or uses one already running), points the app's backend setting and the device's push plug-in
+// at it, gives the engine stand-in the scene table, loads scene Init and runs frames. Used by
+// Program and by the tests.
 using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.Encodings.Web;
-using System.Text.Json;
 using UnityEngine;
 
 public sealed class PlayerHost : IDisposable
@@ -16,21 +12,21 @@ public sealed class PlayerHost : IDisposable
     /// <summary>The setting that points the app's backend (protocol and host) at a server.</summary>
     public const string BackendSetting = "BULLDOG_BACKEND";
 
+    /// <summary>The backend stand-in this host started or was given; null for one of another process.</summary>
     public BackendServer Server { get; private set; }
+    /// <summary>The backend's address (protocol and host).</summary>
+    public string Backend { get; private set; }
     public Commands Commands { get; private set; }
 
     /// <summary>Starts a fresh engine with its data kept under dataDir, and the backend stand-in
-    /// (or the given one, to share it across a restart).</summary>
-    public static PlayerHost Start(string dataDir, BackendServer server = null, bool loadInit = true)
+    /// (or the given one, to share it across a restart), or uses the backend at the given address.</summary>
+    public static PlayerHost Start(string dataDir, BackendServer server = null, bool loadInit = true, string backend = null)
     {
         PlayerHost host = new PlayerHost();
-        host.Server = server ?? BackendServer.Start(Path.Combine(dataDir, "backend.json"));
-        if (PushedBy.Add(host.Server))
-        {
-            BackendServer pushing = host.Server;
-            pushing.PushSent += (userKey, push) => Push(pushing, userKey, push);
-        }
-        Environment.SetEnvironmentVariable(BackendSetting, "http://" + host.Server.Host);
+        if (backend == null) host.Server = server ?? BackendServer.Start(Path.Combine(dataDir, "backend.json"));
+        host.Backend = backend ?? host.Server.BaseUrl;
+        Environment.SetEnvironmentVariable(BackendSetting, host.Backend);
+        GoogleCloudMessageService.PushService = host.Backend;
         Host.Reset();
         Directory.CreateDirectory(dataDir);
         Application.persistentDataPath = Path.Combine(dataDir, "persistent");
@@ -43,20 +39,6 @@ public sealed class PlayerHost : IDisposable
         host.Commands = new Commands();
         if (loadInit) Host.LoadScene("Init");
         return host;
-    }
-
-    static readonly HashSet<BackendServer> PushedBy = new HashSet<BackendServer>();
-
-    /// <summary>The push service between the backend and the devices: a push goes to each Android
-    /// device token of its receiver, as the JSON the device's push plug-in hands on.</summary>
-    static void Push(BackendServer server, string userKey, IDictionary<string, string> push)
-    {
-        Dictionary<string, string> fields = push.Where(p => p.Key != "custom-dictionary").ToDictionary(p => p.Key, p => p.Value);
-        fields["time"] = DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture);
-        string json = JsonSerializer.Serialize(fields, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
-        if (push.TryGetValue("custom-dictionary", out string custom)) json = json.Substring(0, json.Length - 1) + ",\"custom-dictionary\":" + custom + "}";
-        foreach (string token in server.DeviceTokens(userKey))
-            if (token.StartsWith("android:", StringComparison.Ordinal)) GoogleCloudMessageService.Deliver(token.Substring(8), "json=" + json);
     }
 
     public void Dispose()

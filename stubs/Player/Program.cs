@@ -1,5 +1,7 @@
-// The player: `dotnet run --project stubs/Player [-- --data DIR]`. Runs frames at the wall
-// clock's pace while it waits for a command; reads commands on stdin until quit or end of input.
+// The player: `dotnet run --project stubs/Player [-- --data DIR] [--backend URL]`. Runs frames at
+// the wall clock's pace while it waits for a command; reads commands on stdin until quit or end of
+// input. With --backend (or the BULLDOG_BACKEND setting) it uses that backend stand-in, started on
+// its own, instead of starting one.
 // Errors the app logs go to stderr; PLAYER_LOG=1 shows its whole log.
 using System;
 using System.Collections.Concurrent;
@@ -13,9 +15,11 @@ public static class Program
     public static int Main(string[] args)
     {
         string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bulldog");
+        string backend = Environment.GetEnvironmentVariable(PlayerHost.BackendSetting);
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--data") data = args[i + 1];
+            if (args[i] == "--backend") backend = args[i + 1];
         }
         bool verbose = Environment.GetEnvironmentVariable("PLAYER_LOG") == "1";
         Host.LogSink = (type, text) =>
@@ -31,9 +35,9 @@ public static class Program
             lines.CompleteAdding();
         }) { IsBackground = true };
 
-        using (PlayerHost host = PlayerHost.Start(data))
+        using (PlayerHost host = PlayerHost.Start(data, null, true, string.IsNullOrEmpty(backend) ? null : backend.TrimEnd('/')))
         {
-            Console.WriteLine("player started, backend at " + host.Server.Host + ", scene " + Application.loadedLevelName);
+            Console.WriteLine("player started, backend at " + host.Backend + ", scene " + Application.loadedLevelName);
             reader.Start();
             while (!Host.QuitRequested)
             {

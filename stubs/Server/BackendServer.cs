@@ -1,8 +1,11 @@
-// Stand-in for the app's backend ("Cobra" services over HTTP): a small in-process HTTP server on
-// 127.0.0.1 (a free port chosen at start). It answers the service calls the app posts to
+// Stand-in for the app's backend ("Cobra" services over HTTP): a small HTTP server on 127.0.0.1
+// (a free port chosen at start, or the one given), in the player's or a test's process or as a
+// program of its own (Program.cs). It answers the service calls the app posts to
 // {protocol}://{host}/1.0/{service} from state kept in memory, replying with the
 // <service-response> XML the client's ServiceInvoker reads, and serves the theme content the app
-// downloads (theme package, deck layouts, localisation, blank images) from www/.
+// downloads (theme package, deck layouts, localisation, blank images) from www/. It runs the
+// SmartFox server stand-in that application/info names, and plays the push service: the pushes
+// it sends wait for each receiving device at /push until the device's push plug-in asks.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -26,6 +29,7 @@ public sealed partial class BackendServer : IDisposable
     public const int StartCoins = 1000;
 
     readonly HttpListener listener;
+    readonly Sfs2X.SfsServer sfs;
     readonly string www;
     readonly object gate = new object();
 
@@ -44,6 +48,7 @@ public sealed partial class BackendServer : IDisposable
     {
         this.listener = listener;
         Port = port;
+        sfs = Sfs2X.SfsServer.Start();
         www = Path.Combine(AppContext.BaseDirectory, "www");
         Seed();
         this.stateFile = stateFile;
@@ -51,23 +56,28 @@ public sealed partial class BackendServer : IDisposable
             Load(stateFile);
     }
 
-    /// <summary>Starts the server; with a state file, the state it kept there at its last stop is
-    /// taken up again, as a backend's database outlives a run of the app.</summary>
-    public static BackendServer Start(string stateFile = null)
+    /// <summary>Starts the server, on the given port or a free one; with a state file, the state it
+    /// kept there at its last stop is taken up again, as a backend's database outlives a run of
+    /// the app.</summary>
+    public static BackendServer Start(string stateFile = null, int fixedPort = 0)
     {
         for (int attempt = 0; ; attempt++)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = fixedPort;
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             var l = new HttpListener();
             l.Prefixes.Add("http://127.0.0.1:" + port + "/");
             try
             {
                 l.Start();
             }
-            catch (HttpListenerException) when (attempt < 10)
+            catch (HttpListenerException) when (attempt < 10 && fixedPort == 0)
             {
                 l.Close();
                 continue;
@@ -81,6 +91,7 @@ public sealed partial class BackendServer : IDisposable
     public void Dispose()
     {
         try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
+        sfs.Dispose();
         if (stateFile != null)
             lock (gate) File.WriteAllText(stateFile, JsonSerializer.Serialize(Kept.ToDictionary(n => n, n => StateField(n).GetValue(this)), StateJson));
     }
@@ -130,7 +141,17 @@ public sealed partial class BackendServer : IDisposable
         {
             string path = ctx.Request.Url.AbsolutePath;
             int at = path.IndexOf("/1.0/", StringComparison.Ordinal);
-            if (at >= 0 && ctx.Request.HttpMethod == "POST")
+            if (path == "/push")
+            {
+                string device = ctx.Request.QueryString["device"] ?? string.Empty;
+                List<string> waiting;
+                lock (gate)
+                {
+                    if (outbox.TryGetValue(device, out waiting)) outbox.Remove(device);
+                }
+                Write(ctx, 200, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(waiting == null ? string.Empty : string.Join("\n", waiting)));
+            }
+            else if (at >= 0 && ctx.Request.HttpMethod == "POST")
             {
                 string service = path.Substring(at + 5).Trim('/');
                 NameValueCollection form;

@@ -90,7 +90,7 @@ public sealed partial class BackendServer
             ["cobra_host"] = Host,
             ["cobra_services"] = "/services",
             ["sfs_host"] = "127.0.0.1",
-            ["sfs_port"] = "9933",
+            ["sfs_port"] = sfs.Port.ToString(CultureInfo.InvariantCulture),
             ["platform_key"] = "desktop",
             ["help_url"] = BaseUrl + "/help",
             ["eula_text"] = BaseUrl + "/legal/eula.txt",
@@ -158,6 +158,17 @@ public sealed partial class BackendServer
                 if (key.StartsWith("data-", StringComparison.Ordinal))
                     push[key.Substring(key.IndexOf('-', 5) + 1)] = a[key];
             pendingPushes.Add((receiver.Key, push));
+            // What the push service hands each Android device of the receiver: the push's fields
+            // and its time, as the JSON the device's push plug-in hands on.
+            var fields = push.Where(p => p.Key != "custom-dictionary").ToDictionary(p => p.Key, p => p.Value);
+            fields["time"] = DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture);
+            string json = JsonSerializer.Serialize(fields, Json);
+            if (push.TryGetValue("custom-dictionary", out string custom)) json = json.Substring(0, json.Length - 1) + ",\"custom-dictionary\":" + custom + "}";
+            foreach (string token in receiver.DeviceTokens.Where(t => t.StartsWith("android:", StringComparison.Ordinal)))
+            {
+                if (!outbox.TryGetValue(token, out List<string> waiting)) outbox[token] = waiting = new List<string>();
+                waiting.Add("json=" + json);
+            }
             return null;
         }
         // Verification mail, asked for again from the not-validated screen. The stand-in's

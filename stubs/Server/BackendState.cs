@@ -99,6 +99,8 @@ public sealed partial class BackendServer
     readonly Dictionary<string, string> appInfo = new Dictionary<string, string>();
     readonly List<string> feedback = new List<string>();
     readonly List<(string, Dictionary<string, string>)> pendingPushes = new List<(string, Dictionary<string, string>)>();
+    /// <summary>The pushes waiting for each device ("type:token") until it asks for them.</summary>
+    readonly Dictionary<string, List<string>> outbox = new Dictionary<string, List<string>>();
     readonly HashSet<string> receipts = new HashSet<string>();
     /// <summary>Coins per store product id, from the theme package's purchase lists.</summary>
     readonly Dictionary<string, int> products = new Dictionary<string, int>();

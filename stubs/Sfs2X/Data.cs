@@ -14,20 +14,6 @@ namespace Sfs2X.Entities.Data
 		}
 
 		public object Data { get; private set; }
-
-		/// <summary>A copy that shares no container with this one, as a value sent over a wire would.</summary>
-		internal SFSDataWrapper DeepCopy ()
-		{
-			return new SFSDataWrapper (CopyValue (Data));
-		}
-
-		internal static object CopyValue (object value)
-		{
-			if (value is SFSObject o) return o.DeepCopy ();
-			if (value is SFSArray a) return a.DeepCopy ();
-			if (value is Array arr) return arr.Clone ();
-			return value;
-		}
 	}
 
 	public interface ISFSObject
@@ -90,7 +76,8 @@ namespace Sfs2X.Entities.Data
 		public ISFSObject GetSFSObject (string key) { return (ISFSObject) Get (key); }
 		public ISFSArray GetSFSArray (string key) { return (ISFSArray) Get (key); }
 
-		private void Put (string key, object val)
+		/// <summary>Puts a value of any kind the typed Put methods take (used by the wire).</summary>
+		internal void PutValue (string key, object val)
 		{
 			if (key == null) {
 				throw new ArgumentNullException ("key");
@@ -98,23 +85,14 @@ namespace Sfs2X.Entities.Data
 			data [key] = new SFSDataWrapper (val);
 		}
 
-		public void PutInt (string key, int val) { Put (key, val); }
-		public void PutBool (string key, bool val) { Put (key, val); }
-		public void PutDouble (string key, double val) { Put (key, val); }
-		public void PutUtfString (string key, string val) { Put (key, val); }
-		public void PutIntArray (string key, int[] val) { Put (key, val); }
-		public void PutUtfStringArray (string key, string[] val) { Put (key, val); }
-		public void PutSFSObject (string key, ISFSObject val) { Put (key, val); }
-		public void PutSFSArray (string key, ISFSArray val) { Put (key, val); }
-
-		internal SFSObject DeepCopy ()
-		{
-			SFSObject copy = new SFSObject ();
-			foreach (KeyValuePair<string, SFSDataWrapper> pair in data) {
-				copy.data [pair.Key] = pair.Value.DeepCopy ();
-			}
-			return copy;
-		}
+		public void PutInt (string key, int val) { PutValue (key, val); }
+		public void PutBool (string key, bool val) { PutValue (key, val); }
+		public void PutDouble (string key, double val) { PutValue (key, val); }
+		public void PutUtfString (string key, string val) { PutValue (key, val); }
+		public void PutIntArray (string key, int[] val) { PutValue (key, val); }
+		public void PutUtfStringArray (string key, string[] val) { PutValue (key, val); }
+		public void PutSFSObject (string key, ISFSObject val) { PutValue (key, val); }
+		public void PutSFSArray (string key, ISFSArray val) { PutValue (key, val); }
 
 		public override string ToString ()
 		{
@@ -179,15 +157,6 @@ namespace Sfs2X.Entities.Data
 		internal void AddValue (object val)
 		{
 			data.Add (new SFSDataWrapper (val));
-		}
-
-		internal SFSArray DeepCopy ()
-		{
-			SFSArray copy = new SFSArray ();
-			foreach (SFSDataWrapper w in data) {
-				copy.data.Add (w.DeepCopy ());
-			}
-			return copy;
 		}
 
 		public override string ToString ()

@@ -1,6 +1,6 @@
 // Stand-in for the SmartFox client's entities (Sfs2X.Entities: User, Room, Buddy and their SFS
 // classes, the user and buddy managers). Each client keeps its own view of the users and rooms
-// it knows; the in-process server (Server.cs) sends them as arrays that FromSFSArray reads:
+// it knows; the server (Server.cs) sends them as arrays that FromSFSArray reads:
 // user = [id, name, variables], room = [id, name, group, isGame, maxUsers, userCount, variables,
 // users], variables = array of [name, value].
 using System.Collections.Generic;
@@ -219,8 +219,6 @@ namespace Sfs2X.Entities.Managers
 	public class SFSBuddyManager
 	{
 		private readonly List<Buddy> buddies = new List<Buddy> ();
-
-		internal bool Inited { get; set; }
 
 		public List<Buddy> BuddyList {
 			get { return new List<Buddy> (buddies); }

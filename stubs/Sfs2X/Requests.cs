@@ -1,5 +1,6 @@
 // Stand-in for the SmartFox client's requests (Sfs2X.Requests, Sfs2X.Requests.Buddylist).
-// Send hands each request to the in-process server (Server.cs), which answers with events.
+// Send writes each request to the server (Server.cs) as its wire message (Wire.cs); the server
+// answers with events.
 using System.Collections.Generic;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
@@ -13,7 +14,8 @@ namespace Sfs2X.Requests
 
 	public abstract class BaseRequest : IRequest
 	{
-		internal abstract void Execute (SfsServer server, SmartFox sender);
+		/// <summary>The request as sent, or null when it has nowhere to go.</summary>
+		internal abstract SFSObject ToWire (SmartFox sender);
 	}
 
 	public class LoginRequest : BaseRequest
@@ -29,9 +31,9 @@ namespace Sfs2X.Requests
 			this.zoneName = zoneName;
 		}
 
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
-			server.Login (sender, userName, zoneName);
+			return SFSWire.Message ("op", "login", "name", userName, "zone", zoneName);
 		}
 	}
 
@@ -46,9 +48,9 @@ namespace Sfs2X.Requests
 			this.parameters = parameters ?? new SFSObject ();
 		}
 
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
-			server.Extension (sender, extCmd, (SFSObject) SFSDataWrapper.CopyValue (parameters));
+			return SFSWire.Message ("op", "extension", "cmd", extCmd, "params", parameters);
 		}
 	}
 
@@ -67,17 +69,17 @@ namespace Sfs2X.Requests
 			this.room = room;
 		}
 
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
 			Room target = room ?? sender.LastJoinedRoom;
 			if (target == null) {
-				return;
+				return null;
 			}
-			List<KeyValuePair<string, object>> vars = new List<KeyValuePair<string, object>> ();
+			SFSArray vars = new SFSArray ();
 			foreach (RoomVariable v in roomVariables) {
-				vars.Add (new KeyValuePair<string, object> (v.Name, SFSDataWrapper.CopyValue (v.Value)));
+				vars.AddSFSArray (SFSWire.Pair (v.Name, v.Value));
 			}
-			server.SetRoomVariables (sender, target.Id, vars);
+			return SFSWire.Message ("op", "setRoomVariables", "room", target.Id, "vars", vars);
 		}
 	}
 
@@ -90,13 +92,13 @@ namespace Sfs2X.Requests
 			this.userVariables = userVariables;
 		}
 
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
-			List<KeyValuePair<string, object>> vars = new List<KeyValuePair<string, object>> ();
+			SFSArray vars = new SFSArray ();
 			foreach (UserVariable v in userVariables) {
-				vars.Add (new KeyValuePair<string, object> (v.Name, SFSDataWrapper.CopyValue (v.Value)));
+				vars.AddSFSArray (SFSWire.Pair (v.Name, v.Value));
 			}
-			server.SetUserVariables (sender, vars);
+			return SFSWire.Message ("op", "setUserVariables", "vars", vars);
 		}
 	}
 
@@ -117,22 +119,23 @@ namespace Sfs2X.Requests
 			this.recipients = recipients;
 		}
 
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
 			Room target = targetRoom ?? sender.LastJoinedRoom;
 			if (target == null) {
-				return;
+				return null;
 			}
-			List<int> ids = null;
+			SFSObject message = SFSWire.Message ("op", "objectMessage", "room", target.Id, "message", obj);
 			if (recipients != null) {
-				ids = new List<int> ();
+				List<int> ids = new List<int> ();
 				foreach (User u in recipients) {
 					if (u != null) {
 						ids.Add (u.Id);
 					}
 				}
+				message.PutIntArray ("recipients", ids.ToArray ());
 			}
-			server.ObjectMessage (sender, target.Id, (SFSObject) SFSDataWrapper.CopyValue (obj), ids);
+			return message;
 		}
 	}
 
@@ -149,9 +152,9 @@ namespace Sfs2X.Requests
 			this.parameters = parameters;
 		}
 
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
-			server.PrivateMessage (sender, message, recipientId, (SFSObject) SFSDataWrapper.CopyValue (parameters));
+			return SFSWire.Message ("op", "privateMessage", "message", message, "recipient", recipientId, "data", parameters);
 		}
 	}
 }
@@ -160,9 +163,9 @@ namespace Sfs2X.Requests.Buddylist
 {
 	public class InitBuddyListRequest : BaseRequest
 	{
-		internal override void Execute (SfsServer server, SmartFox sender)
+		internal override SFSObject ToWire (SmartFox sender)
 		{
-			server.InitBuddyList (sender);
+			return SFSWire.Message ("op", "initBuddyList");
 		}
 	}
 }

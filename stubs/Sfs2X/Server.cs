@@ -1,23 +1,27 @@
-// Stand-in for the SmartFox server and the game's server extension, kept in the process: one
-// server per host and port, shared by every SmartFox client of the process, so several clients
-// see the same zones, users and rooms. It keeps users, rooms and their variables, buddy lists,
-// and answers the extension commands that SFSConnector sends (quick-play rooms, invitees,
-// pause status, buddy sync) with the events and data shapes the connector reads.
+// Stand-in for the SmartFox server and the game's server extension. It listens on 127.0.0.1 (a
+// free port, or the one given) for the SmartFox clients of any process (SmartFox.cs): each
+// connection is a session, and requests and events travel as lines of the stand-ins' own wire
+// (Wire.cs). It keeps users, rooms and their variables, buddy lists, and answers the extension
+// commands that SFSConnector sends (quick-play rooms, invitees, pause status, buddy sync) with
+// the events and data shapes the connector reads. Requests are handled one at a time; each is
+// followed by an "ack" line to its sender once the events it caused are written.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Sfs2X.Core;
-using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 
 namespace Sfs2X
 {
-	internal class SfsServer
+	public sealed class SfsServer : IDisposable
 	{
-		private static readonly Dictionary<string, SfsServer> servers = new Dictionary<string, SfsServer> ();
-
 		private readonly object sync = new object ();
-		private readonly Dictionary<SmartFox, Session> sessions = new Dictionary<SmartFox, Session> ();
+		private readonly TcpListener listener;
+		private readonly List<Session> sessions = new List<Session> ();
 		private readonly Dictionary<string, Zone> zones = new Dictionary<string, Zone> ();
 		private int nextUserId = 1;
 		private int nextRoomId = 1;
@@ -25,11 +29,23 @@ namespace Sfs2X
 
 		private class Session
 		{
-			public SmartFox Client;
+			public TcpClient Socket;
+			public StreamWriter Writer;
 			public ServerUser User;
 			public Zone Zone;
 			public bool BuddyListInited;
 			public Dictionary<string, int> Buddies = new Dictionary<string, int> ();
+
+			/// <summary>A client that has gone misses the line; its reader ends the session.</summary>
+			public void Send (string line)
+			{
+				try {
+					Writer.Write (line + "\n");
+					Writer.Flush ();
+				} catch (IOException) {
+				} catch (ObjectDisposedException) {
+				}
+			}
 		}
 
 		private class ServerUser
@@ -64,46 +80,139 @@ namespace Sfs2X
 			}
 		}
 
-		internal static SfsServer At (string host, int port)
+		private SfsServer (TcpListener listener)
 		{
-			lock (servers) {
-				string key = host + ":" + port;
-				SfsServer server;
-				if (!servers.TryGetValue (key, out server)) {
-					server = new SfsServer ();
-					servers [key] = server;
+			this.listener = listener;
+			Port = ((IPEndPoint) listener.LocalEndpoint).Port;
+		}
+
+		public int Port { get; private set; }
+
+		/// <summary>Starts listening on 127.0.0.1 at the port (0: a free one).</summary>
+		public static SfsServer Start (int port = 0)
+		{
+			TcpListener listener = new TcpListener (IPAddress.Loopback, port);
+			listener.Start ();
+			SfsServer server = new SfsServer (listener);
+			new Thread (server.Accept) { IsBackground = true, Name = "SmartFox server" }.Start ();
+			return server;
+		}
+
+		public void Dispose ()
+		{
+			listener.Stop ();
+			lock (sync) {
+				foreach (Session s in sessions.ToArray ()) {
+					s.Socket.Close ();
 				}
-				return server;
 			}
+		}
+
+		private void Accept ()
+		{
+			while (true) {
+				TcpClient socket;
+				try {
+					socket = listener.AcceptTcpClient ();
+				} catch (SocketException) {
+					return;
+				} catch (ObjectDisposedException) {
+					return;
+				}
+				socket.NoDelay = true;
+				Session s = new Session { Socket = socket, Writer = new StreamWriter (socket.GetStream (), new UTF8Encoding (false)) };
+				new Thread (() => Serve (s)) { IsBackground = true, Name = "SmartFox session" }.Start ();
+			}
+		}
+
+		/// <summary>Reads the session's requests until its client goes, then ends the session.</summary>
+		private void Serve (Session s)
+		{
+			lock (sync) {
+				sessions.Add (s);
+				Send (s, SFSEvent.CONNECTION, SFSWire.Message ("success", true));
+			}
+			try {
+				StreamReader reader = new StreamReader (s.Socket.GetStream (), new UTF8Encoding (false));
+				string line;
+				while ((line = reader.ReadLine ()) != null) {
+					SFSObject request = SFSWire.Read (line);
+					lock (sync) {
+						try {
+							Handle (s, request);
+						} catch (Exception e) {
+							Console.Error.WriteLine ("SmartFox server: error in " + line + ": " + e);
+						}
+						Send (s, "ack", new SFSObject ());
+					}
+				}
+			} catch (IOException) {
+			} catch (ObjectDisposedException) {
+			}
+			lock (sync) {
+				Disconnect (s);
+			}
+			s.Socket.Close ();
+		}
+
+		private void Handle (Session client, SFSObject r)
+		{
+			string op = r.GetUtfString ("op");
+			if (op == "login") {
+				Login (client, r.GetUtfString ("name"), r.GetUtfString ("zone"));
+				return;
+			}
+			Session s = client.User != null && sessions.Contains (client) ? client : null;
+			if (s == null) {
+				return;
+			}
+			switch (op) {
+			case "initBuddyList":
+				InitBuddyList (s);
+				break;
+			case "setRoomVariables":
+				SetRoomVariables (s, r.GetInt ("room"), Vars (r.GetSFSArray ("vars")));
+				break;
+			case "setUserVariables":
+				SetUserVariables (s, Vars (r.GetSFSArray ("vars")));
+				break;
+			case "objectMessage":
+				ObjectMessage (s, r.GetInt ("room"), r.GetSFSObject ("message"), r.ContainsKey ("recipients") ? new List<int> ((int[]) r.GetData ("recipients").Data) : null);
+				break;
+			case "privateMessage":
+				PrivateMessage (s, r.GetUtfString ("message"), r.GetInt ("recipient"), r.GetSFSObject ("data"));
+				break;
+			case "extension":
+				Extension (s, r.GetUtfString ("cmd"), r.GetSFSObject ("params"));
+				break;
+			}
+		}
+
+		private static List<KeyValuePair<string, object>> Vars (ISFSArray pairs)
+		{
+			List<KeyValuePair<string, object>> vars = new List<KeyValuePair<string, object>> ();
+			for (int i = 0; i < pairs.Size (); i++) {
+				ISFSArray pair = pairs.GetSFSArray (i);
+				vars.Add (new KeyValuePair<string, object> (pair.GetUtfString (0), pair.GetElementAt (1)));
+			}
+			return vars;
 		}
 
 		// ---- connection, login, buddy list -------------------------------------------------
 
-		internal void Connect (SmartFox client)
-		{
-			lock (sync) {
-				sessions [client] = new Session { Client = client };
-				client.Post (SFSEvent.CONNECTION, c => new Hashtable { { "success", true } });
-			}
-		}
-
 		/// <summary>A user who goes away leaves every room, as with LeaveQuickplayRoom.</summary>
-		internal void Disconnect (SmartFox client)
+		private void Disconnect (Session s)
 		{
-			lock (sync) {
-				Session s;
-				if (!sessions.TryGetValue (client, out s)) {
-					return;
-				}
-				sessions.Remove (client);
-				if (s.User != null) {
-					foreach (ServerRoom room in s.Zone.Rooms.ToArray ()) {
-						if (room.Users.Contains (s.User)) {
-							LeaveRoom (room, s.User);
-						}
+			if (!sessions.Remove (s)) {
+				return;
+			}
+			if (s.User != null) {
+				foreach (ServerRoom room in s.Zone.Rooms.ToArray ()) {
+					if (room.Users.Contains (s.User)) {
+						LeaveRoom (room, s.User);
 					}
-					s.Zone.Users.Remove (s.User);
 				}
+				s.Zone.Users.Remove (s.User);
 			}
 		}
 
@@ -111,223 +220,168 @@ namespace Sfs2X
 		/// An empty name gets a guest name. A name already logged in to the zone logs in again:
 		/// the old session is dropped (it leaves its rooms and its client loses the connection).
 		/// </summary>
-		internal void Login (SmartFox client, string name, string zoneName)
+		private void Login (Session s, string name, string zoneName)
 		{
-			lock (sync) {
-				Session s;
-				if (!sessions.TryGetValue (client, out s)) {
-					return;
-				}
-				if (s.User != null) {
-					client.Post (SFSEvent.LOGIN_ERROR, c => new Hashtable { { "errorMessage", "Already logged in" }, { "errorCode", (short) 28 } });
-					return;
-				}
-				Zone zone;
-				if (!zones.TryGetValue (zoneName ?? string.Empty, out zone)) {
-					zone = new Zone ();
-					zones [zoneName ?? string.Empty] = zone;
-				}
-				if (string.IsNullOrEmpty (name)) {
-					name = "Guest#" + nextUserId;
-				}
-				ServerUser old = zone.Users.Find (u => u.Name == name);
-				if (old != null) {
-					Disconnect (old.Session.Client);
-					old.Session.Client.Dropped ("kick");
-				}
-				ServerUser user = new ServerUser { Id = nextUserId++, Name = name, Session = s };
-				s.User = user;
-				s.Zone = zone;
-				zone.Users.Add (user);
-				ISFSArray userArr = EncodeUser (user);
-				List<ISFSArray> roomArrs = zone.Rooms.ConvertAll (EncodeRoom);
-				client.Post (SFSEvent.LOGIN, c => {
-					c.SetMySelf (c.ReadUser (userArr));
-					foreach (ISFSArray r in roomArrs) {
-						c.ReadRoom (r);
-					}
-					return new Hashtable { { "user", c.MySelf }, { "zone", zoneName }, { "data", new SFSObject () } };
-				});
+			if (s.User != null) {
+				Send (s, SFSEvent.LOGIN_ERROR, SFSWire.Message ("errorMessage", "Already logged in", "errorCode", (short) 28));
+				return;
 			}
+			Zone zone;
+			if (!zones.TryGetValue (zoneName ?? string.Empty, out zone)) {
+				zone = new Zone ();
+				zones [zoneName ?? string.Empty] = zone;
+			}
+			if (string.IsNullOrEmpty (name)) {
+				name = "Guest#" + nextUserId;
+			}
+			ServerUser old = zone.Users.Find (u => u.Name == name);
+			if (old != null) {
+				Disconnect (old.Session);
+				Send (old.Session, SFSEvent.CONNECTION_LOST, SFSWire.Message ("reason", "kick"));
+				old.Session.Socket.Close ();
+			}
+			ServerUser user = new ServerUser { Id = nextUserId++, Name = name, Session = s };
+			s.User = user;
+			s.Zone = zone;
+			zone.Users.Add (user);
+			SFSArray rooms = new SFSArray ();
+			foreach (ServerRoom r in zone.Rooms) {
+				rooms.AddSFSArray (EncodeRoom (r));
+			}
+			Send (s, SFSEvent.LOGIN, SFSWire.Message ("user", EncodeUser (user), "rooms", rooms, "zone", zoneName, "data", new SFSObject ()));
 		}
 
-		internal void InitBuddyList (SmartFox client)
+		private void InitBuddyList (Session s)
 		{
-			lock (sync) {
-				Session s = LoggedIn (client);
-				if (s == null) {
-					return;
-				}
-				s.BuddyListInited = true;
-				List<KeyValuePair<string, int>> buddies = new List<KeyValuePair<string, int>> (s.Buddies);
-				client.Post (SFSBuddyEvent.BUDDY_LIST_INIT, c => {
-					List<Buddy> list = new List<Buddy> ();
-					c.BuddyManager.Clear ();
-					foreach (KeyValuePair<string, int> b in buddies) {
-						SFSBuddy buddy = new SFSBuddy (b.Value, b.Key);
-						c.BuddyManager.Add (buddy);
-						list.Add (buddy);
-					}
-					c.BuddyManager.Inited = true;
-					return new Hashtable { { "buddyList", list } };
-				});
+			s.BuddyListInited = true;
+			SFSArray buddies = new SFSArray ();
+			foreach (KeyValuePair<string, int> b in s.Buddies) {
+				buddies.AddSFSArray (EncodeBuddy (b.Value, b.Key));
 			}
+			Post (s.User, SFSBuddyEvent.BUDDY_LIST_INIT, SFSWire.Message ("buddyList", buddies));
 		}
 
 		// ---- variables and messages --------------------------------------------------------
 
 		/// <summary>A null value deletes the variable. Every user in the room hears of the change.</summary>
-		internal void SetRoomVariables (SmartFox client, int roomId, List<KeyValuePair<string, object>> vars)
+		private void SetRoomVariables (Session s, int roomId, List<KeyValuePair<string, object>> vars)
 		{
-			lock (sync) {
-				Session s = LoggedIn (client);
-				ServerRoom room = s == null ? null : FindRoom (s.Zone, roomId);
-				if (room == null || !room.Users.Contains (s.User)) {
-					return;
-				}
-				ArrayList changed = new ArrayList ();
-				foreach (KeyValuePair<string, object> v in vars) {
-					if (v.Value == null) {
-						room.Vars.Remove (v.Key);
-					} else {
-						room.Vars [v.Key] = v.Value;
-					}
-					changed.Add (v.Key);
-				}
-				PostRoomVariablesUpdate (room, changed);
+			ServerRoom room = FindRoom (s.Zone, roomId);
+			if (room == null || !room.Users.Contains (s.User)) {
+				return;
 			}
+			List<string> changed = new List<string> ();
+			foreach (KeyValuePair<string, object> v in vars) {
+				if (v.Value == null) {
+					room.Vars.Remove (v.Key);
+				} else {
+					room.Vars [v.Key] = v.Value;
+				}
+				changed.Add (v.Key);
+			}
+			PostRoomVariablesUpdate (room, changed.ToArray ());
 		}
 
 		/// <summary>The user and everyone sharing a room with them hear of the change.</summary>
-		internal void SetUserVariables (SmartFox client, List<KeyValuePair<string, object>> vars)
+		private void SetUserVariables (Session s, List<KeyValuePair<string, object>> vars)
 		{
-			lock (sync) {
-				Session s = LoggedIn (client);
-				if (s == null) {
-					return;
+			List<string> changed = new List<string> ();
+			foreach (KeyValuePair<string, object> v in vars) {
+				if (v.Value == null) {
+					s.User.Vars.Remove (v.Key);
+				} else {
+					s.User.Vars [v.Key] = v.Value;
 				}
-				ArrayList changed = new ArrayList ();
-				foreach (KeyValuePair<string, object> v in vars) {
-					if (v.Value == null) {
-						s.User.Vars.Remove (v.Key);
-					} else {
-						s.User.Vars [v.Key] = v.Value;
-					}
-					changed.Add (v.Key);
-				}
-				ISFSArray userArr = EncodeUser (s.User);
-				List<ServerUser> targets = new List<ServerUser> { s.User };
-				foreach (ServerRoom room in s.Zone.Rooms) {
-					if (room.Users.Contains (s.User)) {
-						foreach (ServerUser u in room.Users) {
-							if (!targets.Contains (u)) {
-								targets.Add (u);
-							}
+				changed.Add (v.Key);
+			}
+			List<ServerUser> targets = new List<ServerUser> { s.User };
+			foreach (ServerRoom room in s.Zone.Rooms) {
+				if (room.Users.Contains (s.User)) {
+					foreach (ServerUser u in room.Users) {
+						if (!targets.Contains (u)) {
+							targets.Add (u);
 						}
 					}
 				}
-				foreach (ServerUser u in targets) {
-					Post (u, SFSEvent.USER_VARIABLES_UPDATE, c => new Hashtable { { "user", c.ReadUser (userArr) }, { "changedVars", new ArrayList (changed) } });
-				}
+			}
+			foreach (ServerUser u in targets) {
+				Post (u, SFSEvent.USER_VARIABLES_UPDATE, SFSWire.Message ("user", EncodeUser (s.User), "changedVars", changed.ToArray ()));
 			}
 		}
 
-		/// <summary>Goes to the named users of the room, or to every other user of the room; never back to the sender.</summary>
-		internal void ObjectMessage (SmartFox client, int roomId, SFSObject message, List<int> recipients)
+		/// <summary>Goes to the named users of the room, or to every other user of the room; never
+		/// back to the sender. The event names the room by its id: the receiver's view of it.</summary>
+		private void ObjectMessage (Session s, int roomId, ISFSObject message, List<int> recipients)
 		{
-			lock (sync) {
-				Session s = LoggedIn (client);
-				ServerRoom room = s == null ? null : FindRoom (s.Zone, roomId);
-				if (room == null || !room.Users.Contains (s.User)) {
-					return;
+			ServerRoom room = FindRoom (s.Zone, roomId);
+			if (room == null || !room.Users.Contains (s.User)) {
+				return;
+			}
+			foreach (ServerUser u in room.Users) {
+				if (u == s.User || (recipients != null && !recipients.Contains (u.Id))) {
+					continue;
 				}
-				ISFSArray senderArr = EncodeUser (s.User);
-				foreach (ServerUser u in room.Users) {
-					if (u == s.User || (recipients != null && !recipients.Contains (u.Id))) {
-						continue;
-					}
-					Post (u, SFSEvent.OBJECT_MESSAGE, c => new Hashtable {
-						{ "message", SFSDataWrapper.CopyValue (message) },
-						{ "sender", c.ReadUser (senderArr) },
-						{ "room", c.GetRoomById (roomId) }
-					});
-				}
+				Post (u, SFSEvent.OBJECT_MESSAGE, SFSWire.Message ("message", message, "sender", EncodeUser (s.User), "room", roomId));
 			}
 		}
 
 		/// <summary>Goes to the recipient and, as an echo, back to the sender.</summary>
-		internal void PrivateMessage (SmartFox client, string message, int recipientId, SFSObject data)
+		private void PrivateMessage (Session s, string message, int recipientId, ISFSObject data)
 		{
-			lock (sync) {
-				Session s = LoggedIn (client);
-				ServerUser recipient = s == null ? null : s.Zone.Users.Find (u => u.Id == recipientId);
-				if (recipient == null) {
-					return;
-				}
-				ISFSArray senderArr = EncodeUser (s.User);
-				ISFSArray recipientArr = EncodeUser (recipient);
-				List<ServerUser> targets = new List<ServerUser> { recipient };
-				if (recipient != s.User) {
-					targets.Add (s.User);
-				}
-				foreach (ServerUser u in targets) {
-					Post (u, SFSEvent.PRIVATE_MESSAGE, c => new Hashtable {
-						{ "message", message },
-						{ "sender", c.ReadUser (senderArr) },
-						{ "recipient", c.ReadUser (recipientArr) },
-						{ "data", SFSDataWrapper.CopyValue (data) }
-					});
-				}
+			ServerUser recipient = s.Zone.Users.Find (u => u.Id == recipientId);
+			if (recipient == null) {
+				return;
+			}
+			List<ServerUser> targets = new List<ServerUser> { recipient };
+			if (recipient != s.User) {
+				targets.Add (s.User);
+			}
+			foreach (ServerUser u in targets) {
+				Post (u, SFSEvent.PRIVATE_MESSAGE, SFSWire.Message ("message", message, "sender", EncodeUser (s.User), "recipient", EncodeUser (recipient), "data", data));
 			}
 		}
 
 		// ---- the game's extension ----------------------------------------------------------
 
-		internal void Extension (SmartFox client, string cmd, SFSObject p)
+		private void Extension (Session s, string cmd, ISFSObject p)
 		{
-			lock (sync) {
-				Session s = LoggedIn (client);
-				if (s == null) {
-					return;
+			switch (cmd) {
+			case "SyncBuddyList":
+				SyncBuddyList (s, p);
+				break;
+			case "JoinQuickplayRoom":
+				JoinQuickplayRoom (s, p);
+				break;
+			case "UpdateQuickplayRoom":
+				UpdateQuickplayRoom (s, p);
+				break;
+			case "RejoinQuickplayRoom":
+				RejoinQuickplayRoom (s, p);
+				break;
+			case "LeaveQuickplayRoom": {
+				ServerRoom room = FindRoom (s.Zone, p.GetInt ("room"));
+				if (room != null && room.Users.Contains (s.User)) {
+					LeaveRoom (room, s.User);
 				}
-				switch (cmd) {
-				case "SyncBuddyList":
-					SyncBuddyList (s, p);
-					break;
-				case "JoinQuickplayRoom":
-					JoinQuickplayRoom (s, p);
-					break;
-				case "UpdateQuickplayRoom":
-					UpdateQuickplayRoom (s, p);
-					break;
-				case "RejoinQuickplayRoom":
-					RejoinQuickplayRoom (s, p);
-					break;
-				case "LeaveQuickplayRoom": {
-					ServerRoom room = FindRoom (s.Zone, p.GetInt ("room"));
-					if (room != null && room.Users.Contains (s.User)) {
-						LeaveRoom (room, s.User);
-					}
-					break;
-				}
-				case "AddInvitee":
-					AddInvitee (s, p);
-					break;
-				case "DeclineInvitation":
-					DeclineInvitation (s, p);
-					break;
-				case "UpdatePlayerPauseStatus":
-					UpdatePlayerPauseStatus (s, p);
-					break;
-				default:
-					Console.Error.WriteLine ("SmartFox server: unknown extension command " + cmd);
-					break;
-				}
+				break;
+			}
+			case "AddInvitee":
+				AddInvitee (s, p);
+				break;
+			case "DeclineInvitation":
+				DeclineInvitation (s, p);
+				break;
+			case "UpdatePlayerPauseStatus":
+				UpdatePlayerPauseStatus (s, p);
+				break;
+			default:
+				Console.Error.WriteLine ("SmartFox server: unknown extension command " + cmd);
+				break;
 			}
 		}
 
 		/// <summary>The user's buddies become the given keys; added and removed ones are announced first.</summary>
-		private void SyncBuddyList (Session s, SFSObject p)
+		private void SyncBuddyList (Session s, ISFSObject p)
 		{
 			if (!s.BuddyListInited) {
 				SFSObject error = new SFSObject ();
@@ -339,21 +393,13 @@ namespace Sfs2X
 			foreach (KeyValuePair<string, int> b in new List<KeyValuePair<string, int>> (s.Buddies)) {
 				if (!keys.Contains (b.Key)) {
 					s.Buddies.Remove (b.Key);
-					SFSBuddy buddy = new SFSBuddy (b.Value, b.Key);
-					Post (s.User, SFSBuddyEvent.BUDDY_REMOVE, c => {
-						c.BuddyManager.Remove (buddy.Name);
-						return new Hashtable { { "buddy", buddy } };
-					});
+					Post (s.User, SFSBuddyEvent.BUDDY_REMOVE, SFSWire.Message ("buddy", EncodeBuddy (b.Value, b.Key)));
 				}
 			}
 			foreach (string key in keys) {
 				if (key != null && !s.Buddies.ContainsKey (key)) {
 					s.Buddies [key] = nextBuddyId++;
-					SFSBuddy buddy = new SFSBuddy (s.Buddies [key], key);
-					Post (s.User, SFSBuddyEvent.BUDDY_ADD, c => {
-						c.BuddyManager.Add (buddy);
-						return new Hashtable { { "buddy", buddy } };
-					});
+					Post (s.User, SFSBuddyEvent.BUDDY_ADD, SFSWire.Message ("buddy", EncodeBuddy (s.Buddies [key], key)));
 				}
 			}
 			Reply (s.User, "BUDDY_LIST_SYNC_SUCCESS", new SFSObject ());
@@ -365,7 +411,7 @@ namespace Sfs2X
 		/// exist already (an invitation). The joining user's "userData" becomes their
 		/// "linkUserToPlayer" variable, and an invitee with the user's key is marked accepted.
 		/// </summary>
-		private void JoinQuickplayRoom (Session s, SFSObject p)
+		private void JoinQuickplayRoom (Session s, ISFSObject p)
 		{
 			string name = p.GetUtfString ("room");
 			string application = p.GetUtfString ("application");
@@ -400,7 +446,7 @@ namespace Sfs2X
 		}
 
 		/// <summary>Renames the room and sets its number of seats; the room is complete once its seats are taken.</summary>
-		private void UpdateQuickplayRoom (Session s, SFSObject p)
+		private void UpdateQuickplayRoom (Session s, ISFSObject p)
 		{
 			ServerRoom room = FindRoom (s.Zone, p.GetInt ("room-id"));
 			if (room == null || !room.Users.Contains (s.User)) {
@@ -409,12 +455,12 @@ namespace Sfs2X
 			room.Name = p.GetUtfString ("new-room-name");
 			room.Vars ["name"] = room.Name;
 			room.TotalPlayers = p.GetInt ("new-players");
-			PostRoomVariablesUpdate (room, new ArrayList { "name" });
+			PostRoomVariablesUpdate (room, new[] { "name" });
 			CheckComplete (room);
 		}
 
 		/// <summary>The user takes back the seat of their previous player id.</summary>
-		private void RejoinQuickplayRoom (Session s, SFSObject p)
+		private void RejoinQuickplayRoom (Session s, ISFSObject p)
 		{
 			ServerRoom room = FindRoom (s.Zone, p.GetInt ("room-id"));
 			int previousId = p.GetInt ("player-id");
@@ -448,7 +494,7 @@ namespace Sfs2X
 			ReplyAll (room, "USER_REENTER_QUICKPLAY_ROOM", reentered);
 		}
 
-		private void AddInvitee (Session s, SFSObject p)
+		private void AddInvitee (Session s, ISFSObject p)
 		{
 			ServerRoom room = FindRoom (s.Zone, p.GetInt ("room-id"));
 			if (room == null) {
@@ -461,7 +507,7 @@ namespace Sfs2X
 			entry.PutUtfString ("status", "invited");
 			invitees.AddSFSObject (entry);
 			room.Vars ["invitees"] = invitees;
-			PostRoomVariablesUpdate (room, new ArrayList { "invitees" });
+			PostRoomVariablesUpdate (room, new[] { "invitees" });
 			SFSObject added = new SFSObject ();
 			added.PutInt ("room-id", room.Id);
 			added.PutSFSObject ("invitee", p.GetSFSObject ("invitee"));
@@ -469,7 +515,7 @@ namespace Sfs2X
 		}
 
 		/// <summary>The decliner need not be in the room; its users hear of it.</summary>
-		private void DeclineInvitation (Session s, SFSObject p)
+		private void DeclineInvitation (Session s, ISFSObject p)
 		{
 			ServerRoom room = FindRoom (s.Zone, p.GetInt ("room-id"));
 			if (room == null) {
@@ -477,7 +523,7 @@ namespace Sfs2X
 			}
 			ISFSObject buddy = p.GetSFSObject ("buddy");
 			if (buddy != null && MarkInvitee (room, buddy.GetUtfString ("key"), "declined")) {
-				PostRoomVariablesUpdate (room, new ArrayList { "invitees" });
+				PostRoomVariablesUpdate (room, new[] { "invitees" });
 			}
 			SFSObject declined = new SFSObject ();
 			declined.PutInt ("room-id", room.Id);
@@ -486,7 +532,7 @@ namespace Sfs2X
 			ReplyAll (room, "INVITATION_DECLINED", declined);
 		}
 
-		private void UpdatePlayerPauseStatus (Session s, SFSObject p)
+		private void UpdatePlayerPauseStatus (Session s, ISFSObject p)
 		{
 			ServerRoom room = FindRoom (s.Zone, p.GetInt ("roomId"));
 			ServerUser player = room == null ? null : room.Users.Find (u => u.Id == p.GetInt ("playerId"));
@@ -508,9 +554,8 @@ namespace Sfs2X
 			room.Vars ["playerOrder"] = new SFSArray ();
 			room.Vars ["aiPlayers"] = new SFSArray ();
 			zone.Rooms.Add (room);
-			ISFSArray roomArr = EncodeRoom (room);
 			foreach (ServerUser u in zone.Users) {
-				Post (u, SFSEvent.ROOM_ADD, c => new Hashtable { { "room", c.ReadRoom (roomArr) } });
+				Post (u, SFSEvent.ROOM_ADD, SFSWire.Message ("room", EncodeRoom (room)));
 			}
 			return room;
 		}
@@ -518,16 +563,10 @@ namespace Sfs2X
 		private void JoinRoom (ServerRoom room, ServerUser user)
 		{
 			room.Users.Add (user);
-			ISFSArray roomArr = EncodeRoom (room);
-			ISFSArray userArr = EncodeUser (user);
-			Post (user, SFSEvent.ROOM_JOIN, c => {
-				Room r = c.ReadRoom (roomArr);
-				c.Joined (r);
-				return new Hashtable { { "room", r } };
-			});
+			Post (user, SFSEvent.ROOM_JOIN, SFSWire.Message ("room", EncodeRoom (room)));
 			foreach (ServerUser u in room.Users) {
 				if (u != user) {
-					Post (u, SFSEvent.USER_ENTER_ROOM, c => new Hashtable { { "room", c.ReadRoom (roomArr) }, { "user", c.ReadUser (userArr) } });
+					Post (u, SFSEvent.USER_ENTER_ROOM, SFSWire.Message ("room", EncodeRoom (room), "user", EncodeUser (user)));
 				}
 			}
 			PostUserCountChange (room);
@@ -561,9 +600,9 @@ namespace Sfs2X
 			}
 			ISFSArray roomArr = EncodeRoom (room);
 			ISFSArray userArr = EncodeUser (user);
-			Post (user, SFSEvent.USER_EXIT_ROOM, c => new Hashtable { { "room", c.ReadRoom (roomArr) }, { "user", c.ReadUser (userArr) } });
+			Post (user, SFSEvent.USER_EXIT_ROOM, SFSWire.Message ("room", roomArr, "user", userArr));
 			foreach (ServerUser u in room.Users) {
-				Post (u, SFSEvent.USER_EXIT_ROOM, c => new Hashtable { { "room", c.ReadRoom (roomArr) }, { "user", c.ReadUser (userArr) } });
+				Post (u, SFSEvent.USER_EXIT_ROOM, SFSWire.Message ("room", roomArr, "user", userArr));
 			}
 			SFSObject exited = QuickplayParams (room);
 			exited.PutSFSArray ("user", userArr);
@@ -578,11 +617,7 @@ namespace Sfs2X
 			if (room.Users.Count == 0) {
 				room.Zone.Rooms.Remove (room);
 				foreach (ServerUser u in room.Zone.Users) {
-					Post (u, SFSEvent.ROOM_REMOVE, c => {
-						Room r = c.ReadRoom (roomArr);
-						c.Forget (r);
-						return new Hashtable { { "room", r } };
-					});
+					Post (u, SFSEvent.ROOM_REMOVE, SFSWire.Message ("room", roomArr));
 				}
 			}
 		}
@@ -624,33 +659,24 @@ namespace Sfs2X
 			return p;
 		}
 
-		private void PostRoomVariablesUpdate (ServerRoom room, ArrayList changed)
+		private void PostRoomVariablesUpdate (ServerRoom room, string[] changed)
 		{
-			ISFSArray roomArr = EncodeRoom (room);
 			foreach (ServerUser u in room.Users) {
-				Post (u, SFSEvent.ROOM_VARIABLES_UPDATE, c => new Hashtable { { "room", c.ReadRoom (roomArr) }, { "changedVars", new ArrayList (changed) } });
+				Post (u, SFSEvent.ROOM_VARIABLES_UPDATE, SFSWire.Message ("room", EncodeRoom (room), "changedVars", changed));
 			}
 		}
 
 		/// <summary>Users of the zone outside the room hear only its new user count.</summary>
 		private void PostUserCountChange (ServerRoom room)
 		{
-			ISFSArray roomArr = EncodeRoom (room);
-			int count = room.Users.Count;
 			foreach (ServerUser u in room.Zone.Users) {
 				if (!room.Users.Contains (u) && room.Zone.Rooms.Contains (room)) {
-					Post (u, SFSEvent.USER_COUNT_CHANGE, c => new Hashtable { { "room", c.ReadRoom (roomArr) }, { "uCount", count }, { "sCount", 0 } });
+					Post (u, SFSEvent.USER_COUNT_CHANGE, SFSWire.Message ("room", EncodeRoom (room), "uCount", room.Users.Count, "sCount", 0));
 				}
 			}
 		}
 
 		// ---- helpers -----------------------------------------------------------------------
-
-		private Session LoggedIn (SmartFox client)
-		{
-			Session s;
-			return sessions.TryGetValue (client, out s) && s.User != null ? s : null;
-		}
 
 		private static ServerRoom FindRoom (Zone zone, int id)
 		{
@@ -658,16 +684,21 @@ namespace Sfs2X
 		}
 
 		/// <summary>Events for a user whose client has gone are dropped.</summary>
-		private void Post (ServerUser to, string type, Func<SmartFox, Hashtable> makeParams)
+		private void Post (ServerUser to, string type, SFSObject p)
 		{
-			if (sessions.ContainsKey (to.Session.Client)) {
-				to.Session.Client.Post (type, makeParams);
+			if (sessions.Contains (to.Session)) {
+				Send (to.Session, type, p);
 			}
+		}
+
+		private static void Send (Session s, string type, SFSObject p)
+		{
+			s.Send (SFSWire.Write (SFSWire.Message ("type", type, "params", p)));
 		}
 
 		private void Reply (ServerUser to, string cmd, SFSObject p)
 		{
-			Post (to, SFSEvent.EXTENSION_RESPONSE, c => new Hashtable { { "cmd", cmd }, { "params", SFSDataWrapper.CopyValue (p) } });
+			Post (to, SFSEvent.EXTENSION_RESPONSE, SFSWire.Message ("cmd", cmd, "params", p));
 		}
 
 		private void ReplyAll (ServerRoom room, string cmd, SFSObject p)
@@ -681,11 +712,16 @@ namespace Sfs2X
 		{
 			SFSArray arr = new SFSArray ();
 			foreach (KeyValuePair<string, object> v in vars) {
-				SFSArray pair = new SFSArray ();
-				pair.AddUtfString (v.Key);
-				pair.AddValue (SFSDataWrapper.CopyValue (v.Value));
-				arr.AddSFSArray (pair);
+				arr.AddSFSArray (SFSWire.Pair (v.Key, v.Value));
 			}
+			return arr;
+		}
+
+		private static ISFSArray EncodeBuddy (int id, string name)
+		{
+			SFSArray arr = new SFSArray ();
+			arr.AddInt (id);
+			arr.AddUtfString (name);
 			return arr;
 		}
 

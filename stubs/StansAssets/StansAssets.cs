@@ -1,10 +1,10 @@
 // Stand-in for Stan's Assets' Android native plug-in: EventDispatcher, SA_Singleton<T>, the Google
-// Cloud Messaging service and the Google purchase record. The push service is local: registering
-// gives the device an id (a frame later, as the service answers), and a message that the host
-// delivers to that id is handed out by the next LoadLastMessage.
+// Cloud Messaging service and the Google purchase record. Registering gives the device an id (a
+// frame later, as the service answers); LoadLastMessage asks the push service (the backend
+// stand-in, whose address the host sets) for the messages sent to that id and hands out the next.
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net.Http;
 using UnityEngine;
 
 public delegate void EventHandlerFunction();
@@ -55,14 +55,13 @@ public class GoogleCloudMessageService : SA_Singleton<GoogleCloudMessageService>
 
     public string lastMessage { get; private set; } = string.Empty;
 
-    /// <summary>Messages sent to a registration id and not yet loaded.</summary>
-    static readonly ConcurrentDictionary<string, ConcurrentQueue<string>> sent = new ConcurrentDictionary<string, ConcurrentQueue<string>>();
+    /// <summary>The push service's address (protocol and host), or null for none.</summary>
+    public static string PushService;
 
-    /// <summary>Sends a message ("json={...}", as the service's bundle reads) to a device.</summary>
-    public static void Deliver(string registrationId, string message)
-    {
-        sent.GetOrAdd(registrationId, id => new ConcurrentQueue<string>()).Enqueue(message);
-    }
+    static readonly HttpClient http = new HttpClient { Timeout = System.TimeSpan.FromSeconds(10) };
+
+    /// <summary>Messages ("json={...}", as the service's bundle reads) received and not yet loaded.</summary>
+    readonly Queue<string> received = new Queue<string>();
 
     void Awake() { DontDestroyOnLoad(gameObject); }
 
@@ -77,8 +76,21 @@ public class GoogleCloudMessageService : SA_Singleton<GoogleCloudMessageService>
 
     public void LoadLastMessage()
     {
-        if (!sent.TryGetValue(registrationId, out ConcurrentQueue<string> queue) || !queue.TryDequeue(out string message)) return;
-        lastMessage = message;
+        if (received.Count == 0 && PushService != null && registrationId.Length > 0)
+        {
+            try
+            {
+                string answer = http.GetStringAsync(PushService + "/push?device=android:" + System.Uri.EscapeDataString(registrationId)).Result;
+                foreach (string message in answer.Split('\n'))
+                    if (message.Length > 0) received.Enqueue(message);
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogWarning("GoogleCloudMessageService: push service not reached: " + e.Message);
+            }
+        }
+        if (received.Count == 0) return;
+        lastMessage = received.Dequeue();
         dispatch(CLOUD_MESSAGE_LOADED);
     }
 }
