@@ -342,6 +342,18 @@ public class BulldogLoginButton : MonoBehaviour
 				BulldogAppManager.Singleton.LoadScene("Preloader_Status");
 				break;
 			default:
+				// An invitation accepted while logged out is joined now, when it was meant for
+				// this user; the flag is cleared either way.
+				if (GameManager.Singleton.DidAcceptInviteButNeedLoginFirst)
+				{
+					GameManager.Singleton.DidAcceptInviteButNeedLoginFirst = false;
+					if (BulldogAppManager.Singleton.Service.Services.CurrentUser.Key == GameManager.Singleton.Invitation.InviteeKey)
+					{
+						GameManager.Singleton.JoinOnInvitation();
+						break;
+					}
+					DebugConsole.LogWarning("Invitation wasn't meant for this user.");
+				}
 				BulldogAppManager.Singleton.LoadScene("Dashboard");
 				DailyBonusManager.Instance.GetDailyBonus();
 				break;

@@ -26,12 +26,7 @@ public class GameInvitationTests
 
         public Friend(string displayName)
         {
-            string name = GameFlowTests.NewUser(displayName);
-            Services.Init(AppShellHost.Server.Host + "/services", "http", BulldogAppManager.COBRA_APPLICATION_KEY, BulldogAppManager.COBRA_APPLICATION_VERSION, Guid.NewGuid().ToString(), null, "en_GB", "en", null);
-            CobraUser user = null;
-            Services.User.LoginUserWithCredentialsAsync(name, "secret1", (s, u) => user = u, (s, e) => { throw e; });
-            Assert.True(Host.RunUntil(() => user != null, 10));
-            User = user;
+            User = LogIn(Services, GameFlowTests.NewUser(displayName));
             Services.Multiplayer.UserEnterQuickplayRoom += (s, room, player) => { if (player.IsMe()) Room = room; };
             Services.Multiplayer.ReceiveInvitation += (s, invitation) => Invitation = invitation;
             Services.Multiplayer.InvitationDeclined += (s, room, buddy, reason) => Declined = reason;
@@ -46,6 +41,16 @@ public class GameInvitationTests
         {
             return Host.RunUntil(() => { Services.Multiplayer.FixedUpdate(); return condition(); }, seconds);
         }
+    }
+
+    /// <summary>Logs the user in with another installation's services.</summary>
+    static CobraUser LogIn(Services services, string name)
+    {
+        services.Init(AppShellHost.Server.Host + "/services", "http", BulldogAppManager.COBRA_APPLICATION_KEY, BulldogAppManager.COBRA_APPLICATION_VERSION, Guid.NewGuid().ToString(), null, "en_GB", "en", null);
+        CobraUser user = null;
+        services.User.LoginUserWithCredentialsAsync(name, "secret1", (s, u) => user = u, (s, e) => { throw e; });
+        Assert.True(Host.RunUntil(() => user != null, 10));
+        return user;
     }
 
     /// <summary>The pushes the backend sends to a user, as the custom data the app reads.</summary>
@@ -129,6 +134,38 @@ public class GameInvitationTests
             }
             finally { AppShellHost.Stop(); }
         }
+    }
+
+    [Fact]
+    public void AnInvitationAcceptedWhileLoggedOutIsJoinedAfterTheLogIn()
+    {
+        string sara = GameFlowTests.NewUser("Sara");
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            host.Commands.Execute("call FirstRun.ContinueOfflineClick");
+            Assert.True(AppShellHost.Reach("Dashboard"));
+            // The device is still registered for Sara from an earlier log-in, so her pushes reach
+            // the app while nobody is logged in.
+            Assert.True(Host.RunUntil(() => GoogleCloudMessageService.instance.registrationId.Length > 0, 5));
+            Services earlier = new Services(true);
+            CobraUser user = LogIn(earlier, sara);
+            earlier.User.SetAndroidDeviceTokenAsync(user, GoogleCloudMessageService.instance.registrationId, s => { }, (s, e) => { throw e; });
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.DeviceTokens(user.Key).Count == 1, 10));
+
+            Friend tom = new Friend("Tom");
+            tom.Services.Multiplayer.CreateInviteRoom(Guid.NewGuid().ToString(), 4);
+            Assert.True(tom.Until(() => tom.Room != null));
+            tom.Services.Multiplayer.SendGameInvitation(user.ToCobraBuddy(), tom.Room, Hearts, "PLAY", "general.games.invite", new[] { "Tom", "Hearts" }, 0, "message.caf", s => { }, (s, e) => { throw e; });
+            Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("\"gamemanager.invitation.notloggedin\"")));
+            host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            Assert.True(tom.Until(() => Application.loadedLevelName == "Login"));
+            AppShellHost.LogIn(host, sara);
+            // Logged in, the app joins the friend's lobby instead of showing the dashboard.
+            Assert.True(tom.Until(() => Application.loadedLevelName == "Game_Lobby"));
+            Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("LocalizedUIText] \"Tom\"")));
+        }
+        finally { AppShellHost.Stop(); }
     }
 
     [Fact]
