@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using JalvaNor.Bulldog.Game;
+using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.View.Region;
 using UnityEngine;
@@ -95,6 +97,26 @@ sealed class ClassicGameSession : IDisposable
 
     /// <summary>Runs game time until the condition holds.</summary>
     public bool WaitFor(Func<bool> condition, float seconds) { return UnityEngine.Host.RunUntil(condition, seconds); }
+
+    /// <summary>What `show` says is seen of each card, by the card's object name.</summary>
+    public static Dictionary<string, string> Seen(string shown)
+    {
+        return Regex.Matches(shown, @"^\s*(\S+) \[[^\]]*CardView[^\]]*\].* \{([^}]*)\}$", RegexOptions.Multiline)
+            .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+    }
+
+    /// <summary>Checks what `show` says the person sees of the hands: the faces of their own cards,
+    /// the backs of the others' cards but for the hands the game has laid open.</summary>
+    public static void HandsSeen(JalvaNor.Cobra.Game.Manager.CardGameManager game, string shown, Func<CobraPlayer, bool> open = null)
+    {
+        Dictionary<string, string> seen = Seen(shown);
+        Assert.NotEmpty(game.GetRegion(game.Me, "hand").GetRegionObjectList());
+        foreach (CobraPlayer player in game.Room.Players)
+            foreach (string card in game.GetRegion(player, "hand").GetRegionObjectList().Select(c => c.GetData().Id))
+                Assert.Equal(player.IsMe() || open != null && open(player) ? card : "back", seen[card].Split(',')[0]);
+    }
+
+    public void HandsSeen(Func<CobraPlayer, bool> open = null) { HandsSeen(Game.CGManager, Run("show"), open); }
 
     public void Dispose() { AppShellHost.Stop(); }
 }

@@ -22,6 +22,7 @@ public class GamesBeloteTests
                 else if (action == "choose_trump") s.Run("call BeloteGame.ChooseTrump" + (Suit(turned) == "Hearts" ? "Clubs" : "Hearts"));
                 else
                 {
+                    if (played == 0) s.HandsSeen();
                     Assert.NotNull(s.PlayCard("hand-player-1", "table"));
                     played++;
                 }

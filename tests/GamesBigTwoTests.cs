@@ -20,6 +20,7 @@ public class GamesBigTwoTests
             while (turns++ < 60 && s.WaitFor(() => Application.loadedLevelName != "BigTwo" || s.MyTurn && s.Region("table").GetData().CanDropCards, 120))
             {
                 if (Application.loadedLevelName != "BigTwo") break;
+                if (turns == 1) s.HandsSeen();
                 bool done = false;
                 // A single card laid on the table shows Done when it beats the last play; else it
                 // goes back to the hand and the next one is tried.

@@ -18,6 +18,7 @@ public class GamesBotifarraTests
                 else if (action.StartsWith("raise")) s.Run("call BotifarraGame.DontRaiseButStartGame");
                 else
                 {
+                    if (played == 0) s.HandsSeen();
                     Assert.NotNull(s.PlayCard("hand-player-1", "table"));
                     played++;
                 }

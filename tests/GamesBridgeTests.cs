@@ -40,6 +40,9 @@ public class GamesBridgeTests
                     s.Drag(refused, "table");
                     Assert.Contains(refused, s.Cards(hand));
                 }
+                // The dummy's hand is laid open once the first card is led.
+                JalvaNor.Cobra.Core.Model.CobraPlayer dummy = (JalvaNor.Cobra.Core.Model.CobraPlayer)typeof(BridgeGame).GetField("_dummy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(s.Game);
+                if (played == 0) s.HandsSeen(p => p == dummy && s.Cards("table").Count > 0);
                 Assert.NotNull(s.PlayCard(hand, "table"));
                 played++;
             }

@@ -10,6 +10,7 @@ public class GamesHeartsTests
         using (ClassicGameSession s = new ClassicGameSession("02d2e075-b124-11e4-960b-123139026e46", "Hearts"))
         {
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 13 && s.Region("card-passing-region-player-1").GetData().CanDropCards, 60));
+            s.HandsSeen();
             string[] passed = s.Cards("player-1").Take(3).ToArray();
             foreach (string card in passed) s.Drag(card, "card-passing-region-player-1");
             Assert.Equal(passed.OrderBy(c => c), s.Cards("card-passing-region-player-1").OrderBy(c => c));

@@ -72,6 +72,7 @@ public class GamesPart2Tests
             {
                 Assert.True(s.WaitFor(() => Application.loadedLevelName != scene || s.MyTurn, 600), "turn");
                 if (Application.loadedLevelName != scene) break;
+                if (step == 0) s.HandsSeen();
                 if (answer(s))
                 {
                     s.WaitFor(() => false, 2);
@@ -207,6 +208,7 @@ public class GamesPart2Tests
                     Assert.True(s.WaitFor(() => Application.loadedLevelName != "GinRummy" || Active("ContinueButton") || s.MyTurn, 600), "turn");
                     if (Application.loadedLevelName != "GinRummy") break;
                     s.WaitFor(() => false, 1);
+                    if (step == 0) s.HandsSeen();
                     int held = s.Cards("player-0").Count;
                     if (Active("ContinueButton")) s.Run("call GinRummyGame.OnContinue");
                     else if (Active("KnockButton") && fromStock > 0 && fromDiscard > 0) s.Run("call GinRummyGame.OnKnock");

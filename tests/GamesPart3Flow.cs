@@ -137,6 +137,7 @@ public class GamesPart3Flow
                 // Cards still moving settle first.
                 UnityEngine.Host.Advance(1f);
                 if (Application.loadedLevelName != scene || !ready()) continue;
+                if (turns == 0) ClassicGameSession.HandsSeen(Game.CGManager, Run("show"));
                 turn();
                 turns++;
             }

@@ -82,6 +82,7 @@ public class GamesPart3Tests
                 s.WaitFor(() => false, 1);
                 string action = s.MyAction;
                 if (action == null) continue;
+                if (drawn == 0) s.HandsSeen();
                 List<IRegionObject> hand = s.Region("hand-player-0").GetRegionObjectList().ToList();
                 List<string> allowed = s.EnabledCards("hand-player-0");
                 int held = hand.Count;

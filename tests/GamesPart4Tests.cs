@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using JalvaNor.Bulldog.Game;
+using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Bulldog.Game.Schafkopf;
 using JalvaNor.Bulldog.Game.Skat;
 using JalvaNor.Cobra.Game.Manager.Classic;
@@ -26,9 +27,11 @@ public class GamesPart4Tests
     /// <summary>The person's turns of a trick game: when it is their turn and the table takes cards,
     /// a card the rules refuse is dragged first (it must stay in the hand), then the first card
     /// allowed. <paramref name="other"/> answers the game's other questions (bids, trumps) and says
-    /// whether it did. Runs until the game leaves its scene.</summary>
-    static void PlayRound(ClassicGameSession s, string table = "table", Func<bool> other = null, int maxTurns = 80)
+    /// whether it did. Runs until the game leaves its scene. When the person first plays, they see
+    /// their hand's faces and the others' backs, but for the hands the game has laid <paramref name="open"/>.</summary>
+    static void PlayRound(ClassicGameSession s, string table = "table", Func<bool> other = null, int maxTurns = 80, Func<CobraPlayer, bool> open = null)
     {
+        bool looked = false;
         Func<bool> mine = () => s.MyTurn && s.Region(table) != null && s.Region(table).GetData().CanDropCards && s.EnabledCards("player-1").Count > 0
             && (LastAction(s) == null || LastAction(s) == BaseGame.PLAYER_ACTION_THROW_CARD);
         for (int turn = 0; turn < maxTurns; turn++)
@@ -36,6 +39,8 @@ public class GamesPart4Tests
             Assert.True(s.WaitFor(() => Application.loadedLevelName != s.Scene || (other != null && other()) || mine(), 180), "stuck in " + s.Scene + Describe(s));
             if (Application.loadedLevelName != s.Scene) return;
             if (!mine()) continue;
+            if (!looked) s.HandsSeen(open);
+            looked = true;
             string refused = s.Cards("player-1").Except(s.EnabledCards("player-1")).FirstOrDefault();
             if (refused != null)
             {
@@ -189,7 +194,8 @@ public class GamesPart4Tests
                     passes++;
                 }
                 return s.WaitFor(() => !asked(), 10);
-            });
+            }, open: p => ((JalvaNor.Bulldog.Game.Wiezen.WiezenGame)s.Game).Bids.HighestBid.type == JalvaNor.Bulldog.Game.Wiezen.Model.Bid.Type.OpenMisere
+                && ((JalvaNor.Bulldog.Game.Wiezen.WiezenGame)s.Game).Bids.GetBid(p).type == JalvaNor.Bulldog.Game.Wiezen.Model.Bid.Type.OpenMisere);
             Assert.True(asks + passes > 0, "no bid asked of the person");
             Assert.Equal("Game_Score", Application.loadedLevelName);
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -28,7 +27,7 @@ public class PlayerTests
         using (ClassicGameSession s = new ClassicGameSession("02d2e075-b124-11e4-960b-123139026e46", "Hearts"))
         {
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 13 && s.Region("card-passing-region-player-1").GetData().CanDropCards, 60));
-            Dictionary<string, string> seen = Seen(s.Run("show"));
+            Dictionary<string, string> seen = ClassicGameSession.Seen(s.Run("show"));
             List<string> hand = s.Cards("player-1");
             Assert.Equal(52, seen.Count);
             foreach (string card in hand) Assert.Equal(card + ", in player-1", seen[card]);
@@ -44,19 +43,12 @@ public class PlayerTests
                 string led = s.Cards("table").Select(c => c.Split('_')[0] + "_").FirstOrDefault();
                 if (led != null && hand.Any(c => c.StartsWith(led)))
                 {
-                    seen = Seen(s.Run("show"));
+                    seen = ClassicGameSession.Seen(s.Run("show"));
                     foreach (string card in hand) Assert.Equal(card + (card.StartsWith(led) ? "" : ", greyed") + ", in player-1", seen[card]);
                     break;
                 }
                 s.Drag(s.EnabledCards("player-1")[0], "table");
             }
         }
-    }
-
-    /// <summary>What `show` says is seen of each card, by the card's object name.</summary>
-    static Dictionary<string, string> Seen(string shown)
-    {
-        return Regex.Matches(shown, @"^\s*(\S+) \[[^\]]*CardView[^\]]*\].* \{([^}]*)\}$", RegexOptions.Multiline)
-            .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
     }
 }
