@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,10 @@ public class GamesBlackjackTests
                 // The take and stand buttons: one card taken, then stand.
                 if (!took)
                 {
+                    string shown = s.Run("show");
+                    ClassicGameSession.HandsSeen(s.Game.CGManager, shown);
+                    // The dealer's first card stays face down until the person stands.
+                    Assert.Equal(new[] { "back", s.Cards("dealerRegion")[1] }, s.Cards("dealerRegion").Select(c => ClassicGameSession.Seen(shown)[c].Split(',')[0]));
                     int cards = s.Cards("hand-player-1").Count;
                     s.Run("call BlackjackGame.Take");
                     Assert.True(s.WaitFor(() => s.Cards("hand-player-1").Count == cards + 1, 10));

@@ -21,7 +21,14 @@ public class GamesCribbageTests
                 if (Application.loadedLevelName != "Cribbage") break;
                 string action = s.MyAction;
                 // Crib cards and played cards are both laid on the table; the game moves the crib's.
-                if (action == "RequestThrowCribCard" || action == "RequestThrowPlayCard") Assert.NotNull(s.PlayCard("hand-player-1", "table"));
+                if (action == "RequestThrowCribCard" || action == "RequestThrowPlayCard")
+                {
+                    if (steps == 1) s.HandsSeen();
+                    string card = s.PlayCard("hand-player-1", "table");
+                    Assert.NotNull(card);
+                    // A card for the crib is laid face down.
+                    if (action == "RequestThrowCribCard") Assert.StartsWith("back,", ClassicGameSession.Seen(s.Run("show"))[card]);
+                }
                 else
                 {
                     s.Run("click _nextButton/Button");

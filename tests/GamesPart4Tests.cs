@@ -110,8 +110,16 @@ public class GamesPart4Tests
         using (ClassicGameSession s = new ClassicGameSession(SixNimmtKey, "SixNimmt"))
         {
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 10 && Enumerable.Range(1, 4).All(i => s.Cards("row-" + i).Count == 1), 60));
+            bool revealed = false;
             PlayRound(s, other: () =>
             {
+                // The cards chosen are laid open together once everyone has chosen.
+                if (!revealed && Enumerable.Range(1, 4).All(i => s.Cards("played-card-player-" + i).Count == 1))
+                {
+                    Dictionary<string, string> seen = ClassicGameSession.Seen(s.Run("show"));
+                    Assert.All(Enumerable.Range(1, 4).Select(i => s.Cards("played-card-player-" + i)[0]), c => Assert.Equal(c, seen[c].Split(',')[0]));
+                    revealed = true;
+                }
                 // The person's card is the one waiting for a row that it fits none of.
                 if (!s.MyTurn || s.Region("table").GetData().CanDropCards || s.Cards("played-card-player-1").Count == 0) return false;
                 s.Run("click row-1");
@@ -120,6 +128,7 @@ public class GamesPart4Tests
                 Assert.True(s.WaitFor(() => s.Cards("row-1").Count == 1, 10), "row-1 " + string.Join(",", s.Cards("row-1")));
                 return true;
             });
+            Assert.True(revealed);
             Assert.Equal("Game_Score", Application.loadedLevelName);
         }
     }
