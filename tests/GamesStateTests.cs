@@ -61,7 +61,7 @@ public class GamesStateTests
     /// others' by their backs.</summary>
     static void HandsSeen(BaseController controller, string shown)
     {
-        Dictionary<string, string> seen = PlayerTests.Seen(shown);
+        Dictionary<string, string> seen = ClassicGameSession.Seen(shown);
         foreach (CardRegion hand in controller.Game.Regions.Where(r => r.Name == "hand"))
             foreach (Card c in hand.Cards)
                 Assert.Equal((hand.Owner == controller.Me ? c.Data.Id : "back") + ", in " + hand.Id, seen[controller.GetView(c).name].Replace(", greyed", ""));
