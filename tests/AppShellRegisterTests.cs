@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 5 and 6: register, the profile not yet validated, the verification resent.</summary>
+/// <summary>Jobs 5 and 6: register, the profile not yet validated, the verification resent and its
+/// link opened.</summary>
 public class AppShellRegisterTests
 {
     static void Fill(PlayerHost host, string user, string repeat)
@@ -20,7 +21,7 @@ public class AppShellRegisterTests
     }
 
     [Fact]
-    public void RegisteredUserIsNotValidatedUntilTheVerificationIsResentThenLogsIn()
+    public void RegisteredUserIsRefusedUntilTheMailsLinkIsOpenedThenLogsIn()
     {
         string user = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
         PlayerHost host = AppShellHost.StartAt("First_Run");
@@ -35,11 +36,20 @@ public class AppShellRegisterTests
             Host.Advance(3);
             Assert.Null(BulldogAppManager.Singleton.Service.Services.CurrentUser);
 
+            // A resend mails the link again and verifies nothing.
             host.Commands.Execute("call ProfileNotValidated.ResendEmailClick");
             Host.Advance(3);
             Assert.Contains("\"unvalidatedprofile.popup.emailbeenresend\"", host.Commands.Execute("show"));
-            Assert.StartsWith("Verify your account", AppShellHost.Server.LastMail(user));
+            string mail = AppShellHost.Server.LastMail(user);
+            Assert.StartsWith("Verify your account", mail);
             host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
+            host.Commands.Execute("click retryButton");
+            Host.Advance(3);
+            Assert.Null(BulldogAppManager.Singleton.Service.Services.CurrentUser);
+
+            string link = System.Text.RegularExpressions.Regex.Match(mail, @"http://\S+").Value;
+            using (var browser = new System.Net.Http.HttpClient())
+                Assert.True(browser.GetAsync(link).Result.IsSuccessStatusCode, link);
             host.Commands.Execute("click retryButton");
             Assert.True(Host.RunUntil(() => BulldogAppManager.Singleton.Service.Services.CurrentUser != null, 20));
         }

@@ -56,10 +56,11 @@ sealed class BackendSession : IDisposable
         return user;
     }
 
-    /// <summary>The code in the last mail the stand-in sent the user.</summary>
+    /// <summary>The code in the last mail the stand-in sent the user (the end of its text or of its
+    /// link).</summary>
     public string CodeFromMail(string username)
     {
-        return Regex.Match(Server.LastMail(username), @"(\S+)$").Groups[1].Value;
+        return Regex.Match(Server.LastMail(username), @"([^\s=]+)$").Groups[1].Value;
     }
 
     public void Dispose()

@@ -1,8 +1,9 @@
 // Stand-in for the app's backend ("Cobra" services over HTTP): a small in-process HTTP server on
-// 127.0.0.1 (a free port chosen at start). It answers the service calls the app posts to
-// {protocol}://{host}/1.0/{service} from state kept in memory, replying with the
-// <service-response> XML the client's ServiceInvoker reads, and serves the theme content the app
-// downloads (theme package, deck layouts, localisation, blank images) from www/.
+// 127.0.0.1 (a free port at its first start, kept in its state file). It answers the service calls
+// the app posts to {protocol}://{host}/1.0/{service} from state kept in memory, replying with the
+// <service-response> XML the client's ServiceInvoker reads, serves the theme content the app
+// downloads (theme package, deck layouts, localisation, blank images) from www/, and the link of
+// the verification mail.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -55,10 +56,17 @@ public sealed partial class BackendServer : IDisposable
     /// taken up again, as a backend's database outlives a run of the app.</summary>
     public static BackendServer Start(string stateFile = null)
     {
+        // The port of the last start is taken again, so the addresses the app stored stay good;
+        // when another program holds it, a free one is taken.
+        int keptPort = 0;
+        if (stateFile != null && File.Exists(stateFile))
+            using (var doc = JsonDocument.Parse(File.ReadAllText(stateFile)))
+                if (doc.RootElement.TryGetProperty("port", out JsonElement kept)) keptPort = kept.GetInt32();
         for (int attempt = 0; ; attempt++)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
+            var probe = new TcpListener(IPAddress.Loopback, attempt == 0 ? keptPort : 0);
+            try { probe.Start(); }
+            catch (SocketException) { probe = new TcpListener(IPAddress.Loopback, 0); probe.Start(); }
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             var l = new HttpListener();
@@ -82,13 +90,20 @@ public sealed partial class BackendServer : IDisposable
     {
         try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
         if (stateFile != null)
-            lock (gate) File.WriteAllText(stateFile, JsonSerializer.Serialize(Kept.ToDictionary(n => n, n => StateField(n).GetValue(this)), StateJson));
+            lock (gate)
+            {
+                var state = Kept.ToDictionary(n => n, n => StateField(n).GetValue(this));
+                state["port"] = Port;
+                File.WriteAllText(stateFile, JsonSerializer.Serialize(state, StateJson));
+            }
     }
 
     // ---- state kept between starts ---------------------------------------------------------
 
+    /// <summary>The state kept in the state file, with the application info that the operator
+    /// sets there (start-up notice, update, block, EULA and privacy-policy versions).</summary>
     static readonly string[] Kept = { "users", "buddies", "messages", "entries", "campaigns", "themeUnlocks", "campaignUnlocks",
-        "competitions", "leaderboards", "tokens", "dataTokens", "feedback", "receipts" };
+        "competitions", "leaderboards", "tokens", "dataTokens", "feedback", "receipts", "appInfo" };
 
     static readonly JsonSerializerOptions StateJson = new JsonSerializerOptions { IncludeFields = true, Converters = { new PairKey() } };
 
@@ -137,6 +152,15 @@ public sealed partial class BackendServer : IDisposable
                 using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
                     form = HttpUtility.ParseQueryString(reader.ReadToEnd());
                 Write(ctx, 200, "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(Answer(service, form)));
+            }
+            else if (path.TrimEnd('/') == "/verify")
+            {
+                // The link of the verification mail, opened in a browser.
+                string page = "Your account is verified.";
+                int status = 200;
+                try { lock (gate) Verify(new Args(ctx.Request.QueryString)); }
+                catch (Fault f) { status = 404; page = f.Message; }
+                Write(ctx, status, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(page));
             }
             else
             {

@@ -136,7 +136,7 @@ public sealed partial class BackendServer
         if (!user.Profile.ContainsKey("data-string-display-name"))
             user.Profile["data-string-display-name"] = username;
         user.VerifyCode = NewKey();
-        Mail(user, "Verify your account with code " + user.VerifyCode);
+        MailVerification(user);
         return null;
     }
 
@@ -160,18 +160,20 @@ public sealed partial class BackendServer
             pendingPushes.Add((receiver.Key, push));
             return null;
         }
-        // Verification mail, asked for again from the not-validated screen. The stand-in's
-        // mailbox follows the link in it at once, so the account is verified when it is sent.
+        // Verification mail, asked for again from the not-validated screen; the account is
+        // verified when its link is opened.
         User user = a["data-string-username"] != null
             ? FindByUsername(a["data-string-username"])
             : users.Values.FirstOrDefault(u => u.Type == a["data-string-type"] && u.External == a["data-string-external"]);
         if (user == null)
             throw new Fault(Fault.UserNotFound, "User not found");
         user.VerifyCode = user.VerifyCode ?? NewKey();
-        Mail(user, "Verify your account with code " + user.VerifyCode);
-        user.Verified = true;
+        MailVerification(user);
         return null;
     }
+
+    void MailVerification(User user) =>
+        Mail(user, "Verify your account by opening " + BaseUrl + "/verify?code=" + user.VerifyCode);
 
     object Login(Args a)
     {
