@@ -120,6 +120,21 @@ public class AppShellCatalogTests
             string shown = host.Commands.Execute("show");
             Assert.Contains("label [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Goal\"", shown);
             Assert.Contains("\"<b>Goal</b>\\nPlay your cards", shown);
+
+            // The video chapters: the first part plays, and with play-all on its end goes on to
+            // the next chapter.
+            host.Commands.Execute("call HowToPlay.ToggleTextView false");
+            host.Commands.Execute("call HowToPlay.ToggleVideoView true");
+            Host.Advance(1);
+            shown = host.Commands.Execute("show");
+            Assert.Contains("label [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"The deal\"", shown);
+            Assert.Contains("_videoText [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Each player gets", shown);
+            host.Commands.Execute("call HowToPlay.TogglePlayAll true");
+            host.Commands.Execute("call HowToPlay.Reload true");
+            Host.Advance(1);
+            Assert.True(Object.FindObjectOfType<MMT.CustomMobileMovieTexture>().IsPlaying);
+            Host.Advance(4);
+            Assert.Contains("_videoText [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Drag a card", host.Commands.Execute("show"));
         }
         finally { AppShellHost.Stop(); }
     }
