@@ -612,11 +612,12 @@ public class BulldogAppManager : AppManager
                 }
                 else
                 {
-                    SplashMessages.Add(new PreloaderStatusObject(title,
+                    // The start-up notices (composed afresh) follow the update, which can be skipped.
+                    ComposeSplashMessages();
+                    SplashMessages.Insert(0, new PreloaderStatusObject(title,
                                                                  text,
                                                                  updateButton, PreloaderStatus.ButtonAction.UPDATE,
                                                                  skipButton, PreloaderStatus.ButtonAction.CONTINUE));
-                    ComposeSplashMessages();
                 }
                 return true;
             }

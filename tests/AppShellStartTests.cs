@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1, 2, 3 and 7: the start, the status notice, the licence, the log-in.</summary>
+/// <summary>Jobs 1, 2, 3, 7 and 35: the start, the status notice, the licence and the changed privacy
+/// policy, the log-in, the kiosk dashboard.</summary>
 public class AppShellStartTests
 {
     [Fact]
@@ -67,14 +68,20 @@ public class AppShellStartTests
     }
 
     [Fact]
-    public void StartUpNoticeIsReadOnPreloaderStatusAndContinues()
+    public void UpdateAndStartUpNoticeAreReadOnPreloaderStatusAndContinue()
     {
         AppShellHost.Server.SetAppInfo("splash_title", "Maintenance tonight");
         AppShellHost.Server.SetAppInfo("splash_text", "The games rest from 22:00 to 23:00.");
+        AppShellHost.Server.SetAppInfo("update_version", "99.0");
+        AppShellHost.Server.SetAppInfo("update_url", AppShellHost.Server.BaseUrl + "/update");
+        AppShellHost.Server.SetAppInfo("update_title", "A new version");
         try
         {
             PlayerHost host = AppShellHost.StartAt("Preloader_Status");
             Assert.Equal("Preloader_Status", Application.loadedLevelName);
+            Host.Advance(2);
+            Assert.Contains("\"A new version\"", host.Commands.Execute("show"));
+            host.Commands.Execute("call PreloaderStatus.SecondaryButtonAction");
             Host.Advance(2);
             string shown = host.Commands.Execute("show");
             Assert.Contains("\"Maintenance tonight\"", shown);
@@ -85,8 +92,8 @@ public class AppShellStartTests
         finally
         {
             AppShellHost.Stop();
-            AppShellHost.Server.SetAppInfo("splash_title", null);
-            AppShellHost.Server.SetAppInfo("splash_text", null);
+            foreach (string name in new[] { "splash_title", "splash_text", "update_version", "update_url", "update_title" })
+                AppShellHost.Server.SetAppInfo(name, null);
         }
     }
 
@@ -117,7 +124,47 @@ public class AppShellStartTests
             AppShellHost.Reach("Login");
             AppShellHost.LogIn(host, user);
             Assert.True(AppShellHost.Reach("Kiosk_Dashboard"), Application.loadedLevelName);
+            Host.Advance(2);
+            Assert.Contains("_gameOneView [CatalogItemView]", host.Commands.Execute("show"));
+            host.Commands.Execute("call CatalogItemView.OnItemClick");
+            Assert.True(AppShellHost.Reach("Manillen"), Application.loadedLevelName);
+            Host.Advance(5);
+            Assert.Contains(", in hand-player-", host.Commands.Execute("show"));
         }
         finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void NewerPrivacyPolicyIsShownAtTheNextStartAndAcceptingItIsKept()
+    {
+        string data = TestHost.NewDataDir();
+        PlayerHost host = AppShellHost.Start(data);
+        try
+        {
+            AppShellHost.Reach("EULA");
+            host.Commands.Execute("call Eula.ClickIAgree");
+            Assert.True(AppShellHost.Reach("First_Run"));
+        }
+        finally { AppShellHost.Stop(); }
+
+        AppShellHost.Server.SetAppInfo("privacypolicy_version", "1.1");
+        try
+        {
+            host = AppShellHost.Start(data);
+            Assert.True(AppShellHost.Reach("StandardPrivatePolicyChanged"), Application.loadedLevelName);
+            host.Commands.Execute("call StandardPrivacyPolicyChanged.ClickContinue");
+            Assert.True(AppShellHost.Reach("First_Run"));
+            AppShellHost.Stop();
+
+            AppShellHost.Start(data);
+            Assert.True(AppShellHost.Reach("First_Run"));
+            Host.Advance(3);
+            Assert.Equal("First_Run", Application.loadedLevelName);
+        }
+        finally
+        {
+            AppShellHost.Stop();
+            AppShellHost.Server.SetAppInfo("privacypolicy_version", "1.0");
+        }
     }
 }
