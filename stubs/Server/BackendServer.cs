@@ -1,11 +1,12 @@
 // Stand-in for the app's backend ("Cobra" services over HTTP): a small HTTP server on 127.0.0.1
-// (a free port chosen at start, or the one given), in the player's or a test's process or as a
-// program of its own (Program.cs). It answers the service calls the app posts to
-// {protocol}://{host}/1.0/{service} from state kept in memory, replying with the
-// <service-response> XML the client's ServiceInvoker reads, and serves the theme content the app
-// downloads (theme package, deck layouts, localisation, blank images) from www/. It runs the
-// SmartFox server stand-in that application/info names, and plays the push service: the pushes
-// it sends wait for each receiving device at /push until the device's push plug-in asks.
+// (the port given, else the one of its last start kept in its state file, else a free one), in the
+// player's or a test's process or as a program of its own (Program.cs). It answers the service
+// calls the app posts to {protocol}://{host}/1.0/{service} from state kept in memory, replying with
+// the <service-response> XML the client's ServiceInvoker reads, serves the theme content the app
+// downloads (theme package, deck layouts, localisation, blank images) from www/ and the link of the
+// verification mail. It runs the SmartFox server stand-in that application/info names, and plays
+// the push service: the pushes it sends wait for each receiving device at /push until the
+// device's push plug-in asks.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -56,21 +57,26 @@ public sealed partial class BackendServer : IDisposable
             Load(stateFile);
     }
 
-    /// <summary>Starts the server, on the given port or a free one; with a state file, the state it
+    /// <summary>Starts the server, on the given port, else its last start's, else a free one; with a
+    /// state file, the state it
     /// kept there at its last stop is taken up again, as a backend's database outlives a run of
     /// the app.</summary>
     public static BackendServer Start(string stateFile = null, int fixedPort = 0)
     {
+        // The port of the last start is taken again, so the addresses the app stored stay good;
+        // when another program holds it, a free one is taken.
+        int keptPort = 0;
+        if (stateFile != null && File.Exists(stateFile))
+            using (var doc = JsonDocument.Parse(File.ReadAllText(stateFile)))
+                if (doc.RootElement.TryGetProperty("port", out JsonElement kept)) keptPort = kept.GetInt32();
         for (int attempt = 0; ; attempt++)
         {
-            int port = fixedPort;
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
+            int port = fixedPort != 0 ? fixedPort : attempt == 0 ? keptPort : 0;
+            var probe = new TcpListener(IPAddress.Loopback, port);
+            try { probe.Start(); }
+            catch (SocketException) when (fixedPort == 0) { probe = new TcpListener(IPAddress.Loopback, 0); probe.Start(); }
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
             var l = new HttpListener();
             l.Prefixes.Add("http://127.0.0.1:" + port + "/");
             try
@@ -93,13 +99,20 @@ public sealed partial class BackendServer : IDisposable
         try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }
         sfs.Dispose();
         if (stateFile != null)
-            lock (gate) File.WriteAllText(stateFile, JsonSerializer.Serialize(Kept.ToDictionary(n => n, n => StateField(n).GetValue(this)), StateJson));
+            lock (gate)
+            {
+                var state = Kept.ToDictionary(n => n, n => StateField(n).GetValue(this));
+                state["port"] = Port;
+                File.WriteAllText(stateFile, JsonSerializer.Serialize(state, StateJson));
+            }
     }
 
     // ---- state kept between starts ---------------------------------------------------------
 
+    /// <summary>The state kept in the state file, with the application info that the operator
+    /// sets there (start-up notice, update, block, EULA and privacy-policy versions).</summary>
     static readonly string[] Kept = { "users", "buddies", "messages", "entries", "campaigns", "themeUnlocks", "campaignUnlocks",
-        "competitions", "leaderboards", "tokens", "dataTokens", "feedback", "receipts" };
+        "competitions", "leaderboards", "tokens", "dataTokens", "feedback", "receipts", "appInfo" };
 
     static readonly JsonSerializerOptions StateJson = new JsonSerializerOptions { IncludeFields = true, Converters = { new PairKey() } };
 
@@ -158,6 +171,15 @@ public sealed partial class BackendServer : IDisposable
                 using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
                     form = HttpUtility.ParseQueryString(reader.ReadToEnd());
                 Write(ctx, 200, "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(Answer(service, form)));
+            }
+            else if (path.TrimEnd('/') == "/verify")
+            {
+                // The link of the verification mail, opened in a browser.
+                string page = "Your account is verified.";
+                int status = 200;
+                try { lock (gate) Verify(new Args(ctx.Request.QueryString)); }
+                catch (Fault f) { status = 404; page = f.Message; }
+                Write(ctx, status, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(page));
             }
             else
             {
