@@ -1,8 +1,9 @@
 // Stand-in for what the scene and prefab files would hold: the engine's deserialised defaults
 // (empty strings and arrays, lists (of the components on the children of the object named after
 // the list), serializable classes made) and, for a null field that refers
-// to a game object or a component, a blank child object of that type named after the field, or
-// the scene's own component of that type where the scene holds one.
+// to a game object or a component, the object named after the field, one of that type of the
+// component's own (below its object) or the scene's own (on a root of the scene), never another
+// field's object; else a blank child object of that type named after the field.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -48,9 +49,16 @@ namespace UnityEngine
                 else if (typeof(Component).IsAssignableFrom(t))
                 {
                     // One named after the field under this component's object comes first, then one
-                    // of that name elsewhere, then any of that type.
+                    // of that name elsewhere, then one of that name but for case, then one of that
+                    // type of this component's own (below its object), then the scene's own (on a
+                    // root of the scene). Another field's object (one named after a field above
+                    // it), and what it holds, is never handed to this field.
                     Component existing = scene == null ? null : scene.Where(s => t.IsInstanceOfType(s) && s != c && !(s is Transform && s.gameObject.name != f.Name))
-                        .OrderBy(s => s.gameObject.name != f.Name ? 2 : s.transform.IsChildOf(c.transform) ? 0 : 1).FirstOrDefault();
+                        .Where(s => s.gameObject.name == f.Name
+                            || (string.Equals(s.gameObject.name, f.Name, StringComparison.OrdinalIgnoreCase) && !OfAnotherField(s.transform.parent, c.transform))
+                            || (s.gameObject != c.gameObject && s.transform.IsChildOf(c.transform) && !OfAnotherField(s.transform, c.transform))
+                            || (s.transform.parent == null && s.gameObject != c.gameObject))
+                        .OrderBy(s => s.gameObject.name == f.Name ? (s.transform.IsChildOf(c.transform) ? 0 : 1) : s.gameObject.name.Equals(f.Name, StringComparison.OrdinalIgnoreCase) ? 2 : s.transform.IsChildOf(c.transform) ? 3 : 4).FirstOrDefault();
                     if (existing != null) value = existing;
                     else if (depth < MaxDepth && !t.IsAbstract) value = Blank(c, f.Name, t, scene, depth);
                     else if (t == typeof(Transform) || t == typeof(RectTransform)) value = ((GameObject)Blank(c, f.Name, null, scene, depth)).transform;
@@ -62,6 +70,20 @@ namespace UnityEngine
                 }
                 if (value != null) f.SetValue(c, value);
             }
+        }
+
+        /// <summary>Whether an object, or one above it that does not hold the owner, is another
+        /// field's object: named after a field of a component above it.</summary>
+        static bool OfAnotherField(Transform candidate, Transform owner)
+        {
+            for (Transform o = candidate; o != null && !owner.IsChildOf(o); o = o.parent)
+            {
+                for (Transform above = o.parent; above != null; above = above.parent)
+                {
+                    if (above.gameObject.components.Any(a => Cloner.SerializedFields(a.GetType()).Any(x => x.Name == o.gameObject.name))) return true;
+                }
+            }
+            return false;
         }
 
         static object Blank(Component owner, string fieldName, Type type, List<Component> scene, int depth)
