@@ -277,7 +277,8 @@ namespace UnityEngine
                 {
                     if (mb.destroyed || Time.time < inv.due || !mb.invocations.Contains(inv)) continue;
                     if (inv.repeat > 0f) inv.due += inv.repeat; else mb.invocations.Remove(inv);
-                    if (mb.gameObject.activeInHierarchy) InvokeByName(mb, inv.method, null);
+                    // As in the engine, an inactive object's invocations run too.
+                    InvokeByName(mb, inv.method, null);
                 }
             }
         }
