@@ -64,8 +64,13 @@ public class AppShellAccountTests
             Assert.True(AppShellHost.Reach("Edit_Profile"));
             host.Commands.Execute("call EditProfile.ChangePasswordClick");
             Assert.True(AppShellHost.Reach("Change_Password"));
+            // A repeat that differs is refused beside its field.
             host.Commands.Execute("type oldPassword wrong");
             host.Commands.Execute("type newPassword newpass");
+            host.Commands.Execute("type repeatPassword other");
+            host.Commands.Execute("call ChangePassword.SaveClick");
+            Host.Advance(1);
+            Assert.Contains("_text [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"changepassword.error.newrepeatnotequal\"", host.Commands.Execute("show"));
             host.Commands.Execute("type repeatPassword newpass");
             host.Commands.Execute("call ChangePassword.SaveClick");
             Host.Advance(3);

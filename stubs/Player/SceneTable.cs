@@ -18,7 +18,7 @@ public static class SceneTable
         Scene("Register", "Scenes/Register"),
         Scene("Login", "Scenes/Login"),
         Scene("DailyBonus", "DailyBonus"),
-        Scene("Change_Password", "ChangePassword"),
+        Scene("Change_Password", "Scenes/ChangePassword"),
         Scene("Forgot_Password", "ForgotPassword"),
         Scene("Edit_Profile", "Scenes/EditProfile", "Scenes/Logo"),
         Scene("Profile_Not_Validated", "Scenes/ProfileNotValidated"),
