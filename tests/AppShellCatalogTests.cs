@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -47,13 +48,46 @@ public class AppShellCatalogTests
         finally { AppShellHost.Stop(); }
     }
 
-    [Fact]
-    public void CatalogIsSearchedAFavouriteKeptAndAGameOpensItsDashboardAndRanking()
+    /// <summary>A quick match of Hearts from its dashboard, played to the score and left.</summary>
+    static void PlaysAQuickMatch(PlayerHost host)
     {
-        string user = AppShellHost.NewUser();
-        PlayerHost host = AppShellHost.AtDashboard(user);
+        host.Commands.Execute("call GameDashboard.PlayQuickplayClick");
+        Assert.True(AppShellHost.Reach("Hearts"));
+        GameFlowTests.PlayRound(host);
+        host.Commands.Execute("call GameScore.QuitClickHandler");
+        Assert.True(AppShellHost.Reach("Game_Dashboard"));
+    }
+
+    [Fact]
+    public void CatalogIsSearchedAFavouriteKeptAndAGameOpensItsDashboardAndTheRankingOfItsPlayers()
+    {
+        // A buddy-to-be asks the user and plays a quick match of Hearts.
+        string user = GameFlowTests.NewUser("Ann"), buddy = GameFlowTests.NewUser("Tom");
+        PlayerHost host = AppShellHost.AtDashboard(buddy);
         try
         {
+            AppShellSocialTests.SendBuddyRequest(host, user);
+            Host.Advance(3);
+            GameManager.Singleton.SetCurrentGameByKey("02d2e075-b124-11e4-960b-123139026e46");
+            BulldogAppManager.Singleton.LoadScene("Game_Dashboard");
+            Assert.True(AppShellHost.Reach("Game_Dashboard"));
+            Host.Advance(2);
+            PlaysAQuickMatch(host);
+        }
+        finally { AppShellHost.Stop(); }
+
+        host = AppShellHost.AtDashboard(user);
+        try
+        {
+            host.Commands.Execute("call Dashboard.BuddiesClick");
+            Assert.True(AppShellHost.Reach("Buddies"));
+            Host.Advance(3);
+            host.Commands.Execute("call FriendGridCell.OnAcceptClick");
+            Host.Advance(3);
+            host.Commands.Execute("call Buddies.BackClick");
+            Assert.True(AppShellHost.Reach("Dashboard"));
+            Host.Advance(2);
+
             host.Commands.Execute("call Dashboard.CatalogClick");
             Assert.True(AppShellHost.Reach("FullCatalog"));
             Host.Advance(3);
@@ -76,8 +110,14 @@ public class AppShellCatalogTests
             Assert.Contains("\"Hearts tournament\"", shown);
             Assert.Contains("\"gamedashboard.price.free\"", shown);
 
+            // The user plays too; the ranking lists both players.
+            PlaysAQuickMatch(host);
             host.Commands.Execute("call GameDashboard.RankingClick");
             Assert.True(AppShellHost.Reach("Ranking"));
+            Host.Advance(3);
+            shown = host.Commands.Execute("show");
+            Assert.Equal(2, shown.Split('\n').Count(l => l.Contains("RankingCell(Clone) [")));
+            Assert.Contains("DisplaynameText [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"Tom\"", shown);
         }
         finally { AppShellHost.Stop(); }
     }

@@ -47,7 +47,7 @@ public class GameFlowTests
 
     /// <summary>A round of Hearts as the person plays it: three cards passed, then a card the
     /// rules allow on each trick, by dragging them; ends on Game_Score.</summary>
-    static void PlayRound(PlayerHost host)
+    internal static void PlayRound(PlayerHost host)
     {
         Assert.True(Host.RunUntil(() => Cards("player-1").Length == 13 && Region("card-passing-region-player-1").GetData().CanDropCards, 60));
         // Three cards on the passing pile, as Done asks; a card that didn't take is dragged again.

@@ -40,7 +40,7 @@ public static class SceneTable
         Scene("Buddies", "Scenes/Buddies"),
         Scene("FindBuddy", "FindBuddy"),
         Scene("JoinTournament", "JoinTournament"),
-        Scene("Ranking", "Ranking"),
+        Scene("Ranking", "Scenes/Ranking"),
         Scene("SendFeedback", "Scenes/SendFeedback"),
         Scene("StateGame", "StateGame/GameScriptFactory", "Canvas", "StateGame/InteractionPanel", "CardInputManager"),
         Scene("Sample", "SampleGame"),
