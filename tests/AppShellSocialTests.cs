@@ -7,20 +7,30 @@ public class AppShellSocialTests
     [Fact]
     public void FeedbackOfTheChosenTypeIsSentAndConfirmed()
     {
-        string user = AppShellHost.NewUser();
-        PlayerHost host = AppShellHost.AtDashboard(user);
+        PlayerHost host = GameFlowTests.AtGameDashboard(AppShellHost.NewUser());
         try
         {
-            host.Commands.Execute("call Dashboard.SendFeedbackClick");
+            // Opened from a game's dashboard, the feedback is about that game.
+            host.Commands.Execute("call GameDashboard.SendFeedbackClick");
             Assert.True(AppShellHost.Reach("SendFeedback"));
             Host.Advance(2);
             host.Commands.Execute("type messageField The cards are too small");
             host.Commands.Execute("call SendFeedback.SendClick");
             Host.Advance(3);
-            Assert.Contains(AppShellHost.Server.Feedback, f => f.EndsWith(": The cards are too small"));
+            Assert.Contains("game: The cards are too small", AppShellHost.Server.Feedback);
             Assert.Contains("\"sendfeedback.sent\"", host.Commands.Execute("show"));
             host.Commands.Execute("call UIAlertView.PrimaryButtonPressed");
-            Assert.True(AppShellHost.Reach("Dashboard"));
+            Assert.True(AppShellHost.Reach("Game_Dashboard"));
+
+            // The general type, the picker's first, chosen instead.
+            host.Commands.Execute("call GameDashboard.SendFeedbackClick");
+            Assert.True(AppShellHost.Reach("SendFeedback"));
+            Host.Advance(2);
+            host.Commands.Execute("click typePickerField/_gridLayoutGroup/Item(Clone)");
+            host.Commands.Execute("type messageField More games please");
+            host.Commands.Execute("call SendFeedback.SendClick");
+            Host.Advance(3);
+            Assert.Contains("general: More games please", AppShellHost.Server.Feedback);
         }
         finally { AppShellHost.Stop(); }
     }
