@@ -38,7 +38,7 @@ public static class SceneTable
         Scene("Tournaments", "Scenes/Tournaments"),
         Scene("InvitePlayers", "Scenes/InvitePlayers"),
         Scene("Buddies", "Scenes/Buddies"),
-        Scene("FindBuddy", "FindBuddy"),
+        Scene("FindBuddy", "Scenes/FindBuddy"),
         Scene("JoinTournament", "JoinTournament"),
         Scene("Ranking", "Scenes/Ranking"),
         Scene("SendFeedback", "Scenes/SendFeedback"),
