@@ -1,6 +1,6 @@
 // Stand-in for the Google Analytics v3 plug-in: the GoogleAnalyticsV3 component (its instance is
-// the one awake in the scene, as in the plug-in) and the hit builders. Hits are kept in a list on
-// the component; nothing is sent.
+// the first one awake, kept across scenes, as in the plug-in) and the hit builders. Hits are kept
+// in a list on the component; nothing is sent.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,7 +16,10 @@ public class GoogleAnalyticsV3 : MonoBehaviour
 
     void Awake()
     {
-        if (instance == null) instance = this;
+        // The first one awake is the instance, kept across scenes.
+        if (instance != null) return;
+        instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     void OnDestroy()

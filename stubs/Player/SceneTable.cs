@@ -9,7 +9,7 @@ public static class SceneTable
 {
     public static readonly List<KeyValuePair<string, string[]>> Scenes = new List<KeyValuePair<string, string[]>>
     {
-        Scene("Init", "Init"),
+        Scene("Init", "Init", "GoogleAnalyticsV3"),
         Scene("Preloader", "Preloader"),
         Scene("Preloader_Status", "PreloaderStatus"),
         Scene("First_Run", "Scenes/FirstRun"),
