@@ -163,7 +163,19 @@ public class GamesPart3Flow
     public void ManillenPracticeRound()
     {
         StartPractice("32855ea8-59e8-11e4-9e61-1269db10bb79", "Manillen");
-        PlayRound("Manillen", TrickReady, TrickTurn);
+        // On the trump screen the person picks the first suit it shows at once: a trump when
+        // dealing, going along with the dealer's trump otherwise; tricks by touch.
+        Func<string> suit = () => new[] { "Spades", "Hearts", "Clubs", "Diamonds" }.FirstOrDefault(n => GameObject.Find(n + "Button(Clone)") != null);
+        Func<bool> trumpAsked = () => Game is JalvaNor.Bulldog.Game.Manillen.ManillenGame g && g.CGManager != null && g.CGManager.ActivePlayers.Contains(g.CGManager.Me) && g.trumpScreen.Interactable && suit() != null;
+        PlayRound("Manillen", () => TrickReady() || trumpAsked(), () =>
+        {
+            if (!trumpAsked()) { TrickTurn(); return; }
+            Assert.StartsWith("called", Run("call ManillenGame.ChooseTrump" + suit()));
+            // While the trump is being settled the table takes no card of the person's.
+            string card = Ids(MyHand("hand"))[0];
+            Drag(card, Game.CGManager.GetRegion("table"));
+            Assert.Contains(card, Ids(MyHand("hand")));
+        });
         ScoreShown();
     }
 
