@@ -96,5 +96,17 @@ sealed class ClassicGameSession : IDisposable
     /// <summary>Runs game time until the condition holds.</summary>
     public bool WaitFor(Func<bool> condition, float seconds) { return UnityEngine.Host.RunUntil(condition, seconds); }
 
+    /// <summary>Game_Score as a person reads it: the points of each row, under a title that calls
+    /// the round a draw only when every row shows the same points.</summary>
+    public static List<string> ScoreRows()
+    {
+        Assert.True(UnityEngine.Host.RunUntil(() => Commands.Find("teamPref(Clone)") != null, 5), "no scores shown in " + Application.loadedLevelName);
+        List<string> rows = UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Where(v => v.name == "teamPref(Clone)")
+            .Select(v => v.transform.Find("line1Text").GetComponent<TMPro.TextMeshProUGUI>().text).ToList();
+        string title = Commands.Find("titleText").GetComponent<LocalizedUIText>().Key;
+        Assert.True((title == "game.scorescreen.title.draw") == (rows.Distinct().Count() == 1), title + ": " + string.Join(" vs ", rows));
+        return rows;
+    }
+
     public void Dispose() { AppShellHost.Stop(); }
 }

@@ -94,6 +94,8 @@ public class GamesPart4Tests
             // The first seven tricks went whole to the pile (the last one is still on the table
             // when the round ends).
             Assert.Equal(28, pile.GetRegionObjectList().Count);
+            // Each player scores the values of the cards they played: the whole deck's 60 points.
+            Assert.Equal(60, ClassicGameSession.ScoreRows().Sum(int.Parse));
         }
     }
 
