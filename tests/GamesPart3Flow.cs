@@ -157,6 +157,8 @@ public class GamesPart3Flow
         StartPractice("7aa2adf6-da0f-44e5-bbc3-6ea18c6cd265", "Michigan");
         PlayRound("Michigan", TrickReady, TrickTurn);
         ScoreShown();
+        // Each seat's points come from the round: the boodles taken and the cards left paid.
+        Assert.True(ClassicGameSession.ScoreRows().Distinct().Count() > 1);
     }
 
     [Fact]

@@ -489,7 +489,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
             cobraobject.Put(COMMAND, "PlayerPlayedBoodleCard");
             cobraobject.Put("boodle-card", boodlecard);
             cobraobject.Put("player", player.ToCobraObject());
-            cgManager.SendRoomMessage(cobraobject);
+            cgManager.SendRoomMessage(cobraobject, true);
         }
 
         private void HandlePlayerPlayedBoodleCard(string boodlecard, CobraPlayer player)
@@ -509,7 +509,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
             cobraobject.Put(COMMAND, "AddPointsPlayer");
             cobraobject.Put("points", points);
             cobraobject.Put("player", player.ToCobraObject());
-            cgManager.SendRoomMessage(cobraobject);
+            cgManager.SendRoomMessage(cobraobject, true);
         }
 
         private void HandleSetPointsPlayer(CobraPlayer player, int points)
@@ -525,7 +525,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
             cobraObject.Put(COMMAND, "ReplacePlayer");
             cobraObject.Put("old-player-id", oldPlayerId);
             cobraObject.Put("new-player-id", newPlayerId);
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void HandleReplacePlayer(int oldPlayerId, int newPlayerId) {
@@ -549,7 +549,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
         {
             var cobraobject = new CobraObject();
             cobraobject.Put(COMMAND, "ResetGame");
-            cgManager.SendRoomMessage(cobraobject);
+            cgManager.SendRoomMessage(cobraobject, true);
         }
 
         private void HandleResetGame()
@@ -563,7 +563,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
             cobraObject.Put(COMMAND, "PlayerRankScore");
             cobraObject.Put("rank-points", rankPoints);
             cobraObject.Put("player", player.ToCobraObject());
-            cgManager.SendRoomMessage(cobraObject);
+            cgManager.SendRoomMessage(cobraObject, true);
         }
 
         private void HandlePlayerRankScore(int rankPoints, CobraPlayer player)
