@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using JalvaNor.Bulldog.StateGame;
 using JalvaNor.Bulldog.StateGame.Doppelkopf;
+using JalvaNor.Bulldog.StateGame.Manillen;
 using JalvaNor.Bulldog.StateGame.Romme;
 using JalvaNor.Bulldog.StateGame.SchieberJass;
 using JalvaNor.Cobra.Core.Model;
@@ -103,6 +105,34 @@ public class GamesStateRulesTests
         List<SchieberJassWeis> announced = new List<SchieberJassWeis> { game.GetWeis(game.Players[1]).Single(), mine.Single(w => w.Weis == WEIS.QUARTET_JACK) };
         SchieberJassWeis.SortWeis(ref announced, JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT.NONE);
         Assert.Equal(WEIS.QUARTET_JACK, announced[0].Weis);
+    }
+
+    /// <summary>Manillen's controller as the round's end asks it: the teams' scores, then a
+    /// player's ranking points.</summary>
+    class ManillenScores : ManillenController
+    {
+        public int Rank(GamePlayer player) { return CalculateRankingPoints(player); }
+        public void Score() { CalculateScores(); }
+    }
+
+    [Fact]
+    public void ManillenLosersRankTheWinnersPointsBelowZero()
+    {
+        ManillenScores controller = new GameObject("controller").AddComponent<ManillenScores>();
+        ManillenGame game = Load((ManillenGame)controller.Game, "manillen", "manillen_data", 4, teams: true);
+        PointManager points = new PointManager(null);
+        points.StartNewGame(new CobraRoom(0, null, 4, 4, game.Players.Select(p => p.Data).ToList(), game.Players[0].Data, true));
+        typeof(BaseController).GetProperty("PointManager").SetValue(controller, points);
+        // The second team takes the tens and the aces (36 of the deck's 60 points), the first the rest.
+        foreach (Card c in game.GetCardList().ToList())
+            c.Region = game.GetRegion("discard-pile", game.Teams[c.Data.Id.EndsWith("_10") || c.Data.Id.EndsWith("_1") ? 1 : 0]);
+        controller.Score();
+
+        int won = game.CurrentReward(game.Teams[1]);
+        Assert.True(won > 0);
+        Assert.Equal(won, controller.Rank(game.Players[1]));
+        Assert.Equal(-won, controller.Rank(game.Players[0]));
+        Assert.Equal(-won, controller.Rank(game.Players[2]));
     }
 
     [Fact]

@@ -325,7 +325,7 @@ namespace JalvaNor.Bulldog.StateGame.Manillen
         protected override int CalculateRankingPoints(GamePlayer player)
         {
             // A player with 0 last-round points is treated as a loser and gets the negative of
-            // their team's first player's points.
+            // the other team's first player's points.
             int loserPoints = PointManager.GetPointsLastRound(player.Data);
             // alleen bepalen of speler verloren heeft,
             // echte score is toch verkeerd.
@@ -334,7 +334,7 @@ namespace JalvaNor.Bulldog.StateGame.Manillen
                 GameTeam team = null;
                 foreach (GameTeam teem in game.Teams)
                 {
-                    if (teem.Contains(player))
+                    if (!teem.Contains(player))
                     {
                         team = teem;
                         break;
