@@ -66,6 +66,16 @@ public class GamesPart4Tests
         Assert.Fail("the round did not end");
     }
 
+    /// <summary>A card of the person's that the rules would let them play, dragged to the table
+    /// while the game asks for no card, stays in the hand.</summary>
+    static void TableTakesNoCard(ClassicGameSession s)
+    {
+        string card = s.Game.GetPossibleCardsToPlay(s.Game.CGManager.Me, s.Region("table"))[0].GetData().Id;
+        s.Drag(card, "table");
+        s.WaitFor(() => !s.Cards("player-1").Contains(card), 1);
+        Assert.Contains(card, s.Cards("player-1"));
+    }
+
     /// <summary>What the game last asked of the person (a bid, a trump, a card).</summary>
     static string LastAction(ClassicGameSession s)
     {
@@ -173,6 +183,8 @@ public class GamesPart4Tests
                 // Bids may be asked of several players at once.
                 Func<bool> asked = () => s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me) && screen.Interactable;
                 if (screen == null || !asked()) return false;
+                // While the bidding is on the table takes no card of the person's.
+                if (asks + passes == 0) TableTakesNoCard(s);
                 string[] suits = { "HeartsButton", "ClubsButton", "DiamondsButton", "SpadesButton" };
                 GameObject suit = suits.Select(n => GameObject.Find(n + "(Clone)/Button")).FirstOrDefault(b => b != null);
                 if (GameObject.Find("PassButton(Clone)") == null)
@@ -268,7 +280,11 @@ public class GamesPart4Tests
                 if (screen == null || !screen.Interactable || !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me)) return false;
                 string action = LastAction(s);
                 if (action == "announce_game")
+                {
+                    // While the games are announced the table takes no card of the person's.
+                    if (answers == 0) TableTakesNoCard(s);
                     s.Run(answers++ == 0 ? "call SchafkopfGame.AnnouncePlayGame" : "call SchafkopfGame.PassGame");
+                }
                 else if (action == "choose_gametype")
                     s.Run("call SchafkopfGame.ChooseGameType" + new[] { "AceGame", "Wenz", "SuitSolo", "WenzTout", "SuitSoloTout", "Sie" }
                         .First(g => GameObject.Find(g.Replace("Game", "") + "GameButton(Clone)") != null));
