@@ -205,6 +205,8 @@ public class GamesPart3Flow
             Assert.True(WaitFor(() => Game == null || !Ids(MyHand("hand")).Contains(card), 10), card + " stays in the hand; " + lastDrag);
         });
         ScoreShown();
+        // The loser, the one left with the card, is marked by the zwartepiet icon.
+        Assert.Single(Run("show").Split('\n').Where(l => l.Trim() == "iconObject"));
     }
 
     [Fact]

@@ -47,7 +47,7 @@ public static class SceneTable
         Scene("Manillen", "Scenes/Manillen"),
         Scene("Kleurenwiezen", "Scenes/Kleurenwiezen"),
         Scene("Presidenten", "PresidentenGame"),
-        Scene("Piekezot", "PiekezotGame"),
+        Scene("Piekezot", "Scenes/Piekezot"),
         Scene("GinRummy", "Scenes/GinRummy"),
         Scene("Wiezen", "Scenes/Wiezen"),
         Scene("Klaverjassen", "KlaverjassenGame"),
