@@ -218,6 +218,8 @@ public class GamesPart3Flow
         PlayRound("Presidenten", () => MyTurn && (game._passButton.activeSelf || game._finishTurnButton.activeSelf || Enabled(MyHand("hand")).Count > 0 && Target("hand") != null), () =>
         {
             List<string> enabled = Enabled(MyHand("hand"));
+            // A lead (the last trick moved off the table) may be any card.
+            if (Game.CGManager.GetRegion("table").GetRegionObjectList().Count == 0) Assert.Equal(Ids(MyHand("hand")), enabled);
             if (game._finishTurnButton.activeSelf || enabled.Count == 0 || Target("hand") == null)
             {
                 Run(game._finishTurnButton.activeSelf ? "call PresidentenGame.OnDoneTurn" : "call PresidentenGame.OnPass");
