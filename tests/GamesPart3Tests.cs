@@ -60,7 +60,8 @@ public class GamesPart3Tests
     /// A Rummy practice round as a person plays it: a card drawn by a drag from the stock, or from
     /// the discard pile when its top card may come to a meld; melds laid on the table and
     /// confirmed, cards added to the table's melds, a card discarded (not the one just taken from
-    /// the discard pile); the AI plays its seat until a hand is empty and Game_Score shows the scores.
+    /// the discard pile), a card laid and passed on taken back; the AI plays its seat until a hand
+    /// is empty and Game_Score shows the scores.
     /// </summary>
     [Fact]
     public void RummyPracticeRoundPlaysToTheScore()
@@ -74,6 +75,7 @@ public class GamesPart3Tests
             Func<IRegionObject, IRegionObject, bool> near = (a, b) => a != b && (card(a).InternalValue == card(b).InternalValue || card(a).Suit == card(b).Suit && Math.Abs(card(a).InternalValue - card(b).InternalValue) <= 2);
             List<string> meld = new List<string>();
             string taken = null;
+            bool passedLaid = false;
             // The draw at which each card came to the hand: a pair waited on too long is given up.
             Dictionary<string, int> since = new Dictionary<string, int>();
             for (int step = 0; step < 3000 && Application.loadedLevelName == "Rummy"; step++)
@@ -133,6 +135,14 @@ public class GamesPart3Tests
                         Assert.True(s.WaitFor(() => Application.loadedLevelName != "Rummy" || s.Cards("hand-player-0").Count < held, 5), (next ?? extra.GetData().Id) + " not laid");
                         meld.Remove(next);
                         laid++;
+                        // Once, the person passes after a meld's first card: it comes back to the hand.
+                        if (next != null && !passedLaid && layOff(hand.First(c => c.GetData().Id == next)) == null)
+                        {
+                            passedLaid = true;
+                            s.Run("call RummyGame.OnPass");
+                            Assert.True(s.WaitFor(() => s.Cards("hand-player-0").Contains(next), 5), next + " stays on the table");
+                            meld.Clear();
+                        }
                     }
                 }
             }

@@ -594,6 +594,13 @@ namespace JalvaNor.Bulldog.Game.Rummy
 
         public void OnPass()
         {
+            // Cards laid this turn that form no meld go back to the hand, as on Done; left on the
+            // table they would hold every later turn to cards that extend them.
+            foreach (IRegionObject card in cardsThrownOnTable)
+            {
+                cgManager.MoveCardToRegion( card, cgManager.GetRegion( cgManager.ActivePlayer, REGION_NAME_HAND ) );
+            }
+            cardsThrownOnTable.Clear();
             SendPlayerPassed( cgManager.ActivePlayer );
         }
 
@@ -950,9 +957,11 @@ namespace JalvaNor.Bulldog.Game.Rummy
                 }
             }
 
-            // After dealing, a card entering the active player's hand is their draw. This records
-            // where it came from and moves the turn into the throw phase.
+            // After dealing, a card entering the active player's hand is their draw, unless it is
+            // taken back from the table. This records where it came from and moves the turn into
+            // the throw phase.
             if (!isdealing && 
+                card.GetPreviousRegion().GetData().Id != REGION_ID_TABLE &&
                 region.GetData().Name == REGION_NAME_HAND &&
                 region.GetData().Id == cgManager.GetRegion( cgManager.ActivePlayer, REGION_NAME_HAND ).GetData().Id)
             {
