@@ -11,7 +11,13 @@ public class GamesHeartsTests
         {
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 13 && s.Region("card-passing-region-player-1").GetData().CanDropCards, 60));
             string[] passed = s.Cards("player-1").Take(3).ToArray();
-            foreach (string card in passed) s.Drag(card, "card-passing-region-player-1");
+            // Done shows (is found active) only once three cards lie on the passing pile.
+            foreach (string card in passed)
+            {
+                Assert.Null(Commands.Find("DoneButton"));
+                s.Drag(card, "card-passing-region-player-1");
+            }
+            Assert.NotNull(Commands.Find("DoneButton"));
             Assert.Equal(passed.OrderBy(c => c), s.Cards("card-passing-region-player-1").OrderBy(c => c));
             s.Run("call HeartsGame.OnDone");
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 13 && !passed.Any(c => s.Cards("player-1").Contains(c)), 30));

@@ -51,7 +51,7 @@ public static class SceneTable
         Scene("GinRummy", "Scenes/GinRummy"),
         Scene("Wiezen", "Scenes/Wiezen"),
         Scene("Klaverjassen", "KlaverjassenGame"),
-        Scene("Hearts", "HeartsGame"),
+        Scene("Hearts", "Scenes/Hearts"),
         Scene("BigTwo", "BigTwoGame"),
         Scene("Bridge", "Scenes/Bridge"),
         Scene("Cribbage", "Scenes/Cribbage"),
