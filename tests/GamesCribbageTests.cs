@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,18 @@ public class GamesCribbageTests
             {
                 if (Application.loadedLevelName != "Cribbage") break;
                 string action = s.MyAction;
+                if (action == "RequestThrowPlayCard")
+                {
+                    // The deck's top card and the opponent's cards can be touched once the crib is
+                    // laid, but only the person's own cards go to the table.
+                    foreach (string region in new[] { "deck", "hand-player-2" })
+                    {
+                        string other = s.EnabledCards(region).FirstOrDefault();
+                        if (other == null) continue;
+                        s.Drag(other, "table");
+                        Assert.Contains(other, s.Cards(region));
+                    }
+                }
                 // Crib cards and played cards are both laid on the table; the game moves the crib's.
                 if (action == "RequestThrowCribCard" || action == "RequestThrowPlayCard") Assert.NotNull(s.PlayCard("hand-player-1", "table"));
                 else

@@ -476,7 +476,7 @@ namespace JalvaNor.Bulldog.Game.Cribbage
                         DebugConsole.Log("HandleOnRequestCardMoveToRegion() : Can't drop this card because table value would be higher than 31.");
                         return false;
                     }
-                    return true;
+                    return GetPossibleCardsToPlay(player, region).Contains(card);
 
                 }
             }
