@@ -15,11 +15,20 @@ public class GamesBigTwoTests
     {
         using (ClassicGameSession s = new ClassicGameSession("fee69bd9-b123-11e4-960b-123139026e46", "BigTwo"))
         {
-            int turns = 0, laid = 0;
+            int turns = 0, laid = 0, discarded = 0;
+            // A card laid while another player is to play stays in the hand.
+            Assert.True(s.WaitFor(() => s.Cards("hand-player-1").Count == 13 && s.Game.CGManager.ActivePlayer != null, 60));
+            if (!s.MyTurn)
+            {
+                string early = s.Cards("hand-player-1")[0];
+                s.Drag(early, "table");
+                Assert.Contains(early, s.Cards("hand-player-1"));
+            }
             System.Collections.Generic.HashSet<string> refused = new System.Collections.Generic.HashSet<string>();
             while (turns++ < 60 && s.WaitFor(() => Application.loadedLevelName != "BigTwo" || s.MyTurn && s.Region("table").GetData().CanDropCards, 120))
             {
                 if (Application.loadedLevelName != "BigTwo") break;
+                discarded = System.Math.Max(discarded, s.Cards("discard-pile").Count);
                 bool done = false;
                 // A single card laid on the table shows Done when it beats the last play; else it
                 // goes back to the hand and the next one is tried.
@@ -44,6 +53,8 @@ public class GamesBigTwoTests
                 s.WaitFor(() => !s.MyTurn, 10);
             }
             Assert.True(laid > 0);
+            // The tricks of a round that all passed go to the discard pile.
+            Assert.True(discarded > 0);
             Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 120));
         }
     }
