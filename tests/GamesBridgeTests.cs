@@ -13,7 +13,7 @@ public class GamesBridgeTests
     {
         using (ClassicGameSession s = new ClassicGameSession("90449e57-b8d7-11e4-960b-123139026e46", "Bridge"))
         {
-            bool bid = false;
+            bool bid = false, viewed = false;
             int played = 0;
             while (s.WaitFor(() => Application.loadedLevelName != "Bridge" || UIAlertView.Singleton.Visible || s.MyAction == "choose-bid" || s.MyAction != null && s.Region("table").GetData().CanDropCards, 120))
             {
@@ -28,6 +28,15 @@ public class GamesBridgeTests
                     bid = true;
                     Assert.True(s.WaitFor(() => s.MyAction != "choose-bid", 30));
                     continue;
+                }
+                if (!viewed && s.Cards("discard-pile-team-0").Count + s.Cards("discard-pile-team-1").Count == 4)
+                {
+                    // The first trick, looked at again, goes back to its pile and the play goes on.
+                    viewed = true;
+                    s.Run("call BridgeGame.ToggleViewLastTrick");
+                    Assert.True(s.WaitFor(() => s.Cards("last-trick").Count == 4, 10));
+                    Assert.True(s.WaitFor(() => s.Cards("last-trick").Count == 0, 30));
+                    Assert.False(s.WaitFor(() => Commands.Find("BidBox") != null, 5));
                 }
                 // As declarer the person plays the dummy's cards (the partner's seat) when asked to.
                 string hand = s.MyAction == "leader-playcard" ? "hand-player-3" : "hand-player-1";

@@ -366,7 +366,7 @@ namespace JalvaNor
 				{
 					base.HandleOnDealFinished(fromRegion);
 
-					if (fromRegion.GetData().Name == REGION_NAME_DISCARD_PILE || fromRegion.GetData().Name == REGION_NAME_LAST_TRICK)
+					if (fromRegion.GetData().Name == REGION_NAME_DISCARD_PILE || fromRegion.GetData().Id == REGION_NAME_LAST_TRICK)
 					{
 						_isAnimatingLastTrick = false;
 						return;
