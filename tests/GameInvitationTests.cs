@@ -189,13 +189,15 @@ public class GameInvitationTests
                 Assert.True(tom.Until(() => Application.loadedLevelName == "InvitePlayers"));
                 Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("displayNameLabel [CanvasRenderer, TextMeshProUGUI] \"Tom\"")));
                 host.Commands.Execute("call FriendGridCell.OnInviteClick");
-                Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("invited(Clone) [FriendGridCell, Toggle]\n        background [CanvasRenderer, Image]\n        displayNameLabel [CanvasRenderer, TextMeshProUGUI] \"Tom\"")));
+                const string TomInvited = "invited(Clone) [FriendGridCell, Toggle]\n        background [CanvasRenderer, Image]\n        displayNameLabel [CanvasRenderer, TextMeshProUGUI] \"Tom\"";
+                Assert.True(tom.Until(() => host.Commands.Execute("show").Contains(TomInvited)));
                 // The friend's device gets the push, fetches the invitation by its token and joins.
                 tom.Services.HandleRemoteNotification(pushes.For(tom.User.Key));
                 Assert.True(tom.Until(() => tom.Invitation != null));
                 Assert.Equal(Hearts, tom.Invitation.GameType);
                 tom.Services.Multiplayer.JoinQuickplayRoomWithInvitation(tom.Invitation);
-                Assert.True(tom.Until(() => tom.Room != null && GameManager.Singleton.CurrentRoom.Players.Count == 2));
+                // The person starts once the friend's cell shows them accepted (the room may count them a frame before).
+                Assert.True(tom.Until(() => tom.Room != null && AcceptedCorner(host.Commands.Execute("show"), TomInvited)));
 
                 host.Commands.Execute("call InvitePlayers.StartInvitePlay");
                 Assert.True(tom.Until(() => Application.loadedLevelName == "Hearts", 30));
@@ -203,6 +205,13 @@ public class GameInvitationTests
             }
             finally { AppShellHost.Stop(); }
         }
+    }
+
+    static bool AcceptedCorner(string shown, string cell)
+    {
+        int at = shown.IndexOf(cell);
+        int next = at < 0 ? -1 : shown.IndexOf("invited(Clone)", at + cell.Length);
+        return at >= 0 && shown.Substring(at, (next < 0 ? shown.Length : next) - at).Contains("cornerAccepted");
     }
 
     [Fact]
