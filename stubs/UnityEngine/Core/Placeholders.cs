@@ -54,11 +54,7 @@ namespace UnityEngine
                     // root of the scene). Another field's object (one named after a field above
                     // it), and what it holds, is never handed to this field.
                     Component existing = scene == null ? null : scene.Where(s => t.IsInstanceOfType(s) && s != c && !(s is Transform && s.gameObject.name != f.Name))
-                        .Where(s => s.gameObject.name == f.Name
-                            || (string.Equals(s.gameObject.name, f.Name, StringComparison.OrdinalIgnoreCase) && !OfAnotherField(s.transform.parent, c.transform))
-                            || (s.gameObject != c.gameObject && s.transform.IsChildOf(c.transform) && !OfAnotherField(s.transform, c.transform))
-                            || (s.transform.parent == null && s.gameObject != c.gameObject))
-                        .OrderBy(s => s.gameObject.name == f.Name ? (s.transform.IsChildOf(c.transform) ? 0 : 1) : s.gameObject.name.Equals(f.Name, StringComparison.OrdinalIgnoreCase) ? 2 : s.transform.IsChildOf(c.transform) ? 3 : 4).FirstOrDefault();
+                        .Select(s => new { s, rank = Rank(s, c, f.Name) }).Where(x => x.rank >= 0).OrderBy(x => x.rank).Select(x => x.s).FirstOrDefault();
                     if (existing != null) value = existing;
                     else if (depth < MaxDepth && !t.IsAbstract) value = Blank(c, f.Name, t, scene, depth);
                     else if (t == typeof(Transform) || t == typeof(RectTransform)) value = ((GameObject)Blank(c, f.Name, null, scene, depth)).transform;
@@ -70,6 +66,17 @@ namespace UnityEngine
                 }
                 if (value != null) f.SetValue(c, value);
             }
+        }
+
+        /// <summary>The order in which a scene's component is handed to a field (lowest first), or -1
+        /// when it is never handed to it.</summary>
+        static int Rank(Component s, Component c, string fieldName)
+        {
+            if (s.gameObject.name == fieldName) return s.transform.IsChildOf(c.transform) ? 0 : 1;
+            if (string.Equals(s.gameObject.name, fieldName, StringComparison.OrdinalIgnoreCase) && !OfAnotherField(s.transform.parent, c.transform)) return 2;
+            if (s.gameObject != c.gameObject && s.transform.IsChildOf(c.transform) && !OfAnotherField(s.transform, c.transform)) return 3;
+            if (s.transform.parent == null && s.gameObject != c.gameObject) return 4;
+            return -1;
         }
 
         /// <summary>Whether an object, or one above it that does not hold the owner, is another

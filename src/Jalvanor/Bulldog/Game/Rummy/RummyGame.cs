@@ -596,12 +596,17 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             // Cards laid this turn that form no meld go back to the hand, as on Done; left on the
             // table they would hold every later turn to cards that extend them.
+            ReturnThrownCardsToHand();
+            SendPlayerPassed( cgManager.ActivePlayer );
+        }
+
+        private void ReturnThrownCardsToHand()
+        {
             foreach (IRegionObject card in cardsThrownOnTable)
             {
                 cgManager.MoveCardToRegion( card, cgManager.GetRegion( cgManager.ActivePlayer, REGION_NAME_HAND ) );
             }
             cardsThrownOnTable.Clear();
-            SendPlayerPassed( cgManager.ActivePlayer );
         }
 
         public void SendAddGroupOnTable(MeldType type)
@@ -652,11 +657,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
             //No valid meld, everything is back in the player hand
             if (type == MeldType.NO_MELD) 
             {
-                foreach(IRegionObject card in cardsThrownOnTable)
-                {
-                    cgManager.MoveCardToRegion( card, cgManager.GetRegion( cgManager.ActivePlayer, REGION_NAME_HAND ) );
-                }
-                cardsThrownOnTable.Clear();
+                ReturnThrownCardsToHand();
                 Log.Error( "NO_MELD", "hier mogen we niet komen");
                 SetUIToState( "discard" );
                 return;
