@@ -188,14 +188,15 @@ public class GamesPart2Tests
     /// <summary>Gin Rummy: the person passes the first upturn, then draws from the stock and from
     /// the discard pile in turn (the top card a touch on the pile meets) and discards by drag,
     /// knocks when the game offers it once both were drawn from and goes on after a knock; a
-    /// round ended before that is followed by the next.</summary>
+    /// round ended before that is followed by the next. At the upturn decision neither the
+    /// opponent's hand nor the discard pile takes a card of the person's.</summary>
     [Fact]
     public void GinRummyPracticeRoundPlaysToTheScore()
     {
         using (ClassicGameSession s = new ClassicGameSession(GinRummyKey, "GinRummy"))
         {
-            int fromStock = 0, fromDiscard = 0, discarded = 0;
-            for (int round = 0; round < 5 && (fromStock == 0 || fromDiscard == 0); round++)
+            int fromStock = 0, fromDiscard = 0, discarded = 0, upturns = 0;
+            for (int round = 0; round < 5 && (fromStock == 0 || fromDiscard == 0 || upturns == 0); round++)
             {
                 if (round > 0)
                 {
@@ -212,7 +213,16 @@ public class GamesPart2Tests
                     int held = s.Cards("player-0").Count;
                     if (Active("ContinueButton")) s.Run("call GinRummyGame.OnContinue");
                     else if (Active("KnockButton") && fromStock > 0 && fromDiscard > 0) s.Run("call GinRummyGame.OnKnock");
-                    else if (Active("PassButton")) s.Run("call GinRummyGame.OnPass");
+                    else if (Active("PassButton"))
+                    {
+                        List<string> mine = s.EnabledCards("player-0");
+                        Drag(mine[0], "player-1");
+                        Drag(mine[1], "discard-pile");
+                        s.WaitFor(() => false, 1);
+                        Assert.Equal(new[] { 10, 10, 1 }, new[] { s.Cards("player-0").Count, s.Cards("player-1").Count, s.Cards("discard-pile").Count });
+                        upturns++;
+                        s.Run("call GinRummyGame.OnPass");
+                    }
                     // After two passes the first card is drawn from the stock for the person.
                     else if (held == 10 && s.Region("stock-pile").GetData().CanTakeCards)
                     {
@@ -232,7 +242,7 @@ public class GamesPart2Tests
                 s.WaitFor(() => false, 1);
                 Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
             }
-            Assert.True(fromStock > 0 && fromDiscard > 0 && discarded > 0);
+            Assert.True(fromStock > 0 && fromDiscard > 0 && discarded > 0 && upturns > 0);
         }
     }
 

@@ -291,6 +291,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 			else
 			{
 				gameStateUtil.SetPlayerInfo(CCGManager, true);
+				EnableUI(true);
 
 				// Move first card to discard pile to select first player to select first card from
 				// Only for master
@@ -315,8 +316,6 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 				//Initialize grouping
 				((GroupHandLayout)this.cgManager.GetRegion(REGION_ID_MAIN_PLAYER).LayoutBehavior).GroupedSort = new GinRummySort();
 				this.cgManager.GetRegion(REGION_ID_MAIN_PLAYER).SortAndLayout();
-
-				EnableUI(true);
 			}
 		}
 
