@@ -68,6 +68,8 @@ public class AppShellRegisterTests
             Host.Advance(3);
             Assert.Equal("Register", Application.loadedLevelName);
             Assert.Null(AppShellHost.Server.LastMail(user));
+            // The repeat's own message tells why, beside its field.
+            Assert.Contains("_text [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"register.error.repeatnotequal\"", host.Commands.Execute("show"));
         }
         finally { AppShellHost.Stop(); }
     }
