@@ -270,6 +270,8 @@ public class GamesPart4Tests
                 string call = GameObject.Find("BidScreen") != null && GameObject.Find("BidScreen").activeInHierarchy ? "SendPassRequestBid"
                     : GameObject.Find("FollowScreen") != null && GameObject.Find("FollowScreen").activeInHierarchy ? "SendPassRequestFollow" : null;
                 if (call == null) return false;
+                // While the bidding asks the person, the screens of the game after it are still closed.
+                Assert.All(new[] { "TrumpScreen", "TakeSkatScreen", "TakeSkatButton" }, n => Assert.Null(GameObject.Find(n)));
                 s.Run("call SkatGame." + call);
                 passes++;
                 return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me), 10);
