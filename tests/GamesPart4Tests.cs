@@ -254,30 +254,56 @@ public class GamesPart4Tests
         }
     }
 
-    /// <summary>The self-check reads the players of the room the practice game was started in.</summary>
-    /// <summary>The person passes when asked to bid or follow (on the bid and follow screens); an
-    /// AI player takes the game and the round is played out.</summary>
+    /// <summary>The person bids and follows the first time each is asked (on the bid and follow
+    /// screens) and passes after that; when the game is theirs they play it hand, choose Grand on
+    /// the trump screen and confirm, otherwise an AI player takes it; rounds are played out until
+    /// the person has declared once.</summary>
     [Fact]
     public void SkatRoundBidsPlaysAndScores()
     {
         using (ClassicGameSession s = new ClassicGameSession(SkatKey, "Skat"))
         {
-            Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 10 && s.Cards("skat").Count == 2, 60));
-            int passes = 0;
-            PlayRound(s, other: () =>
+            int asked = 0;
+            bool declared = false;
+            for (int round = 0; round < 8 && !declared; round++)
             {
-                if (!s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me)) return false;
-                string call = GameObject.Find("BidScreen") != null && GameObject.Find("BidScreen").activeInHierarchy ? "SendPassRequestBid"
-                    : GameObject.Find("FollowScreen") != null && GameObject.Find("FollowScreen").activeInHierarchy ? "SendPassRequestFollow" : null;
-                if (call == null) return false;
-                // While the bidding asks the person, the screens of the game after it are still closed.
-                Assert.All(new[] { "TrumpScreen", "TakeSkatScreen", "TakeSkatButton" }, n => Assert.Null(GameObject.Find(n)));
-                s.Run("call SkatGame." + call);
-                passes++;
-                return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me), 10);
-            });
-            Assert.True(passes > 0, "no bid asked of the person");
-            Assert.Equal("Game_Score", Application.loadedLevelName);
+                if (round > 0)
+                {
+                    s.WaitFor(() => false, 1);
+                    s.Run("call GameScore.ContinueClickHandler");
+                    Assert.True(s.WaitFor(() => Application.loadedLevelName == "Skat", 60), "next round");
+                }
+                Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 10 && s.Cards("skat").Count == 2, 60));
+                int bids = 0;
+                PlayRound(s, other: () =>
+                {
+                    if (!s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me)) return false;
+                    string action = LastAction(s);
+                    string call = GameObject.Find("BidScreen") != null && GameObject.Find("BidScreen").activeInHierarchy ? (bids < 2 ? "SendBidRequest" : "SendPassRequestBid")
+                        : GameObject.Find("FollowScreen") != null && GameObject.Find("FollowScreen").activeInHierarchy ? (bids < 2 ? "SendFollowRequest" : "SendPassRequestFollow") : null;
+                    if (call != null)
+                    {
+                        // While the bidding asks the person, the screens of the game after it are still closed.
+                        Assert.All(new[] { "TrumpScreen", "TakeSkatScreen", "TakeSkatButton" }, n => Assert.Null(GameObject.Find(n)));
+                        s.Run("call SkatGame." + call);
+                        asked++;
+                        bids++;
+                    }
+                    else if (action == "ActionChooseSkat" && GameObject.Find("TakeSkatScreen") != null)
+                        s.Run("call SkatGame.RequestDontTakeSkat");
+                    else if (action == "ActionChooseTrump" && GameObject.Find("TrumpScreen") != null)
+                    {
+                        s.Run("call SkatGame.ClickGrandTrump");
+                        s.Run("call SkatGame.RequestChooseTrump");
+                        declared = true;
+                    }
+                    else return false;
+                    return s.WaitFor(() => !s.Game.CGManager.ActivePlayers.Contains(s.Game.CGManager.Me) || LastAction(s) != action, 10);
+                });
+                Assert.Equal("Game_Score", Application.loadedLevelName);
+            }
+            Assert.True(asked > 0, "no bid asked of the person");
+            Assert.True(declared, "the person never declared");
         }
     }
 
@@ -318,6 +344,7 @@ public class GamesPart4Tests
         }
     }
 
+    /// <summary>The self-check reads the players of the room the practice game was started in.</summary>
     [Fact]
     public void SkatSelfCheckReportsNoFailure()
     {
