@@ -30,8 +30,7 @@ public class AchievementGroupGridCell : MonoBehaviour
     {
         this.achievementGroup = achievementGroup;
 
-        // Clearing hides the children but the other branch never reactivates them, so they stay
-        // hidden once a null group has been set.
+        // Clearing hides the children and the other branch shows them again.
         if (achievementGroup == null)
         {
             CategoryText.gameObject.SetActive(false);
@@ -42,6 +41,10 @@ public class AchievementGroupGridCell : MonoBehaviour
         }
         else
         {
+            CategoryText.gameObject.SetActive(true);
+            PercentageText.gameObject.SetActive(true);
+            Loader.gameObject.SetActive(true);
+            Border.gameObject.SetActive(true);
             CategoryText.Key = achievementGroup.Name;
 
             float value = achievementGroup.PercentualTotalProgress;
