@@ -60,8 +60,8 @@ namespace Assets.Games.Doppelkopf.Scripts{
 		}
 
 		/// <summary>
-		/// Takes the first three diamonds; otherwise fills the list from hand index 10 onward until
-		/// it holds four cards, so the hand needs enough cards past index 10.
+		/// Takes the first three diamonds; otherwise fills the list from the end of the hand with
+		/// cards not already chosen until it holds three cards.
 		/// </summary>
 		public List<IRegionObject> ChoosePovertyCards(List<IRegionObject> handCards){
 			List<IRegionObject> diamondCards = new List<IRegionObject> ();
@@ -76,17 +76,18 @@ namespace Assets.Games.Doppelkopf.Scripts{
 			if (diamondCards.Count == 3) {
 				return diamondCards;
 			}
-			int offset = 10;
+			int offset = handCards.Count - 1;
 			do {
-				diamondCards.Add (handCards [offset]);
-				offset++;
-			} while (diamondCards.Count <= 3);
+				if (!diamondCards.Contains (handCards [offset])) {
+					diamondCards.Add (handCards [offset]);
+				}
+				offset--;
+			} while (diamondCards.Count < 3);
 			return diamondCards;
 		}
 
 		/// <summary>
-		/// Fills from index 0 when short of diamonds, so a diamond already chosen can be added
-		/// twice.
+		/// Fills from index 0 with cards not already chosen when short of diamonds.
 		/// </summary>
 		public List<IRegionObject> ChoosePovertyCardsForTeammate(List<IRegionObject> handCards){
 			List<IRegionObject> diamondCards = new List<IRegionObject> ();
@@ -99,7 +100,8 @@ namespace Assets.Games.Doppelkopf.Scripts{
 			}
 			int offset = 0;
 			do {
-				diamondCards.Add(handCards [offset]);
+				if (!diamondCards.Contains(handCards [offset]))
+					diamondCards.Add(handCards [offset]);
 				offset++;              
 			} while (!diamondCards.Count.Equals(3));
 			return diamondCards;
