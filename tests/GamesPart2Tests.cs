@@ -6,6 +6,8 @@ using JalvaNor.Bulldog.Game.Klaverjassen.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Bulldog.Game;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
+using JalvaNor.Cobra.Game.View.Region;
+using JalvaNor.Cobra.Game.View.RegionObject;
 using Jalvanor.Thylacine.Commons.View;
 using UnityEngine;
 using Xunit;
@@ -167,6 +169,45 @@ public class GamesPart2Tests
             s.Run("call DoppelkopfGame.OnSpecialButtonClicked");
             Assert.True(s.WaitFor(() => label.Key == "game.doppelkopf.no90", 5), label.Key);
         }
+    }
+
+    /// <summary>Doppelkopf: a player without the plain suit led may play any card, not only a
+    /// trump. The person's cards of the suit led are swapped for others of the leader's; then a
+    /// plain card of another suit is played by a drag.</summary>
+    [Fact]
+    public void DoppelkopfPlayerWithoutTheLedSuitMayDiscardAPlainCard()
+    {
+        bool discarded = false;
+        PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
+        {
+            if (GameObject.Find("HealthyButton(Clone)") != null) return s.Run("call DoppelkopfGame.ChooseHealthy") != null;
+            JalvaNor.Cobra.Game.Manager.CardGameManager m = s.Game.CGManager;
+            List<IRegionObject> table = m.GetRegion("table").GetRegionObjectList();
+            Func<IRegionObject, SUIT> suit = c => ((ClassicCard)c.GetData()).Suit;
+            if (discarded || table.Count == 0 || table.Count == 4 || table.Any(c => c.GetOwner() != null && c.GetOwner().IsMe()) || suit(table[0]) == SUIT.NONE) return false;
+            SUIT led = suit(table[0]);
+            IRegion mine = m.GetRegion(m.Me, "hand"), leaders = m.GetRegion(table[0].GetOwner(), "hand");
+            if (leaders.GetRegionObjectList().Count(c => suit(c) != led) < mine.GetRegionObjectList().Count(c => suit(c) == led)) return false;
+            JalvaNor.Cobra.Core.Model.CobraPlayer me = mine.GetRegionObjectList()[0].GetOwner(), leader = table[0].GetOwner();
+            foreach (IRegionObject c in mine.GetRegionObjectList().Where(c => suit(c) == led).ToList())
+            {
+                IRegionObject o = leaders.GetRegionObjectList().First(x => suit(x) != led);
+                m.MoveCardToRegion(o, mine);
+                m.MoveCardToRegion(c, leaders);
+                o.SetOwner(me);
+                c.SetOwner(leader);
+            }
+            IRegionObject plain = mine.GetRegionObjectList().FirstOrDefault(c => suit(c) != SUIT.NONE);
+            if (plain == null || mine.GetRegionObjectList().All(c => suit(c) != SUIT.NONE)) return false;
+            s.WaitFor(() => false, 1);
+            ((JalvaNor.Bulldog.Game.Doppelkopf.DoppelkopfGame)s.Game).DeterminePlayableCards();
+            s.WaitFor(() => !UnityEngine.Object.FindObjectsOfType<BaseGameScreen>().Any(g => g.gameObject.activeInHierarchy), 3);
+            string id = plain.GetData().Id;
+            Drag(id, "table");
+            Assert.True(s.WaitFor(() => !s.Cards(mine.GetData().Id).Contains(id), 5), id + " stayed in the hand");
+            return discarded = true;
+        });
+        Assert.True(discarded);
     }
 
     [Fact]

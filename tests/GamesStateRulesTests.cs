@@ -67,6 +67,10 @@ public class GamesStateRulesTests
         game.GetCard("clubs_12_a").Region = game.GetRegion("hand", game.Players[1]);
         Play(game, "clubs_1_b");
         Assert.Equal(new[] { "clubs_1_a" }, game.GetValidCards(game.Players[0]).Select(c => c.Data.Id));
+        // Hearts led: without a plain heart the player may play any card, not only trump.
+        game.GetCard("clubs_1_b").Region = game.GetRegion("hand", game.Players[2]);
+        Play(game, "hearts_1_a");
+        Assert.Equal(4, game.GetValidCards(game.Players[0]).Count);
 
         // The two tens of hearts are the highest trump; of two equal cards the first one wins.
         Card winner = game.CalculateWinningCard(new List<Card> { game.GetCard("clubs_12_b"), game.GetCard("hearts_10_b"), game.GetCard("hearts_10_a") });

@@ -129,12 +129,12 @@ namespace Assets.Games.Doppelkopf.Scripts
             }
             else
             {
-               // Without the led suit, only trump is offered; this branch also covers a trump
+               // Without the led suit, any card may be played; this branch also covers a trump
                // lead, since hasSuit is false only when no card matches.
                foreach (IRegionObject rc in possibleCardsToPlayInTurn)
                 {
                     ClassicCard card = (ClassicCard)rc.GetData();
-                    if (card.Suit ==  SUIT.NONE )
+                    if (card.Suit != tableCard1.Suit)
                     {
                         validCards.Add(rc);
                     }

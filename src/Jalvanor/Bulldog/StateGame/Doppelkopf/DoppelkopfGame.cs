@@ -150,8 +150,7 @@ namespace JalvaNor.Bulldog.StateGame.Doppelkopf
 
         /// <summary>
         /// The classic game's follow rule (DoppelkopfUtil.GetPossibleCardsToPlay): the first table
-        /// card sets the suit, trump being its own suit; without it only trump, and without trump
-        /// any card.
+        /// card sets the suit, trump being its own suit; without it any card.
         /// </summary>
         public IList<Card> GetValidCards(GamePlayer player)
         {
@@ -163,10 +162,6 @@ namespace JalvaNor.Bulldog.StateGame.Doppelkopf
             }
             SUIT led = ((ClassicCard)table[0].Data).Suit;
             List<Card> valid = hand.Where(c => ((ClassicCard)c.Data).Suit == led).ToList();
-            if (valid.Count == 0)
-            {
-                valid = hand.Where(c => ((ClassicCard)c.Data).Suit == SUIT.NONE).ToList();
-            }
             if (valid.Count == 0)
             {
                 valid = new List<Card>(hand);
