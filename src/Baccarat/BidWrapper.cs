@@ -662,7 +662,7 @@ namespace Baccarat
 			case Bid.Type.SmallMisere:
 			case Bid.Type.GrandMisere:
 			case Bid.Type.OpenMisere:
-				return (tricks > 0) ? 0 : -1;
+				return (tricks == 0) ? 0 : -1;
 
 			case Bid.Type.Piccolo:
 				return (tricks == 1) ? 0 : -1;
