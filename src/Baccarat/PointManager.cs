@@ -144,6 +144,8 @@ namespace Baccarat
                                 multiplier *= -1;
                             }
 
+                            multiplier *= this._multiplier;
+
                             // The bidder is paid the amount by every other player in turn, so with
                             // four players the bidder gets three times the amount and each other
                             // player loses it once.
