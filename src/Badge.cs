@@ -36,6 +36,7 @@ public class Badge : MonoBehaviour
 					// Old texture is cleared so a previous badge is not seen while the new one
 					// loads; on download error it stays blank.
 					_badge.texture = null;
+					string requestedUrl = _url;
 					DownloadObject downloadObject = SharedCachingManager.Singleton.LoadFromCacheOrDownload(_url, 1, Jalvanor.Thylacine.Commons.Managers.SharedCachingType.TEXTURE);
 		            
 		            downloadObject.Subscribe(null, null, delegate (string error) 
@@ -43,6 +44,10 @@ public class Badge : MonoBehaviour
 		                DebugConsole.LogError(error);
 		            }		            , delegate(WWW www)
 		            {
+		                if (_url != requestedUrl)
+		                {
+		                    return;
+		                }
 		                _badge.gameObject.SetActive(true);
 		                _badge.texture = www.texture;
 		            });
