@@ -128,8 +128,9 @@ public class BulldogLoginButton : MonoBehaviour
 					}
 					catch(Exception e)
 					{
-						// This catch neither closes the loader nor moves the scene back in, so
-						// after an exception here both stay hidden.
+						// This catch closes the loader and moves the scene back in.
+						UIAlertView.Singleton.Close();
+						_sceneScript.MoveIn();
 						DebugConsole.LogException(e);
 					}
 				}
@@ -162,7 +163,7 @@ public class BulldogLoginButton : MonoBehaviour
 				UIAlertView.Singleton.LoaderColor = Color.black;
 				UIAlertView.Singleton.ShowSimpleLoader();
 				// If there is no Facebook session and no stored session credentials, no call is
-				// made and the loader stays open.
+				// made and the loader is closed.
 				if(Facebook.Unity.FB.IsLoggedIn)
 				{
 					
@@ -174,6 +175,11 @@ public class BulldogLoginButton : MonoBehaviour
 					if(BulldogAppManager.sessionStoredUsername.IsNotNullOrEmpty() && BulldogAppManager.sessionStoredPassword.IsNotNullOrEmpty())
 					{
 						BulldogAppManager.Singleton.Service.Services.User.LoginUserWithCredentialsAsync(BulldogAppManager.sessionStoredUsername, BulldogAppManager.sessionStoredPassword, LoginUserSuccessHandler, LoginUserErrorHandler);
+					}
+					else
+					{
+						UIAlertView.Singleton.Close();
+						_sceneScript.MoveIn();
 					}
 				}
 			}
