@@ -184,8 +184,8 @@ public class BulldogServiceInvoker : ServiceInvoker
 							else
 							{
 								// Only failed calls are retried here. _failed is never reset, so a
-								// call that later succeeds stays marked as failed. RemoveAt inside
-								// this forward loop skips the next element.
+								// call that later succeeds stays marked as failed. After RemoveAt
+								// the index steps back so the next element is not skipped.
 								for(int i = 0; i < Invoker.objectList.Count; i++)
 								{
 									ServiceInvokerObject o = Invoker.objectList[i];
@@ -198,11 +198,12 @@ public class BulldogServiceInvoker : ServiceInvoker
 										}
 										else
 										{
-											Debug.LogWarning("__CALL failed, stop retrying: " + _name);
+											Debug.LogWarning("__CALL failed, stop retrying: " + o._name);
 											Invoker.objectList.RemoveAt(i);
-											// The log text and this handler use the captured
-											// object's _name and _completeHandler, not those of o.
-											if(_completeHandler != null) _completeHandler(sender, e);
+											i--;
+											// The log text and this handler use o's _name and
+											// _completeHandler.
+											if(o._completeHandler != null) o._completeHandler(sender, e);
 										}
 									}
 								}
