@@ -303,7 +303,7 @@ public class BulldogTheme
 				numTotalResources += 1; // game instructions, text file
 			
 				// kiosk locales instructions
-				if (BulldogAppManager.Singleton.KioskMode)
+				if (BulldogAppManager.Singleton.KioskMode && (g.Instructions.Contains ("/nl/") || g.Instructions.Contains ("/en/") || g.Instructions.Contains ("/fr/")))
 				{
 					numTotalResources += 2;
 				}
@@ -316,6 +316,11 @@ public class BulldogTheme
 		foreach(CobraAvatar avatar in _avatars)
 		{
             numTotalResources += 1; // avatar pictures
+		}
+		
+		if (numTotalGames == 0)
+		{
+			DownloadNeededResources ();
 		}
 	}
 	
@@ -354,8 +359,8 @@ public class BulldogTheme
 				if (BulldogAppManager.Singleton.KioskMode)
 				{
 					// On kiosks the other two locales are fetched by swapping the locale folder; a
-					// path containing none of them loads nothing extra, so its two counted files
-					// never complete.
+					// path containing none of them loads nothing extra and is not counted for
+					// them.
 					string fileEn = g.Instructions;
 					
 					if (fileEn.Contains ("/nl/"))
