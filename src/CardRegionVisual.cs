@@ -5,6 +5,7 @@ public class CardRegionVisual:MonoBehaviour
 	[SerializeField] LocalizedUIText _uiText;
 	float _rotation = 0;
 	Vector4 _margins = Vector4.zero;
+	Vector3? _basePosition;
 
 	void OnEnable ()
 	{
@@ -93,14 +94,16 @@ public class CardRegionVisual:MonoBehaviour
 		Vector2 rect = new Vector2(GetComponent<RectTransform>().rect.width, GetComponent<RectTransform>().rect.height);
 		
 		RectTransform rt = _uiText.GetComponent<RectTransform>();
+		if (_basePosition == null) _basePosition = rt.localPosition;
+		Vector3 basePos = _basePosition.Value;
 		
 		if (_rotation % 180 == 0)
 		{
 			rt.sizeDelta = new Vector2(rect.x - (_margins.x + _margins.z), rect.y - (_margins.y + _margins.w));
 			
 			// to handle rotated text, we try to line up the labels text from left to right
-			rt.localPosition = new Vector3(rt.localPosition.x + (_margins.x - _margins.z)/2f, 
-				rt.localPosition.y + (_margins.w - _margins.y)/2f, rt.localPosition.z);
+			rt.localPosition = new Vector3(basePos.x + (_margins.x - _margins.z)/2f, 
+				basePos.y + (_margins.w - _margins.y)/2f, basePos.z);
 			
 			rt.localEulerAngles = new Vector3(0,0,_rotation);
 		}
@@ -110,8 +113,8 @@ public class CardRegionVisual:MonoBehaviour
 			// dimensions swap.
 			rt.sizeDelta = new Vector2(rect.y - (_margins.y + _margins.w), rect.x - (_margins.x + _margins.z)); // flip for odd steps (1,3)
 			
-			rt.localPosition = new Vector3(rt.localPosition.x + (_margins.x - _margins.z)/2f, 
-				rt.localPosition.y + (_margins.w - _margins.y)/2f, rt.localPosition.z);
+			rt.localPosition = new Vector3(basePos.x + (_margins.x - _margins.z)/2f, 
+				basePos.y + (_margins.w - _margins.y)/2f, basePos.z);
 			
 			rt.localEulerAngles = new Vector3(0,0,_rotation);		
 		}
