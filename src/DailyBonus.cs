@@ -27,17 +27,17 @@ public class DailyBonus : BaseScene
     {
         base.Start();
 
-        // Counter is the zero-based current day: tiles below it show Played, the matching tile
-        // Active, later tiles Inactive. Counter 2 gives days 1-2 Played, day 3 Active, days 4-5
-        // Inactive.
+        // Counter is the zero-based current day: tiles below it show Complete, the matching tile
+        // Today, later tiles Incomplete. Counter 2 gives days 1-2 Complete, day 3 Today, days 4-5
+        // Incomplete.
         int counter = MonoSingleton<DailyBonusManager>.Instance.CurrentDailyBonus.Counter;
         Debug.Log("counter: " + counter);
 
-        day1.SetState(counter == 0 ? DailyBonusTile.State.Active : (counter > 0 ? DailyBonusTile.State.Played : DailyBonusTile.State.Inactive));
-        day2.SetState(counter == 1 ? DailyBonusTile.State.Active : (counter > 1 ? DailyBonusTile.State.Played : DailyBonusTile.State.Inactive));
-        day3.SetState(counter == 2 ? DailyBonusTile.State.Active : (counter > 2 ? DailyBonusTile.State.Played : DailyBonusTile.State.Inactive));
-        day4.SetState(counter == 3 ? DailyBonusTile.State.Active : (counter > 3 ? DailyBonusTile.State.Played : DailyBonusTile.State.Inactive));
-        day5.SetState(counter == 4 ? DailyBonusTile.State.Active : (counter > 4 ? DailyBonusTile.State.Played : DailyBonusTile.State.Inactive));
+        day1.SetState(counter == 0 ? DailyBonusTile.State.Today : (counter > 0 ? DailyBonusTile.State.Complete : DailyBonusTile.State.Incomplete));
+        day2.SetState(counter == 1 ? DailyBonusTile.State.Today : (counter > 1 ? DailyBonusTile.State.Complete : DailyBonusTile.State.Incomplete));
+        day3.SetState(counter == 2 ? DailyBonusTile.State.Today : (counter > 2 ? DailyBonusTile.State.Complete : DailyBonusTile.State.Incomplete));
+        day4.SetState(counter == 3 ? DailyBonusTile.State.Today : (counter > 3 ? DailyBonusTile.State.Complete : DailyBonusTile.State.Incomplete));
+        day5.SetState(counter == 4 ? DailyBonusTile.State.Today : (counter > 4 ? DailyBonusTile.State.Complete : DailyBonusTile.State.Incomplete));
 
         // The coin text key is built from the counter, so counter 2 reads
         // "dailybonus.coins.counter2".

@@ -5,8 +5,7 @@ public class DailyBonusTile:MonoBehaviour
 
 	public enum State
 	{
-		Incomplete, Today, Complete,
-		Inactive = Incomplete, Active = Today, Played = Complete
+		Incomplete, Today, Complete
 	}
 
 	public GameObject today;
