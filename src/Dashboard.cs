@@ -481,7 +481,7 @@ public class Dashboard : BaseScene
             language,
             competitionGroupKey,
             null,
-            BulldogAppManager.Singleton.CurrentCampaign.Key,
+            BulldogAppManager.Singleton.CurrentCampaign != null ? BulldogAppManager.Singleton.CurrentCampaign.Key : null,
             false,
             GetCompetitionsSuccessHandler, 
             GetCompetitionsErrorHandler);

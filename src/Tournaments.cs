@@ -394,7 +394,7 @@ public class Tournaments : BaseScene
         }
 
         services.Gamification.GetCompetitionsAsync(
-            userKey, locale, language, extra, gameThemeKey, BulldogAppManager.Singleton.CurrentCampaign.Key, false,
+            userKey, locale, language, extra, gameThemeKey, BulldogAppManager.Singleton.CurrentCampaign != null ? BulldogAppManager.Singleton.CurrentCampaign.Key : null, false,
             (Services s, List<CobraCompetition> competitionList) =>
             {
                 List<CobraCompetition> filteredList = new List<CobraCompetition>();
