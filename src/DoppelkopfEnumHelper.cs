@@ -12,6 +12,10 @@ public static class DoppelkopfEnumHelper
     {
         // A combined flags value or an undefined number has no matching field, so fi is null here.
         FieldInfo fi = source.GetType().GetField(source.ToString());
+        if (fi == null)
+        {
+            return source.ToString();
+        }
 
         DescriptionAttribute[] attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
         if (attributes != null && attributes.Length > 0)
