@@ -563,6 +563,7 @@ public class EditProfile : BaseScene
 	    {
 		    // On failure the screen jumps to the first invalid step. invalidForm is never -1 here,
 		    // because validForm is false only where it was set.
+		    _signingOut = false;
 		    ChangeStep(invalidForm);
 	    }
     }
@@ -687,6 +688,7 @@ public class EditProfile : BaseScene
 	{
 		UIAlertView.Singleton.Close();
 		UIAlertView.Singleton.ShowError(e.Error.Code,"general.popup.ok");
+		_signingOut = false;
 		MoveIn();
 	}
 	

@@ -50,6 +50,10 @@ public class AppShellProfileTests
             Host.Advance(2);
             host.Commands.Execute("type displaynameField Annie");
             host.Commands.Execute("type firstnameField Ann");
+            // Signing out with no last name stays here, and the save after it goes back.
+            host.Commands.Execute("call EditProfile.SignOutClick");
+            Host.Advance(2);
+            Assert.Equal("Edit_Profile", Application.loadedLevelName);
             host.Commands.Execute("type lastnameField Smith");
             host.Commands.Execute("call EditProfile.DoneClick");
             Assert.True(AppShellHost.Reach("Dashboard"));
