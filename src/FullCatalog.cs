@@ -70,6 +70,7 @@ public class FullCatalog : BaseScene {
 			if (index == this.visibleGames.Count - 1)
 			{
 				// Index 13 gives page 1; with nothing highlighted, -1 / 12 gives 0.
+				this.previousGameIndex = this.visibleGames.FindIndex (g => g.Key == this.previousGameKey);
 				int previousButtonColumn = (int)this.previousGameIndex / 12;
 				this.pagingIndicator.CurrentPage = previousButtonColumn;
 				this.StartCoroutine(SetCatalogIndex(this.dragSnapper, previousButtonColumn));
