@@ -30,9 +30,9 @@ public class CatalogItemView : MonoBehaviour {
         gameImage.gameObject.SetActive(false);
 
         ThemeManager.Singleton.ActiveTheme.GetGame(game.Theme.Key).GetCatalogGameImage((tex) => {
-            // The callback may run after this card is destroyed; Unity's null check then skips the
-            // update.
-            if (gameImage != null) {
+            // The callback may run after this card is destroyed or given another game; the checks
+            // then skip the update.
+            if (gameImage != null && this.game == game) {
                 gameImage.texture = tex;
                 gameImage.gameObject.SetActive(true);
 

@@ -55,9 +55,9 @@ public class FullCatalogGameView : MonoBehaviour {
 			gameImage.gameObject.SetActive(this.gameImage.texture != null);
 			
 			game.GetCatalogGameImage((Texture2D tex) => {
-				// The image arrives later; this check skips it when the view has been destroyed in
-				// the meantime.
-				if (this.gameImage != null) {
+				// The image arrives later; this check skips it when the view has been destroyed or
+				// given another game in the meantime.
+				if (this.gameImage != null && this.game == game) {
 					this.gameImage.texture = tex;
 					this.gameImage.gameObject.SetActive(true);
 					var fitter = gameImage.GetComponent<AspectRatioFitter>();
