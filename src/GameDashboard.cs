@@ -297,7 +297,7 @@ public class GameDashboard : BaseScene {
 		if (GameManager.Singleton.CurrentGame != null)
 			themeKey = GameManager.Singleton.CurrentGame.Theme.Key;
 
-		services.Gamification.GetCompetitionsAsync(userKey, userLocale, language, platformName, themeKey, BulldogAppManager.Singleton.CurrentCampaign.Key, false, GetCompetitionsSuccessHandler, GetCompetitionsErrorHandler);
+		services.Gamification.GetCompetitionsAsync(userKey, userLocale, language, platformName, themeKey, BulldogAppManager.Singleton.CurrentCampaign == null ? null : BulldogAppManager.Singleton.CurrentCampaign.Key, false, GetCompetitionsSuccessHandler, GetCompetitionsErrorHandler);
 	}
 
 	/// <summary>
@@ -364,6 +364,7 @@ public class GameDashboard : BaseScene {
 				CheckNumAnimationsLoaded();
 			}
 		}, delegate (Services s, ServiceException e) {
+			CheckNumAnimationsLoaded();
 			DebugConsole.LogException(e);
 		});
 	}
