@@ -43,6 +43,7 @@ public class GameScoreTeamView : MonoBehaviour {
                 member.transform.localScale = memberList.GetChild(0).localScale;
             }
 
+            member.SetActive(true);
             Avatar avatar = member.transform.GetChild(0).GetComponent<Avatar>();
             avatar.StartSpinning();
             avatar.DisableQuickChat();
@@ -64,6 +65,9 @@ public class GameScoreTeamView : MonoBehaviour {
                 avatar.DefaultDisplayTime = t;
             }
         }
+
+        for (int i = teamInfo.members.Count; i < memberList.childCount; ++i)
+            memberList.GetChild(i).gameObject.SetActive(false);
     }
 
     private void SetText(TextMeshProUGUI obj, string text) {
