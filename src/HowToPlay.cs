@@ -78,6 +78,7 @@ public class HowToPlay : BaseScene
 
 	private Stopwatch _stopwatch;
 	private Vector3 _startPos = Vector3.zero;
+	private bool _selectLast;
 
 	#region Base methods
 
@@ -150,10 +151,12 @@ public class HowToPlay : BaseScene
 		};
 		_tableOfContentsVideo.OnSelectedValueChanged += delegate(UIPickerView uiPickerView, List<Toggle> activeToggleList) {
 			if (activeToggleList.Count > 0) {
-				// Selecting a chapter always restarts at its first part and resets the page count
-				// to that chapter's number of parts.
+				// Selecting a chapter restarts at its first part, unless stepping back into it from
+				// the next chapter, and resets the page count to that chapter's number of parts.
 				_pagingIndicator.NumPages = activeToggleList.First ().GetComponent<Chapter> ().Items.Count;
-				activeToggleList.First ().GetComponent<Chapter> ().MoveFirst ();
+				if (!_selectLast) {
+					activeToggleList.First ().GetComponent<Chapter> ().MoveFirst ();
+				}
 				LoadContent ();
 			}
 		};
@@ -178,6 +181,9 @@ public class HowToPlay : BaseScene
 		base.MoveInComplete ();
 		if (BulldogAppManager.Singleton.KioskMode) {
 			string textUrl = GameManager.Singleton.CurrentGame.Theme.Instructions;
+			if (GeneralUtil.IsNullOrEmpty (textUrl)) {
+				return;
+			}
 			// Kiosk mode swaps the language folder of the rules address for the default locale's
 			// language part, for example "nl_BE" gives "/nl/".
 			string lan = LanguageManager.Singleton.DefaultLocale.Split ('_') [0];
@@ -350,7 +356,9 @@ public class HowToPlay : BaseScene
 				int nextActive = Mathf.Clamp (_tableOfContentsVideo.ActiveToggles.First ().GetComponent<UIPickerViewItem> ().GetData ().IntValue - 1, 0, _tableOfContentsVideo.CellCount - 1);
 				_tableOfContentsVideo.GetItemsByIntValue (nextActive).First ().GetComponent<Chapter> ().MoveLast ();
 				// Set the active chapter
+				_selectLast = true;
 				_tableOfContentsVideo.SetActiveByIntValue (nextActive);
+				_selectLast = false;
 			} else {
 				active.MovePrevious ();
 				LoadContent ();
