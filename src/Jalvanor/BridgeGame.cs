@@ -449,7 +449,7 @@ namespace JalvaNor
 											cgManager.ActivatePlayer(player, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
 										}
 										else {
-											CobraPlayer lastWinningPlayer = cgManager.GetPlayerById( _lastTrickWinner.Id() );
+											CobraPlayer lastWinningPlayer = (_lastTrickWinner != null) ? cgManager.GetPlayerById( _lastTrickWinner.Id() ) : null;
 											if (lastWinningPlayer == null) {
 												lastWinningPlayer = cgManager.ActivePlayer;
 											}
@@ -1412,7 +1412,7 @@ namespace JalvaNor
 						return;
 					}
 					if (_chosenBid.Player != null) {
-						if ((cgManager.AreTeamMates( _chosenBid.Player.Id(), player.Id() ) == false) || (_chosenBid.Player.Id() != player.Id())) {
+						if ((cgManager.AreTeamMates( _chosenBid.Player.Id(), player.Id() ) == false) && (_chosenBid.Player.Id() != player.Id())) {
 							return;
 						}
 
