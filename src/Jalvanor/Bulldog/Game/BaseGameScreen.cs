@@ -265,12 +265,14 @@ namespace JalvaNor.Bulldog.Game {
             if(screenInfoList.Count == 0) {
                 Color originalColor = Background.material.color;
                 Color newColor = originalColor;
-                for(float progress = 0; progress <= 1.0f; progress += Time.deltaTime / ButtonFadeTime) {
+                for(float progress = 0; progress <= 1.0f && screenInfoList.Count == 0; progress += Time.deltaTime / ButtonFadeTime) {
                     newColor.a = Mathf.Lerp(originalColor.a, endAlpha, progress);
                     Background.material.color = newColor;
                     yield return null;
                 }
-                gameObject.SetActive(false);
+                if(screenInfoList.Count == 0) {
+                    gameObject.SetActive(false);
+                }
                 Background.material.color = originalColor;
             }
         }
