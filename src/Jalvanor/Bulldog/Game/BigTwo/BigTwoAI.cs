@@ -116,12 +116,13 @@ namespace JalvaNor.Bulldog.Game.BigTwo
         //PUBLIC METHODS
         public void ResetAI()
         {
-            // Only these three lists are cleared. The cached triples and pairs remain until
-            // RemoveCombinations empties them, and MakeCombinations refills a list only when it is
-            // empty.
+            // All cached lists are cleared, so MakeCombinations rebuilds them for the next hand,
+            // as it refills a list only when it is empty.
             players.Clear();
             deck.Clear();
             possible5CardCombinations.Clear();
+            possibleThreeOfAKinds.Clear();
+            possiblePairs.Clear();
         }
 
         /// <summary>
@@ -645,9 +646,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
                                 Log("I have a three of a kind, I'll play the lowest one.");
                                 cardsToPlay = BigTwoUtil.GetCombinationWithLowestValue(possibleThreeOfAKinds);
                                 // Like the branch above, but here a five-card hand with a top card
-                                // of rank 10 or more leads to nothing being returned inside this
-                                // block. Control then reaches the empty return at the end of the
-                                // method.
+                                // of rank 10 or more leads to the lowest card in hand being played.
                                 if (((ClassicCard)cardsToPlay[0].GetData()).Rank < 7) { return cardsToPlay; }
                                 else
                                 {
@@ -664,6 +663,10 @@ namespace JalvaNor.Bulldog.Game.BigTwo
                                         {
                                             return cardsToPlay;
                                         }
+                                        Log("I'll just play the lowest card I have.");
+                                        cardsToPlay = new List<IRegionObject>();
+                                        cardsToPlay.Add(BigTwoUtil.GetLowestCard(cardsOfPlayer));
+                                        return cardsToPlay;
                                     }
                                     else
                                     {
