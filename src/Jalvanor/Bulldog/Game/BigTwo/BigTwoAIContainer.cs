@@ -35,21 +35,21 @@ namespace JalvaNor.Bulldog.Game.BigTwo {
 		public bool IsHighestCard(CobraPlayer player, IRegionObject card) {
             BigTwoAI ai = null;
             if(aiBehaviours.TryGetValue(player.Id(), out ai)) {
-                ai.IsHighestCard(card);
+                return ai.IsHighestCard(card);
             }
 			return false;
 		}
         public bool IsHighestPair(CobraPlayer player, List<IRegionObject> pair) {
             BigTwoAI ai = null;
             if (aiBehaviours.TryGetValue(player.Id(), out ai)) {
-                ai.IsHighestPair(pair);
+                return ai.IsHighestPair(pair);
             }
             return false;
         }
 		public bool IsHighestThreeOfAKind(CobraPlayer player, List<IRegionObject> threeOfAKind) {
             BigTwoAI ai = null;
             if (aiBehaviours.TryGetValue(player.Id(), out ai)) {
-                ai.IsHighestThreeOfAKind(threeOfAKind);
+                return ai.IsHighestThreeOfAKind(threeOfAKind);
             }
             return false;
 		}
