@@ -498,11 +498,11 @@ namespace JalvaNor.Bulldog.Game.BigTwo
                 case RoomCmdInvalidTurn:
                     {
                         CobraPlayer invalidPlayer = GetPlayerRefFromCobraObject(data, "player");
-                        QuickChat.Instance.Say(player, false, BIG_TWO_INVALID_TURN);
+                        QuickChat.Instance.Say(invalidPlayer, false, BIG_TWO_INVALID_TURN);
                         ReturnCardsToHand(invalidPlayer, cardsPlayedByPlayer);
                         cardsPlayedByPlayer.Clear();
 
-                        if(player.IsMe() && cgManager.ActivePlayer.IsMe())
+                        if(invalidPlayer.IsMe() && cgManager.ActivePlayer.IsMe())
                         {
                             AdjustCards(invalidPlayer, null, null, false);
                             if (isFirstTurn)
@@ -1170,6 +1170,11 @@ namespace JalvaNor.Bulldog.Game.BigTwo
 
                 cardsToBeThrown.Clear();
                 SendRequestEndTurn(cgManager.ActivePlayer);
+            }
+            else if (lastPlayedTrick.Count == 1)
+            {
+                // No single beats the last one with these cards: they go back and the AI plays or passes.
+                StartCoroutine(ThrowCardOrPass(cgManager.ActivePlayer, 0f));
             }
             else if (lastPlayedTrick.Count == 2)
             {
