@@ -59,4 +59,22 @@ public class GamesBigTwoTests
             Assert.True(s.WaitFor(() => Application.loadedLevelName == "Game_Score", 120));
         }
     }
+
+    /// <summary>Any four of a kind beats a straight, so the person's quad is offered (not greyed)
+    /// against a straight of higher cards.</summary>
+    [Fact]
+    public void FourOfAKindIsPlayableOnAStraight()
+    {
+        using (ClassicGameSession s = new ClassicGameSession("fee69bd9-b123-11e4-960b-123139026e46", "BigTwo"))
+        {
+            Assert.True(s.WaitFor(() => s.Cards("hand-player-1").Count == 13, 60));
+            System.Collections.Generic.Dictionary<string, JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> cards = s.Game.CGManager.GetRegions()
+                .SelectMany(r => r.GetRegionObjectList()).ToDictionary(c => c.GetData().Id);
+            System.Func<string[], System.Collections.Generic.List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject>> of = ids => ids.Select(id => cards[id]).ToList();
+            var straight = of(new[] { "diamonds_5", "clubs_6", "hearts_7", "spades_8", "diamonds_9" });
+            var hand = of(new[] { "clubs_3", "diamonds_3", "hearts_3", "spades_3", "clubs_10" });
+            var playable = JalvaNor.Bulldog.Game.BigTwo.BigTwoUtil.GetPlayableCards(straight, hand);
+            Assert.Contains(playable, p => p.Count == 5 && !hand.Except(p).Any());
+        }
+    }
 }

@@ -283,8 +283,8 @@ namespace JalvaNor.Bulldog.Game.BigTwo
                 // Walks backwards so that removing an entry does not skip the next one.
                 for (int i = higherStraights.Count - 1; i >= 0; i--)
                 {
-                    // When the top InternalValue differs, the straight stays only if it is higher.
-                    // When it is equal, the suit of the top card decides below.
+                    // The straight stays only if its top InternalValue is higher: equal straights
+                    // never beat each other (Is5CardCombinationHigher), whatever their suits.
                     if (GetCardWithHighestInternalValue(higherStraights[i])
                             .GetData<ClassicCard>().InternalValue !=
                         GetCardWithHighestInternalValue(lastPlayedTrick)
@@ -300,11 +300,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
                         continue;
                     }
 
-                    if (IsCardHigher(GetCardWithHighestInternalValue(higherStraights[i]),
-                        GetCardWithHighestInternalValue(lastPlayedTrick)))
-                    {
-                        higherStraights.Remove(higherStraights[i]);
-                    }
+                    higherStraights.Remove(higherStraights[i]);
                 }
 
                 foreach (var card in higherStraights)
@@ -337,7 +333,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             if (CombinationUtil.ContainsFourOfAKind(cardsOfPlayer))
             {
                 List<List<IRegionObject>> fourOfAKinds =
-                    GetFourOfAKinds(lastPlayedTrick[0], cardsOfPlayer);
+                    GetFourOfAKinds(null, cardsOfPlayer);
                 foreach (var card in fourOfAKinds)
                 {
                     storedCards.Add(new List<IRegionObject>());
@@ -348,7 +344,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             if (ContainsStraightFlush(cardsOfPlayer))
             {
                 List<List<IRegionObject>> straightFlushes =
-                    GetStraightFlushes(higherStraights, cardsOfPlayer);
+                    GetStraightFlushes(null, cardsOfPlayer);
                 foreach (var card in straightFlushes)
                 {
                     storedCards.Add(new List<IRegionObject>());
@@ -398,7 +394,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             if (CombinationUtil.ContainsFourOfAKind(cardsOfPlayer))
             {
                 List<List<IRegionObject>> fourOfAKinds =
-                    GetFourOfAKinds(lastPlayedTrick[0], cardsOfPlayer);
+                    GetFourOfAKinds(null, cardsOfPlayer);
                 foreach (var card in fourOfAKinds)
                 {
                     storedCards.Add(new List<IRegionObject>());
@@ -450,7 +446,7 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             if (CombinationUtil.ContainsFourOfAKind(cardsOfPlayer))
             {
                 List<List<IRegionObject>> fourOfAKinds =
-                    GetFourOfAKinds(lastPlayedTrick[0], cardsOfPlayer);
+                    GetFourOfAKinds(null, cardsOfPlayer);
                 foreach (var card in fourOfAKinds)
                 {
                     storedCards.Add(new List<IRegionObject>());
@@ -520,10 +516,10 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             List<List<IRegionObject>> storedCards = new List<List<IRegionObject>>();
             if (ContainsStraightFlush(cardsOfPlayer))
             {
-                List<List<IRegionObject>> straightFlushes = new List<List<IRegionObject>>();
+                List<List<IRegionObject>> straightFlushes = GetStraightFlushes(null, cardsOfPlayer);
                 for (int i = straightFlushes.Count - 1; i >= 0; i--)
                 {
-                    if (IsCardHigher(GetHighestRankedCard(straightFlushes[i]),
+                    if (!IsCardHigher(GetHighestRankedCard(straightFlushes[i]),
                         GetHighestRankedCard(lastPlayedTrick)))
                     {
                         straightFlushes.Remove(straightFlushes[i]);
@@ -1050,9 +1046,9 @@ namespace JalvaNor.Bulldog.Game.BigTwo
             List<IRegionObject> cardsOfPlayer)
         {
             List<List<IRegionObject>> possibleFourOfAKinds = new List<List<IRegionObject>>();
-            // The loop reads four adjacent cards, so this relies on the list already being sorted
-            // by rank. It never sorts itself; GetAllCombinations calls GetPairs and
-            // GetThreeOfAKinds first, and those leave the hand sorted.
+            // The loop reads four adjacent cards, so it works on a copy sorted by rank; callers
+            // may pass a hand that GetFlushes left sorted by suit.
+            cardsOfPlayer = cardsOfPlayer.OrderBy(c => c.GetData<ClassicCard>().Rank).ToList();
             for (int i = 0; i < cardsOfPlayer.Count; i++)
             {
                 if (i < cardsOfPlayer.Count - 3)
