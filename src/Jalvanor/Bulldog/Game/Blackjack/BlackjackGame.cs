@@ -390,7 +390,7 @@ namespace JalvaNor.Bulldog.Game.Blackjack
         private IEnumerator HandleDealerPhase()
         {
             yield return new WaitForSeconds(2f);
-            if (_blackjackUtil.DealerShouldStand(
+            if (cgManager.IsMaster && _blackjackUtil.DealerShouldStand(
                 _blackjackUtil.GetValue(cgManager.GetRegion(DEALER_REGION).GetRegionObjectList())))
             {
                 var dealerStand = new CobraObject();
