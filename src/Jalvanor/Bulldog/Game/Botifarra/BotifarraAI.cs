@@ -104,6 +104,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			{
 				playedCards.Add(card);
 			}
+			GetPlayerAIByID(p.Id()).CertainCards.Remove(card);
 
 			ClassicCard placedCardData = (ClassicCard)card.GetData();
 			List<IRegionObject> tableCards = region.GetRegionObjectList();
@@ -378,7 +379,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 				else
 				{
 					//MAYBE USE TRUMP
-					selectedCard = GetRandomLowestNotTrumpCard(playableCards);
+					selectedCard = GetRandomLowestNotTrumpCard(playableCards) ?? GetRandomLowestCard(playableCards);
 				}
 
 				return selectedCard;
@@ -465,7 +466,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 					
 					
 						//what would really happen
-						if (GetHighestTrickWinningNotTrumpCard(playableCards, playedCardsExceptHighestOfAll, tableStakedCardsExceptWinningCard) == highestStakedCard)
+						if (GetHighestTrickWinningCard(fakeUnplayedCards, playedCardsExceptHighestOfAll, tableStakedCardsExceptWinningCard) == highestStakedCard)
 						{
 							selectedCard = playableCards.OrderByDescending(value => ((ClassicCard)value.GetData()).InternalValue).FirstOrDefault();
 					
@@ -1078,6 +1079,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			}
 			if (repet - secondrepet < 3) {
 				result = secondResult;
+				max = secondmax;
 			}
 			
 			if (max < 4) {
@@ -1212,7 +1214,8 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			int value = 12;
 			IRegionObject returnCard = null;
 
-			otherCards.AddRange(playableCards);
+			otherCards = new List<IRegionObject>(otherCards);
+			otherCards.AddRange(playableCards.Where(c => !otherCards.Contains(c)).ToList());
 
 			foreach(IRegionObject card in playableCards)
 			{
