@@ -424,7 +424,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 								{
 									SendRoundFinishedMessage();
 								}
-								else if (cgManager.ActivePlayer == null && _winnerLastTrick == null && AllPlayersHaveNumberOfCardsInHand(13))
+								else if (cgManager.ActivePlayer == null && _winnerLastTrick == null && AllPlayersHaveNumberOfCardsInHand(12))
 								{
 									CobraPlayer nextPlayer = GetNextPlayer(GetNextPlayer(cgManager.Dealer));
 									cgManager.ActivatePlayer(nextPlayer, PLAYER_ACTION_THROW_CARD, DELAY_BEFORE_AUTO_PICK, true);
@@ -1029,7 +1029,7 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 			SUIT chosenTrumpSuit = aiContainer.ChooseTrumps(cgManager.ActivePlayer, cgManager.GetRegion(cgManager.ActivePlayer, REGION_NAME_HAND).GetRegionObjectList());
 			if (chosenTrumpSuit == SUIT.NONE && !passedTrump)
 			{
-				HandleNotTakeTrump();
+				SendNotTakeTrump(cgManager.ActivePlayer);
 			}
 			else
 			{
