@@ -22,10 +22,10 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 		
 		public static bool CanPlayCard(ClassicCardGameManager ccgManager, SUIT trumpSuit, CobraPlayer player, List<IRegionObject> tableCards, IRegionObject cardToCheck){
 			
-			// True only if the card is among the valid cards and its owner has no card on the
+			// True only if the card is among the valid cards and its owner has no other card on the
 			// table yet, so a player never plays twice to one trick.
 			return GetValidCards(ccgManager, trumpSuit, player, tableCards, cardToCheck).Where((value) => value.GetData().Id == cardToCheck.GetData().Id).Count() == 1
-						&& tableCards.Where((value) => value.GetOwner().Id() == cardToCheck.GetOwner().Id()).Count() == 0;
+						&& tableCards.Where((value) => value.GetOwner().Id() == cardToCheck.GetOwner().Id() && value.GetData().Id != cardToCheck.GetData().Id).Count() == 0;
 		}
 			
 		public static List<IRegionObject> GetPossibleCardsToPlay(ClassicCardGameManager ccgManager, SUIT trumpSuit, CobraPlayer player, List<IRegionObject> tableCards){			
