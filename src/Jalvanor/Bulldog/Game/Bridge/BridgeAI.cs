@@ -869,8 +869,8 @@ namespace JalvaNor.Bulldog.Game.Bridge
 
 		/// <summary>
 		/// Only with all four players known: a card every other player is proven not to hold must
-		/// belong to the remaining player. Afterwards each known card is removed from every
-		/// not-held list, including the holder's own.
+		/// belong to the remaining player. Afterwards each known card is removed from the
+		/// holder's own not-held list.
 		/// </summary>
 		void ProcessUnplayedCards()
 		{
@@ -904,7 +904,8 @@ namespace JalvaNor.Bulldog.Game.Bridge
 				{
 					foreach (PlayerAIData ai2 in players)
 					{
-						ai2.CertainNotCards.Remove(card);
+						if (ai2.ID == ai1.ID)
+							ai2.CertainNotCards.Remove(card);
 					}
 				}
 			}
