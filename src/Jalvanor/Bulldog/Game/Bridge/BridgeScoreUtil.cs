@@ -190,11 +190,11 @@ namespace JalvaNor.Bulldog.Game.Bridge {
 			}
 			
 
-			if (bid.IsDoubled) {
+			if (bid.IsDoubled && !bid.IsRedoubled) {
 				multiplicandByNT = multiplicandByNT*2;
 			}
 			
-			// If both flags are set the rate is multiplied by 8, not 4.
+			// If both flags are set the rate is multiplied by 4, as for redoubled alone.
 			if (bid.IsRedoubled) {
 				multiplicandByNT = multiplicandByNT*4;
 			}
