@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using JalvaNor.Bulldog.Game;
 using JalvaNor.Cobra.Game.Manager.Classic;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
+using JalvaNor.Cobra.Game.View.RegionObject;
 using Xunit;
 
 public class GamesCombinationUtilTests
@@ -21,6 +23,16 @@ public class GamesCombinationUtilTests
             UnityEngine.Host.LogSink = null;
             Assert.Equal(30, lines.Count);
             Assert.All(lines, line => Assert.Contains("<color=green>yes</color>", line));
+
+            // A run of three hearts, then a longer run of four spades: the longer run counts.
+            List<IRegionObject> hand = s.Region("deck").GetRegionObjectList().FindAll(c =>
+            {
+                ClassicCard d = (ClassicCard)c.GetData();
+                return d.Suit == SUIT.HEARTS ? d.Rank >= 2 && d.Rank <= 4
+                    : d.Suit == SUIT.SPADES && d.Rank >= 5 && d.Rank <= 8;
+            });
+            Assert.Equal(7, hand.Count);
+            Assert.Equal(4, CombinationUtil.CountFollowingCardsOfSameSuit(hand, new List<int> { 1, 13, 12, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2 }));
         }
     }
 }

@@ -303,9 +303,9 @@ namespace JalvaNor.Bulldog.Game
 					currentStreak = 1;
 					lastCard = cardData;
 					
-					// This is an early exit once a closed streak exceeds half the hand minus one.
+					// This is an early exit once a closed streak covers at least half the hand.
 					// With 10 cards, a closed streak of 5 returns at once.
-					if(longestStreak > (cards.Count/2)-1){
+					if(longestStreak * 2 >= cards.Count){
 						return longestStreak;
 					}
 				}
