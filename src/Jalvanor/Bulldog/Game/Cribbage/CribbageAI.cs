@@ -27,7 +27,7 @@ namespace JalvaNor.Bulldog.Game.Cribbage
             _util = new CribbageUtil(game.CCGManager, false);
         }
 
-        public void ResetAI() { }
+        public void ResetAI() { _firstCardToPlay = null; _secondCardToPlay = null; }
 
         public void SetDeck(List<IRegionObject> d) { }
 
