@@ -727,7 +727,8 @@ namespace JalvaNor.Bulldog.Game.Cribbage
         void SetNextPlayer()
         {
             // If the opponent cannot play without passing 31, that is a go and the turn comes back
-            // around. The point for the go is only added while the first-go flag is still unset.
+            // around. The point for the go is only added while IsFirstGo still holds (no go yet in
+            // this count).
             _nextPlayer = cgManager.GetNextPlayer();
             bool go = CheckForGo(_nextPlayer);
             if (go)
@@ -1010,7 +1011,7 @@ namespace JalvaNor.Bulldog.Game.Cribbage
             else if (_gameState.IsShowPhase())
             {
                 // If the last command was the start of a discard, the table is cleared at once
-                // without any delay. Otherwise the cards go back to the hands.
+                // without any delay. Either way, the cards then go back to the hands.
                 if (_actions.LastOrDefault() == MASTER_ACTION_START_DISCARD_TO_DISCARDPILES)
                 {
                     List<IRegionObject> cardsOnTable = cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList();
@@ -1020,6 +1021,7 @@ namespace JalvaNor.Bulldog.Game.Cribbage
                         int index = GameManager.Singleton.CurrentRoom.Players.IndexOf(card.GetOwner());
                         cgManager.MoveCardToRegion(card, CGManager.GetRegion("discard" + index));
                     }
+                    StartCoroutine(GiveCardsBackToPlayer());
                 }
                 else
                 {
