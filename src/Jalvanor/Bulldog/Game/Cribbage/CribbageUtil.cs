@@ -55,7 +55,7 @@ namespace JalvaNor.Bulldog.Game.Cribbage
 				Log("Adding " + (CombinationUtil.AreAllOfSameSuit(listOfCardsToScore) ? 5 : 0) + " points for SameSuit");
 				if( CombinationUtil.AreAllOfSameSuit(listOfCardsToScore)){
 					// Add score item
-					showScores.Add(new CribbageScoreData(p, CribbageScoreData.FLUSH, 4));
+					showScores.Add(new CribbageScoreData(p, CribbageScoreData.FLUSH, ((ClassicCard)startCardObject.GetData()).Suit == ((ClassicCard)listOfCardsToScore[0].GetData()).Suit ? 5 : 4));
 				}
 				listOfCardsToScore.Add(startCardObject);
 			}
@@ -273,13 +273,14 @@ namespace JalvaNor.Bulldog.Game.Cribbage
 		}
 
 		/// <summary>
-		/// Removes every card whose rank is already in the list from cardList itself and returns
-		/// the removed cards. Ranks must be 1 to 13.
+		/// Removes the first card whose rank is already in the list, and every card after it, from
+		/// cardList itself and returns the removed cards. Ranks must be 1 to 13.
 		/// </summary>
 		private List<IRegionObject> FilterOutSameRank(List<IRegionObject> cardList){
 			bool[] cardInCardList = new bool[13];
 			IRegionObject[] cards = cardList.ToArray();
 			var dupeCards = new List<IRegionObject>();
+			bool dupeFound = false;
 
 			for (int k = 0; k < 13; k++) {
 				cardInCardList [k] = false;
@@ -287,9 +288,10 @@ namespace JalvaNor.Bulldog.Game.Cribbage
 
 			foreach (var card in cards) {
 				var rank = ((ClassicCard)card.GetData()).Rank - 1;
-				if (cardInCardList [rank]) {
+				if (dupeFound || cardInCardList [rank]) {
 					cardList.Remove (card);
 					dupeCards.Add (card);
+					dupeFound = true;
 				} else {
 					cardInCardList[rank] = true;
 				}
