@@ -63,7 +63,7 @@ public class GamesPart2Tests
     /// to it and stays in the hand, then an allowed one is played. Ends on Game_Score, which
     /// shows a view per team.
     /// </summary>
-    static void PlayRound(string key, string scene, string table, Func<ClassicGameSession, bool> answer)
+    static void PlayRound(string key, string scene, string table, Func<ClassicGameSession, bool> answer, Action<ClassicGameSession> scored = null)
     {
         using (ClassicGameSession s = new ClassicGameSession(key, scene))
         {
@@ -103,6 +103,7 @@ public class GamesPart2Tests
             Assert.Equal("Game_Score", Application.loadedLevelName);
             s.WaitFor(() => false, 1);
             Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
+            if (scored != null) scored(s);
         }
     }
 
@@ -208,6 +209,31 @@ public class GamesPart2Tests
             return discarded = true;
         });
         Assert.True(discarded);
+    }
+
+    /// <summary>Doppelkopf pays the side that made the card points: with every trick but the last
+    /// in the piles of the first team, that team gains and the other side loses.</summary>
+    [Fact]
+    public void DoppelkopfPaysTheSideThatMadeTheCardPoints()
+    {
+        JalvaNor.Cobra.Game.Model.Team first = null, second = null;
+        PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
+        {
+            if (GameObject.Find("HealthyButton(Clone)") != null) return s.Run("call DoppelkopfGame.ChooseHealthy") != null;
+            JalvaNor.Cobra.Game.Manager.CardGameManager m = s.Game.CGManager;
+            if (first != null || m.GetRegion(m.Me, "hand").GetRegionObjectList().Count != 1) return false;
+            first = m.TeamList[0];
+            second = m.TeamList[1];
+            IRegion pile = m.GetRegion(first.MemberList[0].Player, "discard-pile");
+            foreach (IRegionObject c in m.GetRegions().Where(r => r.GetData().Name == "discard-pile").SelectMany(r => r.GetRegionObjectList()).ToList())
+                m.MoveCardToRegion(c, pile);
+            return false;
+        }, s =>
+        {
+            Assert.NotNull(first);
+            Assert.All(first.MemberList, t => Assert.True(GameManager.Singleton.PointManager.GetPointsLastRound(t.Player) > 0));
+            Assert.All(second.MemberList, t => Assert.True(GameManager.Singleton.PointManager.GetPointsLastRound(t.Player) < 0));
+        });
     }
 
     [Fact]

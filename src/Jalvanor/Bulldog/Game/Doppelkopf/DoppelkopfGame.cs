@@ -1271,10 +1271,10 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 			if (points_of_opposite < 120) {
 
 				if(DoppelkopfUtil.CheckIfWeSucceedTheBidding(240 - points_of_opposite, maxBidTeam[my_team])){ //nosaltres ho hem complert
-					myscore = DoppelkopfUtil.CalCulateScore(my_team, oppposite_team, 240 - points_of_opposite, maxBidTeam);
+					opscore = DoppelkopfUtil.CalCulateScore(my_team, oppposite_team, 240 - points_of_opposite, maxBidTeam);
 				}
 				else {
-					opscore = DoppelkopfUtil.CalCulateScore(oppposite_team, my_team, points_of_opposite, maxBidTeam);
+					myscore = DoppelkopfUtil.CalCulateScore(oppposite_team, my_team, points_of_opposite, maxBidTeam);
 				}
 			} else {
 				if(DoppelkopfUtil.CheckIfWeSucceedTheBidding(points_of_opposite, maxBidTeam[oppposite_team])){
@@ -1361,7 +1361,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				card.FaceUp ();
 				DeterminePovertyDiscardCards ();
 				HandleCardsToDismissButton ();
-			} else if (id == REGION_TABLE_POVERTY && cgManager.ActivePlayer == cgManager.GetTeamMatesByPlayer(highestBidPlayer).First ().Player && cgManager.Me == cgManager
+			} else if (id == REGION_TABLE_POVERTY && cgManager.GetTeamMatesByPlayer(highestBidPlayer).Count > 0 && cgManager.ActivePlayer == cgManager.GetTeamMatesByPlayer(highestBidPlayer).First ().Player && cgManager.Me == cgManager
 				.GetTeamMatesByPlayer (highestBidPlayer).First ().Player) {
 				card.Enable ();
 				card.FaceUp ();
