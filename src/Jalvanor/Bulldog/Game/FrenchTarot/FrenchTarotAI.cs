@@ -123,7 +123,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             {
                 // Inferences drawn here go into the thrower's CertainNotCards only; a card is
                 // never removed from CertainNotCards here, only added, and duplicates are skipped.
-                if (playedCard.Suit == leadingCard.Suit && playedCard.Suit != leadingCard.Suit && playedCard.Rank != leadingCard.Rank)
+                if (playedCard.Suit == leadingCard.Suit && playedCard.Rank != leadingCard.Rank && playedCard.Rank != 22)
                 {
                     if (!FrenchTarotUtil.IsCardHigher(playedCard, winningCard, trumpSuit)) //de gespeelde kaart is niet hoger dan de winnende kaart
                     {
@@ -185,6 +185,14 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                 // Only runs after the second card of a trick; a card that leads a trick updates
                 // playedCards but draws no inference.
                 ProcessUnplayedCards();
+            }
+            else
+            {
+                foreach (PlayerAIData P in players)
+                {
+                    P.CertainCards.Remove(card.GetData());
+                    P.CertainNotCards.Remove(card.GetData());
+                }
             }
         }
 
@@ -260,11 +268,11 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
         /// <param name="players">All the players of the game</param>
         public void ChienCardShowedToEveryOne(IRegionObject card, JalvaNor.Cobra.Core.Model.CobraPlayer highestbidPlayer, List<JalvaNor.Cobra.Core.Model.CobraPlayer> players)
         {
-            // Only the taker is marked as not holding the shown chien card. The other players
-            // learn nothing from it here.
+            // Every player other than the taker is marked as not holding the shown chien card.
+            // The taker learns nothing from it here.
             foreach (JalvaNor.Cobra.Core.Model.CobraPlayer p in players)
             {
-                if (p.Equals(highestbidPlayer))
+                if (!p.Equals(highestbidPlayer))
                 {
                     PlayerAIData P = GetFrenchTarotCobraPlayerByID(p.Id());
                     P.CertainNotCards.Add(card.GetData());
@@ -1183,7 +1191,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             // can still follow, so trumping is unlikely.
             if(UnplayedCardsOfSameSuitAsGiven.Count > (players.Count - tableCards.Count))
             {
-                return false;
+                return true;
             }
 
             List<PlayerAIData> TeamMembersOtherTeam = new List<PlayerAIData>();
