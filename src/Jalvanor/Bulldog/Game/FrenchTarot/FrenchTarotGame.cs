@@ -1173,12 +1173,12 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
 
 
         private void ShowChoosePoigneeScreen () {
-            // minimumPoignee is walked in order and the first threshold not above the trump count
-            // is taken, so the list is expected from largest to smallest. If no threshold fits,
+            // minimumPoignee is walked from last to first and the first threshold not above the
+            // trump count is taken, so the list is expected from smallest to largest. If no threshold fits,
             // IndexOf returns -1 and the next index throws; callers only activate a player who
             // reached minimumPoignee.First().
             int maxTrumps = TrumpsList(cgManager.ActivePlayer).Count();
-            foreach (int item in minimumPoignee) {
+            foreach (int item in Enumerable.Reverse(minimumPoignee)) {
                 if(item <= maxTrumps) {
                     maxTrumps = item;
                     break;
@@ -1528,13 +1528,13 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
             if(bid == BID.GARDECONTRECHIEN){
                     
                     StartCoroutine(EndOfBiddingStartToHandleFurder(3));
-            }else if(cgManager.IsMaster){
+            }else{
                 
                 // A bid from the dealer closes bidding, because the dealer speaks last; Garde
                 // contre le chien closes it at once on every client since no higher bid exists.
                 if(cgManager.Dealer == cgManager.ActivePlayer){
                     StartCoroutine(EndOfBiddingStartToHandleFurder(3));
-                }else{
+                }else if(cgManager.IsMaster){
                     this.cgManager.ActivatePlayer (this.cgManager.GetNextPlayer(this.cgManager.ActivePlayer), PLAYER_ACTION_CHOOSE_BID, DEFAULT_ACTION_TIME, true);
                 }
             }
