@@ -246,6 +246,35 @@ public class GamesPart2Tests
         });
     }
 
+    /// <summary>The table of a practice game once dealt, and its cards by id.</summary>
+    static ClassicCardGameManager Dealt(ClassicGameSession s, out Func<string, IRegionObject> card)
+    {
+        Assert.True(s.WaitFor(() => s.Game != null && s.Game.CGManager != null && s.Game.CGManager.GetRegion("deck") != null
+            && s.Game.CGManager.ActivePlayer != null && !s.Game.CGManager.IsDealing, 60));
+        ClassicCardGameManager m = (ClassicCardGameManager)s.Game.CGManager;
+        List<IRegionObject> all = m.GetRegions().SelectMany(r => r.GetRegionObjectList()).ToList();
+        card = id => all.First(c => c.GetData().Id == id);
+        return m;
+    }
+
+    /// <summary>French Tarot: spades led and trumped with the 21; a hand with no spade and only a
+    /// lower trump must still play that trump.</summary>
+    [Fact]
+    public void FrenchTarotHandThatCannotOvertrumpMustUndertrump()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(FrenchTarotKey, "FrenchTarot"))
+        {
+            Func<string, IRegionObject> card;
+            ClassicCardGameManager m = Dealt(s, out card);
+            IRegion hand = m.GetRegion(m.Me, "hand");
+            foreach (IRegionObject c in hand.GetRegionObjectList().ToList()) c.SetCurrentRegion(m.GetRegion("deck"));
+            card("trump_3").SetCurrentRegion(hand);
+            card("clubs_5").SetCurrentRegion(hand);
+            List<IRegionObject> table = new List<IRegionObject> { card("spades_1"), card("trump_21") };
+            Assert.Equal(new[] { "trump_3" }, JalvaNor.Bulldog.Game.FrenchTarot.FrenchTarotUtil.GetPossibleCardsToPlay(m, SUIT.NONE, m.Me, table).Select(c => c.GetData().Id));
+        }
+    }
+
     static bool Active(string name)
     {
         GameObject go = GameObject.Find(name);

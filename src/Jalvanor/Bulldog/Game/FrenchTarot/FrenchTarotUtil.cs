@@ -214,6 +214,19 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                                 }
                             }
                         }
+                        else
+                        {
+                            //we cannot overtrump, so we must play a lower trump
+                            foreach (IRegionObject RO in cardList)
+                            {
+                                ClassicCard valueOfCard = RO.GetData() as ClassicCard;
+                                if (valueOfCard.Suit == SUIT.NONE && valueOfCard.Rank != 22)
+                                {
+                                    validCards.Add(RO);
+                                    unvalidCardsCount--;
+                                }
+                            }
+                        }
                     }
                     else
                     {
