@@ -100,11 +100,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                 return true;
             }
 
-            // This reuses the cached hand if one exists. The cache can be stale if the hand
-            // changed since it was built.
-            if (_latestHand.Hand == null) {
-                _latestHand = GeneratePlayerHand(cards);
-            }
+            // The hand is rebuilt from the given cards, so the comparison uses the current hand.
+            _latestHand = GeneratePlayerHand(cards);
 
             List<List<IRegionObject>> combinations = new List<List<IRegionObject>>();
 
@@ -140,14 +137,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
         }
 
         public IRegionObject GetCardToDiscard(List<IRegionObject> playerHand) {
-            if (_latestHand.Hand == null) {
-                _latestHand = GeneratePlayerHand(playerHand);
-            }
+            _latestHand = GeneratePlayerHand(playerHand);
 
-            List<IRegionObject> deadwoodCards = _latestHand.DeadwoodCards;
+            List<IRegionObject> deadwoodCards = new List<IRegionObject>(_latestHand.DeadwoodCards);
 
             // The card just taken from the discard pile is never thrown straight back. Note that
-            // this removes it from the cached hand's own DeadwoodCards list.
+            // this removes it from a copy of the cached hand's DeadwoodCards list.
             if (_lastCardDrawnFromDiscardPile != null &&
                 deadwoodCards.Contains(_lastCardDrawnFromDiscardPile)) {
                 deadwoodCards.Remove(_lastCardDrawnFromDiscardPile);
@@ -309,8 +304,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
         // Check if there will be no extensions to sets available for both directions
         private float GetUselessnessValue(IRegionObject card) {
             List<IRegionObject> playerCards = game.CGManager.GetRegion(_owner, "hand").GetRegionObjectList();
-            // This overwrites the cached hand with the current hand region. The discard-pile card
-            // that GetCardToDiscard removed earlier appears in DeadwoodCards again.
+            // This overwrites the cached hand with the current hand region.
             _latestHand = GeneratePlayerHand(playerCards);
         
             Log("Get Uselessness Value of card " + CombinationUtil.CardToString(card));
@@ -467,19 +461,20 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                 ? y
                 : x);
 
-            // Rank 13 has nothing above it. The check matches rank only, not suit, so a visible
-            // card of any suit blocks this end.
+            // Rank 13 has nothing above it. Only a visible card of the same suit blocks this end.
             if (((ClassicCard) highestCard.GetData()).Rank != 13 &&
-                !cards.Any(c => ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) highestCard.GetData()).Rank + 1))) {
+                !cards.Any(c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) highestCard.GetData()).Suit &&
+                                ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) highestCard.GetData()).Rank + 1))) {
                 IRegionObject
                     assumedCard = _assumedCardsOfOtherPlayer.Keys.ToList().Find(
-                        c => ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) highestCard.GetData()).Rank + 1));
+                        c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) highestCard.GetData()).Suit &&
+                             ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) highestCard.GetData()).Rank + 1));
 
-                // Adding the guess's certainty raises availability as the opponent becomes more
-                // likely to hold the card. This is the reverse of
+                // Adding 1 minus the guess's certainty lowers availability as the opponent becomes
+                // more likely to hold the card, as in
                 // AmountOfPossibleCardsToExtendPair.
                 if (assumedCard != null && _assumedCardsOfOtherPlayer.Count != 0)
-                    possibleCardsToExtendRunOfTwo += _assumedCardsOfOtherPlayer[assumedCard].Certainty;
+                    possibleCardsToExtendRunOfTwo += 1f - _assumedCardsOfOtherPlayer[assumedCard].Certainty;
                 else possibleCardsToExtendRunOfTwo += 1f;
             }
 
@@ -488,14 +483,16 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
 
             // Rank 1 has nothing below it, so ace is low here.
             if (((ClassicCard) lowestCard.GetData()).Rank != 1 &&
-                !cards.Any(c => ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) lowestCard.GetData()).Rank - 1))) {
+                !cards.Any(c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) lowestCard.GetData()).Suit &&
+                                ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) lowestCard.GetData()).Rank - 1))) {
                 IRegionObject
                     assumedCard = _assumedCardsOfOtherPlayer.Keys.ToList().Find(
-                        c => ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) lowestCard.GetData()).Rank -
+                        c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) lowestCard.GetData()).Suit &&
+                             ((ClassicCard) c.GetData()).Rank.Equals(((ClassicCard) lowestCard.GetData()).Rank -
                                                                      1));
 
                 if (assumedCard != null && _assumedCardsOfOtherPlayer.Count != 0)
-                    possibleCardsToExtendRunOfTwo += _assumedCardsOfOtherPlayer[assumedCard].Certainty;
+                    possibleCardsToExtendRunOfTwo += 1f - _assumedCardsOfOtherPlayer[assumedCard].Certainty;
                 else possibleCardsToExtendRunOfTwo += 1f;
             }
 
@@ -526,12 +523,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                 int rankInBetween = (highestRank + lowestRank) / 2;
 
                 if (!cards
-                    .Any(c => ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween))) {
+                    .Any(c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) highestCard.GetData()).Suit && ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween))) {
                     IRegionObject assumedCard = _assumedCardsOfOtherPlayer.Keys.ToList().Find(
-                        c => ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween));
+                        c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) highestCard.GetData()).Suit && ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween));
 
                     if (assumedCard != null && _assumedCardsOfOtherPlayer.Count != 0)
-                        possibleCardsToExtendRunWithGap += _assumedCardsOfOtherPlayer[assumedCard].Certainty;
+                        possibleCardsToExtendRunWithGap += 1f - _assumedCardsOfOtherPlayer[assumedCard].Certainty;
                     else possibleCardsToExtendRunWithGap += 1f;
                 }
             }
@@ -567,12 +564,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                     }
 
                     if (!cards
-                        .Any(c => ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween))) {
+                        .Any(c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) highestCard.GetData()).Suit && ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween))) {
                         IRegionObject assumedCard = _assumedCardsOfOtherPlayer.Keys.ToList().Find(
-                            c => ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween));
+                            c => ((ClassicCard) c.GetData()).Suit == ((ClassicCard) highestCard.GetData()).Suit && ((ClassicCard) c.GetData()).Rank.Equals(rankInBetween));
 
                         if (assumedCard != null && _assumedCardsOfOtherPlayer.Count != 0)
-                            possibleCardsToExtendRunWithGap += _assumedCardsOfOtherPlayer[assumedCard].Certainty;
+                            possibleCardsToExtendRunWithGap += 1f - _assumedCardsOfOtherPlayer[assumedCard].Certainty;
                         else possibleCardsToExtendRunWithGap += 1f;
                     }
                 }
@@ -1062,8 +1059,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
         private Dictionary<IRegionObject, AssumedCardInformation> _assumedCardsOfOtherPlayer =
             new Dictionary<IRegionObject, AssumedCardInformation>();
         /// <summary>
-        /// Cached evaluation of the hand. DrawCardFromDiscardPile and GetCardToDiscard only rebuild
-        /// it while Hand is null. GetUselessnessValue and GetCardToDiscardOnKnock rebuild it every
+        /// Cached evaluation of the hand. DrawCardFromDiscardPile, GetCardToDiscard,
+        /// GetUselessnessValue and GetCardToDiscardOnKnock rebuild it every
         /// time.
         /// </summary>
         private GinRummyHand _latestHand = new GinRummyHand();
