@@ -68,6 +68,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 
 		private bool _secondDealFinished = false;
 		private bool _hasCreatedDiscardPile = false;
+		private bool _upturnMoved = false;
 
 		private bool _knockPhase = false;
 		private bool avatarsRepositioned = false;
@@ -307,6 +308,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 
 					List<IRegionObject> stockPile = CGManager.GetRegion(REGION_ID_STOCK_PILE).GetRegionObjectList();
 					IRegion discardPile = CGManager.GetRegion(REGION_ID_DISCARD_PILE);
+					_upturnMoved = true;
 					cgManager.MoveCardToRegion(stockPile.Last<IRegionObject>(), discardPile);
 
 					// Make the non dealer the active player and ask him to make the first move
@@ -520,10 +522,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 			if (CCGManager.IsDealing || !_secondDealFinished || !_hasCreatedDiscardPile) // ignore this even on second deal
 			{
 				Log("DetermineAIHandling::CCGManager.IsDealing  || !_secondDealFinished");
-				if (!_hasCreatedDiscardPile)
+				if (!_hasCreatedDiscardPile && !_upturnMoved && !CCGManager.IsDealing && _secondDealFinished
+					&& CGManager.GetRegion(REGION_ID_STOCK_PILE).GetRegionObjectList().Count > 0)
 				{
 					// only for AI
 					IRegion discardPile = CGManager.GetRegion(REGION_ID_DISCARD_PILE);
+					_upturnMoved = true;
 					cgManager.MoveCardToRegion(cgManager.GetRegion(REGION_ID_STOCK_PILE).GetRegionObjectList().Last<IRegionObject>(), discardPile);
 
 					// Make the non dealer the active player and ask him to make the first move
@@ -534,7 +538,7 @@ namespace JalvaNor.Bulldog.Game.GinRummy
 					) {
 					// Eleven cards mean the knocker has not yet discarded; with fewer the knock
 					// discard is done and melds still have to be laid.
-					if (CCGManager.GetRegion (REGION_ID_MAIN_PLAYER).GetRegionObjectList ().Count == 11) {
+					if (CCGManager.GetRegion (REGION_ID_MAIN_PLAYER).GetRegionObjectList ().Count == 11 || CCGManager.GetRegion (REGION_ID_OTHER_PLAYER).GetRegionObjectList ().Count == 11) {
 						// 1. Select a card to discard
 						// 2. Show cards
 						StartCoroutine (AutoShowCardsOnKnock (CCGManager.ActivePlayer, AUTOMATED_ACTION_TIME));
