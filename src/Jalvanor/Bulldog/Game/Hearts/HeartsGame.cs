@@ -355,9 +355,9 @@ namespace JalvaNor.Bulldog.Game.Hearts
                 {
                     foreach (CobraPlayer player in GameManager.Singleton.CurrentRoom.Players)
                     {
-                        // Every player, including those with a full pile, gets AI handling; the
-                        // count passed on is 3 minus what is already on the pile.
-                        if (cgManager.GetRegion(player, REGION_NAME_CARD_PASSING).GetRegionObjectList().Count <= 3)
+                        // Every player who hasn't sent ready yet gets AI handling; the count
+                        // passed on is 3 minus what is already on the pile.
+                        if (cgManager.ActivePlayers.Contains(player) && cgManager.GetRegion(player, REGION_NAME_CARD_PASSING).GetRegionObjectList().Count <= 3)
                         {
                             float remainingTimeForAction = GetAvatar(cgManager.ActivePlayer).GetRemainingTime();
                             ActivateAIHandling(player, PLAYER_ACTION_PASS_CARDS, remainingTimeForAction);
@@ -398,11 +398,10 @@ namespace JalvaNor.Bulldog.Game.Hearts
                             if (currentCount != 0)
                                 break;
 
-                            // Reads the next seat's pile, so this relies on the break above firing
-                            // before i reaches the last player; otherwise players[i + 1] goes past
-                            // the end of the list.
-                            currentCount = cgManager.GetRegion(players[i + 1], REGION_NAME_DISCARD_PILE).GetRegionObjectList().Count % 4;
-                            lastPileRegion = cgManager.GetRegion(players[i + 1], REGION_NAME_DISCARD_PILE).GetData().Id;
+                            // Reads each room player's pile in turn; the break above stops at the
+                            // first pile holding part of a trick.
+                            currentCount = cgManager.GetRegion(players[i], REGION_NAME_DISCARD_PILE).GetRegionObjectList().Count % 4;
+                            lastPileRegion = cgManager.GetRegion(players[i], REGION_NAME_DISCARD_PILE).GetData().Id;
                         }
 
                         List<IRegionObject> tableCards = cgManager.GetRegion(REGION_ID_TABLE).GetRegionObjectList();
@@ -1023,9 +1022,9 @@ namespace JalvaNor.Bulldog.Game.Hearts
 
             if (counterClockwise)
             {
-                string lastPlayer = cgManager.GetRegion(GameManager.Singleton.CurrentRoom.Players[maxPlayers - 1], REGION_NAME_HAND).GetData().Id;
+                string lastPlayer = string.Format("player-{0}", maxPlayers);
 
-                // Passing right from seat 1 wraps around to the hand region of the last player.
+                // Passing right from seat 1 wraps around to the hand region of the last seat.
                 string retval = (playerIndex > 1) ? string.Format("player-{0}", --playerIndex) : lastPlayer;
                 return retval;
             }
