@@ -301,6 +301,7 @@ namespace JalvaNor.Bulldog.Game.Jass
                 return;
             if (region.GetData().Id != "table")
                 return;
+            _myCardInfo = PlayerCardInfo.FindPlayerInList(_cardInfo, _me) ?? _myCardInfo;
             List<IRegionObject> tableCards = region.GetRegionObjectList();
             JassCard card = (JassCard)cv.GetData();
             JassCard winningCard = (JassCard)tableCards[0].GetData();
@@ -326,9 +327,9 @@ namespace JalvaNor.Bulldog.Game.Jass
             }
 
             _myCardInfo.knownCards.Remove(card);
-            // This uses getRankAtPosition without a suit, so in trump mode the index moves along
-            // the plain rank order even for trump cards.
-            if (card.Rank == getRankAtPosition(_bestIndexOfRankOfSuitLeft[card.Suit]))
+            // The index moves along the rank order of the card's suit, so in trump mode trump
+            // cards follow the trump rank order.
+            if (card.Rank == getRankAtPosition(_bestIndexOfRankOfSuitLeft[card.Suit], card.Suit))
             {
                 _bestIndexOfRankOfSuitLeft[card.Suit]++;
             }
@@ -550,7 +551,7 @@ namespace JalvaNor.Bulldog.Game.Jass
                 JassCard cNext = (JassCard)o.GetData();
                 // A card is a sure winner when its rank is at the best-remaining position of its
                 // suit.
-                if (cNext.Rank == getRankAtPosition(_bestIndexOfRankOfSuitLeft[cNext.Suit]))
+                if (cNext.Rank == getRankAtPosition(_bestIndexOfRankOfSuitLeft[cNext.Suit], cNext.Suit))
                 {
                     certainCards.Add(o);
                 }
@@ -599,7 +600,7 @@ namespace JalvaNor.Bulldog.Game.Jass
                         // The suit qualifies because this player holds the card one position below
                         // the best remaining. That card is excluded, so a lower card of the suit
                         // is led to draw out the top card.
-                        if (certainSuits.Contains(cNext.Suit) && cNext.Rank != getRankAtPosition(_bestIndexOfRankOfSuitLeft[cNext.Suit] + 1))
+                        if (certainSuits.Contains(cNext.Suit) && cNext.Rank != getRankAtPosition(_bestIndexOfRankOfSuitLeft[cNext.Suit] + 1, cNext.Suit))
                         {
                             //We remove the card because that would be a complete waste . I mean you always play the highest card first -.-
                             almostCertainCards.Add(o);
@@ -666,7 +667,7 @@ namespace JalvaNor.Bulldog.Game.Jass
             foreach (IRegionObject o in possibleMoves)
             {
                 JassCard cNext = (JassCard)o.GetData();
-                if (cNext.Rank == getRankAtPosition(_bestIndexOfRankOfSuitLeft[cNext.Suit] + offset))
+                if (cNext.Rank == getRankAtPosition(_bestIndexOfRankOfSuitLeft[cNext.Suit] + offset, cNext.Suit))
                 {
                     suits.Add(cNext.Suit);
                 }
