@@ -1341,6 +1341,8 @@ namespace JalvaNor.Bulldog.Game.Jass
 							}
 							break;
 						case "SetTrump":
+							if (!IsSentByHost(player))
+								break;
 							TRUMPMODE modeCast = (TRUMPMODE)data.GetInt("mode");
 							SUIT suitCast = (SUIT)data.GetInt("suit");
 							HandleSetTrump(modeCast, suitCast);
@@ -1357,6 +1359,8 @@ namespace JalvaNor.Bulldog.Game.Jass
 							}
 							break;
 						case "PassTrump":
+							if (!IsSentByHost(player))
+								break;
 							HandlePassTrump();
 							break;
 						case "RequestSetMeld":
@@ -1372,6 +1376,8 @@ namespace JalvaNor.Bulldog.Game.Jass
 							}
 							break;
 						case "SetMeld":
+							if (!IsSentByHost(player))
+								break;
 							CobraPlayer selectedPlayerCast = this.GetPlayerRefFromCobraObject(data, "player");
 							MeldInfo melToCast = MeldInfo.FromString(data.GetString("meld"));
 
@@ -1390,6 +1396,8 @@ namespace JalvaNor.Bulldog.Game.Jass
 							}
 							break;
 						case "SetTeamLastWinningMove":
+							if (!IsSentByHost(player))
+								break;
 							Team teamToCast = cgManager.GetTeamById(data.GetInt("team"));
 
 							HandleSetTeamLastWinningMove(teamToCast);
@@ -1447,6 +1455,11 @@ namespace JalvaNor.Bulldog.Game.Jass
 			// The room host also sends requests for computer and timed-out players.
 			return sender.Id() == claimedPlayer.Id() ||
 				sender.Id() == GameManager.Singleton.CurrentRoom.Master.Id();
+		}
+
+		private bool IsSentByHost(CobraPlayer sender)
+		{
+			return sender != null && sender.Id() == GameManager.Singleton.CurrentRoom.Master.Id();
 		}
 
 		private bool IsActivePlayer(CobraPlayer player)
