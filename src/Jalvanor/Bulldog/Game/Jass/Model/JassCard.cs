@@ -271,9 +271,8 @@ namespace JalvaNor.Bulldog.Game.Jass.Model
     	}
     	public override int GetHashCode ()
     	{
-    		// Reference-based hash while Equals compares by value, so equal instances can hash
-    		// differently in dictionaries or sets.
-    		return base.GetHashCode ();
+    		// Value-based hash from mode and suit, consistent with Equals.
+    		return unchecked(((int)this.trumpMode * 31) + (int)this.trump);
     	}    	
     }
     
