@@ -275,6 +275,21 @@ public class GamesPart2Tests
         }
     }
 
+    /// <summary>Kingen, hearts trump: a hand void in the led spades may play any of its trumps,
+    /// the two as well as the king, since each beats the led ten.</summary>
+    [Fact]
+    public void KingenTrumpContractAllowsEveryTrumpOnASuitTheHandLacks()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(KingenKey, "Kingen"))
+        {
+            Func<string, IRegionObject> card;
+            ClassicCardGameManager m = Dealt(s, out card);
+            List<IRegionObject> hand = new List<IRegionObject> { card("hearts_2"), card("hearts_13"), card("clubs_5") };
+            JalvaNor.Bulldog.Game.KingenGame.Contracts.TrumpContract contract = new JalvaNor.Bulldog.Game.KingenGame.Contracts.TrumpContract(m, SUIT.HEARTS);
+            Assert.Equal(new[] { "hearts_2", "hearts_13" }, contract.GetValidCards(hand, new List<IRegionObject> { card("spades_10") }).Select(c => c.GetData().Id));
+        }
+    }
+
     static bool Active(string name)
     {
         GameObject go = GameObject.Find(name);

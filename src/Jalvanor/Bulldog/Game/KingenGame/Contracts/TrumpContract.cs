@@ -62,7 +62,7 @@ namespace JalvaNor.Bulldog.Game.KingenGame.Contracts
 				foreach (IRegionObject trump in trumpCards)
 				{
 					ClassicCard card2 = (ClassicCard)trump.GetData ();
-					if (card1.InternalValue < card2.InternalValue)
+					if (card1.Suit != _trump || card1.InternalValue < card2.InternalValue)
 					{
 						validCards.Add (trump);
 					}
