@@ -767,7 +767,9 @@ namespace JalvaNor.Bulldog.Game.KingenGame {
             base.HandleOnCardEnterRegion(region, obj);
             switch (region.GetData().Id) {
             case REGION_ID_TABLE:
-                HandleCardEnterTable();
+                if (cgManager.IsMaster) {
+                    HandleCardEnterTable();
+                }
                 break;
             }
         }
