@@ -122,14 +122,13 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
                         doubletonGte10.Add(suit);
                     }
 
-                    // The same tracking as above, but its result is used by the "low card >= 6"
-                    // tier. The card returned there is still the highest top card over all
-                    // doubletons, and that card may belong to a suit that is not in doubletonGte6.
-                    if(doubletonHighestCardMaxGte6 == null || Utils.IsRankHigher(highestCard, Utils.GetRank(doubletonHighestCardMaxGte6))) //overwerite
+                    // The same tracking as above, but only over doubletons whose low card is >= 6,
+                    // because its result is used by the "low card >= 6" tier.
+                    if(Utils.IsRankHigher(lowestCard, 5) && (doubletonHighestCardMaxGte6 == null || Utils.IsRankHigher(highestCard, Utils.GetRank(doubletonHighestCardMaxGte6)))) //overwerite
                     {
                         doubletonHighestCardMaxGte6 = highestCard;
                     }
-                    else if(doubletonHighestCardMaxGte6 != null && Utils.GetRank(highestCard) == Utils.GetRank(doubletonHighestCardMaxGte6)) //when both are same
+                    else if(Utils.IsRankHigher(lowestCard, 5) && doubletonHighestCardMaxGte6 != null && Utils.GetRank(highestCard) == Utils.GetRank(doubletonHighestCardMaxGte6)) //when both are same
                     {
                         doubletonHighestCardMaxGte6_2Same = true;
                     }
@@ -791,17 +790,16 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
                 }
             }
 
-            // This iterates doubletonHighestLte4, whose members already have a top card <= 4, so
-            // the <= 8 filter never removes anything. This block therefore can only fire when the
-            // earlier doubleton tier has already returned.
+            // This iterates all suits and keeps the doubletons whose top card is <= 8. Those with
+            // a top card <= 4 were already handled by the earlier doubleton tier.
             List<SUIT> doubletonTripleHighestLte8 = new List<SUIT>();
             int lowestHighestCardDoubletonInternalValue = 20;
             SUIT lowestHighestCardDoubletonSuit = SUIT.NONE;
-            foreach (var suit in doubletonHighestLte4)
+            foreach (var suit in suitsOfAll)
             {
                 IRegionObject highestCard = Utils.GetHighestCardOfSuit(cards, suit);
                 int v = Utils.GetInternalValue(highestCard);
-                if(v <= 8)
+                if(v <= 8 && Utils.CountCardsOfSuit(cards, suit) == 2)
                 {
                     doubletonTripleHighestLte8.Add(suit);
                     if(v < lowestHighestCardDoubletonInternalValue)
