@@ -212,7 +212,9 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 					// inside the list.
 					IRegionObject card = Utils.GetLowestCardOfSuit (playerCards, suits_miserie_smaller10 [UnityEngine.Random.Range (0, suits_miserie_smaller10.Count)]);
 					Log ("Speel jouw laagste kaart van dat soort. " + card);
-					return card;
+					if (card != null) {
+						return card;
+					}
 				}
 			}
 
@@ -311,14 +313,13 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 
 
 
-				// suits_player gets one entry per matching card, so the same suit can appear more
-				// than once.
+				// suits_player gets one entry per suit shared with the misery player.
 				List<SUIT> suits_miserie = Utils.GetSuitsInCards (miserePlayerCards, ai, true);
 				List<SUIT> suits_player = new List<SUIT> ();
 
 				foreach (IRegionObject playerCard in playerCards) {
 					SUIT playerCardSuit = Utils.GetSuit (playerCard);
-					if (suits_miserie.Contains (playerCardSuit)) {
+					if (suits_miserie.Contains (playerCardSuit) && !suits_player.Contains (playerCardSuit)) {
 						suits_player.Add(playerCardSuit);
 					}
 				}
@@ -340,7 +341,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 								return Utils.GetHighestCardOfSuit (playerCards, s);
 							}
 							Log ("-- FAILSAFE -- enkel mogelijk als er suits zijn waarin je kaarten hebt waarin je hem niet kan vastzetten");
-							return null;
+							return Utils.GetHighestCardOfSuitsMin (playerCards, suits_player);
 						}
 						else {
 							Log ("Speel jouw hoogste kaart in het soort dat de speler nog heeft en waarvan je het minst aantal kaarten hebt");
