@@ -138,7 +138,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 			ClassicCard higherCard = (ClassicCard)winningCard.GetData();
 
 			bool bPlayerHasColor = Utils.CountCardsOfSuit(playerCards, cardColor.Suit) > 0;// Has player equal color?
-			bool bBuyedTrump = higherCard.Suit == ai.pTroef;
+			bool bBuyedTrump = higherCard.Suit == ai.pTroef && cardColor.Suit != ai.pTroef;
 
 			//Can player follow the suit of uitkomer?
 			this.Log("kan je volgen? " + bPlayerHasColor);
@@ -185,9 +185,9 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 							{
 								justBelowFromSecondHigh = Utils.GetCardJustBelowCard(playerCards, pHighPlayer);
 								// The card just below the second pHigh is only used when it still
-								// ranks above hc. Otherwise the second pHigh would be kept while
+								// ranks above the winning card. Otherwise the second pHigh would be kept while
 								// giving up the trick.
-								if(justBelowFromSecondHigh != null && ((ClassicCard)justBelowFromSecondHigh.GetData()).InternalValue > hc.InternalValue)
+								if(justBelowFromSecondHigh != null && ((ClassicCard)justBelowFromSecondHigh.GetData()).InternalValue > higherCard.InternalValue)
 								{
 									canPlayHigher = true;
 								}
