@@ -364,6 +364,10 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
                             }
                         }
                     }
+                    if (bestSuit == SUIT.NONE)
+                    {
+                        return pHighNonTrump[0];
+                    }
                     return Utils.GetHighestCardOfSuit(hand, bestSuit);
                 }
                 else
