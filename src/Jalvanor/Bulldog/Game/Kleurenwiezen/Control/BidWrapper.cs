@@ -112,6 +112,15 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.Control
 			_dealer = dealer;
 		}
 
+		private static void ReplacePlayer(List<CobraPlayer> list, CobraPlayer oldPlayer, CobraPlayer newPlayer)
+		{
+			for(int i = 0; i < list.Count; i++)
+			{
+				if(list[i] == oldPlayer)
+					list[i] = newPlayer;
+			}
+		}
+
 		/// <summary>
 		/// Moves all bid state from a leaving player to a replacement. It refuses if the old player
 		/// has no seat or the new one already has one.
@@ -130,15 +139,11 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.Control
 			_playerBids.Add(newPlayer.Id(), bid);
 			_bidVisuals.Remove(oldPlayer.Id());
 			_bidVisuals.Add(newPlayer.Id(), bidVisual);
-			// The new player is added to every misere list even when the old player was not in it.
-			_lastGrandMiserieBidPlayers.Remove(oldPlayer);
-			_lastGrandMiserieBidPlayers.Add(newPlayer);
-			_lastOpenMiserieBidPlayers.Remove(oldPlayer);
-			_lastOpenMiserieBidPlayers.Add(newPlayer);
-			_lastPiccoloBidPlayers.Remove(oldPlayer);
-			_lastPiccoloBidPlayers.Add(newPlayer);
-			_lastSmallMiserieBidPlayers.Remove(oldPlayer);
-			_lastSmallMiserieBidPlayers.Add(newPlayer);
+			// The new player takes the old player's place in each misere list it appears in.
+			ReplacePlayer(_lastGrandMiserieBidPlayers, oldPlayer, newPlayer);
+			ReplacePlayer(_lastOpenMiserieBidPlayers, oldPlayer, newPlayer);
+			ReplacePlayer(_lastPiccoloBidPlayers, oldPlayer, newPlayer);
+			ReplacePlayer(_lastSmallMiserieBidPlayers, oldPlayer, newPlayer);
 			if(_lastBidPlayer != null && _lastBidPlayer.Value == oldPlayer.Id())
 			{
 				_lastBidPlayer = newPlayer.Id();
