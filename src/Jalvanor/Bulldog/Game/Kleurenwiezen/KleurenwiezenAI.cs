@@ -115,6 +115,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen {
             this.pVolgers = 3;
             this.pNumTricks = 0;
             this.pNotSuit = new Dictionary<int, List<SUIT>>();
+            this._aiBase = null;
 
             this.pHigh.Add(SUIT.DIAMONDS, 1);
             this.pHigh.Add(SUIT.SPADES, 1);
@@ -303,8 +304,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen {
 
         /// <summary>
         /// Created lazily on first use, so the winning bid must be settled before any card is asked
-        /// for. After that the choice is fixed even if the bid changes, because ResetAI does not
-        /// clear it.
+        /// for. After that the choice is fixed until ResetAI clears it.
         /// </summary>
         private KleurenwiezenAIBase AIBase {
             get {
