@@ -235,9 +235,9 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 						}
 
 
-						// At most one opponent played a non-trump card on this player's trump
+						// Both opponents played a non-trump card on this player's trump
 						// lead, so the counter gets two more on top of the one added above.
-						if (numOtherSuits < 2)
+						if (numOtherSuits == 2)
 						{
 							ai.pNumRoundsPlayedTrump += 2;
 							Log("pNumRoundsPlayedTrump wordt: " + ai.pNumRoundsPlayedTrump + " voor speler: " + ccgManager.Me.Name()
