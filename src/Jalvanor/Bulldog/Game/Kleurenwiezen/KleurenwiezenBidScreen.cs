@@ -34,6 +34,9 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 
 		private BaseGameButton[] currentButtons;
 
+		private Color enabledLabelColor;
+		private bool labelColorKnown;
+
 		protected void Awake()
 		{
 			var data = new List<UILegacyPickerViewItemData>();
@@ -112,12 +115,22 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 					gm._tricks = 13;
 				}
 
-				// Rows are greyed out but not re-enabled here, so a row disabled once stays
-				// disabled unless the picker rebuilds it.
+				if (!labelColorKnown)
+				{
+					enabledLabelColor = gm.GetComponent<UILegacyPickerViewItem>().label.Textmesh.color;
+					labelColorKnown = true;
+				}
+
+				// Rows are greyed out when impossible and restored when possible again.
 				if (!gm.IsPossible(Bids))
 				{
 					gm.GetComponent<Toggle>().interactable = false;
 					gm.GetComponent<UILegacyPickerViewItem>().label.Textmesh.color = new Color(0.4f, 0.4f, 0.4f);
+				}
+				else
+				{
+					gm.GetComponent<Toggle>().interactable = true;
+					gm.GetComponent<UILegacyPickerViewItem>().label.Textmesh.color = enabledLabelColor;
 				}
 			};
 
@@ -194,6 +207,8 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 		public void ShowChooseBid()
 		{
 			Interactable = true;
+			// Each bid starts without a pending abondance or slam.
+			CurrentBidButton = null;
 
 			var screenButtons = new[]{
 				HeartsButton, DiamondsButton, ClubsButton, SpadesButton,
