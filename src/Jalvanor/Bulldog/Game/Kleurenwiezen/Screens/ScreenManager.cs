@@ -89,8 +89,8 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.Screens
 
         private IEnumerator SwitchScreens(IScreen oldFront, IScreen newFront)
         {
-            // Waits only one frame, so a switch still running can overlap with this one.
-            if (_animating)
+            // Waits until any switch still running has finished.
+            while (_animating)
             {
                 yield return null;
             }
