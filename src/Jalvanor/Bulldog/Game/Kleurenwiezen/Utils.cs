@@ -277,7 +277,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 			{
 				if (card.GetOwner() != null)
 				{
-					if (card.GetOwner().Id() != opponentsTeamMember.Id())
+					if (card.GetOwner().Id() == opponentsTeamMember.Id())
 					{
 						if (card.GetOwner().Id () != p.Id())
 						{
