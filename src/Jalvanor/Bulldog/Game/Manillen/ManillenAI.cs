@@ -492,7 +492,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 			if (!GetUnplayedCards().Contains(ccv)) return false;
 			foreach (PlayerAIData data in players) {
 				if (!game.CGManager.AreTeamMates(ccv.GetOwner(), game.CGManager.GetPlayerById(data.ID))) {
-					return DoOpponentsHaveCard(p, cc.Suit, cc.Rank);
+					return DoOpponentsHaveHigherCard(p, cc);
 				}
 			}
 			return false;
