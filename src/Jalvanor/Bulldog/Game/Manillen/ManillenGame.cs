@@ -270,7 +270,8 @@ namespace JalvaNor.Bulldog.Game.Manillen
 					}
 				
 					// Update the information about the winner of the last trick
-					_winnerLastTrick = region.GetPlayer();
+					List<IRegionObject> lastTrickCards = region.GetRegionObjectList().Skip(region.GetRegionObjectList().Count - 4).Reverse().ToList();
+					_winnerLastTrick = ManillenUtil.CalculateWinningCard(lastTrickCards, trump).GetOwner();
 				}
 			}
 			
