@@ -18,7 +18,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 			// Legal only if the card is among the valid cards exactly once and its owner has not
 			// already put a card on the table this trick.
 			return GetValidCards(ccgManager, trumpSuit, player, tableCards, cardToCheck).Count((IRegionObject value) => value.GetData().Id == cardToCheck.GetData().Id) == 1
-				&& tableCards.Count(value => value.GetOwner().Id() == cardToCheck.GetOwner().Id()) == 0;
+				&& tableCards.Count(value => value.GetOwner().Id() == cardToCheck.GetOwner().Id() && value.GetData().Id != cardToCheck.GetData().Id) == 0;
 		}
 		public static List<IRegionObject> GetPossibleCardsToPlay(ClassicCardGameManager ccgManager, SUIT trumpSuit, CobraPlayer player, List<IRegionObject> tableCards)
 		{
