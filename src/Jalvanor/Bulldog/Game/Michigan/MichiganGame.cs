@@ -250,9 +250,10 @@ namespace JalvaNor.Bulldog.Game.Michigan
                     return;
                 }
             }
-            else if (_lastPlayedCard == null)
+            if (_lastPlayedCard == null)
             {
                 ActivateAIHandling(activePlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                return;
             } else if (MichiganUtil.IsStopCard(cgManager, _lastPlayedCard))
             {
                 if (IsAPlayerOutOfCards()) return;
@@ -260,6 +261,7 @@ namespace JalvaNor.Bulldog.Game.Michigan
                 if (_lastPlayedCard.GetOwner().Id() == activePlayer.Id())
                 {
                     ActivateAIHandling(activePlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME);
+                    return;
                 }
                 else
                 {
