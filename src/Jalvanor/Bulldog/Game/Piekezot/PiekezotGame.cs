@@ -356,9 +356,9 @@ namespace JalvaNor.Bulldog.Game.Piekezot
                     }
                 }
 
-                // A table drop is allowed when the hand holds exactly two cards of this value, or
-                // when the table holds exactly one. Three of a value in hand is refused here.
-                return (sameHand == 2 || sameGround == 1);
+                // A table drop is allowed when the hand holds two or more cards of this value, or
+                // when the table holds exactly one.
+                return (sameHand >= 2 || sameGround == 1);
             }
 
             if (REGION_NAME_HAND.Equals(region.GetData().Name))
