@@ -133,7 +133,7 @@ namespace JalvaNor.Bulldog.Game.Piekezot.Screens
         /// </summary>
         public IEnumerator SwitchScreens(IScreen oldScreen, IScreen newScreen)
         {
-            if (this._bAnimating == true)
+            while (this._bAnimating == true)
             {
                 yield return null;
             }
