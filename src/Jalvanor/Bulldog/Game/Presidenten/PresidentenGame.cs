@@ -985,16 +985,19 @@ namespace JalvaNor.Bulldog.Game.Presidenten
                 Debt debt = _roomData.PlayerDebts[_roomData.FirstPlayer.Id()];
                 debt.DebtsPayed++;
 
-                // A card arriving in the scum's hand ends the pre-game right away. The scum's hand
+                // The card that completes the president's debt ends the pre-game. The scum's hand
                 // is closed to further drops and the president is activated to lead the first
                 // trick.
-                _roomData.State = RoomData.GAME_4_REEL;
-
-                cgManager.GetRegion( _roomData.LastPlayer, REGION_NAME_HAND ).GetData().CanDropCards = false;
-
-                if( cgManager.IsMaster )
+                if( debt.DebtsPayed >= Mathf.Abs( debt.DebtAmount ) )
                 {
-                    cgManager.ActivatePlayer(_roomData.FirstPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
+                    _roomData.State = RoomData.GAME_4_REEL;
+
+                    cgManager.GetRegion( _roomData.LastPlayer, REGION_NAME_HAND ).GetData().CanDropCards = false;
+
+                    if( cgManager.IsMaster )
+                    {
+                        cgManager.ActivatePlayer(_roomData.FirstPlayer, PLAYER_ACTION_THROW_CARD, DEFAULT_ACTION_TIME, true);
+                    }
                 }
 
                 ClearGameTextMessage();
