@@ -271,8 +271,8 @@ namespace JalvaNor.Bulldog.Game.Presidenten.Utils
 				PlayerPassed.Remove(oldPlayer.Id());
 			}
 
-			// PlayerDebts is only created by CalculateCardDebt, so this needs that call first.
-			if (PlayerDebts.ContainsKey(oldPlayer.Id()))
+			// PlayerDebts is only created by CalculateCardDebt, so it may still be null here.
+			if (PlayerDebts != null && PlayerDebts.ContainsKey(oldPlayer.Id()))
 			{
 				PlayerDebts.Add(newPlayer.Id(), PlayerDebts[oldPlayer.Id()]);
 				PlayerDebts.Remove(oldPlayer.Id());
