@@ -214,9 +214,9 @@ namespace JalvaNor.Bulldog.Game.Rage
 				// get highest card not trump
 				LogEntry("highest card in other suit");
 				var possibleCards = playerCards.Where(c => !RageUtil.EqualSuits(RageUtil.Suit(c.GetData()), trump));
-				// Returns null when every card in the hand is trump, since the filter leaves
-				// nothing.
-				return GetHighestCard(possibleCards);
+				// When every card in the hand is trump the filter leaves nothing, so the lowest
+				// card is played instead.
+				return GetHighestCard(possibleCards) ?? GetLowestCard(playerCards);
 			}
 
 			// only valid options
