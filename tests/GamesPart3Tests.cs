@@ -56,6 +56,15 @@ public class GamesPart3Tests
         Assert.All(lines, line => Assert.Contains("OK", line));
     }
 
+    [Fact]
+    public void RummyOffersEachSequenceOfTheHandOnce()
+    {
+        ClassicCardGameManager manager = LoadGame("GameConfig/Layout/rummy", "GameConfig/DeckData/rummy_data");
+        List<IRegionObject> deck = manager.GetRegion("deck").GetRegionObjectList();
+        List<IRegionObject> hand = new[] { "hearts_4", "hearts_5", "hearts_6", "clubs_9" }.Select(id => deck.First(c => c.GetData().Id == id)).ToList();
+        Assert.Single(RummyUtil.GetGroupsAndSequences(hand), m => m.Value == MeldType.SEQUENCE);
+    }
+
     /// <summary>
     /// A Rummy practice round as a person plays it: a card drawn by a drag from the stock, or from
     /// the discard pile when its top card may come to a meld; melds laid on the table and

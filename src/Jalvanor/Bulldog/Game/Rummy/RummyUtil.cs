@@ -331,7 +331,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
                 validmelds.Add(item, MeldType.GROUP);
             }
 
-            valid = new List<List<IRegionObject>>(GetSequences(hand));
+            valid = new List<List<IRegionObject>>();
             valid.AddRange(GetSequences(hand));
             foreach (var item in valid)
             {
