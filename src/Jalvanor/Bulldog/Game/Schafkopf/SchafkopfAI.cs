@@ -70,12 +70,13 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         }
 
         /// <summary>
-        /// Prepares for a new round. calledSuit, calledAceFallen and fallenTrumps are not reset
+        /// Prepares for a new round. calledSuit and calledAceFallen are not reset
         /// here, so callers must set or overwrite them before the next round.
         /// </summary>
         public void ResetAI()
         {
             trumpSuit = SUIT.NONE;
+            fallenTrumps = 0;
             players.Clear();
             deck.Clear();
             playedCards.Clear();
@@ -227,7 +228,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                     // of other suits survive this filter. GetHighestTrumpInCards then considers
                     // only Obers, Unters and trump-suit cards.
                     validTrumps.RemoveAll(c => ((ClassicCard)c.GetData()).Suit == trumpSuit && (((ClassicCard)c.GetData()).Rank == 10 || ((ClassicCard)c.GetData()).Rank == 1));
-                    if (validTrumps.Count > 0)
+                    if (SchafkopfUtil.TrumpInCards(validTrumps, trumpSuit, chosenGametype))
                     {
                         return GetHighestTrumpInCards(validTrumps);
                     }
@@ -240,7 +241,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                         {
 
                             // play lowest trump 
-                            if (((ClassicCard)GetLowestTrumpInCards(validcards).GetData()).Rank == 10)
+                            if (SchafkopfUtil.TrumpInCards(validcards, trumpSuit, chosenGametype) && ((ClassicCard)GetLowestTrumpInCards(validcards).GetData()).Rank == 10)
                             {
                                 return GetHighestCardOfNonTrumpInCards(validcards);
                             }
@@ -296,6 +297,11 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 
                         if (!OpponentsMightHaveTrumpInHands(player))
                         {
+
+                            if (!SchafkopfUtil.NonTrumpInCards(validcards, trumpSuit, chosenGametype))
+                            {
+                                return GetLowestTrumpInCards(validcards);
+                            }
 
                             IRegionObject card = GetHighestCardOfNonTrumpInCards(validcards);
 
@@ -985,10 +991,9 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 
                                     // exclude gentle men and arise value
                                     List<IRegionObject> noGentleMenCards = new List<IRegionObject>(validcards);
-                                    // Removes from validcards itself, which the caller still
-                                    // holds, rather than from the copy. The check on the next line
-                                    // tests the unfiltered copy.
-                                    validcards.RemoveAll(c => ((ClassicCard)c.GetData()).Value >= 10);
+                                    // Removes cards worth 10 or more from the copy, which the
+                                    // check on the next line tests.
+                                    noGentleMenCards.RemoveAll(c => ((ClassicCard)c.GetData()).Value >= 10);
                                     if (SchafkopfUtil.NonTrumpInCards(noGentleMenCards, trumpSuit, chosenGametype))
                                     {
                                         return GetLowestCardOfNonTrumpInCards(validcards);
@@ -1220,6 +1225,11 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 }
                 else
                 {
+
+                    if (!SchafkopfUtil.NonTrumpInCards(validcards, trumpSuit, chosenGametype))
+                    {
+                        return GetLowestTrumpInCards(validcards);
+                    }
 
                     IRegionObject card = GetHighestCardOfNonTrumpInCards(validcards);
 
@@ -1534,7 +1544,11 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                         }
                         else
                         {
-                            return GetLowestTrumpInCards(validcards);
+                            if (SchafkopfUtil.TrumpInCards(validcards, trumpSuit, chosenGametype))
+                            {
+                                return GetLowestTrumpInCards(validcards);
+                            }
+                            return GetLowestCardOfNonTrumpInCards(validcards);
                         }
                     }
                 }
@@ -1602,7 +1616,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 
                         // A trick worth at most 7 points is not worth a trump. The player discards
                         // a plain card under 10 instead.
-                        if (trickpoints <= 7)
+                        if (trickpoints <= 7 && SchafkopfUtil.NonTrumpInCards(validcards, trumpSuit, chosenGametype))
                         {
                             // trick has no big value, play lowest
                             IRegionObject card = GetLowestCardOfNonTrumpInCards(validcards);
@@ -2137,9 +2151,10 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             List<IRegionObject> noTrumpcards = new List<IRegionObject>(cards);
             // In Wenz only the Unters are trumps. In other games all Obers/Unters are removed
-            // here. Cards of the trump suit itself are not removed, so a trump-suit card can be
-            // returned as "non trump".
+            // here, and cards of the trump suit too while a plain card is left.
             noTrumpcards.RemoveAll(c => chosenGametype != SCHAFKOPFGAMETYPE.WENZ && chosenGametype != SCHAFKOPFGAMETYPE.WENZTOUT ? SchafkopfUtil.IsGentleMenCard((ClassicCard)c.GetData()) : ((ClassicCard)c.GetData()).Rank == 11);
+            if (chosenGametype != SCHAFKOPFGAMETYPE.WENZ && chosenGametype != SCHAFKOPFGAMETYPE.WENZTOUT && noTrumpcards.Exists(c => ((ClassicCard)c.GetData()).Suit != trumpSuit))
+                noTrumpcards.RemoveAll(c => ((ClassicCard)c.GetData()).Suit == trumpSuit);
             noTrumpcards.Sort((x, y) => ((ClassicCard)x.GetData()).InternalValue.CompareTo(((ClassicCard)y.GetData()).InternalValue));
             noTrumpcards.Reverse();
 
@@ -2152,6 +2167,8 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
         {
             List<IRegionObject> noTrumpcards = new List<IRegionObject>(cards);
             noTrumpcards.RemoveAll(c => chosenGametype != SCHAFKOPFGAMETYPE.WENZ && chosenGametype != SCHAFKOPFGAMETYPE.WENZTOUT ? SchafkopfUtil.IsGentleMenCard((ClassicCard)c.GetData()) : ((ClassicCard)c.GetData()).Rank == 11);
+            if (chosenGametype != SCHAFKOPFGAMETYPE.WENZ && chosenGametype != SCHAFKOPFGAMETYPE.WENZTOUT && noTrumpcards.Exists(c => ((ClassicCard)c.GetData()).Suit != trumpSuit))
+                noTrumpcards.RemoveAll(c => ((ClassicCard)c.GetData()).Suit == trumpSuit);
             noTrumpcards.Sort((x, y) => ((ClassicCard)x.GetData()).InternalValue.CompareTo(((ClassicCard)y.GetData()).InternalValue));
 
             return noTrumpcards[0];
