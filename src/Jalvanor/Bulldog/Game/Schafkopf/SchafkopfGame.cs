@@ -704,7 +704,10 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                     }
                     if (numberOfPasses == 4)
                     {
-                        SendRequestRedeal();
+                        if (cgManager.IsMaster)
+                        {
+                            SendRequestRedeal();
+                        }
                     }
                     else if (cgManager.IsMaster)
                     {
