@@ -366,6 +366,26 @@ public class GamesPart4Tests
         }
     }
 
+    /// <summary>Schafkopf's ace game with clubs called: the Ober of clubs led is a trump, so the
+    /// holder of the clubs ace answers with a trump, not with the ace.</summary>
+    [Fact]
+    public void SchafkopfAceGameAnswersATrumpLeadWithATrump()
+    {
+        Host.Reset();
+        SceneTable.CameraRig();
+        ClassicCardGameManager manager = LoadDeck("GameConfig/Layout/Schafkopf", "GameConfig/DeckData/Schafkopf_data_gentlemen");
+        CobraPlayer player = CobraPlayer.CreateAIPlayer("ai1");
+        IRegion hand = manager.GetRegion("player-2");
+        hand.SetPlayer(player);
+        Func<string, JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> card = id => manager.GetRegion("deck").GetRegionObjectList().First(c => c.GetData().Id == id);
+        foreach (string id in new[] { "clubs_1", "clubs_9", "hearts_9" }) card(id).SetCurrentRegion(hand);
+        List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> led = new List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject> { card("clubs_12") };
+        // The game's rules helper (internal to the game) as the table asks it.
+        object valid = typeof(SchafkopfGame).Assembly.GetType("JalvaNor.Bulldog.Game.Schafkopf.SchafkopfUtil").GetMethod("GetPossibleCardsToPlay")
+            .Invoke(null, new object[] { manager, SCHAFKOPFGAMETYPE.ACEGAME, player, led, JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT.CLUBS });
+        Assert.Equal(new[] { "hearts_9" }, ((List<JalvaNor.Cobra.Game.View.RegionObject.IRegionObject>)valid).Select(c => c.GetData().Id));
+    }
+
     [Fact]
     public void SchafkopfGameTypesRiseInStrength()
     {

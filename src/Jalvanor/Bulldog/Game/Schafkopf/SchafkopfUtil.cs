@@ -295,16 +295,16 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 
 			// As leader in an ace game, a hand with four or more chosen-suit cards may lead
 			// anything. Otherwise, a hand that holds the chosen suit's ace may lead that suit only
-			// with the ace, so its other chosen-suit cards are removed. This count does not leave
-			// out gentlemen cards, unlike the counts below.
+			// with the ace, so its other non-gentlemen chosen-suit cards are removed. This count
+			// leaves out gentlemen cards, like the counts below.
 			if (tableCards.Count == 0) {
 				//I am the leader->return valid cards
 				//Keep only the ace of chosenSuit if we have fewer than four cards in chosen suit
-				if (handCards.FindAll(c => ((ClassicCard)c.GetData ()).Suit == chosenSuit).Count>=4) {
+				if (handCards.FindAll(c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && !IsGentleMenCard ((ClassicCard)c.GetData ())).Count>=4) {
 					return handCards;
 				}
 				if (handCards.Exists(c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && ((ClassicCard)c.GetData ()).Rank == 1)) {
-					handCards.RemoveAll (c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && ((ClassicCard)c.GetData ()).Rank != 1);
+					handCards.RemoveAll (c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && ((ClassicCard)c.GetData ()).Rank != 1 && !IsGentleMenCard ((ClassicCard)c.GetData ()));
 
 				}
 				return handCards;
@@ -314,7 +314,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 			ClassicCard firstCard = (ClassicCard)tableCards [0].GetData ();
 			// The chosen suit was led and this hand holds its ace. The branch always returns here,
 			// whichever of its two cases applies.
-			if (firstCard.Suit == chosenSuit && handCards.Exists(c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && ((ClassicCard)c.GetData ()).Rank == 1)) {
+			if (firstCard.Suit == chosenSuit && !IsGentleMenCard (firstCard) && handCards.Exists(c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && ((ClassicCard)c.GetData ()).Rank == 1)) {
 
 				//If I have at least 4 other cards in the chosen suit, I am only allowed to play those
 				if (handCards.FindAll(c => ((ClassicCard)c.GetData ()).Suit == chosenSuit && !IsGentleMenCard ((ClassicCard)c.GetData ())).Count>=4) {
