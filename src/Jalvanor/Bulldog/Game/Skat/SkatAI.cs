@@ -758,8 +758,8 @@ namespace JalvaNor.Bulldog.Game.Skat
 		{
 			List<IRegionObject> allCards = this.GetUnplayedCards();
 			allCards.RemoveAll((IRegionObject value) => ownCards.Contains(value));
-			List<IRegionObject> player1Cards = allCards;
-			List<IRegionObject> player2Cards = allCards;
+			List<IRegionObject> player1Cards = new List<IRegionObject>(allCards);
+			List<IRegionObject> player2Cards = new List<IRegionObject>(allCards);
 			List<IRegionObject> sharedCards = new List<IRegionObject>();
 			bool first = true;
 			foreach (SkatPlayerAIData searchPlayer in this._players)
@@ -877,8 +877,8 @@ namespace JalvaNor.Bulldog.Game.Skat
 			List<IRegionObject> ownCards = this.GetTrumpCards(playableCards);
 			List<IRegionObject> allCards = this.TrumpCardsLeft();
 			allCards.RemoveAll((IRegionObject value) => ownCards.Contains(value));
-			List<IRegionObject> player1Cards = allCards;
-			List<IRegionObject> player2Cards = allCards;
+			List<IRegionObject> player1Cards = new List<IRegionObject>(allCards);
+			List<IRegionObject> player2Cards = new List<IRegionObject>(allCards);
 			List<IRegionObject> sharedCards = new List<IRegionObject>();
 			foreach (SkatPlayerAIData searchPlayer in this._players)
 			{
@@ -971,8 +971,8 @@ namespace JalvaNor.Bulldog.Game.Skat
 			List<IRegionObject> allCards = this.TrumpCardsLeft();
 			allCards.RemoveAll((IRegionObject value) => ownCards.Contains(value));
 			bool first = true;
-			List<IRegionObject> player1Cards = allCards;
-			List<IRegionObject> player2Cards = allCards;
+			List<IRegionObject> player1Cards = new List<IRegionObject>(allCards);
+			List<IRegionObject> player2Cards = new List<IRegionObject>(allCards);
 			List<IRegionObject> sharedCards = new List<IRegionObject>();
 			foreach (SkatPlayerAIData searchPlayer in this._players)
 			{
@@ -1149,10 +1149,9 @@ namespace JalvaNor.Bulldog.Game.Skat
 			int yeySimulations = 0;
 			for (int i = 0; i < simulations; i++)
 			{
-				// This takes the declarer's own CertainCards list, not a copy. Dealt cards are
-				// added to it and later removed again by the RemoveAll at the end of the run, so
-				// that cleanup must stay.
-				declarerCards = this.GetDeclarer().CertainCards;
+				// This takes a copy of the declarer's CertainCards list, so dealt cards and the
+				// filters below never change the known list.
+				declarerCards = new List<IRegionObject>(this.GetDeclarer().CertainCards);
 				// The declarer is filled up to our own hand size, since everyone holds the same
 				// number of cards during play.
 				int count = ownCards.Count - declarerCards.Count;
@@ -2001,8 +2000,8 @@ namespace JalvaNor.Bulldog.Game.Skat
 				dictionary[((ClassicCard)card.GetData()).Suit.ToString()].Add(card);
 			}
 			// All suits are scanned at each score before decreasing it, so two suits can add at
-			// the same score and overshoot maxAmount. The block after the loop trims one card of
-			// that last score.
+			// the same score and overshoot maxAmount. The block after the loop trims the surplus
+			// cards of that last score.
 			int score = 10;
 			while (bestCards.Count < maxAmount && score > 0)
 			{
@@ -2020,7 +2019,7 @@ namespace JalvaNor.Bulldog.Game.Skat
 				}
 				score--;
 			}
-			if (bestCards.Count > maxAmount)
+			while (bestCards.Count > maxAmount)
 			{
 				score++;
 				bestCards.Remove(bestCards.FindAll((IRegionObject value) => ((ClassicCard)value.GetData()).Value == score).First<IRegionObject>());
