@@ -1388,7 +1388,7 @@ namespace JalvaNor.Bulldog.Game.Skat
 				{
 					CobraPlayer player = GetPlayerRefFromCobraObject (data, "player");
 					string suit = data.GetString ("suit");
-					HandleChooseTrump (player, suit, _schneider, _schwarz, _open);
+					HandleChooseTrump (player, suit, data.GetBool ("schneider"), data.GetBool ("schwarz"), data.GetBool ("open"));
 					break;
 				}
 			case "NextDeal":
