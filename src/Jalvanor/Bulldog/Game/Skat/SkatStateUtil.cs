@@ -54,9 +54,8 @@ namespace JalvaNor.Bulldog.Game.Skat
 		public void AddFollowNode(CobraPlayer player)
 		{
 			JSONObject node = CreateNode("bid", null, "follow-or-pass", player);
-			// Writes "pass", exactly as AddPassFollowNode does, so the log cannot tell a follow
-			// apart from a pass.
-			node.AddField("value", "pass");
+			// Writes "follow", so the log can tell a follow apart from a pass.
+			node.AddField("value", "follow");
 
 			this.AddNode(node);
 		}
