@@ -17,12 +17,13 @@ namespace JalvaNor.Bulldog.Game.Skat
 		public void ShowButton()
 		{
 			EnableButton();
+			BackGround.SetActive(false);
 			this.gameObject.SetActive(true);
 		}		
 
 		/// <summary>
-		/// The background is only switched on here. The player's own view (ShowButton) leaves it as
-		/// it was.
+		/// The background is only switched on here. The player's own view (ShowButton) switches it
+		/// off.
 		/// </summary>
 		public void ShowBeingTaken(CobraPlayer player)
 		{		
