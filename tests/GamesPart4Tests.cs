@@ -366,6 +366,21 @@ public class GamesPart4Tests
         }
     }
 
+    /// <summary>A declarer who makes 90 card points plays schneider; one who makes only 30 is
+    /// schneider himself.</summary>
+    [Fact]
+    public void SkatGameValueCountsSchneiderAt90AndAt30()
+    {
+        using (ClassicGameSession session = new ClassicGameSession(SkatKey, "Skat"))
+        {
+            SkatUtil util = new SkatUtil((ClassicCardGameManager)session.Game.CGManager, 0f);
+            util.SetGame(JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT.HEARTS.ToString());
+            // Hearts (10), with 1: game 1, matador 1, schneider 1.
+            Assert.Equal(30, util.CalculateGameValue(1, 90, 8));
+            Assert.Equal(-60, util.CalculateGameValue(1, 30, 2));
+        }
+    }
+
     /// <summary>Schafkopf's ace game with clubs called: the Ober of clubs led is a trump, so the
     /// holder of the clubs ace answers with a trump, not with the ace.</summary>
     [Fact]

@@ -215,6 +215,11 @@ namespace JalvaNor.Bulldog.Game.Skat
         {
             this._gameState.Reset();
             this._bidValue = 0;
+            this._schneiderDeclared = false;
+            this._schwarzDeclared = false;
+            this._open = false;
+            this._declarer = null;
+            this._lastTrickWinningPlayer = null;
         }
 
         /**
@@ -354,7 +359,7 @@ namespace JalvaNor.Bulldog.Game.Skat
         {
             int gameValue;
             int amountOfMultipliers = 1;
-            if (this._suit != SUIT.NONE.ToString())
+            if (suit != SUIT.NONE.ToString())
             {
                 gameValue = this.baseValues[suit];
                 amountOfMultipliers += this.AmountOfMatadors(cardsInHand);
@@ -370,7 +375,7 @@ namespace JalvaNor.Bulldog.Game.Skat
                 {
                     amountOfMultipliers += 2;
                 }
-                if (this._open)
+                if (open)
                 {
                     amountOfMultipliers += 1;
                 }
@@ -433,15 +438,15 @@ namespace JalvaNor.Bulldog.Game.Skat
                 if (this._schneiderDeclared)
                 {
                     amountOfMultiplicators += 1;
-                    if (valueOfTricks <= 90)
+                    if (valueOfTricks < 90)
                     {
                         losing = true;
                     }
-                } if (valueOfTricks > 90)
+                } if (valueOfTricks >= 90)
                 {
                     amountOfMultiplicators += 1;
                 }
-                else if (valueOfTricks < 30)
+                else if (valueOfTricks <= 30)
                 {
                     amountOfMultiplicators += 1;
                 }
@@ -539,9 +544,12 @@ namespace JalvaNor.Bulldog.Game.Skat
             {
                 valueOfTricks += card.GetData().Value;
             }
-            foreach (IRegionObject card in skatCards)
+            if (skatCards != null)
             {
-                valueOfTricks += card.GetData().Value;
+                foreach (IRegionObject card in skatCards)
+                {
+                    valueOfTricks += card.GetData().Value;
+                }
             }
             return this.CalculateGameValue(this._amountOfMatadors, valueOfTricks, amountOfTricks);
         }
