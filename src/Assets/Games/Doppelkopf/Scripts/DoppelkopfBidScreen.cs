@@ -26,6 +26,8 @@ namespace Assets.Games.Doppelkopf.Scripts
 
 		public UILegacyPickerView SpecialsPicker;
 
+		private Color? specialsLabelColor;
+
 		public DoppelkopfBidScreen ()
 		{
 		}
@@ -48,10 +50,15 @@ namespace Assets.Games.Doppelkopf.Scripts
 			List<UILegacyPickerViewItemData> specials = specialsList;
 
 
-			// Runs for each picker row. Marriage and poverty are greyed out and made
-			// non-interactive when the rules forbid them for the local player; other rows are left
-			// unchanged.
+			// Runs for each picker row. Every row is restored first; marriage and poverty are then
+			// greyed out and made non-interactive when the rules forbid them for the local player.
 			SpecialsPicker.OnRectTransformAtIndex += (UILegacyGridView uiGridView, RectTransform rt, int index) => {
+				var itemLabel = rt.gameObject.GetComponent<UILegacyPickerViewItem>().label.Textmesh;
+				if (!specialsLabelColor.HasValue) {
+					specialsLabelColor = itemLabel.color;
+				}
+				rt.gameObject.GetComponent<Toggle>().interactable = true;
+				itemLabel.color = specialsLabelColor.Value;
 
 				// The index refers to the same list that is passed to InitDataFromList, so the row
 				// and the data stay aligned.

@@ -14,6 +14,8 @@ namespace JalvaNor.Bulldog.Game.Wiezen
         [SerializeField]
         UILegacyPickerView SpecialsPicker;
 
+        private Color? specialsLabelColor;
+
         public BidScreen()
         {
         }
@@ -94,12 +96,21 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                     button.Tricks = 13;
                 }
 
-                // Items are greyed out only when IsPossible fails. This handler never re-enables
-                // them.
+                // Items are greyed out when IsPossible fails, and restored when it passes again.
+                var itemLabel = button.GetComponent<UILegacyPickerViewItem>().label.Textmesh;
+                if (!specialsLabelColor.HasValue)
+                {
+                    specialsLabelColor = itemLabel.color;
+                }
                 if (!button.IsPossible(Game.Bids))
                 {
                     button.GetComponent<UnityEngine.UI.Toggle>().interactable = false;
                     button.GetComponent<UILegacyPickerViewItem>().label.Textmesh.color = new Color(0.4f, 0.4f, 0.4f);
+                }
+                else
+                {
+                    button.GetComponent<UnityEngine.UI.Toggle>().interactable = true;
+                    itemLabel.color = specialsLabelColor.Value;
                 }
             };
 
