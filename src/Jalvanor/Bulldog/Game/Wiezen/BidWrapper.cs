@@ -124,6 +124,10 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             _playerBids.Add(newPlayer.Id(), b);
             _bidVisuals.Remove(oldPlayer.Id());
             _bidVisuals.Add(newPlayer.Id(), bv);
+            if (_lastBidPlayer == oldPlayer.Id())
+                _lastBidPlayer = newPlayer.Id();
+            if (_firstBidPlayer == oldPlayer.Id())
+                _firstBidPlayer = newPlayer.Id();
         }
 
         /// <summary>
