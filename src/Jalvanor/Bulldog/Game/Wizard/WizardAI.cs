@@ -27,6 +27,7 @@ namespace JalvaNor.Bulldog.Game.Wizard
         public const string REGION_NAME_DISCARD_PILE = "discard-pile";
         Dictionary<int, int> bidsPerPlayer;
         SUIT trumpSuit;
+        List<IRegionObject> deck = new List<IRegionObject>();
 
         public WizardAI(BaseGame game, Dictionary<int, int> bidsPerPlayer)
         {
@@ -46,7 +47,7 @@ namespace JalvaNor.Bulldog.Game.Wizard
 
         public void SetDeck(List<IRegionObject> d)
         {
-
+            deck = new List<IRegionObject>(d);
         }
 
         public void CardThrownByPlayer(IRegionObject card, CobraPlayer player, IRegion region)
@@ -347,7 +348,8 @@ namespace JalvaNor.Bulldog.Game.Wizard
                 return 0;
 
             cards = cards.OrderBy(value => ((ClassicCard)value.GetData()).InternalValue).ToList();
-            var indexes = new List<int> { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+            // The ranks of the suit as the game's deck holds them (Wizard and Schatzmeister differ).
+            var indexes = deck.FindAll(value => ((ClassicCard)value.GetData()).Suit == suit).Select(value => ((ClassicCard)value.GetData()).InternalValue).ToList();
             foreach (var cv in cards)
                 indexes.Remove(((ClassicCard)cv.GetData()).InternalValue);
 
