@@ -402,7 +402,8 @@ namespace JalvaNor.Bulldog.Game.Wizard
 						Rood("Bieden!!");
 						BidScreen.ShowScreen(_roundNumber);
 					} else {
-						this.StartPlayerCoroutine (player, this.AutoBidForPlayer (player, time));
+						if (this.CGManager.IsMaster)
+							this.CountDownAutoChoose (player, this.AutoBidForPlayer (player, time));
 						Rood("Iemand anders biedt");
 						BidScreen.ShowBidInProgress ();
 					}
