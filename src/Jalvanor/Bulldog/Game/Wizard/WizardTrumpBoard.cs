@@ -40,11 +40,12 @@ namespace JalvaNor.Bulldog.Game.Wizard {
                     icon = bidScreen.DiamondsButton;
                     break;
             }
-            // The icon is cloned only on the first call, so later calls with a different trump
-            // keep the first suit's icon and only re-place and fade it.
-            if (trumpIcon == null) {
-                trumpIcon = Instantiate(icon);
+            // Each call replaces any earlier icon with a fresh clone of the current suit's icon,
+            // then places and fades it.
+            if (trumpIcon != null) {
+                Destroy(trumpIcon.gameObject);
             }
+            trumpIcon = Instantiate(icon);
             // The copy is display only; with its collider disabled it cannot receive clicks meant
             // for the bid-screen button.
             trumpIcon.Button.GetComponent<Collider>().enabled = false;
