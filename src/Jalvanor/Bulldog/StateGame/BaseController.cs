@@ -1248,14 +1248,14 @@ namespace JalvaNor.Bulldog.StateGame
 				{
 					case "avatar":
 						Avatar avatar = null;
-						if (!avatars.TryGetValue(player, out avatar))
+						if (player == null || !avatars.TryGetValue(player, out avatar))
 						{
 							avatar = ((GameObject)Instantiate(Resources.Load(AvatarPrefabLocation))).GetComponent<Avatar>();
 							avatar.transform.SetParent(avatarContainer.transform);
 							avatar.transform.localScale = Vector3.one;
 							avatar.transform.localPosition = Vector3.zero;
 							avatar.avatarView.ShowIcon = false;
-							avatars.Add(player, avatar);
+							if (player != null) avatars.Add(player, avatar);
 						}
 						ParseAvatar(avatar, position);
 						avatar.avatarView.IsGameAvatar = true;
@@ -1293,10 +1293,10 @@ namespace JalvaNor.Bulldog.StateGame
 						}
 
 						avatar.gameObject.SetActive(player != null);
-						avatar.SetPlayer(player.Data);
+						if (player != null) avatar.SetPlayer(player.Data);
 						break;
 					case "deck":
-						this.deckPositions[player] = coordinate;
+						if (player != null) this.deckPositions[player] = coordinate;
 						break;
 					default:
 						break;
