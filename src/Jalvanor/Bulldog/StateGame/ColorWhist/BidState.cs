@@ -47,7 +47,7 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist
 			int bidThreshold = 4;
 			// Humans and simulations always get every possible bid; AI players lose the higher
 			// bids once four actions are on offer.
-			bool isHumanPlayerOrSim = !game.IsSim && !p.IsAI;
+			bool isHumanPlayerOrSim = game.IsSim || !p.IsAI;
 
 			// Bids are ordered from the lowest to the highest bid
 
