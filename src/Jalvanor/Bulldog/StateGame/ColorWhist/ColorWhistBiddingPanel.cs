@@ -23,6 +23,7 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist
         [SerializeField] private LocalizedUIText titleText;
 
         private IHumanInteraction iaPanel;
+        private int specialsSetupVersion;
 
         #region Buttons
 
@@ -164,10 +165,12 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist
 
             specials.Add(new ColorWhistPickerViewItem("game.kleurenwiezen.bidtype.grandslam", Bid.Type.GrandSlam));
 
-            // Handlers are added on every call and never removed, so calling SetActions more than
-            // once stacks up handlers.
+            // Handlers are added on every call and never removed; only those from the latest
+            // call act.
+            var setupVersion = ++specialsSetupVersion;
             specialsPicker.OnRectTransformAtIndex += (uiGridView, rt, i) =>
             {
+                if (setupVersion != specialsSetupVersion) return;
                 var item = rt.GetComponent<UILegacyPickerViewItem>();
 
                 // The index i reads from the specials list built above, so the picker must be
@@ -195,6 +198,7 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist
 
             specialsPicker.OnSelectedValueChanged += (uiPickerView, activeToggleList) =>
             {
+                if (setupVersion != specialsSetupVersion) return;
                 if (activeToggleList.Count > 0)
                 {
                     var currentPickerItem = activeToggleList[0].GetComponent<UILegacyPickerViewItem>();
