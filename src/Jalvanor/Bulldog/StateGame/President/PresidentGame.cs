@@ -47,7 +47,7 @@ namespace JalvaNor.Bulldog.StateGame.President
                 return 2;
             else if( pos == 1 ) //Vice-president
                 return 1;
-            else if( pos == FinishedPlayers.Count - 1 ) //Scum
+            else if( pos != -1 && pos == FinishedPlayers.Count - 1 ) //Scum
                 return -3;
             else if( pos != -1 ) //Citizen
                 return 0;
