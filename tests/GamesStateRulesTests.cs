@@ -140,6 +140,17 @@ public class GamesStateRulesTests
     }
 
     [Fact]
+    public void RummyMergesAMeldThatContinuesAnotherIntoOneSequence()
+    {
+        JalvaNor.Bulldog.StateGame.Rummy.RummyGame game = Load(new JalvaNor.Bulldog.StateGame.Rummy.RummyGame(), "rummy", "rummy_data", 2);
+        foreach (string id in new[] { "hearts_4", "hearts_5", "hearts_6" }) game.GetCard(id).Region = game.GetRegion("meld-1");
+        foreach (string id in new[] { "hearts_7", "hearts_8" }) game.GetCard(id).Region = game.GetRegion("meld-2");
+        game.TryMergeMelds();
+        Assert.Equal(0, game.GetRegion("meld-2").CardCount);
+        Assert.Equal(MeldType.SEQUENCE, game.GetMeldTypeForCardList(game.GetRegion("meld-1").Cards));
+    }
+
+    [Fact]
     public void RommeMeldsGroupsAndSequencesWithAJokerStandingForTheMissingCard()
     {
         RommeGame game = Load(new RommeGame(), "romme", "romme_data", 2);

@@ -417,7 +417,7 @@ namespace JalvaNor.Bulldog.StateGame.Romme
                     for(int j = i+1; j < meldRegions.Count; j++)
                     {
                         // Merging goes into the earlier region i; the later region j is emptied
-                        // one card at a time from the back.
+                        // one card at a time from the front, so its cards keep their order.
                         if(meldRegions[i].CardCount > 0)
                         {
                             // Region i's cards come first, so a merge only happens when region j
@@ -431,7 +431,7 @@ namespace JalvaNor.Bulldog.StateGame.Romme
                                 {
                                     // Setting Region moves the card, which lowers
                                     // meldRegions[j].CardCount and so ends the loop.
-                                    meldRegions[j].Cards.Last().Region = meldRegions[i];
+                                    meldRegions[j].Cards.First().Region = meldRegions[i];
                                 }
                             }
                         }

@@ -287,6 +287,8 @@ namespace JalvaNor.Bulldog.StateGame.Rummy
             });
 
             //Comb for sequences
+            if (handList.Count == 0)
+                return returnList;
             ClassicCard lastCard = (ClassicCard)handList[0].Data;
             List<Card> setCardlist = new List<Card> { handList[0] };
             List<Card> sequenceCardList = setCardlist;
@@ -434,9 +436,9 @@ namespace JalvaNor.Bulldog.StateGame.Rummy
                         //Swap cards from region 
                         while (meldRegions[j].CardCount > 0)
                         {
-                            // Setting Region moves the last card out of meld j, so the loop stops
+                            // Setting Region moves the first card out of meld j, so the loop stops
                             // once that meld is empty.
-                            meldRegions[j].Cards.Last().Region = meldRegions[i];
+                            meldRegions[j].Cards.First().Region = meldRegions[i];
                         }
                     }
                 }
