@@ -60,6 +60,8 @@ namespace JalvaNor.Bulldog.StateGame.Rummy {
 		}
 
 		public override void FromCobraObject(CobraObject data, CardGame game) {
+			base.FromCobraObject(data, game);
+
 			this.game = (RummyGame)game;
 		}
 
