@@ -83,6 +83,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat {
 							game.ActivatePlayer(game.Rearhand, true);
 						}
 					} else {
+						game.PlaceBid(player, Value);
 						game.Declarer = player;
 					}
 				} else if (player == game.Rearhand) {
