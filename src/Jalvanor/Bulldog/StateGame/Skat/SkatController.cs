@@ -150,8 +150,9 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 				SetLabelKey(game.Middlehand, "game.skat.m");
 				SetLabelKey(game.Rearhand, "game.skat.r");
 			}
-			// Subscribed on every Init, so the handler runs once per subscription each time a
-			// contract is set.
+			// Subscribed on every Init; the earlier subscription is removed first so the handler
+			// runs once each time a contract is set.
+			game.OnContractSet -= Game_OnContractSet;
 			game.OnContractSet += Game_OnContractSet;
 		}
 
