@@ -6,9 +6,11 @@ using JalvaNor.Bulldog.StateGame.Doppelkopf;
 using JalvaNor.Bulldog.StateGame.Manillen;
 using JalvaNor.Bulldog.StateGame.Romme;
 using JalvaNor.Bulldog.StateGame.SchieberJass;
+using JalvaNor.Bulldog.StateGame.Skat;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.IO;
 using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
 using UnityEngine;
 using Xunit;
@@ -163,5 +165,21 @@ public class GamesStateRulesTests
         Assert.Equal(CardCombination.MeldTypeEnum.GROUP, new CardCombination(group).MeldType);
         List<Card> nothing = new List<Card> { game.GetCard("clubs_9_a"), game.GetCard("diamonds_2_a"), game.GetCard("hearts_6_a") };
         Assert.Equal(CardCombination.MeldTypeEnum.NONE, new CardCombination(nothing).MeldType);
+    }
+
+    [Fact]
+    public void SkatHigherTrumpWinsAnotherSuitsTrickAndADefendersPointlessTrickEndsSchwarz()
+    {
+        SkatGame game = Load(new SkatGame(), "Skat", "Skat_data", 3);
+        game.Contract = new SkatContract(SUIT.HEARTS);
+        // Spades led, trumped with the seven of hearts, over-trumped with the ace of hearts.
+        Assert.Equal("hearts_1", game.CalculateWinningCard(new List<Card> { game.GetCard("spades_1"), game.GetCard("hearts_7"), game.GetCard("hearts_1") }).Data.Id);
+
+        // Schwarz announced: a defender's trick of no card points ends the game.
+        game.Declarer = game.Players[0];
+        game.Schwarz = true;
+        Give(game, 0, "clubs_8");
+        foreach (string id in new[] { "spades_7", "spades_8", "spades_9" }) game.GetCard(id).Region = game.GetPlayerDiscardPile(game.Players[1]);
+        Assert.True(game.Finished);
     }
 }

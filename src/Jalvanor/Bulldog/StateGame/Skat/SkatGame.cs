@@ -46,6 +46,8 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			Schneider = game.Schneider;
 			Schwarz = game.Schwarz;
 			Open = game.Open;
+			IsSkatGame = game.IsSkatGame;
+			Matadors = game.Matadors;
 			
 			if (game.Contract != null) {
 				contract = game.Contract.Copy();
@@ -187,7 +189,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 					} else {
 						if (Schwarz || Open) {
 							foreach (GamePlayer player in Players) {
-								if (player != Declarer && CalculateCardPoints(player, false, "discard-pile", false) > 0) {
+								if (player != Declarer && GetRegion("discard-pile", player).CardCount > 0) {
 									isDemand = true;
 									break;
 								}
@@ -526,7 +528,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			
 			
 			// A card off the demanded suit, and not trump, never wins.
-			if (demandedSuit == SUIT.NONE || demandedSuit == suitOne) {
+			if (demandedSuit == SUIT.NONE || demandedSuit == suitOne || (Contract.IsSuitGame && suitOne == Contract.Suit)) {
 				if (suitOne == suitTwo) {
 					return valueOne > valueTwo;
 				}
@@ -629,7 +631,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 					}
 				);
 				
-				int max = cards.Count;
+				int max = Math.Min(cards.Count, valids.Count);
 				// In Grand only four trumps exist, so the count stops at 4.
 				if (valids.Count == 4) {
 					max = 4;
