@@ -18,6 +18,8 @@ namespace JalvaNor.Bulldog.StateGame.Skat
     {
         private IHumanInteraction iaPanel;
         private event ActionSelected actionSelected;
+        private List<UIPickerViewItemData> pickerSpecials;
+        private bool pickerHandlersAdded;
 
         /// <summary>
         /// The serialized button list must keep this order: 0 bid, 1 follow, 2 pass.
@@ -81,24 +83,30 @@ namespace JalvaNor.Bulldog.StateGame.Skat
                 }
             }
 
-            specialsPicker.OnRectTransformAtIndex += (UIGridView uiGridView, RectTransform rt, int index) =>
+            this.pickerSpecials = specials;
+            if (!this.pickerHandlersAdded)
             {
-                UIPickerViewItem item = rt.GetComponent<UIPickerViewItem>();
-                item.SetData(specials[index]);
-            };
+                this.pickerHandlersAdded = true;
 
-            specialsPicker.OnSelectedValueChanged += (UIPickerView uiPickerView, List<Toggle> activeToggleList) =>
-            {
-                if (activeToggleList.Count > 0)
+                specialsPicker.OnRectTransformAtIndex += (UIGridView uiGridView, RectTransform rt, int index) =>
                 {
-                    UIPickerViewItem item = activeToggleList[0].GetComponent<UIPickerViewItem>();
-                    if (item != null) // Stupid UniToggle hack, ignore toggles that aren't UIPickerViewItems
+                    UIPickerViewItem item = rt.GetComponent<UIPickerViewItem>();
+                    item.SetData(this.pickerSpecials[index]);
+                };
+
+                specialsPicker.OnSelectedValueChanged += (UIPickerView uiPickerView, List<Toggle> activeToggleList) =>
+                {
+                    if (activeToggleList.Count > 0)
                     {
-                        BidPickerViewItemData itemData = (BidPickerViewItemData)item.GetData();
-                        SelectAction(itemData.Action);
+                        UIPickerViewItem item = activeToggleList[0].GetComponent<UIPickerViewItem>();
+                        if (item != null) // Stupid UniToggle hack, ignore toggles that aren't UIPickerViewItems
+                        {
+                            BidPickerViewItemData itemData = (BidPickerViewItemData)item.GetData();
+                            SelectAction(itemData.Action);
+                        }
                     }
-                }
-            };
+                };
+            }
 
             // The first call builds the picker from the list; later calls replace its rows
             // instead.
@@ -215,6 +223,8 @@ namespace JalvaNor.Bulldog.StateGame.Skat
     {
         private AnnounceAction selectedAnnounceAction;
         private AnnounceAction noAnnounceAction;
+        private List<UIPickerViewItemData> pickerSpecials;
+        private bool pickerHandlersAdded;
 
         /// <summary>
         /// The serialized button list must keep this order, from 0 diamonds through 8 confirm.
@@ -335,29 +345,42 @@ namespace JalvaNor.Bulldog.StateGame.Skat
                 specials.Add(new AnnouncePickerViewItemData(actionKey, action));
             }
 
-            specialsPicker.OnRectTransformAtIndex += (UIGridView uiGridView, RectTransform rt, int index) =>
+            this.pickerSpecials = specials;
+            if (!this.pickerHandlersAdded)
             {
-                UIPickerViewItem item = rt.GetComponent<UIPickerViewItem>();
-                item.SetData(specials[index]);
-            };
+                this.pickerHandlersAdded = true;
 
-            specialsPicker.OnSelectedValueChanged += (UIPickerView uiPickerView, List<Toggle> activeToggleList) =>
-            {
-                // Reset to the "nothing" announcement first, so clearing the picker selection
-                // falls back to announcing nothing.
-                selectedAnnounceAction = noAnnounceAction;
-                if (activeToggleList.Count > 0)
+                specialsPicker.OnRectTransformAtIndex += (UIGridView uiGridView, RectTransform rt, int index) =>
                 {
-                    UIPickerViewItem item = activeToggleList[0].GetComponent<UIPickerViewItem>();
-                    if (item != null) // Stupid UniToggle hack, ignore toggles that aren't UIPickerViewItems
-                    {
-                        AnnouncePickerViewItemData itemData = (AnnouncePickerViewItemData)item.GetData();
-                        selectedAnnounceAction = itemData.Action;
-                    }
-                }
-            };
+                    UIPickerViewItem item = rt.GetComponent<UIPickerViewItem>();
+                    item.SetData(this.pickerSpecials[index]);
+                };
 
-            specialsPicker.InitDataFromList(specials);
+                specialsPicker.OnSelectedValueChanged += (UIPickerView uiPickerView, List<Toggle> activeToggleList) =>
+                {
+                    // Reset to the "nothing" announcement first, so clearing the picker selection
+                    // falls back to announcing nothing.
+                    selectedAnnounceAction = noAnnounceAction;
+                    if (activeToggleList.Count > 0)
+                    {
+                        UIPickerViewItem item = activeToggleList[0].GetComponent<UIPickerViewItem>();
+                        if (item != null) // Stupid UniToggle hack, ignore toggles that aren't UIPickerViewItems
+                        {
+                            AnnouncePickerViewItemData itemData = (AnnouncePickerViewItemData)item.GetData();
+                            selectedAnnounceAction = itemData.Action;
+                        }
+                    }
+                };
+            }
+
+            if (!specialsPicker.Initialized)
+            {
+                specialsPicker.InitDataFromList(specials);
+            }
+            else
+            {
+                specialsPicker.RefreshData(specials);
+            }
 
             confirmButton.SetEnabled(true);
             specialsButton.SetEnabled(true);
