@@ -69,8 +69,12 @@ namespace JalvaNor.Bulldog.StateGame.Skat.Sort
 					return -1;
 				}
 
-				// Two jacks of one suit also land here and get 1 in both directions.
-				return 1;
+				if (XSuitIndexWins (ySuitProperty, xSuitProperty)) {
+					return 1;
+				}
+
+				// Jacks of equal suit index fall back to the id tie-break.
+				return x.Id.CompareTo(y.Id);
 			}
 
 			// A suit or rank missing from the sort index has index -1 and sorts before all listed
