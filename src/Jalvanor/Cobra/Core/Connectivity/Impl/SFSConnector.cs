@@ -802,7 +802,7 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 			// Room-created is dispatched before room-joined, and the master falls back to the
 			// first player.
 			if (sfsRoom.UserCount == 1) {
-				if (cobraRoom.Master == null) {
+				if (cobraRoom != null && cobraRoom.Master == null) {
 					cobraRoom.Master = cobraRoom.Players [0];	
 				}
 				services.Log ("SFSConnector: OnRoomCreated: " + cobraRoom);
