@@ -110,9 +110,14 @@ namespace JalvaNor.Cobra.Core.Model
 		    Progress is always between (including) 0 and 1.
 		*/
 		public float PercentualProgress {
-			// With MaxProgress 0 the division gives NaN or infinity; infinity is capped to 1 by
-			// Math.Min, NaN is not.
-			get {return Math.Min ((float) Progress / MaxProgress, 1f);}
+			// 0 of 0 is achieved (see IsAchieved) and gives 1 instead of the NaN of 0/0; a positive
+			// progress over a MaxProgress of 0 gives infinity, which Math.Min caps to 1.
+			get {
+				if (MaxProgress == 0 && Progress == 0) {
+					return 1f;
+				}
+				return Math.Min ((float) Progress / MaxProgress, 1f);
+			}
 		}
 	
 		/**
