@@ -96,9 +96,11 @@ namespace JalvaNor.Cobra.Core.Model
 			obj.Put("key", Key);
 			obj.Put("username", Username);
 			obj.Put("status", Status);
-			// Throws when profileData is null, as it is after FromCobraObject with no profileData
+			// Omitted when profileData is null, as it is after FromCobraObject with no profileData
 			// key.
-			obj.Put("profileData", profileData.ToCobraObject());
+			if (profileData != null) {
+				obj.Put("profileData", profileData.ToCobraObject());
+			}
 			
 			return obj;
 		}
