@@ -76,6 +76,10 @@ namespace JalvaNor.Cobra.Core.Service.Impl
                 // filename attribute is left out.
                 formDataBuilder.AppendFormat("Content-Disposition: form-data; name=\"{0}\"; {1}\r\n", fileFieldName, !string.IsNullOrEmpty(fileName) ? string.Format(CultureInfo.InvariantCulture, "filename=\"{0}\";", Path.GetFileName(fileName)) : string.Empty);
                 formDataBuilder.AppendFormat("Content-Type: {0}\r\n\r\n", fileContentType);
+                if (fileData.CanSeek)
+                {
+                    fileData.Position = 0;
+                }
             }
             byte[] req = Encoding.UTF8.GetBytes(formDataBuilder.ToString());
             byte[] endBoundary = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
