@@ -332,9 +332,9 @@ namespace JalvaNor.Cobra.Core.Service
 
 			try
 			{
-				if (JoinQuickplayRoomErrorHandler != null)
+				if (RejoinQuickplayRoomErrorHandler != null)
 				{
-					JoinQuickplayRoomErrorHandler(services, errorCode, errorMessage);
+					RejoinQuickplayRoomErrorHandler(services, errorCode, errorMessage);
 				}
 			}
 			catch (Exception e)
