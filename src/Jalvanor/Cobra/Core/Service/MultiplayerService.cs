@@ -657,7 +657,7 @@ namespace JalvaNor.Cobra.Core.Service
             {
                 // Keys are swapped here: the buddy becomes the requesting user and the current
                 // user the target.
-                RequestBuddy(buddyUserKey, services.CurrentUser.Key, null, null, false, success, error);
+                RequestBuddy(buddyUserKey, services.CurrentUser.Key, null, null, false, (Services reverseSender) => { }, error);
                 if (success != null)
                 {
                     success(sender);
