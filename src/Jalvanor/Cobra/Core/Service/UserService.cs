@@ -910,12 +910,12 @@ namespace JalvaNor.Cobra.Core.Service
 		}
 
         /// <summary>
-        /// The sync ticket variant passes a null username, which checkParam rejects unless it
-        /// allows null. The async variant takes a username.
+        /// Like the async variant, the sync ticket variant takes the username the ticket was sent
+        /// to.
         /// </summary>
-        public void ChangePasswordWithTicket(string newPassword, string ticket)
+        public void ChangePasswordWithTicket(string username, string newPassword, string ticket)
         {
-            ChangePassword(CHANGE_PASSWORD_TYPE_TICKET, null, newPassword, null, ticket, true, null, null);
+            ChangePassword(CHANGE_PASSWORD_TYPE_TICKET, username, newPassword, null, ticket, true, null, null);
         }
 
         public void ChangePasswordWithOldPasswordAsync(string username, string newPassword, string oldPassword, ChangePasswordSuccessHandler success, ChangePasswordErrorHandler error) 
