@@ -29,6 +29,7 @@ namespace JalvaNor.Cobra.Core.Util{
 		private void HandleElapsed(object sender, System.Timers.ElapsedEventArgs e) {
 			try {
 				Loom.QueueOnMainThread(() => {
+					try {
 					services.Multiplayer.FixedUpdate();
 					if(disconnectAfter != -1) {
 						// Counts down by the 20 ms interval, e.g. DisconnectAfter(50) goes 30, 10,
@@ -39,6 +40,12 @@ namespace JalvaNor.Cobra.Core.Util{
 							connectorManager.Disconnect();
 							this.Stop();
 						}
+					}
+					}
+					// cover bad smartfox issues raised during the queued tick
+					catch(System.Exception tickEx) {
+						services.Log(tickEx);
+						this.Stop();
 					}
 				});
 			}
