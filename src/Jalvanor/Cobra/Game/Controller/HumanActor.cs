@@ -32,6 +32,7 @@ namespace JalvaNor.Cobra.Game.Controller{
 		}
 		
 		protected virtual void VisualizeActions(GameState state, List<GameAction> actions) {
+			iaPanel.OnActionSelected -= (ReturnAction);
 			iaPanel.OnActionSelected += (ReturnAction);
 			iaPanel.Show(state, Player, actions.ToArray());
 		}
