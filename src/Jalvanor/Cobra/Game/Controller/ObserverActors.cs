@@ -377,6 +377,7 @@ namespace JalvaNor.Cobra.Game.Controller
             }
             if (state.IsFinal)
             {
+                HandleOnPlayComplete(state);
                 return;
             }
             /// whose move is it?
@@ -487,7 +488,7 @@ namespace JalvaNor.Cobra.Game.Controller
                     a.Execute(nextGameState, p, true);
                 }
             }
-            SimulateToEnd(action, activeState);
+            SimulateToEnd(action, nextGameState);
         }
 
         /// <summary>
@@ -577,11 +578,14 @@ namespace JalvaNor.Cobra.Game.Controller
                 }
                 util.Add(p, reward);
             }
-            // A freshly expanded leaf records exactly one simulation, so its totals are simply
-            // this game's utilities.
+            // A freshly expanded leaf starts its totals with this game's utilities; a final node
+            // reached again adds them to its totals.
             currentNode.Utility = util;
-            currentNode.AverageUtility = util;
-            currentNode.Simulations = 1;
+            if (currentNode.Simulations == 0)
+                currentNode.AverageUtility = util;
+            else
+                currentNode.AverageUtility = currentNode.AverageUtility.ToDictionary(kvp => kvp.Key, kvp => kvp.Value + util[kvp.Key]);
+            currentNode.Simulations += 1;
             // Walk up to the root, adding this game's utility to each ancestor's running total and
             // counting one more simulation, which UCB1 and GetActionResult later divide by.
             while (currentNode.Parent != null)
@@ -605,8 +609,10 @@ namespace JalvaNor.Cobra.Game.Controller
         /// </summary>
         int alv(GamePlayer p1, GamePlayer p2)
         {
-            if (p1 != Player || p1 == p2) return 0;
-            return -1;
+            if (p1 == p2) return 0;
+            if (p1 == Player) return -1;
+            if (p2 == Player) return 1;
+            return 0;
         }
     }
     #endregion
