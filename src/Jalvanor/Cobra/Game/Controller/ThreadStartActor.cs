@@ -65,6 +65,7 @@ namespace JalvaNor.Cobra.Game.Controller {
                     DoWork(state);
                 }
             } catch (Exception exc) {
+                doWork = false;
                 Debug.LogError(exc.Message + "\n" + exc.StackTrace);
             }
         }
