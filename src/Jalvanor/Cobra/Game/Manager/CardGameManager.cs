@@ -1217,6 +1217,7 @@ namespace JalvaNor.Cobra.Game.Manager
                                 if (dispatchFinishMultiplayerEvent) {
                                     service.DealFinished(room, fromRegion.GetData().Id);
                                 }
+                                isDealing = false;
                                 if (OnDealFinished != null) {
                                     if (dispatchFinish)
                                     {
