@@ -49,7 +49,8 @@ namespace JalvaNor.Cobra.Game.Manager
         /// </summary>
         public void ReleaseAllTouches()
         {
-            // EndTouch is called for every tracked card, but neither map is cleared here.
+            // EndTouch is called for every tracked card, then the card map is cleared; finger
+            // markers stay until their touches end.
             foreach (KeyValuePair<int, ICardInput> data in currentCards)
             {
                 Transform pos;
@@ -59,6 +60,7 @@ namespace JalvaNor.Cobra.Game.Manager
 
                 data.Value.EndTouch(data.Key, pos);
             }
+            currentCards.Clear();
         }
 
         /// <summary>
@@ -72,6 +74,7 @@ namespace JalvaNor.Cobra.Game.Manager
                 if (data.Value == obj)
                 {
                     CancelTouch(data);
+                    currentCards.Remove(data.Key);
                     // Only the first entry for this card is cancelled, so a card held by two
                     // fingers keeps its second touch.
                     break;
@@ -88,6 +91,7 @@ namespace JalvaNor.Cobra.Game.Manager
             {
                 CancelTouch(data);
             }
+            currentCards.Clear();
         }
 
         /// <summary>
@@ -144,6 +148,7 @@ namespace JalvaNor.Cobra.Game.Manager
                     Destroy(data.Value.gameObject);
                 }
                 currentFingers.Clear();
+                currentCards.Clear();
             }
         }
 
