@@ -99,10 +99,10 @@ namespace JalvaNor.Cobra.Game.Model {
 
     public CardGame(CardGame game) {
       // These copies are shallow. The dictionaries and lists are new, but the values inside are
-      // shared with the source game, including the per-player card lists.
+      // shared with the source game, except the per-player card lists, which are copied too.
       this.propertySortIndex = new Dictionary<string, List<string>>(game.propertySortIndex);
       this.knownCards = new List<Card>(game.knownCards);
-      this.playerDoesntHaveTheseCards = new Dictionary<GamePlayer, List<Card>>(game.playerDoesntHaveTheseCards);
+      this.playerDoesntHaveTheseCards = game.playerDoesntHaveTheseCards.ToDictionary(kv => kv.Key, kv => new List<Card>(kv.Value));
       this.regions = new List<CardRegion>(game.Regions.Count);
       foreach (CardRegion region in game.Regions) {
         // Goes through AddRegion so the copied regions raise OnCardEnter into this game rather
