@@ -10,8 +10,8 @@ namespace JalvaNor.Cobra.Game.Model
 		private static System.Random rnd = new System.Random();
 
 		/// <summary>
-		/// Fisher–Yates with cryptographic bytes. Bytes at or above n*(255/n) are redrawn so every
-		/// remainder is equally likely. Example: n=52 accepts 0..207, four bytes per index.
+		/// Fisher–Yates with cryptographic bytes. Four-byte draws at or above n*(uint.MaxValue/n) are
+		/// redrawn so every remainder is equally likely, for lists of any size.
 		/// </summary>
 		public static void Shuffle<T>(this IList<T> list)
 		{
@@ -19,11 +19,12 @@ namespace JalvaNor.Cobra.Game.Model
 			int n = list.Count;
 			while (n > 1)
 			{                	
-				byte[] box = new byte[1];
-				do provider.GetBytes(box);
-				while (!(box[0] < n * (Byte.MaxValue / n)));
+				byte[] box = new byte[4];
+				uint draw;
+				do { provider.GetBytes(box); draw = BitConverter.ToUInt32(box, 0); }
+				while (!(draw < (uint)n * (UInt32.MaxValue / (uint)n)));
 
-				int k = (box[0] % n);
+				int k = (int)(draw % (uint)n);
 				n--;
 
 				T value = list[k];
