@@ -98,6 +98,7 @@ namespace JalvaNor.Cobra.Game.View
 
             // The back image's bounds set both the collider and the on-screen size, so both faces
             // are assumed to be the same size.
+            transform.localScale = Vector3.one;
             Bounds backBounds = back.GetComponent<Renderer>().bounds;
 
             BoxCollider2D boxCollider = gameObject.GetComponent<BoxCollider2D>();
@@ -126,8 +127,7 @@ namespace JalvaNor.Cobra.Game.View
 
             isLoaded = true;
 
-            // Sizing uses the current on-screen size, so this assumes the transform was at unit
-            // scale when measured.
+            // Sizing uses the on-screen size measured above at unit scale.
             baseScale = desiredSize / targetSize;
             // Applies the base scale at once instead of animating it, since Scale 1 now means the
             // computed size.
