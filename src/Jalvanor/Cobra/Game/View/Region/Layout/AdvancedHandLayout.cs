@@ -51,10 +51,10 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 				int curRow = GetCurrentRow(i, objList.Count, rows, columns, props.startHorizontal);
 				int ri = GetRowColumns(curRow, objList.Count, rows, columns, props.startHorizontal);
 				int curColumn = GetCurrentColumn(i, objList.Count, rows, columns, props.startHorizontal);
-				// This span is one step wider than the row's cards need, so this overload centres
-				// rows differently from the CardRegionView overload. Example: 5 cards at 0.08 give
-				// size 0.48, start 0.26.
-				float size = ri * props.spaceBetweenCards + props.spaceBetweenCards;
+				// This span covers the gaps between the row's cards, so the row sits symmetrically
+				// about t = 0.5 as in the CardRegionView overload. Example: 5 cards at 0.08 give
+				// size 0.32, start 0.34.
+				float size = ri * props.spaceBetweenCards - props.spaceBetweenCards;
 				float start = (1.0f - size) / 2.0f;
 				float curve = start + (curColumn * props.spaceBetweenCards);
 				// The two points 0.01 either side of the card's parameter give a finite-difference
