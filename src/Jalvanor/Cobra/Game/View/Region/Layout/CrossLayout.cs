@@ -211,6 +211,13 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 		/// </summary>
 		private void AddOrRemoveVariations(Dictionary<IRegionObject,int>  variationsPerCard, List<IRegionObject> objList, int variation)
 		{
+			foreach(IRegionObject key in new List<IRegionObject>(variationsPerCard.Keys))
+			{
+				if(!objList.Contains(key))
+				{
+					variationsPerCard.Remove(key);
+				}
+			}
 			if(variationsPerCard.Count < objList.Count)
 			{
 				int i = 0;

@@ -73,6 +73,15 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 		/// </summary>
 		private void AddOrRemoveVariations(Dictionary<IRegionObject,int>  variationsPerCard, List<IRegionObject> objList, int variation)
 		{
+			List<IRegionObject> staleKeys = new List<IRegionObject>(variationsPerCard.Keys);
+			foreach(IRegionObject key in staleKeys)
+			{
+				if(!objList.Contains(key))
+				{
+					variationsPerCard.Remove(key);
+				}
+			}
+			
 			if(variationsPerCard.Count < objList.Count)
 			{
 				int i = 0;
@@ -89,9 +98,9 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 			else if (variationsPerCard.Count > objList.Count)
 			{
 				int i = 0;
+				List<IRegionObject> keys = new List<IRegionObject>(variationsPerCard.Keys);
 				while(variationsPerCard.Count > objList.Count)
 				{
-					List<IRegionObject> keys = new List<IRegionObject>(variationsPerCard.Keys);
 					
 					if(!objList.Contains(keys[i]))
 					{						
