@@ -116,8 +116,8 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 			}
 			else
 			{
-				x = UnityEngine.Random.Range(regionRect.xMax + cardWidth, regionRect.xMin - cardWidth);
-				y = UnityEngine.Random.Range(regionRect.yMax + cardHeight, regionRect.yMin - cardHeight);
+				x = UnityEngine.Random.Range(regionRect.xMin + cardWidth, regionRect.xMax - cardWidth);
+				y = UnityEngine.Random.Range(regionRect.yMin + cardHeight, regionRect.yMax - cardHeight);
 			}
 			
 			return new Vector3(x, y, regionView.transform.position.z);
