@@ -252,13 +252,12 @@ namespace JalvaNor.Cobra.Game.Model
                     this.cards = cardListCopy.GetRange(0, cardCount);
                     break;
                 // One cut at a position from 4 to count-5, leaving at least 4 cards on each side.
-                // Example: 10 cards cut at 4 or 5. It needs at least 8 cards, because with fewer
-                // Random.Next throws ArgumentOutOfRangeException.
+                // Example: 10 cards cut at 4 or 5. Below 8 cards the cut falls at the middle.
                 case ShuffleType.SPLIT:
                     int minSplit = 4;
                     int count = this.cards.Count;
                     System.Random random = new System.Random();
-                    int splitPos = random.Next(minSplit, count - minSplit);
+                    int splitPos = random.Next(Math.Min(minSplit, count / 2), Math.Max(count - minSplit, count / 2));
                     List<Card> tempList = this.cards.GetRange(splitPos, count - splitPos);
                     tempList.AddRange(this.cards.GetRange(0, splitPos));
                     this.cards = tempList;

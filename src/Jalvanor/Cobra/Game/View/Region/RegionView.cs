@@ -253,8 +253,8 @@ namespace JalvaNor.Cobra.Game.View.Region {
 				int min = 4;
 				int count = regionObjectList.Count;
 				// With 20 cards the cut falls at 4 to 15, so each part keeps at least four cards;
-				// below 8 cards the range inverts.
-				int pos = UnityEngine.Random.Range (min, count - min);
+				// below 8 cards the cut falls at the middle.
+				int pos = UnityEngine.Random.Range (Mathf.Min (min, count / 2), Mathf.Max (count - min, count / 2));
 				List<IRegionObject> newPilo = regionObjectList.GetRange (pos, count - pos);
 				newPilo.AddRange (regionObjectList.GetRange (0, pos));
 
