@@ -13,17 +13,21 @@ namespace JalvaNor.Cobra.Game.View.Region.Sort {
 		private static Random rnd = new Random ();
 
 		public void Sort (CardGameManager cgManager, List<IRegionObject> objList) {
-			// A random comparer is not consistent, so List.Sort gives an uneven order and may
-			// throw on some inputs.
-			objList.Sort (delegate (IRegionObject x, IRegionObject y) {
-				return rnd.Next (-1, 2);
-			});
+			// A Fisher-Yates shuffle gives every order the same chance.
+			Shuffle (objList);
 		}
 
 		public void Sort (CardGame game, List<Card> cardList) {
-			cardList.Sort (delegate (Card x, Card y) {
-				return rnd.Next (-1, 2);
-			});
+			Shuffle (cardList);
+		}
+
+		private static void Shuffle<T> (List<T> list) {
+			for (int i = list.Count - 1; i > 0; i--) {
+				int j = rnd.Next (i + 1);
+				T tmp = list[i];
+				list[i] = list[j];
+				list[j] = tmp;
+			}
 		}
 
 	}
