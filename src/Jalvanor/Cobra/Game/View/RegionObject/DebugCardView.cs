@@ -31,7 +31,8 @@ namespace JalvaNor.Cobra.Game.View.RegionObject
 			// The mesh is re-parented under the front object whether the texture load succeeded or
 			// not. Each SetData call adds another handler.
 			OnTextureLoaded += delegate(IRegionObject obj, bool success) {
-				debugTextMesh.transform.transform.SetParent(front.transform);
+				if (debugTextMesh != null)
+					debugTextMesh.transform.transform.SetParent(front.transform);
 			};
 			
             // Each SetData call adds another subscription, so the text is rebuilt on every
