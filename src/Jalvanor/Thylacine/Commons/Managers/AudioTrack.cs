@@ -275,7 +275,7 @@ namespace Jalvanor.Thylacine.Commons.Managers
 				Source.loop = settings.Loop;
 
 				//VOLUME/PITCH
-				Source.volume = settings.Volume;
+				Volume = settings.Volume;
 				Source.pitch = settings.Pitch;
 				//These are three dimensional audio settings that will only take effect if your AudioClip is tagged as 3D.
                 //panLevel = How much the 3d engine has an effect on the channel. Lets you blend between 2d and fully 3d panning.
