@@ -115,6 +115,10 @@ namespace Jalvanor.Thylacine.Commons.Managers {
 		/// <param name="args">Arguments.</param>
 		private void InternetConnectionReadComplete(object sender, OpenReadCompletedEventArgs args) {
 			((WebClient) sender).OpenReadCompleted -= InternetConnectionReadComplete;
+			if(args.Error == null && !args.Cancelled && args.Result != null) {
+				args.Result.Close();
+			}
+			((WebClient) sender).Dispose();
 			Debug.Log("InternetConnectionReadComplete");
 			// Forced offline is checked again here, so it wins over a request that succeeds after
 			// it was set.
