@@ -214,12 +214,14 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			if (_version > 0)
 			{
 				_www = new WWW("file://" + CachePath);
+				while (!_www.isDone) { }
 				if (!_www.error.IsNotNullOrEmpty())
 					return true;
 			}
 	
 			//direct download
 			_www = new WWW(_url);
+			while (!_www.isDone) { }
 			if (_www.error.IsNotNullOrEmpty()) 
 			{
 				if (_version != 0) 
@@ -238,6 +240,7 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			}
 	
 			_www = new WWW("file://" + CachePath);
+			while (!_www.isDone) { }
 			if (_www.error.IsNotNullOrEmpty()) 
 			{
 				return false;
