@@ -57,8 +57,8 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			}
 		}
 		/// <summary>
-		/// Returns the Java Locale.toString form, such as "en_GB"; the initial fallback value is
-		/// always overwritten.
+		/// Returns the Java Locale.toString form, such as "en_GB"; where the Java bridge throws,
+		/// the current locale is returned instead.
 		/// </summary>
 		public string DeviceLocale
 		{
@@ -66,9 +66,15 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			{
 				string result = this._defaultLocale;
 				// Needs the Android Java bridge, so this only works on a device build.
-				AndroidJavaClass androidJavaClass = new AndroidJavaClass("java/util/Locale");
-				AndroidJavaObject androidJavaObject = androidJavaClass.CallStatic <AndroidJavaObject>("getDefault", new object[0]);
-				result = androidJavaObject.Call <string>("toString", new object[0]);
+				try
+				{
+					AndroidJavaClass androidJavaClass = new AndroidJavaClass("java/util/Locale");
+					AndroidJavaObject androidJavaObject = androidJavaClass.CallStatic <AndroidJavaObject>("getDefault", new object[0]);
+					result = androidJavaObject.Call <string>("toString", new object[0]);
+				}
+				catch (Exception)
+				{
+				}
 				
 				return result;
 			}
