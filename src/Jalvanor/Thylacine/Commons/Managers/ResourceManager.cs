@@ -73,7 +73,7 @@ namespace Jalvanor.Thylacine.Commons.Managers
 				if (tex == null)
 					tex = (Texture2D) Resources.Load(path);
 				else
-					size = tk2dSpriteCollectionSize.Explicit(ORTHO_SIZE / 2.0f, TARGET_HEIGHT);
+					size = tk2dSpriteCollectionSize.Explicit(size.orthoSize / 2.0f, size.targetHeight);
 			}
 			else
 			{
