@@ -73,4 +73,21 @@ public class AppShellRegisterTests
         }
         finally { AppShellHost.Stop(); }
     }
+
+    [Fact]
+    public void AnEmailWithASpaceKeepsTheFormOpen()
+    {
+        string user = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+        PlayerHost host = AppShellHost.StartAt("First_Run");
+        try
+        {
+            Fill(host, user, "secret1");
+            host.Commands.Execute("type emailField Alice " + user + "@example.com");
+            host.Commands.Execute("call Register.DoneClick");
+            Host.Advance(3);
+            Assert.Equal("Register", Application.loadedLevelName);
+            Assert.Null(AppShellHost.Server.LastMail(user));
+        }
+        finally { AppShellHost.Stop(); }
+    }
 }

@@ -54,6 +54,8 @@ namespace Jalvanor.Thylacine.Commons.Util
             Dictionary<string, string> _normally_unescaped_characters = new Dictionary<string, string>()
             {
                 {"\\\\", "\\"},
+                {"\\0", "\0"},
+                {"\\a", "\a"},
                 {"\\b", "\b"},
                 {"\\f", "\f"},
                 {"\\n", "\n"},
@@ -64,10 +66,13 @@ namespace Jalvanor.Thylacine.Commons.Util
                 {"\\\"", "\""}
             };
 
-            foreach (KeyValuePair<string, string> tmp_pair in _normally_unescaped_characters)
+            _tmp_input = Regex.Replace(_tmp_input, @"\\(u[0-9a-fA-F]{4}|.)", m =>
             {
-                _tmp_input = _tmp_input.Replace(tmp_pair.Key, tmp_pair.Value);
-            }
+                string tmp_value;
+                if (_normally_unescaped_characters.TryGetValue(m.Value, out tmp_value)) return tmp_value;
+                if (m.Value.Length == 6) return ((char)Convert.ToInt32(m.Value.Substring(2), 16)).ToString();
+                return m.Value;
+            });
 
             return (_tmp_input);
 
@@ -419,7 +424,7 @@ namespace Jalvanor.Thylacine.Commons.Util
         public static bool IsValidEmail(this string s)
         {
             const string pattern =
-                @"[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?";
+                @"\A[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\z";
             var reg = new Regex (pattern, RegexOptions.IgnoreCase);
             return reg.IsMatch(s);
         }
