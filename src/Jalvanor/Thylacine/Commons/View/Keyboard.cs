@@ -68,7 +68,9 @@ namespace Jalvanor.Thylacine.Commons.View
 			// returns.
 			if(_touchScreenKeyboard != null && _touchScreenKeyboard.active)
 			{
+				Vector3 restPosition = _cameraPreviousPosition;
 				OnKeyboardDone();
+				_cameraPreviousPosition = restPosition;
 			}
 
 			gameObject.SetActive (true);
@@ -174,6 +176,7 @@ namespace Jalvanor.Thylacine.Commons.View
 				iTween.MoveTo(Camera.main.gameObject, iTween.Hash("y", _cameraPreviousPosition.y, "time", 0.3f, "easetype", iTween.EaseType.linear));
 				_keyboardOpened = false;
 			}
+			_cameraPreviousPosition = Vector3.zero;
 
 		}
 	}
