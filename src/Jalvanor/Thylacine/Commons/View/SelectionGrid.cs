@@ -113,6 +113,11 @@ namespace Jalvanor.Thylacine.Commons.View {
 				_names.RemoveAt(index);
 				GameObject.Destroy(_buttons[index].gameObject);
 				_buttons.RemoveAt(index);
+				if (index < _selectedItem) {
+					SelectedItemId = _selectedItem - 1;
+				} else if (index == _selectedItem) {
+					SelectedItemId = -1;
+				}
 				RepositionButtons();
 				return true;
 			}
