@@ -77,9 +77,12 @@ namespace Jalvanor.Thylacine.Commons.View
 
         private void Awake()
         {
-            // Requires _defaultSprite to be linked; unlike Start, this has no null check and
-            // throws when the link is empty.
-            _defaultSprite.gameObject.SetActive(true);
+            // Like Start, this treats _defaultSprite as optional and skips it when the link is
+            // empty.
+            if (_defaultSprite != null)
+            {
+                _defaultSprite.gameObject.SetActive(true);
+            }
         }
 
         /// <summary>
