@@ -72,7 +72,7 @@ namespace Jalvanor.Thylacine.Commons.View
 
             // Rejects infinite or extreme results, e.g. from empty text with zero-size bounds; the
             // current size is kept.
-            if (scale == Mathf.Infinity || scale == Mathf.NegativeInfinity || scale < 0.1f || scale > 999)
+            if (float.IsNaN(scale) || scale == Mathf.Infinity || scale == Mathf.NegativeInfinity || scale < 0.1f || scale > 999)
             {
                 Debug.Log("!rescaling to " + scale, this);
                 scale = textMesh.fontSize;
