@@ -37,27 +37,26 @@ public class JoinTournament : BaseScene
 			
 			_title.Key = "privacypolicy.extended.title";
 			_recap.Key = _competition.Key + ".privacypolicy.extended.recap";
-			// Shows the link only up to the first '?'; a URL without '?' makes IndexOf return -1
-			// and Substring throw.
-			_agreeText.SetKey ("privacypolicy.extended.agree", new string[]{url.Substring (0, url.IndexOf ('?'))});
+			// Shows the link only up to the first '?'; a URL without '?' is shown whole.
+			_agreeText.SetKey ("privacypolicy.extended.agree", new string[]{url.Split ('?')[0]});
 			_policyImage.sprite = _extendedPolicySprite;
 			
 		} else {
 			string url = BulldogAppManager.Singleton.Service.Services.ApplicationInfo.GetString ("privacypolicy_url");
 			//load standard parameters
 			_recap.Key = "privacypolicy.standard.recap";
-			_agreeText.SetKey ("privacypolicy.standard.agree", new string[]{url.Substring (0, url.IndexOf ('?'))});
+			_agreeText.SetKey ("privacypolicy.standard.agree", new string[]{url.Split ('?')[0]});
 		}
 
 		if (_competition.Data.ContainsKey ("competition_rules_url")) {
 			//load extended parameters
 			string url = _competition.Data ["competition_rules_url"].ToString ();
-			_rulesText.SetKey ("competition.rules.extended.agree", new string[]{url.Substring (0, url.IndexOf ('?'))});
+			_rulesText.SetKey ("competition.rules.extended.agree", new string[]{url.Split ('?')[0]});
 		} else {
 
 			string url = BulldogAppManager.Singleton.Service.Services.ApplicationInfo.GetString ("competition_rules_url");
 			//load standard parameters
-			_rulesText.SetKey ("competition.rules.standard.agree", new string[]{url.Substring (0, url.IndexOf ('?'))});
+			_rulesText.SetKey ("competition.rules.standard.agree", new string[]{url.Split ('?')[0]});
 		}
 	}
 	

@@ -19,6 +19,8 @@ public class AppShellTournamentTests
     public void TournamentIsJoinedForItsEntranceFeeAndThenOffersPlay()
     {
         string user = AppShellHost.NewUser();
+        // A rules address without a query still gets its text on JoinTournament.
+        AppShellHost.Server.SetAppInfo("competition_rules_url", AppShellHost.Server.BaseUrl + "/legal/rules.txt");
         PlayerHost host = AtChosenTournament(user);
         try
         {
@@ -28,6 +30,7 @@ public class AppShellTournamentTests
             Assert.True(AppShellHost.Reach("JoinTournament"));
             Host.Advance(2);
             Assert.Contains("\"100\"", host.Commands.Execute("show"));
+            Assert.Contains("\"competition.rules.standard.agree\"", host.Commands.Execute("show"));
             int coins = AppShellHost.Server.GetUserValue(user, "coins");
             host.Commands.Execute("call JoinTournament.JoinClick");
             Assert.True(AppShellHost.Reach("Tournaments"));
@@ -37,7 +40,7 @@ public class AppShellTournamentTests
             Host.Advance(2);
             Assert.Contains("\"competition.button.play\"", host.Commands.Execute("show"));
         }
-        finally { AppShellHost.Stop(); }
+        finally { AppShellHost.Server.SetAppInfo("competition_rules_url", AppShellHost.Server.BaseUrl + "/legal/rules.txt?locale=[%locale]"); AppShellHost.Stop(); }
     }
 
     [Fact]
