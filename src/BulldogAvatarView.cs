@@ -694,6 +694,14 @@ public class BulldogAvatarView : MonoBehaviour {
 
         ShowDefaultAvatar = true;
 
+        if(AvatarImage != null) {
+
+            AvatarImage.texture = null;
+
+            AvatarImage.enabled = false;
+
+        }
+
         DebugConsole.LogError(error);
 
         // Clearing the reference keeps the next URL change from unsubscribing from a download that
