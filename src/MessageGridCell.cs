@@ -44,6 +44,7 @@ public class MessageGridCell : MonoBehaviour {
     public void SetUserMessage(CobraUserMessage userMessage)
     {
         this.userMessage = userMessage;
+        ReadMore.gameObject.SetActive(false);
 
         // A null message blanks the cell so a reused cell shows no stale text.
         if(userMessage == null)
@@ -129,8 +130,8 @@ public class MessageGridCell : MonoBehaviour {
             {
                 Read.gameObject.SetActive(false);
 
-                // ReadMore is only switched on here, never off, so a reused cell can keep the
-                // button from an earlier message.
+                // ReadMore is switched off at the start of SetUserMessage and only switched on
+                // here.
                 if(userMessage.Data != null && userMessage.DataJSON.HasField("visiturl"))
                 {
                     ReadMore.gameObject.SetActive(true);
@@ -164,8 +165,7 @@ public class MessageGridCell : MonoBehaviour {
     
     /// <summary>
     /// The server is told only when the message is not yet read, but the local marking and the
-    /// click event always run. userMessage is used past the null check, so a null message throws at
-    /// the local marking.
+    /// click event always run. A null message skips the local marking.
     /// </summary>
     public void InternalOnClick()
     {        
@@ -187,11 +187,14 @@ public class MessageGridCell : MonoBehaviour {
 
         // Marks the message read locally right away, without waiting for the server reply; a
         // failed server update is not rolled back.
-        userMessage.Add("status", "read");
-        Read.gameObject.SetActive(false);
-        if(userMessage.Data != null && userMessage.DataJSON.HasField("visiturl"))
+        if (userMessage != null)
         {
-            ReadMore.gameObject.SetActive(true);
+            userMessage.Add("status", "read");
+            Read.gameObject.SetActive(false);
+            if(userMessage.Data != null && userMessage.DataJSON.HasField("visiturl"))
+            {
+                ReadMore.gameObject.SetActive(true);
+            }
         }
         UpdateBackgroundAlpha(true);
         

@@ -137,6 +137,8 @@ public class AppShellSocialTests
             host.Commands.Execute("call MessageGridCell.InternalOnClick");
             Host.Advance(3);
             Assert.DoesNotContain("        Read [", host.Commands.Execute("show"));
+            // The list is filled up with empty rows, and a tap on one is taken too.
+            Assert.StartsWith("called", host.Commands.Execute("call MessageGridCell#2.InternalOnClick"));
         }
         finally { AppShellHost.Stop(); }
     }
