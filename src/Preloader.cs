@@ -120,11 +120,10 @@ public class Preloader : MonoBehaviour {
 						BulldogAppManager.Singleton.HandleUserChange();
 						BulldogAppManager.Singleton.SplashMessages.Clear();
 						
-						// Runs PreloaderComplete each time OnThemeLoaded fires, whether the load
-						// succeeded or not.
-						ThemeManager.Singleton.OnThemeLoaded += delegate(bool success, BulldogTheme theme) {
-							PreloaderComplete();
-						};
+						// Runs PreloaderComplete once, when OnThemeLoaded first fires, whether the
+						// load succeeded or not.
+						ThemeManager.Singleton.OnThemeLoaded -= HandleOnThemeLoaded;
+						ThemeManager.Singleton.OnThemeLoaded += HandleOnThemeLoaded;
 					} else {
 						NoInternetExit();
 					}
@@ -310,6 +309,14 @@ public class Preloader : MonoBehaviour {
 	}
     
 	/// <summary>
+	/// Handles the first theme load in offline kiosk mode.
+	/// </summary>
+	private void HandleOnThemeLoaded(bool success, BulldogTheme theme) {
+		ThemeManager.Singleton.OnThemeLoaded -= HandleOnThemeLoaded;
+		PreloaderComplete();
+	}
+
+	/// <summary>
 	/// Starts the closing animation, after which the next screen is loaded.
 	/// </summary>
     private void PreloaderComplete() {
@@ -463,6 +470,7 @@ public class Preloader : MonoBehaviour {
 		BulldogAppManager.Singleton.OnUserChangeHandled -= HandleOnUserChangeHandled;
 		BulldogAppManager.Singleton.OnAutoLoginSuccess  -= HandleOnAutoLoginSuccess;
 		BulldogAppManager.Singleton.OnAutoLoginError    -= HandleOnAutoLoginError;
+		ThemeManager.Singleton.OnThemeLoaded            -= HandleOnThemeLoaded;
 		DebugConsole.Log("Preloader::OnDestroy::End::" + stopwatch.ElapsedMilliseconds, DebugConsole.MessageType.NORMAL, Color.magenta);
 	}
 }
