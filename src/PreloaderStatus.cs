@@ -120,6 +120,26 @@ public class PreloaderStatus : BaseScene {
 					BulldogAppManager.Singleton.LoadScene("First_Run");
 				}
 			}
+		} else if(_preloaderStatusObject.SecondaryButtonAction.Equals(ButtonAction.UPDATE)) {
+			ApplicationInfo appInfo = BulldogAppManager.Singleton.Service.Services.ApplicationInfo;
+			string url = null;
+
+			// update_url can be a single string or a list, and for a list only the first entry is
+			// used.
+			if(appInfo.Get("update_url") is string) {
+				url = appInfo.GetString("update_url");
+			} else if(appInfo.Get("update_url") is System.Collections.Generic.List<string>) {
+				url = appInfo.GetStringList("update_url")[0];
+			}
+
+			if(Jalvanor.Thylacine.Commons.Util.GeneralUtil.IsNotNullOrEmpty(url)) {
+				Application.OpenURL(url);
+			} else {
+				UIAlertView.Singleton.Clear();
+				UIAlertView.Singleton.SetText("general.component.available.soon");
+				UIAlertView.Singleton.SetPrimaryButton("general.popup.close");
+				UIAlertView.Singleton.Show();
+			}
 		}
 	}
 }
