@@ -80,12 +80,15 @@ public class Ranking : BaseScene
 				HandleGetLeaderboardsSucces,
 				HandleGetLeaderboardsError
 			);
-		} else {
+		} else if (GameManager.Singleton.CurrentGame != null) {
 			services.Gamification.GetLeaderboardsAsync(
 				GameManager.Singleton.CurrentGame.Theme.Key,
 				HandleGetLeaderboardsSucces,
 				HandleGetLeaderboardsError
 			);
+		} else {
+			LoadingImage.gameObject.SetActive (false);
+			NoRankingAvailable ();
 		}
 	}
 
