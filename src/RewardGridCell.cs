@@ -71,6 +71,7 @@ public class RewardGridCell : MonoBehaviour
 			if(Image != null && imageUrl != null && rewarditem.Type != "competition" && rewarditem.Type != "coins")
 			{
 
+				Image.gameObject.SetActive(true);
 				Image.URL = imageUrl;
 				Image.Refresh();
 
