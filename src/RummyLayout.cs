@@ -200,7 +200,7 @@ public class RummyLayout : ILayoutBehaviour
 
     /// <summary>
     /// Places each group into the next column of the current row. When a row would exceed 13 cards,
-    /// the group moves to a new row.
+    /// the group goes into an earlier row with room, else to a new row.
     /// </summary>
     private void SortGroupsAndSequencesAndFillBoard()
     {
@@ -221,9 +221,10 @@ public class RummyLayout : ILayoutBehaviour
             {
                 var fillSpace = false;
                 var availableRow = -1;
-                // The loop keeps overwriting availableRow, so it ends up as the last row with
-                // room.
-                for (int i = 0; i < board.GetLength(0); i++)
+                // Only an earlier row may take the group, since the current row is full and later
+                // rows are empty; the loop keeps overwriting availableRow, so it ends up as the
+                // last of them with room.
+                for (int i = 0; i < row; i++)
                 {
                     var objectsInRow = GetObjectCountOfRow(i);
                     if (objectsInRow + objectsPerGroup <= MAX_CARDS_PER_ROW)
@@ -236,25 +237,24 @@ public class RummyLayout : ILayoutBehaviour
                 {
                     for (int i = 0; i < board.GetLength(1); i++)
                     {
-                        if (board[availableRow, i] != null)
+                        if (board[availableRow, i] == null)
                         {
                             board[availableRow, i] = group;
                             fillSpace = true;
+                            break;
                         }
                     }
                 }
-                // The row advances even when the group was put into an existing row. A fifth row
-                // would exceed the 4-row board and throw IndexOutOfRangeException.
-                row += 1;
-                column = 0;
-
-                objectCount = 0;
-                objectCount += group.Count;
+                // A group that went into no earlier row starts a new row. A fifth row would
+                // exceed the 4-row board and throw IndexOutOfRangeException.
                 if (!fillSpace)
                 {
+                    row += 1;
+                    column = 0;
+                    objectCount = group.Count;
                     board[row, column] = group;
+                    column = column + 1;
                 }
-                column = column + 1;
                 
             }
             else

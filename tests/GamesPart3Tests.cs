@@ -66,6 +66,27 @@ public class GamesPart3Tests
     }
 
     /// <summary>
+    /// The melds on the Rummy table take more than one row: every card of every meld is laid out,
+    /// none left where it was because another meld took its meld's place.
+    /// </summary>
+    [Fact]
+    public void RummyTableLaysOutEveryMeldOverSeveralRows()
+    {
+        ClassicCardGameManager manager = LoadGame("GameConfig/Layout/rummy", "GameConfig/DeckData/rummy_data");
+        List<IRegionObject> cards = manager.GetRegion("deck").GetRegionObjectList().Take(41).ToList();
+        int next = 0, group = 0;
+        foreach (int size in new[] { 4, 5, 5, 4, 5, 4, 5, 5, 4 })
+        {
+            for (int i = 0; i < size; i++) cards[next++].GetData().SetProperty("group", group + "");
+            group++;
+        }
+        Vector3 away = new Vector3(-999f, -999f, 0f);
+        cards.ForEach(c => c.SetQueuedPosition(away));
+        new RummyLayout().Layout(manager, cards, manager.GetRegion("table"), new JalvaNor.Cobra.Core.Model.PropertyBasedData());
+        Assert.DoesNotContain(cards, c => c.GetQueuedPosition() == away);
+    }
+
+    /// <summary>
     /// A Rummy practice round as a person plays it: a card drawn by a drag from the stock, or from
     /// the discard pile when its top card may come to a meld; melds laid on the table and
     /// confirmed, cards added to the table's melds, a card discarded (not the one just taken from
