@@ -86,7 +86,7 @@ public class SlicedSpriteControl : MonoBehaviour {
 
         if( _anchorTo != null)
         {
-            // Margin x, y and z are used below as the left, top and right insets.
+            // Margin x, y, z and w are used below as the left, top, right and bottom insets.
             Vector4 margin = Vector4.zero;
 
             if (_margins != null)
@@ -142,17 +142,17 @@ public class SlicedSpriteControl : MonoBehaviour {
                 break;
 
                 case TextAnchor.LowerLeft:    pos = new Vector3( _anchorX ? anchorTo.x + margin.x : this.transform.position.x                     ,
-                                                            _anchorY ? anchorTo.w - margin.y : this.transform.position.y                      ,
+                                                            _anchorY ? anchorTo.w + margin.w : this.transform.position.y                      ,
                                                             this.transform.position.z);
                 break;
 
                 case TextAnchor.LowerCenter:  pos = new Vector3( _anchorX ? anchorTo.x + (anchorTo.z- anchorTo.x) / 2f : this.transform.position.x                     ,
-                                                            _anchorY ? anchorTo.w - margin.y : this.transform.position.y                      ,
+                                                            _anchorY ? anchorTo.w + margin.w : this.transform.position.y                      ,
                                                             this.transform.position.z);
                 break;
 
                 case TextAnchor.LowerRight:   pos = new Vector3( _anchorX ? anchorTo.z - margin.z : this.transform.position.x                     ,
-                                                            _anchorY ? anchorTo.w - margin.y : this.transform.position.y                      ,
+                                                            _anchorY ? anchorTo.w + margin.w : this.transform.position.y                      ,
                                                             this.transform.position.z);
                 break;
 
