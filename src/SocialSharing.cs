@@ -23,8 +23,9 @@ public class SocialSharing
 			if (_singleton == null)
 			{
 				_singleton 				= new SocialSharing();
-				// The Java object is created once, with the singleton, and reused for every call.
-				_androidController 	= new AndroidJavaObject("com.jalvanor.social.Sharing");
+				// On Android the Java object is created once, with the singleton, and reused for every call.
+				if (Application.platform == RuntimePlatform.Android)
+					_androidController 	= new AndroidJavaObject("com.jalvanor.social.Sharing");
 			}
 			
 			return _singleton;
