@@ -262,14 +262,19 @@ public class ThemeManager
 
     /// <summary>
     /// The handler goes on the singleton's event and removes itself after the first result, so it
-    /// only sees the next theme load that finishes. A successful load for a URL replaces any theme
+    /// only sees the load of the theme downloaded from that URL. A successful load for a URL replaces any theme
     /// already cached under it.
     /// </summary>
     public void LoadTheme(string themeUrl, Action success, DownloadObject.DownloadErrorSimple error)
     {
         DownloadObject cobraAssetDownload = SharedCachingManager.Singleton.LoadFromCacheOrDownload(themeUrl, 1, SharedCachingType.TEXTASSET);
+        BulldogTheme requested = null;
         ThemeLoadedHandler handleOnThemeLoaded = null;
         handleOnThemeLoaded = delegate(bool s, BulldogTheme theme) {
+            if (theme != requested)
+            {
+                return;
+            }
             Singleton.OnThemeLoaded -= handleOnThemeLoaded;
             if (s)
             {
@@ -285,11 +290,14 @@ public class ThemeManager
                 error(null);
             }
         };
-        Singleton.OnThemeLoaded += handleOnThemeLoaded;
         cobraAssetDownload.Subscribe(null, null, error, delegate(WWW www) {
-            // This is the string overload with activate false, so the downloaded theme is stored
-            // but not made active.
-            Singleton.LoadTheme(www.text);
+            // This does what the string overload does with activate false, so the downloaded theme
+            // is stored but not made active.
+            requested = BulldogTheme.ParseFromJSON(www.text);
+            Singleton.OnThemeLoaded += handleOnThemeLoaded;
+            requested.OnResourcesLoadedSuccess += new BulldogTheme.OnResourcesLoadedSuccessHandler(Singleton.OnResourcesLoadedSuccess);
+            requested.OnResourcesLoadedError += new BulldogTheme.OnResourcesLoadedErrorHandler(Singleton.OnResourcesLoadedError);
+            requested.LoadResources(false);
         });
 
     }
