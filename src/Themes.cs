@@ -32,6 +32,7 @@ public class Themes : BaseScene
 
 		this.ThemeGridView.OnRectTransformAtIndex += delegate( UIGridView uiGridView, RectTransform rt, int index) {
 			ThemeGridCell cell = rt.GetComponent<ThemeGridCell>();
+			cell.OnClick -= HandleOnClick;
 			cell.OnClick += HandleOnClick;
 		    if (index < this.themeList.Count) {
 		        cell.SetTheme(this.themeList[index]);
@@ -63,6 +64,10 @@ public class Themes : BaseScene
 
     private void GetCampaignsSuccessHandler(Services s, List<CobraCampaign> campaignList) {
         this.campaignList = campaignList;
+        if (campaignList.Count == 0) {
+            this.NoThemesAvailableText.gameObject.SetActive(true);
+            this.ThemeGridView.gameObject.SetActive(false);
+        }
         for (int i = 0; i < campaignList.Count; i++) {
             CobraCampaign campaign = campaignList[i];
             s.Product.GetThemesAsync(s.CurrentUser.Key, s.CurrentUser.Locale, LanguageManager.Singleton.GetLanguageFromLocale(s.CurrentUser.Locale), BulldogAppManager.Singleton.Extra, campaign.Key,
