@@ -462,10 +462,13 @@ public class Tournaments : BaseScene
         }
 
         CobraCompetition competition = GameManager.Singleton.CurrentCompetition;
+        if (competition == null)
+        {
+            return;
+        }
 
-        // Play path for an open competition; note AVAILABLE user status also leads here, not only
-        // entered ones.
-        if (competition.CurrentCompetitionStatus == CobraCompetition.CompetitionStatus.AVAILABLE && (competition.CurrentUserStatus == CobraCompetition.UserStatus.ACTIVE || competition.CurrentUserStatus == CobraCompetition.UserStatus.AVAILABLE))
+        // Play path for an open competition the player has entered.
+        if (competition.CurrentCompetitionStatus == CobraCompetition.CompetitionStatus.AVAILABLE && (competition.CurrentUserStatus == CobraCompetition.UserStatus.ACTIVE || competition.CurrentUserStatus == CobraCompetition.UserStatus.SUBSCRIBED))
         {
             if (GameManager.Singleton.CurrentGame == null)
             {
@@ -665,11 +668,11 @@ public class Tournaments : BaseScene
                             {
                                 // This request's failure is ignored, so the score stays 0.
                                 GameManager.Singleton.MyRankingScore = (int)leaderboard.MyRanking.Value;
-                                DebugConsole.Log("MyRankingScore: "+GameManager.Singleton.MyRankingScore +" in game: " +GameManager.Singleton.CurrentGame.Theme);
+                                DebugConsole.Log("MyRankingScore: "+GameManager.Singleton.MyRankingScore +" in game: " +(GameManager.Singleton.CurrentGame != null ? GameManager.Singleton.CurrentGame.Theme : null));
                             }
                             else
                             {
-                                DebugConsole.Log("MyRankingScore: none (I haven't played yet) in game: " + GameManager.Singleton.CurrentGame.Theme);
+                                DebugConsole.Log("MyRankingScore: none (I haven't played yet) in game: " + (GameManager.Singleton.CurrentGame != null ? GameManager.Singleton.CurrentGame.Theme : null));
                             }
                         },
                         (Services s2, ServiceException e) =>
