@@ -253,13 +253,14 @@ public class UIAlertView : MonoBehaviour {
     }
     
     /// <summary>
-    /// An empty text hides the button and keeps the previous callback. Callbacks are static, so
+    /// An empty text hides the button and clears the callback. Callbacks are static, so
     /// they are shared by every instance.
     /// </summary>
     public void SetPrimaryButton(string text, Action callback){
         if (_primaryButton != null) {
             if (text.IsNullOrEmpty()) {
                 ShowPrimaryButton = false;
+                _primaryCallback = null;
             } else {
                 _primaryButton.UIText.Key = text;
                 _primaryCallback = callback;
@@ -427,12 +428,13 @@ public class UIAlertView : MonoBehaviour {
 
     public void PrimaryButtonPressed(){
         MonoSingleton<AudioManager>.Instance.ChannelInterface.Play("Sounds/general/button_click", null);
-        // The callback runs before Close, so it can read alert state; Close then clears the texts
-        // and buttons.
-        if (_primaryCallback != null) {
-            _primaryCallback ();
-        }
+        // The callback runs after Close, so it may show a new alert; Close has already cleared the
+        // texts and buttons.
+        Action callback = _primaryCallback;
         Close ();
+        if (callback != null) {
+            callback ();
+        }
     }
     
     public void SecondaryButtonPressed(){
