@@ -81,7 +81,12 @@ public class UIDownloadableImage : MonoBehaviour
 	void DownloadComplete(WWW www)
 	{
         _downloadObject = null;
+        Texture oldTexture = GetComponent<RawImage>().texture;
         GetComponent<RawImage>().texture = www.texture;
+        if (oldTexture != null && oldTexture != GetComponent<RawImage>().texture)
+        {
+            GameObject.Destroy(oldTexture);
+        }
 		// Re-shown on success even if an earlier failure had hidden it.
 		gameObject.SetActive(true);
 	}
