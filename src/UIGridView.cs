@@ -413,6 +413,7 @@ public class UIGridView : MonoBehaviour
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (this == null) yield break;
                         // After the first delayed cell, the visibility check runs and the spinner
                         // is hidden while the remaining cells keep loading. If LoadXItemsSync is
                         // at least the cell count, this branch never runs and the spinner is
@@ -567,8 +568,8 @@ public class UIGridView : MonoBehaviour
         if (_initialized && BaseOnNumberOfRectTransformsExist() && BaseOnRectTransformAtIndexExist())
         {
             int numberOfRectTransforms = BaseOnNumberOfRectTransforms(this);
-            // Unlike the sync refresh, a count of 0 leaves the existing cells untouched.
-            if (baseRectTransforms.Count > 0 && numberOfRectTransforms > 0)
+            // As in the sync refresh, a count of 0 is allowed and every cell is destroyed.
+            if (baseRectTransforms.Count > 0)
             {
                 if (LoadingImage != null)
                 {
@@ -631,6 +632,7 @@ public class UIGridView : MonoBehaviour
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (this == null) yield break;
                         if (i == LoadXItemsSync)
                         {
                             CheckHideableContent();

@@ -189,8 +189,8 @@ public class UILegacyGridView : MonoBehaviour {
             if (LoadAsync)
             {
                 // The coroutine runs on the CoroutineManager singleton, not on this component.
-                // Deactivating or destroying this grid therefore does not stop a load that is
-                // still in progress.
+                // Deactivating this grid therefore does not stop a load that is still in
+                // progress; a destroyed grid ends the load at its next step.
                 MonoSingleton<CoroutineManager>.Instance.StartCoroutine(InitDataAsync());
             }
             else
@@ -367,6 +367,7 @@ public class UILegacyGridView : MonoBehaviour {
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (this == null) yield break;
 
                         // Visibility is checked and the spinner hidden once, after the first
                         // delayed cell. The remaining cells keep loading with the spinner off.
@@ -553,9 +554,9 @@ public class UILegacyGridView : MonoBehaviour {
         //only if InitDataSync or InitDataAsync are called without error
         if (_initialized && BaseOnNumberOfRectTransformsExist () && BaseOnRectTransformAtIndexExist ()) {
 			int numOfRects = BaseOnNumberOfRectTransforms (this);
-			// Unlike the sync refresh, a count of zero skips trimming entirely. The old cells stay
-			// in place, but the completion callback still fires.
-			if (baseRectTransforms.Count > 0 && numOfRects > 0) {
+			// As in the sync refresh, a count of zero is allowed. The trim loop then destroys
+			// every cell and the grid is left empty.
+			if (baseRectTransforms.Count > 0) {
                 //activate loading images
                 if (LoadingImage != null)
                 {
@@ -615,6 +616,7 @@ public class UILegacyGridView : MonoBehaviour {
 					//async continues after X items
 					if (i >= LoadXItemsSync) {
 						yield return new WaitForSeconds (TimeBetweenCellLoad);
+						if (this == null) yield break;
 
 						if (i == LoadXItemsSync) {
 							CheckHideableContent ();

@@ -268,6 +268,7 @@ public class UILegacyPickerView : UILegacyGridView
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (this == null) yield break;
 
                         // After the first delayed cell the loading image is hidden and hideable
                         // content checked, while the rest keep loading.
@@ -609,6 +610,7 @@ public class UILegacyPickerView : UILegacyGridView
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (this == null) yield break;
 
                         if (i == LoadXItemsSync)
                         {
