@@ -434,7 +434,7 @@ public class UILegacyPickerView : UILegacyGridView
             {
                 int numberOfRectTransforms = BaseOnNumberOfRectTransforms(this);
 
-                if (baseRectTransforms.Count > 0 && numberOfRectTransforms > 0)
+                if (baseRectTransforms.Count > 0 && numberOfRectTransforms >= 0)
                 {
                     int previousActiveTogglesCount = ActiveToggles.Count;
                     int previousTogglesCount = gridRectTransforms.Count;
@@ -498,7 +498,7 @@ public class UILegacyPickerView : UILegacyGridView
                     // selection existed before the refresh (its cell was destroyed or reset) or
                     // the grid was empty before. Example: 3 cells with none on, refreshed to 2,
                     // stays empty; 5 cells with the fourth on, refreshed to 2, selects the first.
-                    if (SetFirstAsDefault && ActiveToggles.Count == 0 && (previousActiveTogglesCount != 0 || previousTogglesCount == 0))
+                    if (SetFirstAsDefault && gridRectTransforms.Count > 0 && ActiveToggles.Count == 0 && (previousActiveTogglesCount != 0 || previousTogglesCount == 0))
                     {
                         gridRectTransforms[0].GetComponent<Toggle>().isOn = true;
                     }
@@ -527,7 +527,7 @@ public class UILegacyPickerView : UILegacyGridView
         {
             int numberOfRectTransforms = BaseOnNumberOfRectTransforms(this);
 
-            if (baseRectTransforms.Count > 0 && numberOfRectTransforms > 0)
+            if (baseRectTransforms.Count > 0 && numberOfRectTransforms >= 0)
             {
                 int previousActiveTogglesCount = ActiveToggles.Count;
                 int previousTogglesCount = gridRectTransforms.Count;
@@ -631,7 +631,7 @@ public class UILegacyPickerView : UILegacyGridView
 
                 // Applied after every cell exists and is active, so the first cell is on at the
                 // end of the async refresh.
-                if (SetFirstAsDefault && ActiveToggles.Count == 0 && (previousActiveTogglesCount != 0 || previousTogglesCount == 0))
+                if (SetFirstAsDefault && gridRectTransforms.Count > 0 && ActiveToggles.Count == 0 && (previousActiveTogglesCount != 0 || previousTogglesCount == 0))
                 {
                     gridRectTransforms[0].GetComponent<Toggle>().isOn = true;
                 }
@@ -908,7 +908,7 @@ public class UILegacyPickerView : UILegacyGridView
         // in single selection reports once, not once for the cell turning off and again for the
         // one turning on. Multiple selection or a group that allows switch-off reports every
         // change.
-        if (_multipleSelection || (toggleGroup != null && toggleGroup.allowSwitchOff || (toggleGroup != null && !toggleGroup.allowSwitchOff && !_multipleSelection && changed == true)))
+        if (_multipleSelection || toggleGroup == null || (toggleGroup != null && toggleGroup.allowSwitchOff || (toggleGroup != null && !toggleGroup.allowSwitchOff && !_multipleSelection && changed == true)))
         {
             foreach (Transform child in GridLayoutGroup.transform)
             {
