@@ -16,6 +16,8 @@ public class UIPickerView : UIGridView
     private List<UIPickerViewItemData> _dataList = new List<UIPickerViewItemData>();
     private bool _isOpen;
     private GameObject _blocker;
+    private int _selectionCountBeforeRefresh;
+    private int _refreshVersion;
     #endregion
 
     #region Public Events
@@ -270,6 +272,7 @@ public class UIPickerView : UIGridView
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (this == null) yield break;
                         // After the first delayed cell, the synchronous batch is done, so the
                         // loading image is hidden while the rest keeps loading.
                         if (i == LoadXItemsSync)
@@ -413,9 +416,11 @@ public class UIPickerView : UIGridView
     {
         // All Toggles are switched off before the new list is bound. This clears the selection and
         // makes the later SetFirstAsDefault check see a previous selection, if there was one.
+        _selectionCountBeforeRefresh = ActiveToggles.Count;
         SetAllActive(false);
         _dataList = dataList;
         RefreshData();
+        _selectionCountBeforeRefresh = 0;
     }
 
     /// <summary>
@@ -441,9 +446,9 @@ public class UIPickerView : UIGridView
         if (_initialized && BaseOnNumberOfRectTransformsExist() && BaseOnRectTransformAtIndexExist())
         {
             int numberOfRectTransforms = BaseOnNumberOfRectTransforms(this);
-            if (baseRectTransforms.Count > 0 && numberOfRectTransforms > 0)
+            if (baseRectTransforms.Count > 0 && numberOfRectTransforms >= 0)
             {
-                int previousActiveTogglesCount = ActiveToggles.Count;
+                int previousActiveTogglesCount = ActiveToggles.Count + _selectionCountBeforeRefresh;
                 int previousTogglesCount = gridRectTransforms.Count;
 
                 // Surplus cells are destroyed from the end down so that RemoveAt never shifts an
@@ -503,10 +508,10 @@ public class UIPickerView : UIGridView
                     }
                 }
 
-                // When this is reached, numberOfRectTransforms is above zero. Any cell at index 0
-                // without a Toggle was never added, so index 0 exists whenever any cell was
-                // created.
-                if (SetFirstAsDefault && ActiveToggles.Count == 0)
+                // With an empty list no cell remains, so a cell at index 0 is required. Any cell
+                // at index 0 without a Toggle was never added, so index 0 exists whenever any
+                // cell was created.
+                if (SetFirstAsDefault && ActiveToggles.Count == 0 && gridRectTransforms.Count > 0)
                 {
                     // The first item is auto-selected only when the refresh cleared a previous
                     // selection or when the grid was empty before. If the grid had items and none
@@ -539,12 +544,13 @@ public class UIPickerView : UIGridView
     /// <returns></returns>
     protected override IEnumerator RefreshDataAsync()
     {
+        int refreshVersion = ++_refreshVersion;
         if (_initialized && BaseOnNumberOfRectTransformsExist() && BaseOnRectTransformAtIndexExist())
         {
             int numberOfRectTransforms = BaseOnNumberOfRectTransforms(this);
-            if (baseRectTransforms.Count > 0 && numberOfRectTransforms > 0)
+            if (baseRectTransforms.Count > 0 && numberOfRectTransforms >= 0)
             {
-                int previousActiveTogglesCount = ActiveToggles.Count;
+                int previousActiveTogglesCount = ActiveToggles.Count + _selectionCountBeforeRefresh;
                 int previousTogglesCount = gridRectTransforms.Count;
                 if (LoadingImage != null)
                 {
@@ -611,6 +617,8 @@ public class UIPickerView : UIGridView
                     if (i >= LoadXItemsSync)
                     {
                         yield return new WaitForSeconds(TimeBetweenCellLoad);
+                        if (refreshVersion != _refreshVersion || this == null)
+                            yield break;
                         if (i == LoadXItemsSync)
                         {
                             CheckHideableContent();
@@ -627,7 +635,7 @@ public class UIPickerView : UIGridView
                     temp.gameObject.SetActive(true);
                 }
 
-                if (SetFirstAsDefault && ActiveToggles.Count == 0)
+                if (SetFirstAsDefault && ActiveToggles.Count == 0 && gridRectTransforms.Count > 0)
                 {
                     if (previousActiveTogglesCount != 0 || previousTogglesCount == 0)
                     {
