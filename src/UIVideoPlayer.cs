@@ -223,27 +223,67 @@ public class UIVideoPlayer : MonoBehaviour
 				// means video only.
 				_audioIsNeededForVideo = audioUrl.IsNotNullOrEmpty();
 				_autoPlay = autoPlay;
+				_videoDownloadComplete = false;
+				_audioDownloadComplete = false;
 
-				_videoDownload = SharedCachingManager.Singleton.LoadFromCacheOrDownload(videoUrl, 1, SharedCachingType.VIDEO);
+				DownloadObject videoDownload = SharedCachingManager.Singleton.LoadFromCacheOrDownload(videoUrl, 1, SharedCachingType.VIDEO);
+				_videoDownload = videoDownload;
 				_videoDownload.Subscribe(null, null,
 				                         (error) =>
 				                         {
+					if (videoDownload != _videoDownload)
+					{
+						return;
+					}
+
 					Debug.LogError(error);
 					_videoDownload = null;
-				}, VideoDownloadComplete); 
+
+					if (LoadingBackground != null)
+					{
+						LoadingBackground.gameObject.SetActive(false);
+					}
+
+					if (LoadingImage != null)
+					{
+						LoadingImage.gameObject.SetActive(false);
+					}
+
+					if (OnVideoPlayerFinished != null)
+					{
+						OnVideoPlayerFinished();
+					}
+				}, (www) =>
+				{
+					if (videoDownload == _videoDownload)
+					{
+						VideoDownloadComplete(www);
+					}
+				}); 
 
 				if (audioUrl.IsNotNullOrEmpty())
 				{
-					_audioDownload = SharedCachingManager.Singleton.LoadFromCacheOrDownload(audioUrl, 1, SharedCachingType.AUDIO);
+					DownloadObject audioDownload = SharedCachingManager.Singleton.LoadFromCacheOrDownload(audioUrl, 1, SharedCachingType.AUDIO);
+					_audioDownload = audioDownload;
 					_audioDownload.Subscribe(null, null,
 					                         (error) =>
 					                         {
 						Debug.LogError(error);
-						_audioDownload = null;
-					}, AudioDownloadComplete); 
+						if (audioDownload == _audioDownload)
+						{
+							_audioDownload = null;
+						}
+					}, (www) =>
+					{
+						if (audioDownload == _audioDownload)
+						{
+							AudioDownloadComplete(www);
+						}
+					}); 
 				}
 				else
 				{
+					_audioDownload = null;
 					Debug.LogWarning("Trying to play video, but there is no valid sound : '" + audioUrl + "'");
 				}
 			}
