@@ -6,6 +6,8 @@ using JalvaNor.Bulldog.Game.Klaverjassen.Manager;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Bulldog.Game;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
+using JalvaNor.Cobra.Game.View.Region;
+using JalvaNor.Cobra.Game.View.RegionObject;
 using Jalvanor.Thylacine.Commons.View;
 using UnityEngine;
 using Xunit;
@@ -61,7 +63,7 @@ public class GamesPart2Tests
     /// to it and stays in the hand, then an allowed one is played. Ends on Game_Score, which
     /// shows a view per team.
     /// </summary>
-    static void PlayRound(string key, string scene, string table, Func<ClassicGameSession, bool> answer)
+    static void PlayRound(string key, string scene, string table, Func<ClassicGameSession, bool> answer, Action<ClassicGameSession> scored = null)
     {
         using (ClassicGameSession s = new ClassicGameSession(key, scene))
         {
@@ -101,6 +103,7 @@ public class GamesPart2Tests
             Assert.Equal("Game_Score", Application.loadedLevelName);
             s.WaitFor(() => false, 1);
             Assert.True(UnityEngine.Object.FindObjectsOfType<GameScoreTeamView>().Length >= 2);
+            if (scored != null) scored(s);
         }
     }
 
@@ -169,6 +172,70 @@ public class GamesPart2Tests
         }
     }
 
+    /// <summary>Doppelkopf: a player without the plain suit led may play any card, not only a
+    /// trump. The person's cards of the suit led are swapped for others of the leader's; then a
+    /// plain card of another suit is played by a drag.</summary>
+    [Fact]
+    public void DoppelkopfPlayerWithoutTheLedSuitMayDiscardAPlainCard()
+    {
+        bool discarded = false;
+        PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
+        {
+            if (GameObject.Find("HealthyButton(Clone)") != null) return s.Run("call DoppelkopfGame.ChooseHealthy") != null;
+            JalvaNor.Cobra.Game.Manager.CardGameManager m = s.Game.CGManager;
+            List<IRegionObject> table = m.GetRegion("table").GetRegionObjectList();
+            Func<IRegionObject, SUIT> suit = c => ((ClassicCard)c.GetData()).Suit;
+            if (discarded || table.Count == 0 || table.Count == 4 || table.Any(c => c.GetOwner() != null && c.GetOwner().IsMe()) || suit(table[0]) == SUIT.NONE) return false;
+            SUIT led = suit(table[0]);
+            IRegion mine = m.GetRegion(m.Me, "hand"), leaders = m.GetRegion(table[0].GetOwner(), "hand");
+            if (leaders.GetRegionObjectList().Count(c => suit(c) != led) < mine.GetRegionObjectList().Count(c => suit(c) == led)) return false;
+            JalvaNor.Cobra.Core.Model.CobraPlayer me = mine.GetRegionObjectList()[0].GetOwner(), leader = table[0].GetOwner();
+            foreach (IRegionObject c in mine.GetRegionObjectList().Where(c => suit(c) == led).ToList())
+            {
+                IRegionObject o = leaders.GetRegionObjectList().First(x => suit(x) != led);
+                m.MoveCardToRegion(o, mine);
+                m.MoveCardToRegion(c, leaders);
+                o.SetOwner(me);
+                c.SetOwner(leader);
+            }
+            IRegionObject plain = mine.GetRegionObjectList().FirstOrDefault(c => suit(c) != SUIT.NONE);
+            if (plain == null || mine.GetRegionObjectList().All(c => suit(c) != SUIT.NONE)) return false;
+            s.WaitFor(() => false, 1);
+            ((JalvaNor.Bulldog.Game.Doppelkopf.DoppelkopfGame)s.Game).DeterminePlayableCards();
+            s.WaitFor(() => !UnityEngine.Object.FindObjectsOfType<BaseGameScreen>().Any(g => g.gameObject.activeInHierarchy), 3);
+            string id = plain.GetData().Id;
+            Drag(id, "table");
+            Assert.True(s.WaitFor(() => !s.Cards(mine.GetData().Id).Contains(id), 5), id + " stayed in the hand");
+            return discarded = true;
+        });
+        Assert.True(discarded);
+    }
+
+    /// <summary>Doppelkopf pays the side that made the card points: with every trick but the last
+    /// in the piles of the first team, that team gains and the other side loses.</summary>
+    [Fact]
+    public void DoppelkopfPaysTheSideThatMadeTheCardPoints()
+    {
+        JalvaNor.Cobra.Game.Model.Team first = null, second = null;
+        PlayRound(DoppelkopfKey, "Doppelkopf", "table", s =>
+        {
+            if (GameObject.Find("HealthyButton(Clone)") != null) return s.Run("call DoppelkopfGame.ChooseHealthy") != null;
+            JalvaNor.Cobra.Game.Manager.CardGameManager m = s.Game.CGManager;
+            if (first != null || m.GetRegion(m.Me, "hand").GetRegionObjectList().Count != 1) return false;
+            first = m.TeamList[0];
+            second = m.TeamList[1];
+            IRegion pile = m.GetRegion(first.MemberList[0].Player, "discard-pile");
+            foreach (IRegionObject c in m.GetRegions().Where(r => r.GetData().Name == "discard-pile").SelectMany(r => r.GetRegionObjectList()).ToList())
+                m.MoveCardToRegion(c, pile);
+            return false;
+        }, s =>
+        {
+            Assert.NotNull(first);
+            Assert.All(first.MemberList, t => Assert.True(GameManager.Singleton.PointManager.GetPointsLastRound(t.Player) > 0));
+            Assert.All(second.MemberList, t => Assert.True(GameManager.Singleton.PointManager.GetPointsLastRound(t.Player) < 0));
+        });
+    }
+
     [Fact]
     public void FrenchTarotPracticeRoundPlaysToTheScore()
     {
@@ -177,6 +244,50 @@ public class GamesPart2Tests
             if (GameObject.Find("NoButton(Clone)") != null) return s.Run("call FrenchTarotGame.OnNoPoignee") != null;
             return GameObject.Find("PassButton(Clone)") != null && s.Run("call FrenchTarotGame.PassBid") != null;
         });
+    }
+
+    /// <summary>The table of a practice game once dealt, and its cards by id.</summary>
+    static ClassicCardGameManager Dealt(ClassicGameSession s, out Func<string, IRegionObject> card)
+    {
+        Assert.True(s.WaitFor(() => s.Game != null && s.Game.CGManager != null && s.Game.CGManager.GetRegion("deck") != null
+            && s.Game.CGManager.ActivePlayer != null && !s.Game.CGManager.IsDealing, 60));
+        ClassicCardGameManager m = (ClassicCardGameManager)s.Game.CGManager;
+        List<IRegionObject> all = m.GetRegions().SelectMany(r => r.GetRegionObjectList()).ToList();
+        card = id => all.First(c => c.GetData().Id == id);
+        return m;
+    }
+
+    /// <summary>French Tarot: spades led and trumped with the 21; a hand with no spade and only a
+    /// lower trump must still play that trump.</summary>
+    [Fact]
+    public void FrenchTarotHandThatCannotOvertrumpMustUndertrump()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(FrenchTarotKey, "FrenchTarot"))
+        {
+            Func<string, IRegionObject> card;
+            ClassicCardGameManager m = Dealt(s, out card);
+            IRegion hand = m.GetRegion(m.Me, "hand");
+            foreach (IRegionObject c in hand.GetRegionObjectList().ToList()) c.SetCurrentRegion(m.GetRegion("deck"));
+            card("trump_3").SetCurrentRegion(hand);
+            card("clubs_5").SetCurrentRegion(hand);
+            List<IRegionObject> table = new List<IRegionObject> { card("spades_1"), card("trump_21") };
+            Assert.Equal(new[] { "trump_3" }, JalvaNor.Bulldog.Game.FrenchTarot.FrenchTarotUtil.GetPossibleCardsToPlay(m, SUIT.NONE, m.Me, table).Select(c => c.GetData().Id));
+        }
+    }
+
+    /// <summary>Kingen, hearts trump: a hand void in the led spades may play any of its trumps,
+    /// the two as well as the king, since each beats the led ten.</summary>
+    [Fact]
+    public void KingenTrumpContractAllowsEveryTrumpOnASuitTheHandLacks()
+    {
+        using (ClassicGameSession s = new ClassicGameSession(KingenKey, "Kingen"))
+        {
+            Func<string, IRegionObject> card;
+            ClassicCardGameManager m = Dealt(s, out card);
+            List<IRegionObject> hand = new List<IRegionObject> { card("hearts_2"), card("hearts_13"), card("clubs_5") };
+            JalvaNor.Bulldog.Game.KingenGame.Contracts.TrumpContract contract = new JalvaNor.Bulldog.Game.KingenGame.Contracts.TrumpContract(m, SUIT.HEARTS);
+            Assert.Equal(new[] { "hearts_2", "hearts_13" }, contract.GetValidCards(hand, new List<IRegionObject> { card("spades_10") }).Select(c => c.GetData().Id));
+        }
     }
 
     static bool Active(string name)

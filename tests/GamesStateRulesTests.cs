@@ -6,9 +6,11 @@ using JalvaNor.Bulldog.StateGame.Doppelkopf;
 using JalvaNor.Bulldog.StateGame.Manillen;
 using JalvaNor.Bulldog.StateGame.Romme;
 using JalvaNor.Bulldog.StateGame.SchieberJass;
+using JalvaNor.Bulldog.StateGame.Skat;
 using JalvaNor.Cobra.Core.Model;
 using JalvaNor.Cobra.Game.IO;
 using JalvaNor.Cobra.Game.Model;
+using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
 using JalvaNor.Cobra.Game.View;
 using UnityEngine;
 using Xunit;
@@ -67,6 +69,10 @@ public class GamesStateRulesTests
         game.GetCard("clubs_12_a").Region = game.GetRegion("hand", game.Players[1]);
         Play(game, "clubs_1_b");
         Assert.Equal(new[] { "clubs_1_a" }, game.GetValidCards(game.Players[0]).Select(c => c.Data.Id));
+        // Hearts led: without a plain heart the player may play any card, not only trump.
+        game.GetCard("clubs_1_b").Region = game.GetRegion("hand", game.Players[2]);
+        Play(game, "hearts_1_a");
+        Assert.Equal(4, game.GetValidCards(game.Players[0]).Count);
 
         // The two tens of hearts are the highest trump; of two equal cards the first one wins.
         Card winner = game.CalculateWinningCard(new List<Card> { game.GetCard("clubs_12_b"), game.GetCard("hearts_10_b"), game.GetCard("hearts_10_a") });
@@ -136,6 +142,17 @@ public class GamesStateRulesTests
     }
 
     [Fact]
+    public void RummyMergesAMeldThatContinuesAnotherIntoOneSequence()
+    {
+        JalvaNor.Bulldog.StateGame.Rummy.RummyGame game = Load(new JalvaNor.Bulldog.StateGame.Rummy.RummyGame(), "rummy", "rummy_data", 2);
+        foreach (string id in new[] { "hearts_4", "hearts_5", "hearts_6" }) game.GetCard(id).Region = game.GetRegion("meld-1");
+        foreach (string id in new[] { "hearts_7", "hearts_8" }) game.GetCard(id).Region = game.GetRegion("meld-2");
+        game.TryMergeMelds();
+        Assert.Equal(0, game.GetRegion("meld-2").CardCount);
+        Assert.Equal(MeldType.SEQUENCE, game.GetMeldTypeForCardList(game.GetRegion("meld-1").Cards));
+    }
+
+    [Fact]
     public void RommeMeldsGroupsAndSequencesWithAJokerStandingForTheMissingCard()
     {
         RommeGame game = Load(new RommeGame(), "romme", "romme_data", 2);
@@ -148,5 +165,21 @@ public class GamesStateRulesTests
         Assert.Equal(CardCombination.MeldTypeEnum.GROUP, new CardCombination(group).MeldType);
         List<Card> nothing = new List<Card> { game.GetCard("clubs_9_a"), game.GetCard("diamonds_2_a"), game.GetCard("hearts_6_a") };
         Assert.Equal(CardCombination.MeldTypeEnum.NONE, new CardCombination(nothing).MeldType);
+    }
+
+    [Fact]
+    public void SkatHigherTrumpWinsAnotherSuitsTrickAndADefendersPointlessTrickEndsSchwarz()
+    {
+        SkatGame game = Load(new SkatGame(), "Skat", "Skat_data", 3);
+        game.Contract = new SkatContract(SUIT.HEARTS);
+        // Spades led, trumped with the seven of hearts, over-trumped with the ace of hearts.
+        Assert.Equal("hearts_1", game.CalculateWinningCard(new List<Card> { game.GetCard("spades_1"), game.GetCard("hearts_7"), game.GetCard("hearts_1") }).Data.Id);
+
+        // Schwarz announced: a defender's trick of no card points ends the game.
+        game.Declarer = game.Players[0];
+        game.Schwarz = true;
+        Give(game, 0, "clubs_8");
+        foreach (string id in new[] { "spades_7", "spades_8", "spades_9" }) game.GetCard(id).Region = game.GetPlayerDiscardPile(game.Players[1]);
+        Assert.True(game.Finished);
     }
 }
