@@ -196,35 +196,19 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                     // and every card becomes legal below.
                     IRegionObject highestTrump = ListHighTrumps.OrderByDescending(value => (value.GetData() as ClassicCard).Rank).FirstOrDefault();
 
-                    if (highestTrump != null)
+                    /// if we do have a higher valued trump 
+                    /// then we need to test if what is currently played is higher
+                    if (highestTrump != null && cardDataToBeat.Rank < (highestTrump.GetData() as ClassicCard).Rank)
                     {
-                        /// if we do have a higher valued trump 
-                        /// then we need to test if what is currently played is higher
-                        if (cardDataToBeat.Rank < (highestTrump.GetData() as ClassicCard).Rank)
+                        //we don't have the highest trump on the table
+                        foreach (IRegionObject RO in cardList)
                         {
-                            //we don't have the highest trump on the table
-                            foreach (IRegionObject RO in cardList)
+                            ClassicCard valueOfCard = RO.GetData() as ClassicCard;
+                            //the trump must be higher ranking then the one currently played
+                            if (valueOfCard.Suit == SUIT.NONE && valueOfCard.Rank > cardDataToBeat.Rank && valueOfCard.Rank != 22)
                             {
-                                ClassicCard valueOfCard = RO.GetData() as ClassicCard;
-                                //the trump must be higher ranking then the one currently played
-                                if (valueOfCard.Suit == SUIT.NONE && valueOfCard.Rank > cardDataToBeat.Rank && valueOfCard.Rank != 22)
-                                {
-                                    validCards.Add(RO);
-                                    unvalidCardsCount--;
-                                }
-                            }
-                        }
-                        else
-                        {
-                            //we cannot overtrump, so we must play a lower trump
-                            foreach (IRegionObject RO in cardList)
-                            {
-                                ClassicCard valueOfCard = RO.GetData() as ClassicCard;
-                                if (valueOfCard.Suit == SUIT.NONE && valueOfCard.Rank != 22)
-                                {
-                                    validCards.Add(RO);
-                                    unvalidCardsCount--;
-                                }
+                                validCards.Add(RO);
+                                unvalidCardsCount--;
                             }
                         }
                     }
