@@ -82,25 +82,7 @@ public class PreloaderStatus : BaseScene {
 				}
 			}
 		} else if(_preloaderStatusObject.PrimaryButtonAction.Equals(ButtonAction.UPDATE)) {
-			ApplicationInfo appInfo = BulldogAppManager.Singleton.Service.Services.ApplicationInfo;
-			string url = null;
-
-			// update_url can be a single string or a list, and for a list only the first entry is
-			// used.
-			if(appInfo.Get("update_url") is string) {
-				url = BulldogAppManager.Singleton.Service.Services.ApplicationInfo.GetString("update_url");
-			} else if(appInfo.Get("update_url") is System.Collections.Generic.List<string>) {
-				url = appInfo.GetStringList("update_url")[0];
-			}
-
-			if(Jalvanor.Thylacine.Commons.Util.GeneralUtil.IsNotNullOrEmpty(url)) {
-				Application.OpenURL(url);
-			} else {
-				UIAlertView.Singleton.Clear();
-				UIAlertView.Singleton.SetText("general.component.available.soon");
-				UIAlertView.Singleton.SetPrimaryButton("general.popup.close");
-				UIAlertView.Singleton.Show();
-			}
+			OpenUpdateUrl();
 		}
 	}
 
@@ -121,25 +103,33 @@ public class PreloaderStatus : BaseScene {
 				}
 			}
 		} else if(_preloaderStatusObject.SecondaryButtonAction.Equals(ButtonAction.UPDATE)) {
-			ApplicationInfo appInfo = BulldogAppManager.Singleton.Service.Services.ApplicationInfo;
-			string url = null;
+			OpenUpdateUrl();
+		}
+	}
 
-			// update_url can be a single string or a list, and for a list only the first entry is
-			// used.
-			if(appInfo.Get("update_url") is string) {
-				url = appInfo.GetString("update_url");
-			} else if(appInfo.Get("update_url") is System.Collections.Generic.List<string>) {
-				url = appInfo.GetStringList("update_url")[0];
-			}
+	/// <summary>
+	/// Opens the update address that the application info gives, or says that the update is not
+	/// available yet.
+	/// </summary>
+	private void OpenUpdateUrl() {
+		ApplicationInfo appInfo = BulldogAppManager.Singleton.Service.Services.ApplicationInfo;
+		string url = null;
 
-			if(Jalvanor.Thylacine.Commons.Util.GeneralUtil.IsNotNullOrEmpty(url)) {
-				Application.OpenURL(url);
-			} else {
-				UIAlertView.Singleton.Clear();
-				UIAlertView.Singleton.SetText("general.component.available.soon");
-				UIAlertView.Singleton.SetPrimaryButton("general.popup.close");
-				UIAlertView.Singleton.Show();
-			}
+		// update_url can be a single string or a list, and for a list only the first entry is
+		// used.
+		if(appInfo.Get("update_url") is string) {
+			url = BulldogAppManager.Singleton.Service.Services.ApplicationInfo.GetString("update_url");
+		} else if(appInfo.Get("update_url") is System.Collections.Generic.List<string>) {
+			url = appInfo.GetStringList("update_url")[0];
+		}
+
+		if(Jalvanor.Thylacine.Commons.Util.GeneralUtil.IsNotNullOrEmpty(url)) {
+			Application.OpenURL(url);
+		} else {
+			UIAlertView.Singleton.Clear();
+			UIAlertView.Singleton.SetText("general.component.available.soon");
+			UIAlertView.Singleton.SetPrimaryButton("general.popup.close");
+			UIAlertView.Singleton.Show();
 		}
 	}
 }
