@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 public static class XmlUtil {
@@ -23,21 +24,21 @@ public static class XmlUtil {
 				result.Add(name, elem);
 			}
 			else if(type == "int") {
-				// The Parse calls throw on malformed text and use the current culture, so "1.5"
-				// fails as a float where the decimal separator is a comma.
+				// The Parse calls throw on malformed text; float, double and datetime values are
+				// read with the invariant culture.
 				result.Add(name, int.Parse(elem));
 			}
 			else if(type == "float") {
-				result.Add(name, float.Parse(elem));
+				result.Add(name, float.Parse(elem, CultureInfo.InvariantCulture));
 			}
 			else if(type == "bool") {
 				result.Add(name, bool.Parse(elem));
 			}
 			else if(type == "double") {
-				result.Add(name, double.Parse(elem));
+				result.Add(name, double.Parse(elem, CultureInfo.InvariantCulture));
 			}
 			else if(type == "datetime") {
-				result.Add(name, DateTime.Parse(elem));
+				result.Add(name, DateTime.Parse(elem, CultureInfo.InvariantCulture));
 			}
 			else {
 				result.Add(name, elem);
@@ -75,7 +76,7 @@ public static class XmlUtil {
 	public static float GetAttributeAsFloat(XmlElement element, string attributeName) {
 		float value = 0;
 		string attributeValue = element.GetAttribute(attributeName);
-		float.TryParse(attributeValue, out value);
+		float.TryParse(attributeValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 		return value;		
 	}
 	

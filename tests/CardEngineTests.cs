@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using JalvaNor.Cobra.Core.Model;
@@ -26,7 +27,7 @@ public class CardEngineTests : IDisposable
   <property name='reference-height'>600</property>
   <region id='deck' left='10' top='10' width='100' height='150' z='1'><layout type='deck'/></region>
   <region id='hand0' name='hand' player-id='0' left='100' right='100' bottom='10' height='150' z='2'>
-    <layout type='hand'/><sort type='suit_rank'/></region>
+    <layout type='hand'><property name='spaceBetweenCards'>0.05</property></layout><sort type='suit_rank'/></region>
   <region id='hand1' name='hand' player-id='1' left='100' right='100' top='10' height='150' z='2'>
     <layout type='hand'/><sort type='suit_rank'/></region>
   <region id='table' left='400' top='200' right='400' bottom='200' z='3'><layout type='pile'/><sort type='rank'/></region>
@@ -101,6 +102,17 @@ public class CardEngineTests : IDisposable
         Assert.Equal("deck", deckInfo.LayoutBehaviour);
         Assert.Equal("suit_rank", handInfo.SortBehaviour);
         Assert.Null(deckInfo.SortBehaviour);
+        // The hand layout reads its spacing the same on a device whose locale has comma decimals.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+        try
+        {
+            Assert.Equal(0.05f, handInfo.LayoutProperties.GetFloat("spaceBetweenCards", 0.08f));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.Equal(5, Region("deck").CardCount);
         ClassicCard h13 = (ClassicCard)game.GetCard("h13").Data;

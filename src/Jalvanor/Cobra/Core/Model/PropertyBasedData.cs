@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace JalvaNor.Cobra.Core.Model
 {
@@ -258,13 +259,10 @@ namespace JalvaNor.Cobra.Core.Model
             return false;
         }
 
-        /// <summary>
-        /// Parsing uses the current culture, so the decimal separator depends on the device locale.
-        /// </summary>
         public virtual double GetDouble(string key)
         {
             string s = InternalGetString(key);
-            return double.Parse(s);
+            return double.Parse(s, CultureInfo.InvariantCulture);
         }
 
 
@@ -278,7 +276,7 @@ namespace JalvaNor.Cobra.Core.Model
         public virtual bool GetDouble(string key, out double value)
         {
             string s = InternalGetString(key);
-            return Double.TryParse(s, out value);
+            return Double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
         }
 
         public virtual bool GetDouble(string key, out double value, double defaultValue)
@@ -294,7 +292,7 @@ namespace JalvaNor.Cobra.Core.Model
         public virtual float GetFloat(string key)
         {
             string s = InternalGetString(key);
-            return float.Parse(s);
+            return float.Parse(s, CultureInfo.InvariantCulture);
         }
 
         public virtual float GetFloat(string key, float defaultValue)
@@ -307,7 +305,7 @@ namespace JalvaNor.Cobra.Core.Model
         public virtual bool GetFloat(string key, out float value)
         {
             string s = InternalGetString(key);
-            return Single.TryParse(s, out value);
+            return Single.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
         }
 
 

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace JalvaNor.Cobra.Game.Model.Region
 {
 	/// <summary>
@@ -60,11 +62,11 @@ namespace JalvaNor.Cobra.Game.Model.Region
 		}
 		
 		/// <summary>
-		/// float.Parse uses the current culture and throws when the value is null or not a number.
+		/// Read with the invariant culture; float.Parse throws when the value is null or not a number.
 		/// </summary>
 		public float ValueAsFloat
 		{
-			get { return float.Parse(value); }
+			get { return float.Parse(value, CultureInfo.InvariantCulture); }
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
@@ -54,7 +55,7 @@ namespace JalvaNor.Cobra.Game.Model.RegionObject.Trumps
 			
 			if (element.HasAttribute("amount"))
 			{
-				float.TryParse(element.GetAttribute("amount"), out _amount);
+				float.TryParse(element.GetAttribute("amount"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _amount);
 			}
 			
 			if (element.HasAttribute("name"))
