@@ -57,7 +57,7 @@ public class AppShellRegisterTests
     }
 
     [Fact]
-    public void PasswordsThatDifferKeepTheFormOpen()
+    public void PasswordsThatDifferOrAnEmailWithASpaceKeepTheFormOpen()
     {
         string user = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
         PlayerHost host = AppShellHost.StartAt("First_Run");
@@ -70,18 +70,9 @@ public class AppShellRegisterTests
             Assert.Null(AppShellHost.Server.LastMail(user));
             // The repeat's own message tells why, beside its field.
             Assert.Contains("_text [CanvasRenderer, TextMeshProUGUI, LocalizedUIText] \"register.error.repeatnotequal\"", host.Commands.Execute("show"));
-        }
-        finally { AppShellHost.Stop(); }
-    }
 
-    [Fact]
-    public void AnEmailWithASpaceKeepsTheFormOpen()
-    {
-        string user = "r" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
-        PlayerHost host = AppShellHost.StartAt("First_Run");
-        try
-        {
-            Fill(host, user, "secret1");
+            // With the passwords matching, an email with a space still keeps it open.
+            host.Commands.Execute("type repeatpasswordField secret1");
             host.Commands.Execute("type emailField Alice " + user + "@example.com");
             host.Commands.Execute("call Register.DoneClick");
             Host.Advance(3);
