@@ -20,7 +20,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
 
         public override CardGame GameData {
             get {
-                return game as CardGame;
+                return game;
             }
         }
 
@@ -57,7 +57,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
 
         public override CardGame GameData {
             get {
-                return game as CardGame;
+                return game;
             }
         }
 
@@ -109,7 +109,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
 
         public override CardGame GameData {
             get {
-                return game as CardGame;
+                return game;
             }
         }
 
