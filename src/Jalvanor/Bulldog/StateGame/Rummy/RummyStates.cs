@@ -32,7 +32,7 @@ namespace JalvaNor.Bulldog.StateGame.Rummy {
             List<GameAction> actions = new List<GameAction>();
             // Last() throws on an empty pile, so both the stock and the discard pile must hold a
             // card whenever this state is active.
-            actions.Add(new DrawStockPileAction((Card)stockPile.Cards.Last(), hand));
+            actions.Add(new DrawStockPileAction(stockPile.Cards.Last(), hand));
             actions.Add(new DrawDiscardPileAction(discardPile.Cards.Last(), hand));
 
             return actions;
