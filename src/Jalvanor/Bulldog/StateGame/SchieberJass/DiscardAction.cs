@@ -26,7 +26,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         }
 
         IEnumerator DiscardCards(SchieberJassGame game) {
-            ITrickGame trickGame = game as ITrickGame;
+            ITrickGame trickGame = game;
             Card winningCard = trickGame.CalculateWinningCard(trickGame.Table.Cards);
             GamePlayer winningPlayer = winningCard.Owner;
             CardRegion discard = trickGame.GetPlayerDiscardPile(winningPlayer);

@@ -243,7 +243,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
             // the sort.
             this.Game.GetRegion("hand", this.Me).DoSort();
             MonoSingleton<QuickChat>.Instance.Send(this.Game.ActivePlayer.Data, QuickChat.QuickChatType.AUTOMATED_MESSAGE, LanguageManager.Singleton.GetValue("card.schieberjass." + SuitHelper.NameFromSuit(suit)));
-            Avatar avatar = this.GetAvatar(this.Game.ActivePlayer as GamePlayer);
+            Avatar avatar = this.GetAvatar(this.Game.ActivePlayer);
             avatar.avatarView.SetIcon(JassSuitHelper.toIcon(JassSuitHelper.fromSUIT(suit)));
         }
 
@@ -256,7 +256,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
             if (trumpMode == TRUMPMODE.OBENABE || trumpMode == TRUMPMODE.UNDENUFE)
             {
                 MonoSingleton<QuickChat>.Instance.Send(this.Game.ActivePlayer.Data, QuickChat.QuickChatType.AUTOMATED_MESSAGE, LanguageManager.Singleton.GetValue("game.schieberjass." + TrumpModeHelper.NameFromTrumpMode(trumpMode)));
-                Avatar avatar = this.GetAvatar(this.Game.ActivePlayer as GamePlayer);
+                Avatar avatar = this.GetAvatar(this.Game.ActivePlayer);
                 avatar.avatarView.SetIcon(TrumpModeHelper.NameFromTrumpMode(trumpMode));
             }
         }
