@@ -35,7 +35,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat {
                     if (!(action as BidAction).Pass) {
                         // Children are keyed by the action's hash, so every non-pass bid of the
                         // same kind lands on the same node; the last bid in the list wins.
-                        MCTSNode child = this.root.Children[action.GetHashCode()] as MCTSNode;
+                        MCTSNode child = this.root.Children[action.GetHashCode()];
                         // Average utility per simulation, scaled by the maximum reward; for
                         // example 30 over 50 simulations with a maximum of 120 gives 72.
                         maxValue = child.AverageUtility[this.Player] / child.Simulations * this.currentState.GameData.MaxReward(this.Player);

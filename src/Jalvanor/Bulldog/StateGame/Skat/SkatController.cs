@@ -46,7 +46,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			{
 				if(iaPanel == null)
 					iaPanel = new SkatInteractionPanel((InteractionPanel)base.InteractionPanel);
-				return iaPanel as IHumanInteraction;
+				return iaPanel;
 			}
 		}
 
@@ -197,9 +197,9 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			go2.GetComponent<RectTransform>().offsetMax = Vector2.zero;
 			go2.GetComponent<RectTransform>().offsetMin = Vector2.zero;
 			
-			(iaPanel as SkatInteractionPanel).ContractsPanel =
+			iaPanel.ContractsPanel =
 				go2.GetComponent<SkatContractsPanel>();
-			(iaPanel as SkatInteractionPanel).BiddingPanel =
+			iaPanel.BiddingPanel =
 				go.GetComponent<SkatBiddingPanel>();
 				
 			go2.SetActive(false);
