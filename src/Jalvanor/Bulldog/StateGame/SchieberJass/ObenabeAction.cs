@@ -46,8 +46,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         }
 
         public override int GetHashCode() {
-            int result = base.GetHashCode();
-            return result;
+            return base.GetHashCode();
         }
 
         /// <summary>
@@ -55,8 +54,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         /// type.
         /// </summary>
         public override CobraObject ToCobraObject() {
-            CobraObject obj = base.ToCobraObject();
-            return obj;
+            return base.ToCobraObject();
         }
 
         public override void FromCobraObject(CobraObject data, CardGame game) {

@@ -46,16 +46,14 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         }
 
         public override int GetHashCode() {
-            int result = base.GetHashCode();
-            return result;
+            return base.GetHashCode();
         }
 
         /// <summary>
         /// Only the base fields are serialized; the action type itself carries the mode.
         /// </summary>
         public override CobraObject ToCobraObject() {
-            CobraObject obj = base.ToCobraObject();
-            return obj;
+            return base.ToCobraObject();
         }
 
         public override void FromCobraObject(CobraObject data, CardGame game) {
