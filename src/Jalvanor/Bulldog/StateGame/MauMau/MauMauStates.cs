@@ -87,8 +87,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
         }
 
         public override CobraObject ToCobraObject() {
-            CobraObject cobraObject = base.ToCobraObject();
-            return cobraObject;
+            return base.ToCobraObject();
         }
 
 

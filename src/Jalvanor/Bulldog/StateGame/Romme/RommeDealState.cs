@@ -32,8 +32,7 @@ namespace JalvaNor.Bulldog.StateGame.Romme
 		/// </summary>
 		public override CobraObject ToCobraObject ()
 		{
-			CobraObject cobraObject = base.ToCobraObject ();
-			return cobraObject;
+			return base.ToCobraObject ();
 		}
 
 		public override void FromCobraObject (CobraObject data, CardGame game)

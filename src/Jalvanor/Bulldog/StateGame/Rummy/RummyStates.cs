@@ -130,8 +130,7 @@ namespace JalvaNor.Bulldog.StateGame.Rummy {
 		}
 
 		public override CobraObject ToCobraObject() {
-			CobraObject o = base.ToCobraObject();
-			return o;
+			return base.ToCobraObject();
 		}
 
 		public override void FromCobraObject(CobraObject data, CardGame game) {
