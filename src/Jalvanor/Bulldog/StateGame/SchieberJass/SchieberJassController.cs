@@ -539,17 +539,17 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
         {
             // The team holding this client's player is "own" and the other team is the opponent,
             // so the result is always seen from this client's side, whichever player is passed in.
-            GameTeam gameTeam = (!this.Game.Teams[0].Contains(this.Me)) ? this.Game.Teams[1] : this.Game.Teams[0];
-            GameTeam gameTeam2 = (!this.Game.Teams[0].Contains(this.Me)) ? this.Game.Teams[0] : this.Game.Teams[1];
+            GameTeam ownTeam = (!this.Game.Teams[0].Contains(this.Me)) ? this.Game.Teams[1] : this.Game.Teams[0];
+            GameTeam otherTeam = (!this.Game.Teams[0].Contains(this.Me)) ? this.Game.Teams[0] : this.Game.Teams[1];
             int ownPoints = 0;
             int ownMeld = 0;
             // Own and opposing points are read from the first player of each team only, so both
             // partners must hold the same merged value from CalculateScores for this to match the
             // team total.
-            SchieberJassGame.SplitPointsAndMeld(this.PointManager.GetPointsLastRound(gameTeam.PlayerList[0].Data), out ownPoints, out ownMeld);
+            SchieberJassGame.SplitPointsAndMeld(this.PointManager.GetPointsLastRound(ownTeam.PlayerList[0].Data), out ownPoints, out ownMeld);
             int otherPoints = 0;
             int otherMeld = 0;
-            SchieberJassGame.SplitPointsAndMeld(this.PointManager.GetPointsLastRound(gameTeam2.PlayerList[0].Data), out otherPoints, out otherMeld);
+            SchieberJassGame.SplitPointsAndMeld(this.PointManager.GetPointsLastRound(otherTeam.PlayerList[0].Data), out otherPoints, out otherMeld);
             Debug.Log("Rank changes : " + ((ownPoints + ownMeld) - (otherPoints + otherMeld)));
             // Positive when this client's team scored more than the other team in the last round,
             // including meld; for example 100 + 20 against 137 + 0 gives -17.
