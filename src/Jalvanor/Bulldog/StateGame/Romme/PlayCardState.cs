@@ -107,16 +107,16 @@ namespace JalvaNor.Bulldog.StateGame.Romme
 						{
 							foreach (Card card2 in region.Cards)
 							{
-								ClassicCard card2elem = (ClassicCard)card.Data;
-								ClassicCard card2elem2 = (ClassicCard)card2.Data;
+								ClassicCard cardData = (ClassicCard)card.Data;
+								ClassicCard card2Data = (ClassicCard)card2.Data;
 								// A swap needs a non-joker hand card and a meld card that is a
 								// joker (no suit, rank 0 in the deck data). CanSwitchWithJoker then
 								// has the final say.
-								if (card2elem.Suit != SUIT.NONE)
+								if (cardData.Suit != SUIT.NONE)
 								{
-									if (card2elem2.Suit == SUIT.NONE)
+									if (card2Data.Suit == SUIT.NONE)
 									{
-										if (card2elem2.Rank == 0)
+										if (card2Data.Rank == 0)
 										{
 											if (this.game.CanSwitchWithJoker(card, card2))
 											{
