@@ -107,14 +107,14 @@ namespace JalvaNor.Bulldog.StateGame.Manillen
         protected override List<GameTeam> CreateTeamList()
         {
             List<GameTeam> list = new List<GameTeam>();
-            GameTeam item = new GameTeam(0);
-            item.AddPlayer(this.game.Players[0]);
-            item.AddPlayer(this.game.Players[2]);
-            GameTeam item2 = new GameTeam(1);
-            item2.AddPlayer(this.game.Players[1]);
-            item2.AddPlayer(this.game.Players[3]);
-            list.Add(item);
-            list.Add(item2);
+            GameTeam team0 = new GameTeam(0);
+            team0.AddPlayer(this.game.Players[0]);
+            team0.AddPlayer(this.game.Players[2]);
+            GameTeam team1 = new GameTeam(1);
+            team1.AddPlayer(this.game.Players[1]);
+            team1.AddPlayer(this.game.Players[3]);
+            list.Add(team0);
+            list.Add(team1);
             return list;
         }
 
