@@ -28,10 +28,10 @@ namespace JalvaNor.Bulldog.StateGame.Skat {
 			Value = value;
 			Pass = false;
 			Follow = false;
-			if (value == currentBid && value != -1) {
+			if (value == currentBid && value != SkatGame.BID_PASS) {
 				Follow = true;
 			}
-			if (value == -1) {
+			if (value == SkatGame.BID_PASS) {
 				Pass = true;
 			}
 		}

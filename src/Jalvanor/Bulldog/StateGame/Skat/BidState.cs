@@ -34,7 +34,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			// every possible bid.
 			int count = 2;
 			bool human = !game.IsSim && !p.IsAI;
-			ret.Add(new BidAction(-1, game.BidValue));
+			ret.Add(new BidAction(SkatGame.BID_PASS, game.BidValue));
 			// In a simulation, once someone holds a bid, players other than SimPlayer may only
 			// pass.
 			if(game.IsSim && game.StandingBidPlayer != null && p != SimPlayer)

@@ -52,7 +52,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 
             // Follow is offered only when this player is senior to the standing bidder and a bid
             // exists; -1 means no bid yet.
-            bool follow = skatGame.IsSenior(player, skatGame.StandingBidPlayer) && skatGame.BidValue != -1;
+            bool follow = skatGame.IsSenior(player, skatGame.StandingBidPlayer) && skatGame.BidValue != SkatGame.BID_PASS;
             string previousBid = string.Empty;
             if (skatGame.StandingBidPlayer != null)
             {
@@ -168,7 +168,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
                 {
                     // A bid value of -1 means pass; any other BidAction reaching a button is the
                     // follow action. Picker values have no button of their own.
-                    if (bidAction.Value == -1)
+                    if (bidAction.Value == SkatGame.BID_PASS)
                     {
                         buttonKey = "game.button.pass";
                     }

@@ -131,7 +131,7 @@ namespace JalvaNor.Bulldog.StateGame.Skat
 			}
 			
 			// A bid value of -1 adds no bid line.
-			if (game.BidValue != -1)
+			if (game.BidValue != SkatGame.BID_PASS)
 				description += "\n" + LanguageManager.Singleton.GetValue("game.skat.bidValue", game.BidValue);
 
 			// The whole text, announcements and bid line included, is lowercased before display.
