@@ -31,8 +31,8 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist
             {
                 // Abondance comes in several trick counts, so its tricks must match too; other
                 // types match on type alone.
-                var tryCatch = Type != Bid.Type.Abondance || tricks == action.Bid.tricks;
-                if (tryCatch)
+                var matches = Type != Bid.Type.Abondance || tricks == action.Bid.tricks;
+                if (matches)
                 {
                     // Matches pile up and are never cleared, so a reused item keeps the actions
                     // from earlier calls.
