@@ -156,16 +156,16 @@ namespace JalvaNor.Bulldog.StateGame.President
             if( IsMaster )
             {
                 StartRegion.Shuffle( CardRegion.ShuffleType.FULL );
-                GamePlayer theone = game.GetNextPlayer();
+                GamePlayer dealer = game.GetNextPlayer();
 
                 if( null != gameData )
                 {//runs every game after the first
                     // When a previous round exists, the dealer is the last player in the list,
                     // which is the scum, who then starts the exchange.
-                    theone = game.Players.Last();
+                    dealer = game.Players.Last();
                 }
 
-                Game.Dealer = theone;
+                Game.Dealer = dealer;
             }
 
             if( gameData != null )
