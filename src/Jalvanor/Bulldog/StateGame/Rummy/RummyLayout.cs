@@ -80,8 +80,7 @@ namespace JalvaNor.Bulldog.StateGame.Rummy
             Vector3 curve = new Vector3();
             // The cross product with forward is perpendicular to the chord from end to start in
             // the screen plane, so the curve bows sideways from that line.
-            Vector3 temp = Vector3.Cross(startPosition - endPosition, Vector3.forward);
-            curve = (temp).normalized * curveAmount;
+            curve = Vector3.Cross(startPosition - endPosition, Vector3.forward).normalized * curveAmount;
 
             // The control point sits at the chord's midpoint pushed out by the curve amount; a
             // curve of 0 gives a straight line.
