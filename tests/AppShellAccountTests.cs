@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 9 and 10: forgot password and change password.</summary>
+/// <summary>Forgot password and change password.</summary>
 public class AppShellAccountTests
 {
     /// <summary>Logs in from First_Run, as a person would after a password change.</summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 26, 27, 28 and 36: answering buddies, inviting Facebook friends, messages kept
+/// <summary>Answering buddies, inviting Facebook friends, messages kept
 /// read, and what runs in the background (status, push token, pushes).</summary>
 public class AppShellBuddyTests
 {

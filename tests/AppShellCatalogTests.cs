@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 16, 17, 18, 24, 31 and 32: themes, the full catalog, a game's dashboard, achievements,
+/// <summary>Themes, the full catalog, a game's dashboard, achievements,
 /// ranking, how to play.</summary>
 public class AppShellCatalogTests
 {

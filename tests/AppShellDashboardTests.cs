@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 12, 14 and 33: the daily bonus, the store, the settings, from a log-in.</summary>
+/// <summary>The daily bonus, the store, the settings, from a log-in.</summary>
 public class AppShellDashboardTests
 {
     [Fact]

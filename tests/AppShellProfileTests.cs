@@ -3,7 +3,7 @@ using System.Globalization;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 4, 11, 13 and 15: a code on First_Run, the profile and signing out, the dashboard's
+/// <summary>A code on First_Run, the profile and signing out, the dashboard's
 /// coins and catalog, a reward collected.</summary>
 public class AppShellProfileTests
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 5 and 6: register, the profile not yet validated, the verification resent and its
+/// <summary>Register, the profile not yet validated, the verification resent and its
 /// link opened.</summary>
 public class AppShellRegisterTests
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 25, 26, 28 and 34: find a buddy, the buddy list, messages, feedback.</summary>
+/// <summary>Find a buddy, the buddy list, messages, feedback.</summary>
 public class AppShellSocialTests
 {
     [Fact]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1, 2, 3, 7 and 35: the start, the status notice, the licence and the changed privacy
+/// <summary>The start, the status notice, the licence and the changed privacy
 /// policy, the log-in, the kiosk dashboard.</summary>
 public class AppShellStartTests
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 29 and 30: tournaments listed and chosen, joined for the entrance fee.</summary>
+/// <summary>Tournaments listed and chosen, joined for the entrance fee.</summary>
 public class AppShellTournamentTests
 {
     static PlayerHost AtChosenTournament(string user)

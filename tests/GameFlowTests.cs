@@ -4,7 +4,7 @@ using JalvaNor.Cobra.Game.View.Region;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 19-23: practice, quick match, invitations and the score screen, from a log-in,
+/// <summary>Practice, quick match, invitations and the score screen, from a log-in,
 /// with Hearts.</summary>
 public class GameFlowTests
 {

@@ -9,7 +9,7 @@ using JalvaNor.Cobra.Core.Service;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 21 and 22: inviting a friend to a game and answering an invitation. The friend
+/// <summary>Inviting a friend to a game and answering an invitation. The friend
 /// is a second installation: the project's services logged in as another user on the same
 /// backend and game server. Pushes the backend sends reach the app through its push service.</summary>
 public class GameInvitationTests
