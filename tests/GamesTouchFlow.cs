@@ -9,13 +9,13 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-/// <summary>Part 3's games played as a person plays them: practice vs AI from the game's dashboard,
+/// <summary>Michigan, Manillen, Kleurenwiezen, Piekezot, Presidenten and Rage played as a person plays them: practice vs AI from the game's dashboard,
 /// cards by a touch, the game's screens by call, until Game_Score.</summary>
-public class GamesPart3Flow
+public class GamesTouchFlow
 {
     static PlayerHost app;
     ITestOutputHelper o;
-    public GamesPart3Flow(ITestOutputHelper o) { this.o = o; }
+    public GamesTouchFlow(ITestOutputHelper o) { this.o = o; }
 
     static string Run(string command) { return app.Commands.Execute(command); }
     static bool WaitFor(Func<bool> condition, float seconds) { return UnityEngine.Host.RunUntil(condition, seconds); }

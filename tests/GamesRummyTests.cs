@@ -10,9 +10,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Classic games, part 3: the Rummy self-check, the rules the games rest on, and a round of each game.
+/// Classic games: the Rummy self-check, the rules the games rest on, and a round of each game.
 /// </summary>
-public class GamesPart3Tests
+public class GamesRummyTests
 {
     static XmlDocument Xml(string resource)
     {
