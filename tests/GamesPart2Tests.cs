@@ -13,7 +13,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Classic games, part 2: a practice round of each game played from the dashboard as a person
+/// Classic games: a practice round of each game played from the dashboard as a person
 /// plays it, and the self-checks of Jass, Klaverjassen and Kingen, run on the table each game lays
 /// out in a practice game.
 /// </summary>

@@ -12,7 +12,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Classic games, part 4: the self-check of Skat and the rules the games rest on.
+/// Classic games: the self-check of Skat and the rules the games rest on.
 /// </summary>
 public class GamesPart4Tests
 {
