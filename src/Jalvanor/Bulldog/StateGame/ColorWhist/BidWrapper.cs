@@ -576,8 +576,7 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist {
 		public int CountBids() {
 			int count = 0;
 			foreach (var bid in this._playerBids.Values) {
-				Bid i = bid;
-				if (i == null || i.type != Bid.Type.Pass) {
+				if (bid == null || bid.type != Bid.Type.Pass) {
 					count++;
 				}
 			}
