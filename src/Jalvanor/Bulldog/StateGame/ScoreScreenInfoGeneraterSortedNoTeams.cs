@@ -57,8 +57,7 @@ namespace JalvaNor.Bulldog.StateGame
                 {
                     GameScore.MemberInfo memberInfo = new GameScore.MemberInfo();
                     {
-                        JalvaNor.Cobra.Core.Model.CobraPlayer p = player.Data;
-                        memberInfo.player = p;
+                        memberInfo.player = player.Data;
                         teamInfo.members.Add(memberInfo);
                         ret.teams.Add(teamInfo);
                     }

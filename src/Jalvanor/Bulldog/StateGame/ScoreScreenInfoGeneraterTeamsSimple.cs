@@ -61,8 +61,7 @@ namespace JalvaNor.Bulldog.StateGame
                 {
                     GameScore.MemberInfo memberInfo = new GameScore.MemberInfo();
                     {
-                        JalvaNor.Cobra.Core.Model.CobraPlayer p = player.Data;
-                        memberInfo.player = p;
+                        memberInfo.player = player.Data;
                         // Each member also shows their own total beside the team figures.
                         memberInfo.total1 = GameManager.Singleton.PointManager.GetPoints(player.Data).ToString();
                         teamInfo.members.Add(memberInfo);
