@@ -20,7 +20,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
 
         public override CardGame GameData {
             get {
-                return game as CardGame;
+                return game;
             }
         }
 
@@ -57,7 +57,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
 
         public override CardGame GameData {
             get {
-                return game as CardGame;
+                return game;
             }
         }
 
@@ -87,8 +87,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
         }
 
         public override CobraObject ToCobraObject() {
-            CobraObject cobraObject = base.ToCobraObject();
-            return cobraObject;
+            return base.ToCobraObject();
         }
 
 
@@ -109,7 +108,7 @@ namespace JalvaNor.Bulldog.StateGame.MauMau
 
         public override CardGame GameData {
             get {
-                return game as CardGame;
+                return game;
             }
         }
 
