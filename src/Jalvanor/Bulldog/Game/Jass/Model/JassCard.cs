@@ -169,8 +169,7 @@ namespace JalvaNor.Bulldog.Game.Jass.Model
     			return false;
     		}
     		MeldInfo otherMeld = obj as MeldInfo;
-    		// A cast to object forces a reference null check instead of a call to an == overload.
-    		if((Object)otherMeld == null) 
+    		if(otherMeld == null) 
     		{
     			return false;
     		}
@@ -257,7 +256,7 @@ namespace JalvaNor.Bulldog.Game.Jass.Model
     			return false;
     		}
     		TrumpModeInfo otherMeld = obj as TrumpModeInfo;
-    		if((Object)otherMeld == null) 
+    		if(otherMeld == null) 
     		{
     			return false;
     		}

@@ -20,7 +20,7 @@ namespace JalvaNor.Bulldog.Game.Jass.Screens
         public static BaseGameButton ShowTrumpModeInScoreTable(TrumpScreen trumpScreen, TRUMPMODE mode, SUIT trump, GameObject chosenTrumpIconPlaceHolder, JassGame game)
         {
             BaseGameButton button = trumpScreen.GetTrumpModeButton(mode, trump);
-            BaseGameButton newButton = GameObject.Instantiate(button) as BaseGameButton;
+            BaseGameButton newButton = GameObject.Instantiate(button);
             newButton.transform.parent = chosenTrumpIconPlaceHolder.transform.parent;
             newButton.transform.position = chosenTrumpIconPlaceHolder.transform.position;
             newButton.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
