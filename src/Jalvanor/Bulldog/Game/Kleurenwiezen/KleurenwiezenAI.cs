@@ -272,7 +272,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen {
             List<IRegionObject> cards = this.game.CGManager.GetRegion(p, "hand").GetRegionObjectList();
             // Random.Range with int arguments excludes the upper bound, so the index stays within
             // the hand. An empty hand would throw here.
-            return (IRegionObject)cards[UnityEngine.Random.Range(0, cards.Count)];
+            return cards[UnityEngine.Random.Range(0, cards.Count)];
         }
 
         public IRegionObject GetCardToPlay(CobraPlayer player, IRegion region) {

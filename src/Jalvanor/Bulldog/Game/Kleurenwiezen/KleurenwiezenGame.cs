@@ -1506,7 +1506,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
                 FadeOut(chosenTrumpIcon, 0.3f);
             }
 
-            chosenTrumpIcon = Instantiate(prefab) as BaseGameButton;
+            chosenTrumpIcon = Instantiate(prefab);
             BidScreen.EnableButton(chosenTrumpIcon);
             // The icon is display only, so its collider is turned off.
             chosenTrumpIcon.Button.GetComponent<Collider>().enabled = false;

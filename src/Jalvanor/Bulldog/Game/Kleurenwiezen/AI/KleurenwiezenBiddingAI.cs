@@ -29,8 +29,8 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 		{
 			Bid highestBid = this.bids.HighestBid;
 			Bid bid = this.bids.GetBid(p);
-			Debug.Log((object)("GetBidForPlayer: " + p.Name() + ", highest bid: " + (object)highestBid + ", prev bid: " + (object)bid));
-			if (bid != (Bid)null)
+			Debug.Log("GetBidForPlayer: " + p.Name() + ", highest bid: " + highestBid + ", prev bid: " + bid);
+			if (bid != null)
 			{
 				// A seat that has bid before passes once someone has reached GrandMisere or
 				// higher, since Bid.Type is compared by order.
@@ -67,10 +67,10 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 				return new Bid(Bid.Type.Pass);
 			}
 			KeyValuePair<int, SUIT> keyValuePair = this.GetAbondanceAndSlamRating(p);
-			Debug.Log((object)("Abondance and slam rating: tricks: " + (object)keyValuePair.Key + ", suit: " + (object)keyValuePair.Value));
+			Debug.Log("Abondance and slam rating: tricks: " + keyValuePair.Key + ", suit: " + keyValuePair.Value);
 			// With no real bid on the table the seat opens by strength: slams and abondance first,
 			// then asking, else waits on the first bid or passes.
-			if (highestBid == (Bid)null || highestBid.type == Bid.Type.Pass)
+			if (highestBid == null || highestBid.type == Bid.Type.Pass)
 			{
 				if (keyValuePair.Key == 13)
 					return new Bid(Bid.Type.GrandSlam, keyValuePair.Value, 13);
@@ -79,7 +79,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 				if (keyValuePair.Key >= 9)
 					return new Bid(Bid.Type.Abondance, keyValuePair.Value, keyValuePair.Key);
 				keyValuePair = this.GetAskRating(p);
-				Debug.Log((object)("AskAccept rating: tricks: " + (object)keyValuePair.Key + ", suit: " + (object)keyValuePair.Value));
+				Debug.Log("AskAccept rating: tricks: " + keyValuePair.Key + ", suit: " + keyValuePair.Value);
 				if (keyValuePair.Key >= 13)
 					return this.ContinueAskAccept(p, keyValuePair);
 				if (this.bids.IsFirstBid)
@@ -101,7 +101,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 					if (highestBid.type != Bid.Type.GrandMisere && highestBid.type != Bid.Type.OpenMisere && highestBid.type != Bid.Type.Piccolo && highestBid.type != Bid.Type.SmallMisere)
 					{
 						int goAlongRating = this.GetGoAlongRating(p, highestBid.suit);
-						Debug.Log((object)("GoAlongRating: " + (object)goAlongRating));
+						Debug.Log("GoAlongRating: " + goAlongRating);
 						if (goAlongRating >= 10)
 							return new Bid(Bid.Type.AskAccept, highestBid.suit, 8, true);
 						keyValuePair = this.GetAskRating(p);

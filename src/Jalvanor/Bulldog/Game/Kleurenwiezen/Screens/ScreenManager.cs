@@ -46,7 +46,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.Screens
             IScreen oldFront = null;
             _screens.AddFirst(s);
             if (_screens.First.Next != null)
-                oldFront = _screens.First.Next.Value as IScreen;
+                oldFront = _screens.First.Next.Value;
 
             StartCoroutine(SwitchScreens(oldFront, s));
             if (OnScreenAdded != null)
@@ -77,7 +77,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.Screens
             {
                 IScreen newFront = null;
                 if (_screens.First.Next != null)
-                    newFront = _screens.First.Next.Value as IScreen;
+                    newFront = _screens.First.Next.Value;
 
                 StartCoroutine(SwitchScreens(s, newFront));
             }
