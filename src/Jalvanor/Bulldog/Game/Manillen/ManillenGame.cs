@@ -1156,7 +1156,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 
 			// Only instantiate if not previously instantiated, was being instantiated multiple times before
 			if (chosenTrumpIcon == null) {
-				chosenTrumpIcon = Instantiate(trumpButton) as BaseGameButton;
+				chosenTrumpIcon = Instantiate(trumpButton);
 			}
 			chosenTrumpIcon.Button.GetComponent<Collider>().enabled = false;
 			chosenTrumpIcon.transform.parent = chosenTrumpIconPlaceHolder.transform.parent;
@@ -1169,7 +1169,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 
 		private void InitRaiseForGameLayout() {
 
-			BaseGameButton raiseButton = Instantiate(trumpScreen.RaiseButton) as BaseGameButton;
+			BaseGameButton raiseButton = Instantiate(trumpScreen.RaiseButton);
 			raiseButton.transform.parent = raisedIconPlaceHolder.transform.parent;
 			raiseButton.transform.position = raisedIconPlaceHolder.transform.position;
 			raiseButton.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
