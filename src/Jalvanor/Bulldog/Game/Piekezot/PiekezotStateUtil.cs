@@ -121,7 +121,7 @@ namespace JalvaNor.Bulldog.Game.Piekezot
 
                     // The dealer entry is compared by reference, so only the player object stored
                     // there is marked "lost". Every other player is marked "won".
-                    if ((object)player != GameManager.Singleton.GameData["Dealer"])
+                    if (player != GameManager.Singleton.GameData["Dealer"])
                     {
                         node.AddField("rank", "won");
                     }
