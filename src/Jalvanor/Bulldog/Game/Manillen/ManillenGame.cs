@@ -241,8 +241,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 		
 		public override List<IRegionObject> GetPossibleCardsToPlay (CobraPlayer player, IRegion region)
 		{
-			List<IRegionObject> cardsToPlay = ManillenUtil.GetPossibleCardsToPlay(CCGManager, trump, player, region.GetRegionObjectList());	
-			return cardsToPlay;
+			return ManillenUtil.GetPossibleCardsToPlay(CCGManager, trump, player, region.GetRegionObjectList());
 		}
 
 		protected override void HandleOnCardEnterRegion (IRegion region, IRegionObject card)
