@@ -553,11 +553,11 @@ namespace JalvaNor.Bulldog.Game.Michigan
         private KeyValuePair<IRegion, IRegionObject> GetNextCardLocation(IRegionObject card)
         {
             IRegion region = null;
-            IRegionObject gfgf = null;
+            IRegionObject nextCard = null;
             foreach (IRegion regionToExamine in game.CGManager.GetRegions())
             {
                 // Stops the search at the first region that holds a match.
-                if (region != null && gfgf != null)
+                if (region != null && nextCard != null)
                 {
                     break;
                 }
@@ -580,12 +580,12 @@ namespace JalvaNor.Bulldog.Game.Michigan
                     foreach (IRegionObject obj in regionObjectLists)
                     {
                         region = regionToExamine;
-                        gfgf = obj;
+                        nextCard = obj;
                         break;
                     }
                 }
             }
-            return new KeyValuePair<IRegion, IRegionObject>(region, gfgf);
+            return new KeyValuePair<IRegion, IRegionObject>(region, nextCard);
         }
 
         private KeyValuePair<bool, IRegionObject> DoIHaveTheNextCard(IRegionObject card)
