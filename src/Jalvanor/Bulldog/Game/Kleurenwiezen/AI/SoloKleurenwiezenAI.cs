@@ -507,8 +507,8 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.AI
 				this.Log("pHigh = singleton OF doubleton? " + (singletons.Count > 0));
 				if(singletons.Count > 0){
 					this.Log("Speel pHigh");
-					SUIT novidades = singletons[Random.Range(0, singletons.Count)];
-					return Utils.GetHighestCardOfSuit(playerCards, novidades);
+					SUIT randomSuit = singletons[Random.Range(0, singletons.Count)];
+					return Utils.GetHighestCardOfSuit(playerCards, randomSuit);
 				}
 				
 				// Has player 2 pHigh in suit
