@@ -133,7 +133,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
             };
             // Aces sort first, then king (13) down to 2, so an ace ranks as the highest card.
             CCGManager.RankSortIndex = new List<int>() {
-                1, MAX_TRICKS, 12, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2
+                1, 13, 12, 11, 10, 9, 8, 7, 6, 5, 4, 3, 2
             };
         }
 
