@@ -61,7 +61,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 					// of trump rounds goes up by two.
 					if (countDifferent == 2)
 					{
-						//ticket 30453 - Volg troef: verwittigt de AI de einde van de kleuren?
+						//Volg troef: verwittigt de AI de einde van de kleuren?
 						ai.pNumRoundsPlayedTrump += 2;
 					}
 
@@ -101,7 +101,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 				// the first full trick after it was set.
 				if (_checkTrickWon)
 				{
-					//Zie ticket 16024 - rusten in contratrondes
+					//rusten in contratrondes
 					if (!trickWon)
 					{
 						Log("pToPlay wordt: NONE, Indien slag niet gehaald (ook niet door medespeler) dan pToPlay=null");
@@ -133,10 +133,8 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 
 							if (teamMatePlayedCard.Suit != cardPlayedClCard.Suit)
 							{
-								//ticket 13260
 								if (cardPlayedClCard.Suit != ai.pTroef)
 								{
-									//ticket 15463
 									int nbTroefInHand = Utils.CountCardsOfSuit(ccgManager.GetRegion(ccgManager.Me, "hand").GetRegionObjectList(), ai.pTroef);
 									// The suit the teammate could not follow becomes the preferred
 									// lead, but only while trump remains with other players.
@@ -246,7 +244,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen
 					}
 				}
 
-				#region ticket #13719
+				#region pHigh update
 				// Sorting a copy leaves the table order intact, and tableCards[0] is still read as
 				// the lead card. Sorting by InternalValue from highest to lowest lets one pass
 				// step pHigh down several times within a suit. For example, if pHigh is 13 and
