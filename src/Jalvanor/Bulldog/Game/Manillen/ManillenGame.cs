@@ -241,8 +241,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 		
 		public override List<IRegionObject> GetPossibleCardsToPlay (CobraPlayer player, IRegion region)
 		{
-			List<IRegionObject> cardsToPlay = ManillenUtil.GetPossibleCardsToPlay(CCGManager, trump, player, region.GetRegionObjectList());	
-			return cardsToPlay;
+			return ManillenUtil.GetPossibleCardsToPlay(CCGManager, trump, player, region.GetRegionObjectList());
 		}
 
 		protected override void HandleOnCardEnterRegion (IRegion region, IRegionObject card)
@@ -1156,7 +1155,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 
 			// Only instantiate if not previously instantiated, was being instantiated multiple times before
 			if (chosenTrumpIcon == null) {
-				chosenTrumpIcon = Instantiate(trumpButton) as BaseGameButton;
+				chosenTrumpIcon = Instantiate(trumpButton);
 			}
 			chosenTrumpIcon.Button.GetComponent<Collider>().enabled = false;
 			chosenTrumpIcon.transform.parent = chosenTrumpIconPlaceHolder.transform.parent;
@@ -1169,7 +1168,7 @@ namespace JalvaNor.Bulldog.Game.Manillen
 
 		private void InitRaiseForGameLayout() {
 
-			BaseGameButton raiseButton = Instantiate(trumpScreen.RaiseButton) as BaseGameButton;
+			BaseGameButton raiseButton = Instantiate(trumpScreen.RaiseButton);
 			raiseButton.transform.parent = raisedIconPlaceHolder.transform.parent;
 			raiseButton.transform.position = raisedIconPlaceHolder.transform.position;
 			raiseButton.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
