@@ -93,7 +93,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             base.ApplyPreLayout();
 
-            CGManager.AddLayout( "rummy_layout", typeof(RummyLayout) as Type );
+            CGManager.AddLayout( "rummy_layout", typeof(RummyLayout) );
             // Hand sorting orders suits hearts, clubs, diamonds, spades, and ranks ace (1) through
             // king (13).
             CCGManager.SuitSortIndex =
