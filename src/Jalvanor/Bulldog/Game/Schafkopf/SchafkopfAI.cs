@@ -147,19 +147,19 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
                 // table. Only the lead has its own ace-game logic.
                 case SCHAFKOPFGAMETYPE.ACEGAME:
 
-                    List<IRegionObject> acegamecards = (List<IRegionObject>)SchafkopfUtil.GetPossibleCardsToPlay((ClassicCardGameManager)game.CGManager, chosenGametype, p, table, calledSuit);
+                    List<IRegionObject> acegamecards = SchafkopfUtil.GetPossibleCardsToPlay((ClassicCardGameManager)game.CGManager, chosenGametype, p, table, calledSuit);
                     return GetCardToPlayForAceGame(p, table, acegamecards);
 
                 case SCHAFKOPFGAMETYPE.WENZ:
                 case SCHAFKOPFGAMETYPE.WENZTOUT:
 
-                    List<IRegionObject> wenzcards = (List<IRegionObject>)SchafkopfUtil.GetPossibleCardsToPlay((ClassicCardGameManager)game.CGManager, chosenGametype, p, table, SUIT.NONE);
+                    List<IRegionObject> wenzcards = SchafkopfUtil.GetPossibleCardsToPlay((ClassicCardGameManager)game.CGManager, chosenGametype, p, table, SUIT.NONE);
                     return GetCardToPlayForWenz(p, table, wenzcards);
 
                 case SCHAFKOPFGAMETYPE.SUITSOLO:
                 case SCHAFKOPFGAMETYPE.SUITSOLOTOUT:
 
-                    List<IRegionObject> suitsolocards = (List<IRegionObject>)SchafkopfUtil.GetPossibleCardsToPlay((ClassicCardGameManager)game.CGManager, chosenGametype, p, table, trumpSuit);
+                    List<IRegionObject> suitsolocards = SchafkopfUtil.GetPossibleCardsToPlay((ClassicCardGameManager)game.CGManager, chosenGametype, p, table, trumpSuit);
                     return GetCardToPlayForSuitSolo(p, table, suitsolocards);
 
                 default:

@@ -237,7 +237,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             }
             else
             {
-                cgManager.Dealer = cgManager.GetNextPlayer((CobraPlayer)null);
+                cgManager.Dealer = cgManager.GetNextPlayer(null);
             }
             cgManager.ShuffleCards(startRegion, ShuffleType.FULL);
         }
