@@ -1235,7 +1235,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             {
                 FadeOut(chosenTrumpIcon, .3f);
             }
-            chosenTrumpIcon = GameObject.Instantiate(gb) as BaseGameButton;
+            chosenTrumpIcon = GameObject.Instantiate(gb);
             bidScreen.EnableButton(chosenTrumpIcon);
             chosenTrumpIcon.Button.GetComponent<Collider>().enabled = false;
             chosenTrumpIcon.transform.parent = chosenTrumpIconPlaceHolder.parent;
