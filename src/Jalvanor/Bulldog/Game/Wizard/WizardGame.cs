@@ -364,7 +364,7 @@ namespace JalvaNor.Bulldog.Game.Wizard
 			yield return new WaitForSeconds(delay);
 			List<IRegionObject> cards = this.cgManager.GetRegion(this.cgManager.Dealer, BaseGame.REGION_NAME_HAND).GetRegionObjectList();
 			SUIT chosenTrumpSuit = this.aiContainer.ChooseTrumps(this.cgManager.Dealer, cards);
-			Rood((object)chosenTrumpSuit);
+			Rood(chosenTrumpSuit);
 			this.SendRequestSetTrump(chosenTrumpSuit, this.cgManager.Dealer);
 		}
 
