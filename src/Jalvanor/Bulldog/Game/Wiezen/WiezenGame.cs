@@ -522,7 +522,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 }
                 else
                 {
-                    //#2826 AI doesnt like last round barely having time
+                    // AI doesnt like last round barely having time
                     float timeApprox = GetAvatar(CGManager.ActivePlayer).GetRemainingTime ();
                     ActivateAIHandling(CGManager.ActivePlayer, PLAYER_ACTION_THROW_CARD, timeApprox);
                 }
@@ -1010,7 +1010,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             else
             {
                 DebugConsole.Log("DiscardCardsAndActivatePlayer: ActivatePlayer");
-                // push toplayer to player when he/she has played 3 cards //#2291
+                // push toplayer to player when he/she has played 3 cards
                 CobraObject cbo = new CobraObject();
                 cbo.Put(COMMAND, CMD_CANCELTOUCHONHOLDINGCARDS);
                 CGManager.SendRoomMessage(cbo, true);
