@@ -141,8 +141,7 @@ namespace JalvaNor.Bulldog.Game.Rage
 
         public bool PlayerMadeBid(CobraPlayer player)
         {
-            bool hasBid = playerBids.ContainsKey(player.Id());
-            return hasBid;
+            return playerBids.ContainsKey(player.Id());
         }
 
         /// <returns>
@@ -164,8 +163,7 @@ namespace JalvaNor.Bulldog.Game.Rage
             // Each trick moves one card per seated player into the winner's discard pile, so the
             // card count divided by the seat count is the tricks won. With 4 players, 12 cards in
             // the pile means 3 tricks.
-            int tricks = discardCards.Count / TrickCardCount;
-            return tricks;
+            return discardCards.Count / TrickCardCount;
         }
 
         protected override void Awake()
