@@ -39,8 +39,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             // A copy of the hand is passed so that grouping cannot change the region's own list.
             var hand = new List<IRegionObject>(game.CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
-            var group = RummyUtil.GetGroupsAndSequences(hand);
-            return group;
+            return RummyUtil.GetGroupsAndSequences(hand);
         }
 
         public bool DrawCardFromDiscardPile(CobraPlayer player, IRegionObject discardCard)

@@ -1156,8 +1156,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
             // Looks the player up by Id so the index refers to the room's own player object.
             int index = GameManager.Singleton.CurrentRoom.Players.IndexOf( GameManager.Singleton.CurrentRoom.GetPlayerById( cgManager.ActivePlayer.Id() ) );
             index += GameManager.Singleton.CurrentRoom.Players.Count + 1;
-            CobraPlayer player = GameManager.Singleton.CurrentRoom.Players[index % GameManager.Singleton.CurrentRoom.Players.Count];
-            return player;
+            return GameManager.Singleton.CurrentRoom.Players[index % GameManager.Singleton.CurrentRoom.Players.Count];
         }
 
         #endregion
