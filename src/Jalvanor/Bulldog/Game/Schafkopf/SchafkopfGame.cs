@@ -276,8 +276,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 
         public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
         {
-            List<IRegionObject> list = new List<IRegionObject>(CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
-            return list;
+            return new List<IRegionObject>(CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
         }
 
         protected override void HandleOnCardEnterRegion(IRegion region, IRegionObject card)
