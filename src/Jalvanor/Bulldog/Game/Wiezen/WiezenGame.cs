@@ -389,8 +389,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
         //implement dont-require 'has suit' rule
         public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
         {
-            List<IRegionObject> possibleCards = Util.GetPossibleCardsToPlay(player, region.GetRegionObjectList());
-            return possibleCards;
+            return Util.GetPossibleCardsToPlay(player, region.GetRegionObjectList());
         }
 
         protected override void HandleOnCardEnterRegion(IRegion region, IRegionObject card)
