@@ -303,12 +303,12 @@ namespace JalvaNor.Bulldog.Game.Wizard
              if (suitPointValue.Values.ToList().FindAll(value => value > 0).Count() > 0)
             {
                 SUIT trump = SUIT.NONE;
-                int count3 = -1;
+                int maxWinningTricks = -1;
                 foreach( SUIT s in suitPointValue.Keys)
                 {
-                    if(suitPointValue[s] > count3)
+                    if(suitPointValue[s] > maxWinningTricks)
                     {
-                        count3 = suitPointValue[s];
+                        maxWinningTricks = suitPointValue[s];
                         trump = s;
                     }
                 }
