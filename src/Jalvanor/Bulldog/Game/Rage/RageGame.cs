@@ -67,7 +67,7 @@ namespace JalvaNor.Bulldog.Game.Rage
 
         private IRegionObject trumpCard;
 
-        private int numOfTricks = 10;
+        private int numOfTricks = maxTricks;
 
         // mapping playerId to Bid amount
         private Dictionary<int, int> playerBids = new Dictionary<int, int>();
@@ -277,7 +277,7 @@ namespace JalvaNor.Bulldog.Game.Rage
                     // Fail Safe
                     if (numOfTricks <= 0)
                     {
-                        numOfTricks = 10;
+                        numOfTricks = maxTricks;
                     }
                 }
             }
