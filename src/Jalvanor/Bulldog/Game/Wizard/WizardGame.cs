@@ -786,7 +786,7 @@ namespace JalvaNor.Bulldog.Game.Wizard
 			Rood("Handle setTrump: "+trump);
 			// Setting the trump always begins bidding with the player after the dealer, so this
 			// must run once per round on every client.
-			this.CGManager.ActivatePlayer (this.CGManager.GetNextPlayer (this.CGManager.Dealer), ACTION_BID, 2f, true);
+			this.CGManager.ActivatePlayer (this.CGManager.GetNextPlayer (this.CGManager.Dealer), ACTION_BID, DEFAULT_BID_TIME, true);
 		}
 
 		public void ChooseTrumpSpades(){
