@@ -202,8 +202,8 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 if (region.GetData().Name != REGION_NAME_DISCARD_PILE)
                 {
                     //visual
-                    RegionView test = region as RegionView;
-                    test.GetComponent<Collider>().enabled = false;
+                    RegionView regionView = region as RegionView;
+                    regionView.GetComponent<Collider>().enabled = false;
                 }
             }
         }
