@@ -895,14 +895,14 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             {
                 deckDataPath = "GameConfig/DeckData/Schafkopf_data_gentlemen";
             }
-            ((SchafkopfGameManager)(object)cgManager).gametype = chosenGametype;
+            ((SchafkopfGameManager)cgManager).gametype = chosenGametype;
             if (cgManager.IsMaster)
             {
                 aiContainer.SetChosenGametype(chosenGametype);
             }
             if (chosenGametype == SCHAFKOPFGAMETYPE.ACEGAME)
             {
-                ((SchafkopfGameManager)(object)cgManager).trump = SUIT.HEARTS;
+                ((SchafkopfGameManager)cgManager).trump = SUIT.HEARTS;
                 if (cgManager.IsMaster)
                 {
                     aiContainer.SetTrumpSuit(SUIT.HEARTS);
@@ -911,7 +911,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             }
             else if (chosenGametype == SCHAFKOPFGAMETYPE.SUITSOLO || chosenGametype == SCHAFKOPFGAMETYPE.SUITSOLOTOUT)
             {
-                ((SchafkopfGameManager)(object)cgManager).trump = chosenSuit;
+                ((SchafkopfGameManager)cgManager).trump = chosenSuit;
                 if (cgManager.IsMaster)
                 {
                     aiContainer.SetTrumpSuit(chosenSuit);
