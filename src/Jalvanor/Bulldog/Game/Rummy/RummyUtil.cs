@@ -196,8 +196,8 @@ namespace JalvaNor.Bulldog.Game.Rummy
                 var currMeldType = MeldType.SEQUENCE;
                 // The thrown cards count as a group when more than one of them shares the first
                 // card's value. Otherwise they are treated as a sequence.
-                var handle = playedCards.Count(playedCard => ((ClassicCard)playedCard.GetData()).InternalValue == ((ClassicCard)playedCards[0].GetData()).InternalValue);
-                if (handle > 1)
+                var sameValueCount = playedCards.Count(playedCard => ((ClassicCard)playedCard.GetData()).InternalValue == ((ClassicCard)playedCards[0].GetData()).InternalValue);
+                if (sameValueCount > 1)
                     currMeldType = MeldType.GROUP;
 
                 if (currMeldType == MeldType.GROUP)
