@@ -711,9 +711,8 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             base.PrepareGameData();
 
-            CobraPlayer player = GetPlayerNextToDealer();
             // Stores the player after the dealer, so the deal moves one seat on next round.
-            GameManager.Singleton.GameData["dealer"] = player;
+            GameManager.Singleton.GameData["dealer"] = GetPlayerNextToDealer();
         }
 
         public override List<IRegionObject> GetPossibleCardsToPlay( CobraPlayer player, IRegion region )
