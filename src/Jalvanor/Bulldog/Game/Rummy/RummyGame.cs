@@ -93,7 +93,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             base.ApplyPreLayout();
 
-            CGManager.AddLayout( "rummy_layout", typeof(RummyLayout) as Type );
+            CGManager.AddLayout( "rummy_layout", typeof(RummyLayout) );
             // Hand sorting orders suits hearts, clubs, diamonds, spades, and ranks ace (1) through
             // king (13).
             CCGManager.SuitSortIndex =
@@ -711,9 +711,8 @@ namespace JalvaNor.Bulldog.Game.Rummy
         {
             base.PrepareGameData();
 
-            CobraPlayer player = GetPlayerNextToDealer();
             // Stores the player after the dealer, so the deal moves one seat on next round.
-            GameManager.Singleton.GameData["dealer"] = player;
+            GameManager.Singleton.GameData["dealer"] = GetPlayerNextToDealer();
         }
 
         public override List<IRegionObject> GetPossibleCardsToPlay( CobraPlayer player, IRegion region )
@@ -1156,8 +1155,7 @@ namespace JalvaNor.Bulldog.Game.Rummy
             // Looks the player up by Id so the index refers to the room's own player object.
             int index = GameManager.Singleton.CurrentRoom.Players.IndexOf( GameManager.Singleton.CurrentRoom.GetPlayerById( cgManager.ActivePlayer.Id() ) );
             index += GameManager.Singleton.CurrentRoom.Players.Count + 1;
-            CobraPlayer player = GameManager.Singleton.CurrentRoom.Players[index % GameManager.Singleton.CurrentRoom.Players.Count];
-            return player;
+            return GameManager.Singleton.CurrentRoom.Players[index % GameManager.Singleton.CurrentRoom.Players.Count];
         }
 
         #endregion

@@ -237,7 +237,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             }
             else
             {
-                cgManager.Dealer = cgManager.GetNextPlayer((CobraPlayer)null);
+                cgManager.Dealer = cgManager.GetNextPlayer(null);
             }
             cgManager.ShuffleCards(startRegion, ShuffleType.FULL);
         }
@@ -276,8 +276,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
 
         public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
         {
-            List<IRegionObject> list = new List<IRegionObject>(CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
-            return list;
+            return new List<IRegionObject>(CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
         }
 
         protected override void HandleOnCardEnterRegion(IRegion region, IRegionObject card)
@@ -896,14 +895,14 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             {
                 deckDataPath = "GameConfig/DeckData/Schafkopf_data_gentlemen";
             }
-            ((SchafkopfGameManager)(object)cgManager).gametype = chosenGametype;
+            ((SchafkopfGameManager)cgManager).gametype = chosenGametype;
             if (cgManager.IsMaster)
             {
                 aiContainer.SetChosenGametype(chosenGametype);
             }
             if (chosenGametype == SCHAFKOPFGAMETYPE.ACEGAME)
             {
-                ((SchafkopfGameManager)(object)cgManager).trump = SUIT.HEARTS;
+                ((SchafkopfGameManager)cgManager).trump = SUIT.HEARTS;
                 if (cgManager.IsMaster)
                 {
                     aiContainer.SetTrumpSuit(SUIT.HEARTS);
@@ -912,7 +911,7 @@ namespace JalvaNor.Bulldog.Game.Schafkopf
             }
             else if (chosenGametype == SCHAFKOPFGAMETYPE.SUITSOLO || chosenGametype == SCHAFKOPFGAMETYPE.SUITSOLOTOUT)
             {
-                ((SchafkopfGameManager)(object)cgManager).trump = chosenSuit;
+                ((SchafkopfGameManager)cgManager).trump = chosenSuit;
                 if (cgManager.IsMaster)
                 {
                     aiContainer.SetTrumpSuit(chosenSuit);

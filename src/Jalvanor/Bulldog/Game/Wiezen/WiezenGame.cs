@@ -202,8 +202,8 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 if (region.GetData().Name != REGION_NAME_DISCARD_PILE)
                 {
                     //visual
-                    RegionView test = region as RegionView;
-                    test.GetComponent<Collider>().enabled = false;
+                    RegionView regionView = region as RegionView;
+                    regionView.GetComponent<Collider>().enabled = false;
                 }
             }
         }
@@ -389,8 +389,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
         //implement dont-require 'has suit' rule
         public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
         {
-            List<IRegionObject> possibleCards = Util.GetPossibleCardsToPlay(player, region.GetRegionObjectList());
-            return possibleCards;
+            return Util.GetPossibleCardsToPlay(player, region.GetRegionObjectList());
         }
 
         protected override void HandleOnCardEnterRegion(IRegion region, IRegionObject card)
@@ -522,7 +521,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
                 }
                 else
                 {
-                    //#2826 AI doesnt like last round barely having time
+                    // AI doesnt like last round barely having time
                     float timeApprox = GetAvatar(CGManager.ActivePlayer).GetRemainingTime ();
                     ActivateAIHandling(CGManager.ActivePlayer, PLAYER_ACTION_THROW_CARD, timeApprox);
                 }
@@ -1010,7 +1009,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             else
             {
                 DebugConsole.Log("DiscardCardsAndActivatePlayer: ActivatePlayer");
-                // push toplayer to player when he/she has played 3 cards //#2291
+                // push toplayer to player when he/she has played 3 cards
                 CobraObject cbo = new CobraObject();
                 cbo.Put(COMMAND, CMD_CANCELTOUCHONHOLDINGCARDS);
                 CGManager.SendRoomMessage(cbo, true);
@@ -1235,7 +1234,7 @@ namespace JalvaNor.Bulldog.Game.Wiezen
             {
                 FadeOut(chosenTrumpIcon, .3f);
             }
-            chosenTrumpIcon = GameObject.Instantiate(gb) as BaseGameButton;
+            chosenTrumpIcon = GameObject.Instantiate(gb);
             bidScreen.EnableButton(chosenTrumpIcon);
             chosenTrumpIcon.Button.GetComponent<Collider>().enabled = false;
             chosenTrumpIcon.transform.parent = chosenTrumpIconPlaceHolder.parent;
