@@ -1360,8 +1360,8 @@ namespace JalvaNor
 						{
 							if ((anotherBid.GetType().Equals ( typeof (BridgeBid))) && ((BridgeBid)anotherBid).ButtonValue <= bid.ButtonValue)
 							{
-								((MonoBehaviour)anotherBid).enabled = false;
-								((MonoBehaviour)anotherBid).gameObject.SetActive(false);
+								anotherBid.enabled = false;
+								anotherBid.gameObject.SetActive(false);
 								disabled ++;
 							}
 						}
@@ -1549,8 +1549,8 @@ namespace JalvaNor
 					List<IRegionObject> playerHand = CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList();
 					List<IBridgeBid> bidList = BidBox.GetComponentsInChildren<IBridgeBid>().ToList();
 					IBridgeBid bid = aiContainer.GetBidSelection(_chosenBid, player, playerHand, bidList, _chosenList);
-					DebugConsole.Log("BridgeGame :: AutoChooseBid : Bid :" + (((UnityEngine.Object)bid == null) ? " Bid is null" : " " + ((UnityEngine.Object)bid).name) + " " + (((object)bid == null) ? null : bid.GetType()) );
-					if ((UnityEngine.Object)bid != null)
+					DebugConsole.Log("BridgeGame :: AutoChooseBid : Bid :" + ((bid == null) ? " Bid is null" : " " + bid.name) + " " + (((object)bid == null) ? null : bid.GetType()) );
+					if (bid != null)
 					{
 						AiPickBid(bid, player);
 					}
