@@ -480,10 +480,10 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 			
 			players.Add (player.Id(), player);
 			
-			ISFSArray playerOrderData = ((UserVariable)sfsroom.GetVariable ("playerOrder")).GetSFSArrayValue ();
+			ISFSArray playerOrderData = sfsroom.GetVariable ("playerOrder").GetSFSArrayValue ();
 			playerOrderData.AddInt (player.Id ());
 		
-			ISFSArray aiPlayersData = ((UserVariable)sfsroom.GetVariable ("aiPlayers")).GetSFSArrayValue ();
+			ISFSArray aiPlayersData = sfsroom.GetVariable ("aiPlayers").GetSFSArrayValue ();
 			aiPlayersData.AddSFSObject (CobraObjectToSfsObject (player.ToCobraObject())); 
 			
 			List<RoomVariable> roomVars = new List<RoomVariable>();
@@ -532,8 +532,8 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 				players.Add (newPlayer.Id(), newPlayer);
 			
 			ISFSArray newPlayerOrderData = new SFSArray ();
-			ISFSArray playerOrderData = ((UserVariable)sfsroom.GetVariable ("playerOrder")).GetSFSArrayValue ();
-			ISFSArray aiPlayersData = ((UserVariable)sfsroom.GetVariable ("aiPlayers")).GetSFSArrayValue ();
+			ISFSArray playerOrderData = sfsroom.GetVariable ("playerOrder").GetSFSArrayValue ();
+			ISFSArray aiPlayersData = sfsroom.GetVariable ("aiPlayers").GetSFSArrayValue ();
 
 			for (int i = 0; i < playerOrderData.Size(); i++) {
 				int id = playerOrderData.GetInt (i);
@@ -851,15 +851,15 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 			
 			foreach (string variableName in changedVariables) {
 				if (variableName == "addedAiPlayer" && sfsRoom.ContainsVariable ("addedAiPlayer")) {
-					int id = ((UserVariable)sfsRoom.GetVariable ("addedAiPlayer")).GetIntValue ();
+					int id = sfsRoom.GetVariable ("addedAiPlayer").GetIntValue ();
 					
 					eventManager.DispatchAIPlayerAddedHandler (room, room.GetPlayerById (id));
 					return;
 				}
 				
 				if (variableName == "replaceNewPlayer" && sfsRoom.ContainsVariable ("replaceNewPlayer")) {
-					int newId = ((UserVariable)sfsRoom.GetVariable ("replaceNewPlayer")).GetIntValue ();
-					CobraPlayer oldPlayer = getCobraPlayer (((UserVariable)sfsRoom.GetVariable ("replaceOldPlayer")).GetSFSObjectValue ());
+					int newId = sfsRoom.GetVariable ("replaceNewPlayer").GetIntValue ();
+					CobraPlayer oldPlayer = getCobraPlayer (sfsRoom.GetVariable ("replaceOldPlayer").GetSFSObjectValue ());
 					
 					eventManager.DispatchPlayerReplacedHandler (room, room.GetPlayerById (newId), oldPlayer);
 					return;
@@ -916,7 +916,7 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 			Room sfsRoom = (Room) evt.Params ["room"];
 			User sfsUser = (User) evt.Params ["user"];
 		try {	
-			if (sfsRoom.ContainsVariable("isQuickplay") && ((UserVariable) sfsRoom.GetVariable ("isQuickplay")).GetBoolValue()) {
+			if (sfsRoom.ContainsVariable("isQuickplay") && sfsRoom.GetVariable ("isQuickplay").GetBoolValue()) {
 				eventManager.DispatchUserExitQuickplayRoomHandler (getCobraRoom (sfsRoom), getCobraPlayer (sfsUser));
 			} else {
 				eventManager.DispatchUserExitRoomHandler (getCobraRoom (sfsRoom), getCobraPlayer (sfsUser));
@@ -1051,8 +1051,8 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 			List<CobraPlayer> players = new List<CobraPlayer> ();
 			
 			if (sfsRoom.ContainsVariable ("playerOrder") && sfsRoom.ContainsVariable ("aiPlayers")) {
-				ISFSArray playerOrder = ((UserVariable)sfsRoom.GetVariable ("playerOrder")).GetSFSArrayValue ();
-				ISFSArray aiPlayers = ((UserVariable)sfsRoom.GetVariable ("aiPlayers")).GetSFSArrayValue ();	
+				ISFSArray playerOrder = sfsRoom.GetVariable ("playerOrder").GetSFSArrayValue ();
+				ISFSArray aiPlayers = sfsRoom.GetVariable ("aiPlayers").GetSFSArrayValue ();	
 				
 				services.Log ("aiPlayers count: " + aiPlayers.Count + ", playerOrder count: " + playerOrder.Count + ", sfsRoom.userList.count: " + sfsRoom.UserList.Count);
 				// The player list follows "playerOrder". Each id is looked up first among the
