@@ -44,7 +44,7 @@ namespace JalvaNor.Cobra.Game.Model
         {
             // Copies the data but keeps the owner and facing side; the region is set directly, so
             // Enter, Leave and OnChangedRegion are not run for it.
-            this.Data = card.Data.Copy() as RegionObjectBase;
+            this.Data = card.Data.Copy();
             this.region = reg;
             this.owner = card.Owner;
             this.isFacingUp = card.IsFacingUp;

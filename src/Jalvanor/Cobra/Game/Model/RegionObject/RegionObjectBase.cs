@@ -84,7 +84,7 @@ namespace JalvaNor.Cobra.Game.Model.RegionObject
 		/// </summary>
 		public virtual bool Equals(RegionObjectBase obj)
 		{
-			RegionObjectBase rob = obj as RegionObjectBase;
+			RegionObjectBase rob = obj;
 			if (rob == null)
 			{
 				return false;
