@@ -157,7 +157,7 @@ namespace Jalvanor.Thylacine.Commons.View
 
 		private AccordionMenuItemRenderer CreateItem(AccordionMenuItemData data, GameObject parent)
 		{
-			AccordionMenuItemRenderer itemRendererObj = (AccordionMenuItemRenderer)Instantiate (itemRenderer);
+			AccordionMenuItemRenderer itemRendererObj = Instantiate (itemRenderer);
 			itemRendererObj.AccordionMenuItemData = data;
 			itemRendererObj.transform.parent = parent.transform;
 			itemRendererObj.AccordionMenu = this;

@@ -26,7 +26,7 @@ namespace Jalvanor.Thylacine.Commons.View {
 		List<GameObject> _indicators = new List<GameObject>();
 		
 		public void CreateIndicator() { 
-			GameObject indicator = GameObject.Instantiate(IndicatorPrefab.gameObject) as GameObject;
+			GameObject indicator = GameObject.Instantiate(IndicatorPrefab.gameObject);
 			
 			indicator.SetActive(true);
 			// Parented to this transform, not to LayoutGroup, so the dots are only laid out if the

@@ -72,7 +72,7 @@ namespace Jalvanor.Thylacine.Commons.View {
 		
 		private void MakeButtonList() { 
 			foreach (var name in _names) {
-				GameObject spawned = (GameObject)GameObject.Instantiate(_defaultSelectionGridItem.gameObject, Vector3.zero, Quaternion.identity);
+				GameObject spawned = GameObject.Instantiate(_defaultSelectionGridItem.gameObject, Vector3.zero, Quaternion.identity);
 				spawned.SetActive(true);
 				SelectionGridItem sgi = spawned.GetComponent<SelectionGridItem>();
 				sgi.SelectionGrid = this;
@@ -85,7 +85,7 @@ namespace Jalvanor.Thylacine.Commons.View {
 		
 		public void AddItem(string s) { 
 			_names.Add(s);
-			GameObject spawned = (GameObject)GameObject.Instantiate(_defaultSelectionGridItem.gameObject, Vector3.zero, Quaternion.identity);
+			GameObject spawned = GameObject.Instantiate(_defaultSelectionGridItem.gameObject, Vector3.zero, Quaternion.identity);
 			spawned.SetActive(true);
 			SelectionGridItem sgi = spawned.GetComponent<SelectionGridItem>();
 			sgi.SelectionGrid = this;
