@@ -132,9 +132,7 @@ namespace Jalvanor.Thylacine.Commons.View
             float halfWidth = desiredBounds.extents.x;
             // Uses the full height, while the horizontal offset uses half the width.
             float halfHeight = desiredBounds.size.y;
-            // The tk2d anchor is cast to Unity's TextAnchor, so this relies on the two enums
-            // sharing an order.
-            switch ((TextAnchor)textMesh.anchor)
+            switch (textMesh.anchor)
             {
                 case TextAnchor.MiddleLeft:
                     desiredBounds.center = new Vector3(halfWidth, 0, 0);
