@@ -85,21 +85,11 @@ namespace JalvaNor.Cobra.Game.Service
                 // region's extent; other layouts rebuild positions themselves.
                 if (currentRegion.LayoutBehavior is JalvaNor.Cobra.Game.View.Region.Layout.FreeLayout)
                 {
-                    CobraObject cobraObject2 = cobraObject;
-                    string key = "toRegionWidth";
-                    UnityEngine.Vector3 bottomRight = currentRegion.BottomRight;
-                    float x = bottomRight.x;
-                    UnityEngine.Vector3 topLeft = currentRegion.TopLeft;
                     // Width is BottomRight.x minus TopLeft.x, e.g. 8 minus 2 gives 6.
-                    cobraObject2.Put(key, (double)(x - topLeft.x));
-                    CobraObject cobraObject3 = cobraObject;
-                    string key2 = "toRegionHeight";
-                    UnityEngine.Vector3 bottomRight2 = currentRegion.BottomRight;
-                    float y = bottomRight2.y;
-                    UnityEngine.Vector3 topLeft2 = currentRegion.TopLeft;
+                    cobraObject.Put("toRegionWidth", (double)(currentRegion.BottomRight.x - currentRegion.TopLeft.x));
                     // Height is BottomRight.y minus TopLeft.y, so if y grows downward on screen
                     // the value is negative, e.g. 1 minus 4 gives -3.
-                    cobraObject3.Put(key2, (double)(y - topLeft2.y));
+                    cobraObject.Put("toRegionHeight", (double)(currentRegion.BottomRight.y - currentRegion.TopLeft.y));
                 }
                 array[num] = cobraObject;
                 num++;
