@@ -261,8 +261,7 @@ namespace JalvaNor.Cobra.Core.Service
                     byte[] response = Invoker.InvokeService("user/userdata/modify", args);
                     // The sync path always parses the response as a user, even when returnUser is
                     // false.
-                    var user = CobraUser.ParseFromXml(ServiceBase.byteArrayToXml(response));
-                    return user;
+                    return CobraUser.ParseFromXml(ServiceBase.byteArrayToXml(response));
                 }
                 else
                 {
@@ -1051,8 +1050,7 @@ namespace JalvaNor.Cobra.Core.Service
 				if (sync) 
 				{
 					var response = Invoker.InvokeService("user/group/get", args);
-					var result = CobraGroup.ParseListFromXML(byteArrayToXml(response));
-					return result;
+					return CobraGroup.ParseListFromXML(byteArrayToXml(response));
 				} 
 				else
 				{
@@ -1203,8 +1201,7 @@ namespace JalvaNor.Cobra.Core.Service
 				if (sync) 
 				{
 					byte[] response = Invoker.InvokeService("user/uservalue/get", args);
-					int result = ParseUserValue(response);
-					return result;
+					return ParseUserValue(response);
 				} 
 				else
 				{
