@@ -49,9 +49,7 @@ namespace JalvaNor.Cobra.Core.Model {
 			string inserted = xml.GetElementsByTagName("inserted") [0].InnerText;
 			string updated = xml.GetElementsByTagName("updated") [0].InnerText;
 			
-			CobraUserStorage result = new CobraUserStorage(user,name,type,content,inserted,updated);
-			
-			return result;
+			return new CobraUserStorage(user,name,type,content,inserted,updated);
 		}
 
 		/// <summary>

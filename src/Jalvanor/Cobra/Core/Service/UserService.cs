@@ -830,8 +830,7 @@ namespace JalvaNor.Cobra.Core.Service
 				if (sync) 
 				{
 					byte[] response = Invoker.InvokeService("user/externalfriends", args);
-					List<CobraBuddy> friendList = CobraBuddy.ParseBuddyListFromXml(byteArrayToXml(response));
-					return friendList;
+					return CobraBuddy.ParseBuddyListFromXml(byteArrayToXml(response));
 				} 
 				else
 				{
@@ -1000,8 +999,7 @@ namespace JalvaNor.Cobra.Core.Service
 				if (sync) 
 				{
 					byte[] response = Invoker.InvokeService("user/get", args);
-					CobraUser user = CobraUser.ParseFromXml(byteArrayToXml(response));
-					return user;
+					return CobraUser.ParseFromXml(byteArrayToXml(response));
 				} 
 				else
 				{

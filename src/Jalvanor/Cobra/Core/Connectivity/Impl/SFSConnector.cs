@@ -1243,8 +1243,7 @@ namespace JalvaNor.Cobra.Core.Connectivity.Impl
 		
 		private CobraBuddy UpdateOnlineStatus (Buddy sfsBuddy)
 		{
-			CobraBuddy buddy = GetCobraBuddy (sfsBuddy);
-			return buddy;
+			return GetCobraBuddy (sfsBuddy);
 		}
 		
 		/// <summary>
