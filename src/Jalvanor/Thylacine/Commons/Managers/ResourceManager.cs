@@ -88,8 +88,7 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			Rect rect = new Rect(0, 0, tex.width, tex.height);
 			Vector2 anchorOffset = tk2dSpriteGeomGen.GetAnchorOffset(anchor, tex.width, tex.height);
 			
-			GameObject res = tk2dSprite.CreateFromTexture<tk2dSprite>(tex, size, rect, anchorOffset);
-			return res;
+			return tk2dSprite.CreateFromTexture<tk2dSprite>(tex, size, rect, anchorOffset);
 		}
 	}
 }
