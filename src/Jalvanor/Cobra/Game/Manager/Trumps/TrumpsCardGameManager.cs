@@ -68,9 +68,7 @@ namespace JalvaNor.Cobra.Game.Manager.Trumps
         public static TrumpsCardGameManager Init()
         {
             GameObject go = new GameObject("TrumpsCardGameManager");
-            TrumpsCardGameManager manager = go.AddComponent<TrumpsCardGameManager>();
-
-            return manager;
+            return go.AddComponent<TrumpsCardGameManager>();
         }
 
         #endregion
