@@ -82,10 +82,9 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 
 				Vector3 angle = Quaternion.LookRotation(Vector3.forward, tangentVector).eulerAngles;
 
-				Vector3 pos1 = normalPosition;
 				// The whole arc is rotated about the origin before the region position and offset
 				// are added.
-				Vector3 resultPosition = Quaternion.AngleAxis(overrideRotation, Vector3.forward) * pos1;
+				Vector3 resultPosition = Quaternion.AngleAxis(overrideRotation, Vector3.forward) * normalPosition;
 				resultPosition = resultPosition + regionPosition + this.GetOffset(properties, gameSizeInfo);
 				// Depth comes from the region, not the curve, so overlap order follows the card
 				// index.
