@@ -126,11 +126,11 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			foreach (KeyValuePair<string, Dictionary<string, string>> current in this._localeDictionary)
 			{
 				string locale = current.Key;
-				foreach (KeyValuePair<string, string> current2 in current.Value)
+				foreach (KeyValuePair<string, string> entry in current.Value)
 				{
 					// Appends rather than overwrites, so repeated calls duplicate rows. Values
 					// containing the separator or newlines are written unescaped.
-					File.AppendAllText(path, locale + separator + current2.Key + separator + current2.Value + "\n");
+					File.AppendAllText(path, locale + separator + entry.Key + separator + entry.Value + "\n");
 				}
 			}
 		}
@@ -142,35 +142,35 @@ namespace Jalvanor.Thylacine.Commons.Managers
 		{
 			JSONObject jSONObject = new JSONObject(text, -2, false, false);
 			// Lowercased so "en_UK" and "en_uk" files land in the same table.
-			string text2 = jSONObject.GetField("locale").str.ToLower();
+			string locale = jSONObject.GetField("locale").str.ToLower();
 			try
 			{
-				if (!this._localeDictionary.ContainsKey(text2))
+				if (!this._localeDictionary.ContainsKey(locale))
 				{
-					this._localeDictionary.Add(text2, new Dictionary<string, string>());
+					this._localeDictionary.Add(locale, new Dictionary<string, string>());
 				}
 				foreach (string current in jSONObject.GetField("localisation").keys)
 				{
 					// A duplicate key with the same value is silently kept; a different value
 					// replaces it with a warning, so the last file loaded wins.
-					if (this._localeDictionary[text2].ContainsKey(current))
+					if (this._localeDictionary[locale].ContainsKey(current))
 					{
-						if (!this._localeDictionary[text2][current].Equals(jSONObject.GetField("localisation").GetField(current).str))
+						if (!this._localeDictionary[locale][current].Equals(jSONObject.GetField("localisation").GetField(current).str))
 						{
 							Debug.LogWarning(string.Concat(new string[]
 							{
 								"Already have key '",
 								current,
 								"' for locale '",
-								text2,
+								locale,
 								"', replacing current value with new value."
 							}));
-							this._localeDictionary[text2][current] = jSONObject.GetField("localisation").GetField(current).str;
+							this._localeDictionary[locale][current] = jSONObject.GetField("localisation").GetField(current).str;
 						}
 					}
 					else
 					{
-						this._localeDictionary[text2].Add(current, jSONObject.GetField("localisation").GetField(current).str);
+						this._localeDictionary[locale].Add(current, jSONObject.GetField("localisation").GetField(current).str);
 					}
 				}
 			}
@@ -178,12 +178,12 @@ namespace Jalvanor.Thylacine.Commons.Managers
 			{
 				// Any failure while merging lands here, whatever its cause; keys added before the
 				// failure stay in the table.
-				Debug.LogError("Trying to add new locale, but locale '" + text2 + "' already exists in another file.");
+				Debug.LogError("Trying to add new locale, but locale '" + locale + "' already exists in another file.");
 				Debug.LogException(exception);
 			}
 			if (setAsCurrent)
 			{
-				this.DefaultLocale = text2;
+				this.DefaultLocale = locale;
 			}
 		}
 		public string GetValue(string key)
@@ -457,24 +457,24 @@ namespace Jalvanor.Thylacine.Commons.Managers
 				{
 					while (enumerator2.MoveNext())
 					{
-						string current2 = enumerator2.Current;
-						string text2 = "string;;" + current2 + ";";
+						string key = enumerator2.Current;
+						string line = "string;;" + key + ";";
 						using (Dictionary<string, Dictionary<string, string>>.KeyCollection.Enumerator enumerator3 = this._localeDictionary.Keys.GetEnumerator())
 						{
 							while (enumerator3.MoveNext())
 							{
-								string current3 = enumerator3.Current;
-								if (this._localeDictionary[current3].ContainsKey(current2))
+								string locale = enumerator3.Current;
+								if (this._localeDictionary[locale].ContainsKey(key))
 								{
-									text2 = text2 + this._localeDictionary[current3][current2] + ";";
+									line = line + this._localeDictionary[locale][key] + ";";
 								}
 								else
 								{
-									text2 += ";";
+									line += ";";
 								}
 							}
 						}
-						streamWriter.WriteLine(text2);
+						streamWriter.WriteLine(line);
 					}
 				}
 				streamWriter.Close();
