@@ -146,7 +146,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
                 // least one meld was offered, so it never appears alone.
                 if (foundWeis)
                 {
-                    retValue.Add(new AnnounceWeisAction((SchieberJassWeis)null));
+                    retValue.Add(new AnnounceWeisAction(null));
                 }
             }
 
