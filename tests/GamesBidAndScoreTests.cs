@@ -14,7 +14,7 @@ using Xunit;
 /// <summary>
 /// Classic games: the self-check of Skat and the rules the games rest on.
 /// </summary>
-public class GamesPart4Tests
+public class GamesBidAndScoreTests
 {
     const string SkatKey = "7b0692f4-d850-11e4-a65d-123139026e46";
     const string SampleKey = "7faf5c8c-971a-11e4-bcff-123139026e46";

@@ -17,7 +17,7 @@ using Xunit;
 /// plays it, and the self-checks of Jass, Klaverjassen and Kingen, run on the table each game lays
 /// out in a practice game.
 /// </summary>
-public class GamesPart2Tests
+public class GamesPracticeRoundTests
 {
     const string JassKey = "8faa88e7-d840-11e4-a65d-123139026e46";
     const string KlaverjassenKey = "0741ca8f-b124-11e4-960b-123139026e46";
