@@ -35,7 +35,7 @@ public class CoinAnimator : MonoBehaviour
 	{
 		yield return new WaitForSeconds(delay);
 		
-		GameObject coin = Instantiate(coinInstance) as GameObject;
+		GameObject coin = Instantiate(coinInstance);
 		coin.transform.position = start;
 		coin.transform.localEulerAngles = new Vector3(0,0,Random.Range(-30, 0));
 		coin.transform.localScale = new Vector3(1.5f, 1.5f, 1f);

@@ -17,7 +17,7 @@ public class Loader : MonoBehaviour {
 	
 	void Awake() {
 		for (int i = 0; i < _count; i++) {
-			var o = (GameObject) Instantiate(_loaderSprite.gameObject, Vector3.zero, Quaternion.identity);
+			var o = Instantiate(_loaderSprite.gameObject, Vector3.zero, Quaternion.identity);
 			o.transform.parent = transform;
 			o.transform.localScale = Vector3.one;
 			// Dot i sits at angle 2πi/_count on a circle of _radius; with 12 dots, dot 3 is at 90
