@@ -13,7 +13,7 @@ public class KeyboardWatcher : MonoBehaviour
 	void Update() 
 	{
 		// Acts only when the keyboard area changes, so the view is not recomputed every frame.
-		if (_keyboardDimensions != (Vector2) TouchScreenKeyboard.area.size) {
+		if (_keyboardDimensions != TouchScreenKeyboard.area.size) {
 						_keyboardDimensions = TouchScreenKeyboard.area.size; 
 						
 						// A zero size means the keyboard was closed, so the view returns to its
