@@ -234,7 +234,7 @@ public class QuickChat : MonoSingleton<QuickChat> {
 
 		if(_avatarDictionary.ContainsKey(player.Id()) == true && _avatarDictionary[player.Id()] != null)
 		{
-			Avatar avatar = _avatarDictionary[player.Id()] as Avatar;
+			Avatar avatar = _avatarDictionary[player.Id()];
 
 			avatar.Say(key, args);
 
@@ -273,7 +273,7 @@ public class QuickChat : MonoSingleton<QuickChat> {
 
 		if(_avatarDictionary.ContainsKey(player.Id()) == true && _avatarDictionary[player.Id()] != null)
 		{
-			Avatar avatar = _avatarDictionary[player.Id()] as Avatar;
+			Avatar avatar = _avatarDictionary[player.Id()];
 
 			avatar.Say(key, args);
 		
