@@ -39,7 +39,7 @@ public class Init: MonoBehaviour
 		JalvaNor.Cobra.Core.Util.AnalyticsUtil.SetBundleVersion (BulldogAppManager.COBRA_APPLICATION_VERSION);
 		// The start event reports the count before this launch, so the first launch sends 0, then
 		// the stored count goes up by one.
-		JalvaNor.Cobra.Core.Util.AnalyticsUtil.TrackEvent ("App", "Start", Application.platform.ToString (), (long)PlayerPrefs.GetInt (NUM_STARTUPS, 0));
+		JalvaNor.Cobra.Core.Util.AnalyticsUtil.TrackEvent ("App", "Start", Application.platform.ToString (), PlayerPrefs.GetInt (NUM_STARTUPS, 0));
 		PlayerPrefs.SetInt (NUM_STARTUPS, PlayerPrefs.GetInt (NUM_STARTUPS, 0) + 1);
 		MonoSingleton<NotificationManager>.Instance.OnTokenReceived += new NotificationManager.TokenReceived (BulldogAppManager.Singleton.OnTokenReceived);
 		// Address the connectivity manager uses for its checks.
