@@ -158,7 +158,7 @@ public class RummyLayout : ILayoutBehaviour
     {
         int xOffset = properties.GetInt("xOffset", 0);
         int yOffset = properties.GetInt("yOffset", 0);
-        return cgManager.TransformCenterPosition((float)xOffset, (float)yOffset);
+        return cgManager.TransformCenterPosition(xOffset, yOffset);
     }
 
     /// <summary>
