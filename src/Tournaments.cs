@@ -184,7 +184,7 @@ public class Tournaments : BaseScene
     private int GetColumnCount(int numCompetitions, int cellsPerScreen)
     {
         numCompetitions = GetCellCount(numCompetitions, cellsPerScreen);
-        return (int)Mathf.Max(numCompetitions / cellsPerScreen);
+        return Mathf.Max(numCompetitions / cellsPerScreen);
     }
 
     private void ResetUI()
@@ -667,7 +667,7 @@ public class Tournaments : BaseScene
                             if (leaderboard.MyRanking != null)
                             {
                                 // This request's failure is ignored, so the score stays 0.
-                                GameManager.Singleton.MyRankingScore = (int)leaderboard.MyRanking.Value;
+                                GameManager.Singleton.MyRankingScore = leaderboard.MyRanking.Value;
                                 DebugConsole.Log("MyRankingScore: "+GameManager.Singleton.MyRankingScore +" in game: " +(GameManager.Singleton.CurrentGame != null ? GameManager.Singleton.CurrentGame.Theme : null));
                             }
                             else
