@@ -68,7 +68,7 @@ public class UIGridView : MonoBehaviour
                 // Lock-free subscribe. CompareExchange stores the combined delegate only if the
                 // field still holds the value read. If another thread changed it in between, the
                 // loop retries with the newer value, so no concurrent subscription is lost.
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnNumberOfRectTransforms, (NumberOfRectTransforms)System.Delegate.Combine((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnNumberOfRectTransforms, (NumberOfRectTransforms)System.Delegate.Combine(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
         remove
@@ -81,7 +81,7 @@ public class UIGridView : MonoBehaviour
                 tempCombine = tempOn;
                 // Same retry loop as in add, using Delegate.Remove. Removing a handler that was
                 // never added leaves the list unchanged.
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnNumberOfRectTransforms, (NumberOfRectTransforms)System.Delegate.Remove((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnNumberOfRectTransforms, (NumberOfRectTransforms)System.Delegate.Remove(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
     }
@@ -98,7 +98,7 @@ public class UIGridView : MonoBehaviour
             do
             {
                 tempCombine = tempOn;
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRectTransformAtIndex, (RectTransformAtIndex)System.Delegate.Combine((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRectTransformAtIndex, (RectTransformAtIndex)System.Delegate.Combine(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
         remove
@@ -109,7 +109,7 @@ public class UIGridView : MonoBehaviour
             do
             {
                 tempCombine = tempOn;
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRectTransformAtIndex, (RectTransformAtIndex)System.Delegate.Remove((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRectTransformAtIndex, (RectTransformAtIndex)System.Delegate.Remove(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
     }
@@ -126,7 +126,7 @@ public class UIGridView : MonoBehaviour
             do
             {
                 tempCombine = tempOn;
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnInitDataComplete, (InitDataComplete)System.Delegate.Combine((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnInitDataComplete, (InitDataComplete)System.Delegate.Combine(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
         remove
@@ -137,7 +137,7 @@ public class UIGridView : MonoBehaviour
             do
             {
                 tempCombine = tempOn;
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnInitDataComplete, (InitDataComplete)System.Delegate.Remove((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnInitDataComplete, (InitDataComplete)System.Delegate.Remove(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
     }
@@ -154,7 +154,7 @@ public class UIGridView : MonoBehaviour
             do
             {
                 tempCombine = tempOn;
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRefreshDataComplete, (RefreshDataComplete)System.Delegate.Combine((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRefreshDataComplete, (RefreshDataComplete)System.Delegate.Combine(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
         remove
@@ -165,7 +165,7 @@ public class UIGridView : MonoBehaviour
             do
             {
                 tempCombine = tempOn;
-                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRefreshDataComplete, (RefreshDataComplete)System.Delegate.Remove((System.Delegate)tempCombine, (System.Delegate)value), tempOn);
+                tempOn = System.Threading.Interlocked.CompareExchange(ref _OnRefreshDataComplete, (RefreshDataComplete)System.Delegate.Remove(tempCombine, value), tempOn);
             } while (tempOn != tempCombine);
         }
     }
