@@ -60,7 +60,7 @@ public static class XmlUtil {
 		int value = 0;
 		string attributeValue = element.GetAttribute(attributeName);
 		bool success = int.TryParse(attributeValue, out value);
-		return success ? value : (int?) null;		
+		return success ? value : null;		
 	}
 	
 	/// <summary>
