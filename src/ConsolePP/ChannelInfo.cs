@@ -74,9 +74,7 @@ namespace ConsolePP
 
             // If parameter cannot be cast to ChannelInfo return false.
             ChannelInfo ci = obj as ChannelInfo;
-            // Casting to object makes this a plain reference check, whatever == operator the type
-            // may have.
-            if ((object)ci == null)
+            if (ci == null)
             {
                 return false;
             }
@@ -93,7 +91,7 @@ namespace ConsolePP
         public bool Equals(ChannelInfo ci)
         {
             // If parameter is null return false.
-            if ((object)ci == null)
+            if (ci == null)
             {
                 return false;
             }
