@@ -117,7 +117,7 @@ namespace Baccarat
 
 				// A bid weighing over 22 ends the ask phase at once, even if other players have
 				// not bid yet.
-				if (kv.Value.GetWeight() > 22)
+				if (kv.Value.GetWeight() > Bid.SpecialTypeThreshold)
 				{
 					result = true;
 					break;
