@@ -85,8 +85,7 @@ public class Tournaments : BaseScene
                 return 0;
 
             // Padded to whole screens of 5, e.g. 2 competitions give 5 cells and 7 give 7.
-            int cells = GetCellCount(competitionList.Count, 5);
-            return cells;
+            return GetCellCount(competitionList.Count, 5);
         };
         TournamentsGridView.OnRectTransformAtIndex += (uiGridView, rt, index) =>
             {
