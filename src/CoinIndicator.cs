@@ -30,12 +30,10 @@ public class CoinIndicator : MonoBehaviour {
 	{
 		try
 		{
-			int co = value;
-			
 			// Stopping the running tween before counting from the shown value avoids two tweens
 			// writing the same text.
 			iTween.Stop (gameObject);
-			iTween.ValueTo (gameObject, iTween.Hash ("from", _coins, "to", co, "time", 1.0f, "onupdate", "ChangeCoins"));
+			iTween.ValueTo (gameObject, iTween.Hash ("from", _coins, "to", value, "time", 1.0f, "onupdate", "ChangeCoins"));
 		}
 		catch (MissingReferenceException) { /* ignore */ }
 	}
