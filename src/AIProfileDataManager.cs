@@ -97,9 +97,7 @@ public class AIProfileDataManager {
 	}
 	
 	public UserData CreateUser(string region, GENDER gender){
-		UserData user = new UserData(region,gender);
-		
-		return user;
+		return new UserData(region,gender);
 	}
 
 	private AIProfileDataManager(){
