@@ -602,9 +602,7 @@ public class Achievements : BaseScene
         numPlayers = GetCellCount(numPlayers, cellsPerScreen);
 
         // Example: 14 cells at 7 per screen gives 2 columns.
-        int numberOfColumns = (int) Mathf.Max(numPlayers / (float) cellsPerScreen);
-
-        return numberOfColumns;
+        return (int) Mathf.Max(numPlayers / (float) cellsPerScreen);
     }
 
     public void Share ()
