@@ -309,7 +309,7 @@ namespace Assets.Games.Doppelkopf.Scripts
                 score++;
                 // Relies on the numeric order of InGameBids: values 4, 3 and 2 must be the
                 // stricter bids. Reordering the enum changes the score.
-                if ((int)maxBidTeam[winningTeam].GetBidBack() >= 4)
+                if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No30)
                 {
                     score++;
                 }
@@ -318,7 +318,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             if (pointsLeft < 60)
             {
                 score++;
-                if ((int)maxBidTeam[winningTeam].GetBidBack() >= 3)
+                if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No60)
                 {
                     score++;
                 }
@@ -327,7 +327,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             if (pointsLeft < 90)
             {
                 score++;
-                if ((int)maxBidTeam[winningTeam].GetBidBack() >= 2)
+                if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No90)
                 {
                     score++;
                 }
