@@ -175,7 +175,7 @@ namespace Assets.Games.Doppelkopf.Scripts
         /// Trump beats any non-trump; a different non-trump suit never beats the current card.
         /// Within one suit, the higher Rank wins and ties keep card2.
         /// </summary>
-        public static Boolean IsCardHigher(ClassicCard card1, ClassicCard card2, SUIT none)
+        public static Boolean IsCardHigher(ClassicCard card1, ClassicCard card2, SUIT trumpSuit)
         {
             if (card1 == null)
             {
@@ -189,7 +189,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             {
                 if (card1.Suit != card2.Suit)
                 {
-                    if (card1.Suit == none)
+                    if (card1.Suit == trumpSuit)
                     {
                         return true;
                     }
