@@ -175,7 +175,7 @@ namespace Assets.Games.Doppelkopf.Scripts
         /// Trump beats any non-trump; a different non-trump suit never beats the current card.
         /// Within one suit, the higher Rank wins and ties keep card2.
         /// </summary>
-        public static Boolean IsCardHigher(ClassicCard card1, ClassicCard card2, SUIT none)
+        public static Boolean IsCardHigher(ClassicCard card1, ClassicCard card2, SUIT trumpSuit)
         {
             if (card1 == null)
             {
@@ -189,7 +189,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             {
                 if (card1.Suit != card2.Suit)
                 {
-                    if (card1.Suit == none)
+                    if (card1.Suit == trumpSuit)
                     {
                         return true;
                     }
@@ -309,7 +309,7 @@ namespace Assets.Games.Doppelkopf.Scripts
                 score++;
                 // Relies on the numeric order of InGameBids: values 4, 3 and 2 must be the
                 // stricter bids. Reordering the enum changes the score.
-                if ((int)maxBidTeam[winningTeam].GetBidBack() >= 4)
+                if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No30)
                 {
                     score++;
                 }
@@ -318,7 +318,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             if (pointsLeft < 60)
             {
                 score++;
-                if ((int)maxBidTeam[winningTeam].GetBidBack() >= 3)
+                if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No60)
                 {
                     score++;
                 }
@@ -327,7 +327,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             if (pointsLeft < 90)
             {
                 score++;
-                if ((int)maxBidTeam[winningTeam].GetBidBack() >= 2)
+                if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No90)
                 {
                     score++;
                 }
