@@ -307,7 +307,7 @@ namespace Assets.Games.Doppelkopf.Scripts
             if (pointsLeft < 30)
             {
                 score++;
-                // Relies on the numeric order of InGameBids: values 4, 3 and 2 must be the
+                // Relies on the numeric order of InGameBids: No30, No60 and No90 must be the
                 // stricter bids. Reordering the enum changes the score.
                 if ((int)maxBidTeam[winningTeam].GetBidBack() >= (int)DoppelkopfGame.InGameBids.No30)
                 {
