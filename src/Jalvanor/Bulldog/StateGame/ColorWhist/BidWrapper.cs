@@ -96,7 +96,7 @@ namespace JalvaNor.Bulldog.StateGame.ColorWhist {
 				}
 				// Any bid weighing over 60 ends ask-and-accept at once, even if other seats are
 				// still empty.
-				if (bid.GetWeight() > 60) { // solo
+				if (bid.GetWeight() > Bid.SpecialTypeThreshold) { // solo
 					allColorBidsRegistered = true;
 					break;
 				}

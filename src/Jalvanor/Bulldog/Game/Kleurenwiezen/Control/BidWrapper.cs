@@ -176,7 +176,7 @@ namespace JalvaNor.Bulldog.Game.Kleurenwiezen.Control
 				{
 					allPlayersMadeACorrectBid = false;
 				}
-				else if(entry.Value.GetWeight() > 60)
+				else if(entry.Value.GetWeight() > Bid.SpecialTypeThreshold)
 				{
 					allPlayersMadeACorrectBid = true;
 					break;
