@@ -1196,8 +1196,8 @@ namespace JalvaNor.Bulldog.Game.Klaverjassen
             public ScoreScreenInfoGeneraterKlaverjassen() : base() { }
             public GameScore.ScreenInfo Generate(BaseGame game)
             {
-                int gameData1 = game.GetGameEntryDataValue2(game.CGManager.Me);
-                GameScore.ScreenInfo info = new GameScore.ScreenInfo(gameData1);
+                int value2 = game.GetGameEntryDataValue2(game.CGManager.Me);
+                GameScore.ScreenInfo info = new GameScore.ScreenInfo(value2);
                 info.showTotal = true;
 
                 foreach (Team team in game.CGManager.TeamList)
