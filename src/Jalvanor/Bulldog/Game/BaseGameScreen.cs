@@ -130,7 +130,7 @@ namespace JalvaNor.Bulldog.Game {
                 c.a = 0;
                 /// Message Text
 
-                LocalizedTextMeshPro displayedMessageText = GameObject.Instantiate(MessageText) as LocalizedTextMeshPro;
+                LocalizedTextMeshPro displayedMessageText = GameObject.Instantiate(MessageText);
                 displayedMessageText.transform.parent = screen.transform;
                 displayedMessageText.transform.localScale = Vector3.one;
 
@@ -152,7 +152,7 @@ namespace JalvaNor.Bulldog.Game {
                     int i = 0;
                     buttonList = new BaseGameButton[buttons.Length];
                     foreach(BaseGameButton button in buttons) {
-                        BaseGameButton buttonInstance = GameObject.Instantiate(button) as BaseGameButton;
+                        BaseGameButton buttonInstance = GameObject.Instantiate(button);
                         buttonInstance.transform.parent = screen.transform;
                         buttonInstance.transform.localScale = Vector3.one;
 

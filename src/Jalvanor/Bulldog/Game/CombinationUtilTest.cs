@@ -51,7 +51,7 @@ namespace JalvaNor.Bulldog.Game
                 // in the deck matches both suit and rank, and that card is then skipped without
                 // any message. A case can therefore run on fewer cards than listed, and its result
                 // may differ from the expectation for that reason alone.
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         // Both suit and rank must match. Every object in the deck list is cast to
@@ -79,7 +79,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.CLUBS, 7 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -103,7 +103,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.DIAMONDS, 7 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -122,7 +122,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.DIAMONDS, 7 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -143,7 +143,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.DIAMONDS, 9 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -166,7 +166,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.DIAMONDS, 10 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -187,7 +187,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.DIAMONDS, 8 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -210,7 +210,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.DIAMONDS, 10 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -228,7 +228,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.CLUBS , 4 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -245,7 +245,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.CLUBS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -264,7 +264,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.SPADES , 4 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -283,7 +283,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.SPADES , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -302,7 +302,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 4 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -322,7 +322,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -343,7 +343,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -363,7 +363,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -383,7 +383,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -403,7 +403,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -425,7 +425,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 5 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -447,7 +447,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 6 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -466,7 +466,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 6 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -486,7 +486,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 4 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -510,7 +510,7 @@ namespace JalvaNor.Bulldog.Game
 
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -531,7 +531,7 @@ namespace JalvaNor.Bulldog.Game
 
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -552,7 +552,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.HEARTS , 7 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -576,7 +576,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.SPADES , 8 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -597,7 +597,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.SPADES , 11 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -618,7 +618,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.SPADES , 13 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
@@ -637,7 +637,7 @@ namespace JalvaNor.Bulldog.Game
             cardinfo.Add(new KeyValuePair<SUIT, int>(SUIT.SPADES , 13 ));
             foreach(KeyValuePair<SUIT, int> cardinfo1 in cardinfo)
             {
-                IRegionObject Card = (IRegionObject)ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
+                IRegionObject Card = ccgManager.GetRegion(REGION_ID_DECK).GetRegionObjectList().Find(
                     delegate (JalvaNor.Cobra.Game.View.RegionObject.IRegionObject x)
                     {
                         return (((ClassicCard)x.GetData()).Suit.Equals(cardinfo1.Key)) && (((ClassicCard)x.GetData()).Rank.Equals(cardinfo1.Value));
