@@ -948,7 +948,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 			
 			if(_chosenTrumpIcon == null)
 			{
-				_chosenTrumpIcon = (BaseGameButton)GameObject.Instantiate(chosenTrump);				
+				_chosenTrumpIcon = GameObject.Instantiate(chosenTrump);				
 			}
 			
 			_chosenTrumpIcon.Button.GetComponent<Collider>().enabled = false;
