@@ -1458,8 +1458,8 @@ namespace JalvaNor.Bulldog.Game.Botifarra
 				this.cgManager.TeamList[1] :
 				this.cgManager.TeamList[0];
 			int playerScoreThisRound = 0;
-			playerScoreThisRound += cgManager.GetRegion((Team)playerTeam, REGION_NAME_DISCARD_PILE).GetRegionObjectList().Count / 4;
-			List<IRegionObject> cardList = cgManager.GetRegion((Team)playerTeam, REGION_NAME_DISCARD_PILE).GetRegionObjectList();
+			playerScoreThisRound += cgManager.GetRegion(playerTeam, REGION_NAME_DISCARD_PILE).GetRegionObjectList().Count / 4;
+			List<IRegionObject> cardList = cgManager.GetRegion(playerTeam, REGION_NAME_DISCARD_PILE).GetRegionObjectList();
 			foreach (IRegionObject card in cardList)
 			{
 				playerScoreThisRound += ((ClassicCard)card.GetData()).Value;
