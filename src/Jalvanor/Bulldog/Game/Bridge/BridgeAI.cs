@@ -947,7 +947,7 @@ namespace JalvaNor.Bulldog.Game.Bridge
 
 				if (openingBid.Count == 1)
 				{
-					return (IBridgeBid) openingBid.First();
+					return openingBid.First();
 				}
 
 				{

@@ -96,7 +96,7 @@ namespace JalvaNor.Bulldog.Game.Bridge.View
                 position = new Vector3(compassContainerPos_X, compassContainerPos_Y + count * 0.14f, compassContainerWeight);    
             }
 
-            Transform copy = (Transform)Instantiate(original, position, rotation);
+            Transform copy = Instantiate(original, position, rotation);
             AddCopyToContainer(copy);
         }
     }
