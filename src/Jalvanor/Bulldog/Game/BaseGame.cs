@@ -1629,8 +1629,7 @@ namespace JalvaNor.Bulldog.Game
             {
                 if (args[0].Equals("?"))
                 {
-                    string result = "command\tshow|hide";
-                    return result;
+                    return "command\tshow|hide";
                 }
                 else if (args[0].Equals("show"))
                 {
