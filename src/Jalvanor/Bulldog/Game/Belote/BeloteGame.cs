@@ -539,8 +539,7 @@ namespace JalvaNor.Bulldog.Game.Belote {
 		
 		public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
 		{
-			List<IRegionObject> cards = new List<IRegionObject>(CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
-			return cards;
+			return new List<IRegionObject>(CGManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList());
 		}
 		
 		protected override bool HandleOnRequestCardMoveToRegion(CobraPlayer player, IRegionObject card, IRegion region, Vector3 pos, Vector3 rot)
