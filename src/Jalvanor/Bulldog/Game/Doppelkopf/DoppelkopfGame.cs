@@ -1081,9 +1081,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 
 		public override List<IRegionObject> GetPossibleCardsToPlay(CobraPlayer player, IRegion region)
 		{
-			List<IRegionObject> tmpCards = DoppelkopfUtil.GetPossibleCardsToPlay(CCGManager, cgManager.ActivePlayer, region.GetRegionObjectList());
-
-			return tmpCards;
+			return DoppelkopfUtil.GetPossibleCardsToPlay(CCGManager, cgManager.ActivePlayer, region.GetRegionObjectList());
 		}
 		protected override void DetermineAIHandling ()
 		{
