@@ -779,8 +779,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
 
         public override List<IRegionObject> GetPossibleCardsToPlay (CobraPlayer player, IRegion region)
         {
-            List<IRegionObject> cardList =FrenchTarotUtil.GetPossibleCardsToPlay(CCGManager , trump,player,region.GetRegionObjectList ());
-            return cardList;
+            return FrenchTarotUtil.GetPossibleCardsToPlay(CCGManager , trump,player,region.GetRegionObjectList ());
         }
 
         protected override bool HandleOnRequestCardMoveToRegion(CobraPlayer player, IRegionObject card, IRegion region, Vector3 pos, Vector3 rot)
