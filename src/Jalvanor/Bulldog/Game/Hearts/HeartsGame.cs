@@ -1025,14 +1025,12 @@ namespace JalvaNor.Bulldog.Game.Hearts
                 string lastPlayer = string.Format("player-{0}", maxPlayers);
 
                 // Passing right from seat 1 wraps around to the hand region of the last seat.
-                string retval = (playerIndex > 1) ? string.Format("player-{0}", --playerIndex) : lastPlayer;
-                return retval;
+                return (playerIndex > 1) ? string.Format("player-{0}", --playerIndex) : lastPlayer;
             }
             else
             {
                 // Passing left from the highest seat wraps around to seat 1.
-                string retval = (playerIndex < maxPlayers) ? string.Format("player-{0}", ++playerIndex) : REGION_PLAYER_1;
-                return retval;
+                return (playerIndex < maxPlayers) ? string.Format("player-{0}", ++playerIndex) : REGION_PLAYER_1;
             }
         }
 
