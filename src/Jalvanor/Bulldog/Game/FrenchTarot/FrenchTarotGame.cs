@@ -811,7 +811,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
                     int count = cgManager.GetRegion(REGION_TABLE_CHIEN).GetRegionObjectList().Count;
                     // The chien accepts a drop only while it holds fewer than six cards, which
                     // caps the taker's discard at six.
-                    if(count <6 ){
+                    if(count <chienCards ){
                         return true;
                     }return false;
                 }else{
@@ -833,7 +833,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
         private void HandleCardsToDismissButton(){
             int count = cgManager.GetRegion(REGION_TABLE_CHIEN).GetRegionObjectList().Count;
             // The discard button is shown only when exactly six cards sit in the chien.
-            if(count == 6){
+            if(count == chienCards){
                 DiscardYourCards.SetActive(true);
             }else{
                 DiscardYourCards.SetActive(false);
