@@ -64,7 +64,7 @@ namespace JalvaNor.Bulldog.Game.Hearts
             {
                 // First move of the round
                 // we should check if we are wirting the 2 of clubs
-                var lists = hand.FindAll(x => ((ClassicCard)x.GetData()).Suit == SUIT.CLUBS && ((ClassicCard)x.GetData()).Rank == 2);
+                var lists = hand.FindAll(x => ((ClassicCard)x.GetData()).Suit == SUIT.CLUBS && ((ClassicCard)x.GetData()).Rank == HeartsGame.STARTING_CARD_RANK);
                 // When the hand holds the 2 of clubs it is the only legal lead, whatever else is
                 // held.
                 if (lists.Count > 0)
