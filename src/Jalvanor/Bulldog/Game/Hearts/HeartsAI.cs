@@ -369,18 +369,18 @@ namespace JalvaNor.Bulldog.Game.Hearts
         /// </summary>
         private IRegionObject DetermineStartingCardToPlay(List<IRegionObject> validCards, List<IRegionObject> tableCards, bool shouldGoForBurst, CobraPlayer player)
         {
-            // Despite its name, this variable holds the king of spades (rank 13). Together with
-            // the ace it is held back from leading unless the queen is out or in this hand.
-            IRegionObject queenOfSpades = GetCardWithRankAndSuit(validCards, SUIT.SPADES, 13);
+            // The king of spades (rank 13), together with the ace, is held back from leading
+            // unless the queen is out or in this hand.
+            IRegionObject kingOfSpades = GetCardWithRankAndSuit(validCards, SUIT.SPADES, 13);
             IRegionObject aceOfSpades = GetCardWithRankAndSuit(validCards, SUIT.SPADES, 14);
 
             // Removes from the caller's validCards list in place. GetCardToPlay reads it again
             // only on the null fallback.
             if (!SafeToPlayKingOrAceOfSpades(tableCards, validCards))
             {
-                if (queenOfSpades != null)
+                if (kingOfSpades != null)
                 {
-                    validCards.Remove(queenOfSpades);
+                    validCards.Remove(kingOfSpades);
                 }
                 if (aceOfSpades != null)
                 {
@@ -390,9 +390,9 @@ namespace JalvaNor.Bulldog.Game.Hearts
                 // card to lead.
                 if (validCards.Count == 0)
                 {
-                    if (queenOfSpades != null)
+                    if (kingOfSpades != null)
                     {
-                        validCards.Add(queenOfSpades);
+                        validCards.Add(kingOfSpades);
                     }
                     if (aceOfSpades != null)
                     {
@@ -1217,13 +1217,13 @@ namespace JalvaNor.Bulldog.Game.Hearts
                 // them, unlike DetermineStartingCardToPlay.
                 List<KeyValuePair<SUIT, int>> cardCountForSuits = GetCardCountForSuits(validCards);
                 // Holds the king of spades (rank 13), as in DetermineStartingCardToPlay.
-                IRegionObject queenOfSpades = GetCardWithRankAndSuit(validCards, SUIT.SPADES, 13);
+                IRegionObject kingOfSpades = GetCardWithRankAndSuit(validCards, SUIT.SPADES, 13);
                 IRegionObject aceOfSpades = GetCardWithRankAndSuit(validCards, SUIT.SPADES, 14);
                 if (!SafeToPlayKingOrAceOfSpades(tableCards, validCards))
                 {
-                    if (queenOfSpades != null)
+                    if (kingOfSpades != null)
                     {
-                        validCards.Remove(queenOfSpades);
+                        validCards.Remove(kingOfSpades);
                         
                     }
                     if (aceOfSpades != null)
@@ -1232,9 +1232,9 @@ namespace JalvaNor.Bulldog.Game.Hearts
                     }
                     if(validCards.Count == 0)
                     {
-                        if (queenOfSpades != null)
+                        if (kingOfSpades != null)
                         {
-                            validCards.Add(queenOfSpades);
+                            validCards.Add(kingOfSpades);
 
                         }
                         if (aceOfSpades != null)
