@@ -431,14 +431,14 @@ namespace JalvaNor.Bulldog.Game.Cribbage
                 maxScore = Mathf.Max(maxScore, score);
                 minScore = Mathf.Min(minScore, score);
             }
-            // Despite its name, this is the score gap, not a median. For example, scores of 30 and
-            // 22 give 8. The lowest-scoring player gets the negative value.
-            int medScore = maxScore - minScore;
-            Log("MedScore that GetGameEntryDataValue2 returns: " + medScore);
+            // For example, scores of 30 and 22 give a gap of 8. The lowest-scoring player gets
+            // the negative value.
+            int scoreGap = maxScore - minScore;
+            Log("MedScore that GetGameEntryDataValue2 returns: " + scoreGap);
             
             if(_pointManager.GetPointsLastRound(player) == minScore)
-                return medScore * -1;
-            return  medScore;
+                return scoreGap * -1;
+            return  scoreGap;
         }
 
 
