@@ -999,9 +999,9 @@ namespace JalvaNor.Bulldog.Game.Hearts
                     cards = temp;
                 }
             }
-            List<KeyValuePair<SUIT, int>> test1 = GetCardCountForSuits(cards);
-            List<KeyValuePair<SUIT, int>> test = GetHighestSuitCount(test1);
-            SUIT suitHighestCount = test.GetRandom().Key;
+            List<KeyValuePair<SUIT, int>> cardCountForSuits = GetCardCountForSuits(cards);
+            List<KeyValuePair<SUIT, int>> suitsWithHighestCount = GetHighestSuitCount(cardCountForSuits);
+            SUIT suitHighestCount = suitsWithHighestCount.GetRandom().Key;
             return GetLowestCardOfSuit(cards, suitHighestCount);
         }
         #endregion
