@@ -212,7 +212,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             {
                 foreach (IRegionObject card in GetUnplayedCards())
                 {
-                    bool P1 = true;
+                    bool isGuaranteed = true;
                     foreach (PlayerAIData p in players)
                     {
                         if (player.ID == p.ID)
@@ -222,10 +222,10 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                         if (!p.CertainNotCards.Contains(card.GetData()) ||
                             p.CertainCards.Contains(card.GetData()))
                         {
-                            P1 = false;
+                            isGuaranteed = false;
                         }
                     }
-                    if (P1)
+                    if (isGuaranteed)
                     {
                         if (!player.CertainCards.Contains(card.GetData()))
                             player.CertainCards.Add(card.GetData());
