@@ -256,8 +256,7 @@ namespace JalvaNor.Bulldog.Game.Doppelkopf
 				cgManager.Dealer = (CobraPlayer) GameManager.Singleton.GameData["dealer"];
 			else if (cgManager.Dealer == null)
 			{
-				List<CobraPlayer> obj = cgManager.Room.Players;
-				cgManager.Dealer = obj[UnityEngine.Random.Range(0, GameManager.Singleton.CurrentRoom.Players.Count)];
+				cgManager.Dealer = cgManager.Room.Players[UnityEngine.Random.Range(0, GameManager.Singleton.CurrentRoom.Players.Count)];
 			}
 			cgManager.ShuffleCards(startRegion, ShuffleType.FULL);
 		}
