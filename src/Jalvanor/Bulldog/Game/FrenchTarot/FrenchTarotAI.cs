@@ -405,13 +405,12 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
 
             var totalScore = 0;
             List<ClassicCard> atouts = new List<ClassicCard>();
-            List<ClassicCard> heartKings = new List<ClassicCard>();
-            List<ClassicCard> diamondKings = new List<ClassicCard>();
-            List<ClassicCard> clubKings = new List<ClassicCard>();
-            List<ClassicCard> spadePikes = new List<ClassicCard>();
+            List<ClassicCard> heartCards = new List<ClassicCard>();
+            List<ClassicCard> diamondCards = new List<ClassicCard>();
+            List<ClassicCard> clubCards = new List<ClassicCard>();
+            List<ClassicCard> spadeCards = new List<ClassicCard>();
             
-            // The list names do not match their contents: each list holds every card of that suit,
-            // not only kings. Trumps are SUIT.NONE.
+            // Each list holds every card of that suit. Trumps are SUIT.NONE.
             foreach (var card in pCards)
             {
                 switch (card.Suit)
@@ -420,16 +419,16 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                         atouts.Add(card);
                         break;
                     case SUIT.HEARTS:
-                        heartKings.Add(card);
+                        heartCards.Add(card);
                         break;
                     case SUIT.DIAMONDS:
-                        diamondKings.Add(card);
+                        diamondCards.Add(card);
                         break;
                     case SUIT.CLUBS:
-                        clubKings.Add(card);
+                        clubCards.Add(card);
                         break;
                     case SUIT.SPADES:
-                        spadePikes.Add(card);
+                        spadeCards.Add(card);
                         break;
                     default:
                         break;
@@ -437,10 +436,10 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             }
 
             totalScore += evaluatingScorePerSuit(atouts, true);
-            totalScore += evaluatingScorePerSuit(heartKings, false);
-            totalScore += evaluatingScorePerSuit(diamondKings, false);
-            totalScore += evaluatingScorePerSuit(clubKings, false);
-            totalScore += evaluatingScorePerSuit(spadePikes, false);
+            totalScore += evaluatingScorePerSuit(heartCards, false);
+            totalScore += evaluatingScorePerSuit(diamondCards, false);
+            totalScore += evaluatingScorePerSuit(clubCards, false);
+            totalScore += evaluatingScorePerSuit(spadeCards, false);
 
             return totalScore;
         }
