@@ -447,7 +447,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
         /// <summary>
         /// calculate the Score of the player's hands by suits and Rank
         /// </summary>
-        public int evaluatingScorePerSuit(List<ClassicCard> suitCards, bool isSuitList)
+        public int evaluatingScorePerSuit(List<ClassicCard> suitCards, bool isTrumpList)
         {
             // Length bonus: 1 card gives 3, 5 gives 5, 6 gives 6, 7 or more gives 7, while 2 to 4
             // cards give nothing. An empty plain suit scores 6 as a void; no trumps scores 0.
@@ -457,7 +457,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             //Total count of the cardes in these suits
             switch (cardCount) { 
                 case 0:
-                    if(isSuitList)
+                    if(isTrumpList)
                         return 0;
                     else
                         return 6;
@@ -483,7 +483,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             // For plain suits, rank 14 and rank 13 are scored as a pair: 10 together, 6 or 3
             // alone. Rank 12 adds 2 and rank 11 adds 1. Example: 14, 13 and 11 in 3 cards give 0 +
             // 1 + 10 = 11.
-            if (!isSuitList)
+            if (!isTrumpList)
             {
                 foreach (var card in suitCards)
                 {
