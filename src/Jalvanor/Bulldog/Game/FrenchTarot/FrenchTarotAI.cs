@@ -478,8 +478,8 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                     break;
             }
 
+            bool isKingHere = false;
             bool isQueenHere = false;
-            bool isKnightHere = false;
             // For plain suits, rank 14 and rank 13 are scored as a pair: 10 together, 6 or 3
             // alone. Rank 12 adds 2 and rank 11 adds 1. Example: 14, 13 and 11 in 3 cards give 0 +
             // 1 + 10 = 11.
@@ -490,10 +490,10 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                     switch (card.Rank)
                     {
                         case 14:
-                            isQueenHere = true;
+                            isKingHere = true;
                             break;
                         case 13:
-                            isKnightHere = true;
+                            isQueenHere = true;
                             break;
                         case 12:
                             totalValuePerSuit += 2;
@@ -513,18 +513,18 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                 // for them.
                 totalValuePerSuit += evaluatingScoreTrumpsForBids(suitCards);
             }
-            if (isQueenHere && isKnightHere)
+            if (isKingHere && isQueenHere)
             {
                 totalValuePerSuit += 10;
             }
             else
             {
-                if (isQueenHere)
+                if (isKingHere)
                 {
                     totalValuePerSuit += 6;
                 }
 
-                if (isKnightHere)
+                if (isQueenHere)
                 {
                     totalValuePerSuit += 3;
                 }
