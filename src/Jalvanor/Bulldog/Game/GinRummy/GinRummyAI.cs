@@ -108,12 +108,12 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
             combinations.AddRange(_latestHand.Runs);
             combinations.AddRange(_latestHand.Sets);
 
-            // Despite its name, this sums GetDeadwoodValue over the melded runs and sets, not over
-            // the leftover cards.
-            int deadwoodValueOfCurrentCards = 0;
+            // This sums GetDeadwoodValue over the melded runs and sets, not over the leftover
+            // cards.
+            int meldedValueOfCurrentCards = 0;
 
             foreach (var combination in combinations) {
-                deadwoodValueOfCurrentCards += GinRummyUtil.GetDeadwoodValue(combination);
+                meldedValueOfCurrentCards += GinRummyUtil.GetDeadwoodValue(combination);
             }
 
             List<IRegionObject> cardsIncludingDiscardPileCard = new List<IRegionObject>(cards);
@@ -125,15 +125,15 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
             combinations.AddRange(newHand.Runs);
             combinations.AddRange(newHand.Sets);
 
-            int deadwoodValueOfNewCards = 0;
+            int meldedValueOfNewCards = 0;
 
             foreach (var combination in combinations) {
-                deadwoodValueOfNewCards += GinRummyUtil.GetDeadwoodValue(combination);
+                meldedValueOfNewCards += GinRummyUtil.GetDeadwoodValue(combination);
             }
 
             // The card is taken when the melded value with it is greater than the melded value
             // without it.
-            return deadwoodValueOfNewCards > deadwoodValueOfCurrentCards;
+            return meldedValueOfNewCards > meldedValueOfCurrentCards;
         }
 
         public IRegionObject GetCardToDiscard(List<IRegionObject> playerHand) {
