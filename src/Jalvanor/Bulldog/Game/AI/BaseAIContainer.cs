@@ -38,7 +38,7 @@ namespace JalvaNor.Bulldog.Game.AI
         {
             foreach (T aiBehaviour in aiBehaviours.Values)
             {
-                ((IAIBehaviour)aiBehaviour).ResetAI();
+                aiBehaviour.ResetAI();
             }
         }
 
@@ -46,7 +46,7 @@ namespace JalvaNor.Bulldog.Game.AI
         {
             foreach (T aiBehaviour in aiBehaviours.Values)
             {
-                ((IAIBehaviour)aiBehaviour).SetDeck(deck);
+                aiBehaviour.SetDeck(deck);
             }
         }
 
@@ -54,7 +54,7 @@ namespace JalvaNor.Bulldog.Game.AI
         {
             foreach (T aiBehaviour in aiBehaviours.Values)
             {
-                ((IAIBehaviour)aiBehaviour).CardThrownByPlayer(card, player, region);
+                aiBehaviour.CardThrownByPlayer(card, player, region);
             }
         }
 
