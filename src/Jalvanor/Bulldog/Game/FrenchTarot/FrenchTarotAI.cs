@@ -212,7 +212,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             {
                 foreach (IRegionObject card in GetUnplayedCards())
                 {
-                    bool P1 = true;
+                    bool isGuaranteed = true;
                     foreach (PlayerAIData p in players)
                     {
                         if (player.ID == p.ID)
@@ -222,10 +222,10 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                         if (!p.CertainNotCards.Contains(card.GetData()) ||
                             p.CertainCards.Contains(card.GetData()))
                         {
-                            P1 = false;
+                            isGuaranteed = false;
                         }
                     }
-                    if (P1)
+                    if (isGuaranteed)
                     {
                         if (!player.CertainCards.Contains(card.GetData()))
                             player.CertainCards.Add(card.GetData());
@@ -405,13 +405,12 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
 
             var totalScore = 0;
             List<ClassicCard> atouts = new List<ClassicCard>();
-            List<ClassicCard> heartKings = new List<ClassicCard>();
-            List<ClassicCard> diamondKings = new List<ClassicCard>();
-            List<ClassicCard> clubKings = new List<ClassicCard>();
-            List<ClassicCard> spadePikes = new List<ClassicCard>();
+            List<ClassicCard> heartCards = new List<ClassicCard>();
+            List<ClassicCard> diamondCards = new List<ClassicCard>();
+            List<ClassicCard> clubCards = new List<ClassicCard>();
+            List<ClassicCard> spadeCards = new List<ClassicCard>();
             
-            // The list names do not match their contents: each list holds every card of that suit,
-            // not only kings. Trumps are SUIT.NONE.
+            // Each list holds every card of that suit. Trumps are SUIT.NONE.
             foreach (var card in pCards)
             {
                 switch (card.Suit)
@@ -420,16 +419,16 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                         atouts.Add(card);
                         break;
                     case SUIT.HEARTS:
-                        heartKings.Add(card);
+                        heartCards.Add(card);
                         break;
                     case SUIT.DIAMONDS:
-                        diamondKings.Add(card);
+                        diamondCards.Add(card);
                         break;
                     case SUIT.CLUBS:
-                        clubKings.Add(card);
+                        clubCards.Add(card);
                         break;
                     case SUIT.SPADES:
-                        spadePikes.Add(card);
+                        spadeCards.Add(card);
                         break;
                     default:
                         break;
@@ -437,10 +436,10 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             }
 
             totalScore += evaluatingScorePerSuit(atouts, true);
-            totalScore += evaluatingScorePerSuit(heartKings, false);
-            totalScore += evaluatingScorePerSuit(diamondKings, false);
-            totalScore += evaluatingScorePerSuit(clubKings, false);
-            totalScore += evaluatingScorePerSuit(spadePikes, false);
+            totalScore += evaluatingScorePerSuit(heartCards, false);
+            totalScore += evaluatingScorePerSuit(diamondCards, false);
+            totalScore += evaluatingScorePerSuit(clubCards, false);
+            totalScore += evaluatingScorePerSuit(spadeCards, false);
 
             return totalScore;
         }
@@ -448,7 +447,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
         /// <summary>
         /// calculate the Score of the player's hands by suits and Rank
         /// </summary>
-        public int evaluatingScorePerSuit(List<ClassicCard> suitCards, bool isSuitList)
+        public int evaluatingScorePerSuit(List<ClassicCard> suitCards, bool isTrumpList)
         {
             // Length bonus: 1 card gives 3, 5 gives 5, 6 gives 6, 7 or more gives 7, while 2 to 4
             // cards give nothing. An empty plain suit scores 6 as a void; no trumps scores 0.
@@ -458,7 +457,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
             //Total count of the cardes in these suits
             switch (cardCount) { 
                 case 0:
-                    if(isSuitList)
+                    if(isTrumpList)
                         return 0;
                     else
                         return 6;
@@ -479,22 +478,22 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                     break;
             }
 
+            bool isKingHere = false;
             bool isQueenHere = false;
-            bool isKnightHere = false;
             // For plain suits, rank 14 and rank 13 are scored as a pair: 10 together, 6 or 3
             // alone. Rank 12 adds 2 and rank 11 adds 1. Example: 14, 13 and 11 in 3 cards give 0 +
             // 1 + 10 = 11.
-            if (!isSuitList)
+            if (!isTrumpList)
             {
                 foreach (var card in suitCards)
                 {
                     switch (card.Rank)
                     {
                         case 14:
-                            isQueenHere = true;
+                            isKingHere = true;
                             break;
                         case 13:
-                            isKnightHere = true;
+                            isQueenHere = true;
                             break;
                         case 12:
                             totalValuePerSuit += 2;
@@ -514,18 +513,18 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot
                 // for them.
                 totalValuePerSuit += evaluatingScoreTrumpsForBids(suitCards);
             }
-            if (isQueenHere && isKnightHere)
+            if (isKingHere && isQueenHere)
             {
                 totalValuePerSuit += 10;
             }
             else
             {
-                if (isQueenHere)
+                if (isKingHere)
                 {
                     totalValuePerSuit += 6;
                 }
 
-                if (isKnightHere)
+                if (isQueenHere)
                 {
                     totalValuePerSuit += 3;
                 }

@@ -779,8 +779,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
 
         public override List<IRegionObject> GetPossibleCardsToPlay (CobraPlayer player, IRegion region)
         {
-            List<IRegionObject> cardList =FrenchTarotUtil.GetPossibleCardsToPlay(CCGManager , trump,player,region.GetRegionObjectList ());
-            return cardList;
+            return FrenchTarotUtil.GetPossibleCardsToPlay(CCGManager , trump,player,region.GetRegionObjectList ());
         }
 
         protected override bool HandleOnRequestCardMoveToRegion(CobraPlayer player, IRegionObject card, IRegion region, Vector3 pos, Vector3 rot)
@@ -812,7 +811,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
                     int count = cgManager.GetRegion(REGION_TABLE_CHIEN).GetRegionObjectList().Count;
                     // The chien accepts a drop only while it holds fewer than six cards, which
                     // caps the taker's discard at six.
-                    if(count <6 ){
+                    if(count <chienCards ){
                         return true;
                     }return false;
                 }else{
@@ -834,7 +833,7 @@ namespace JalvaNor.Bulldog.Game.FrenchTarot {
         private void HandleCardsToDismissButton(){
             int count = cgManager.GetRegion(REGION_TABLE_CHIEN).GetRegionObjectList().Count;
             // The discard button is shown only when exactly six cards sit in the chien.
-            if(count == 6){
+            if(count == chienCards){
                 DiscardYourCards.SetActive(true);
             }else{
                 DiscardYourCards.SetActive(false);
