@@ -328,9 +328,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
             // three means partners on both sides.
             runWithGap.Add(card);
 
-            // Despite its name, this keeps the lowest average deadwood found among the partial
-            // combinations.
-            float worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand = 9999f;
+            // This keeps the lowest average deadwood found among the partial combinations.
+            float lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand = 9999f;
             float totalAmountOfCards = 0f;
 
             if (pair.Count == 2) {
@@ -340,13 +339,13 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                 if (possibleCardsToAdd > 0f) {
                     float averageDeadwoodValueOfPotentialCard = GinRummyUtil.GetDeadwoodValue(pair) / 2f;
 
-                    if (averageDeadwoodValueOfPotentialCard < worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand) {
-                        worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand = averageDeadwoodValueOfPotentialCard;
+                    if (averageDeadwoodValueOfPotentialCard < lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand) {
+                        lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand = averageDeadwoodValueOfPotentialCard;
                     }
 
                     Log("Card is part of pair " + CombinationUtil.CardsToString(pair) + ", " + totalAmountOfCards +
                         " possible card(s), average deadwood value of pair is " +
-                        worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand);
+                        lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand);
                 }
             }
 
@@ -358,8 +357,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                     float averageDeadwoodValueOfPotentialCard = GinRummyUtil.GetDeadwoodValue(runOfTwo) / 2f;
 
                     if (averageDeadwoodValueOfPotentialCard <
-                        worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand) {
-                        worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand =
+                        lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand) {
+                        lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand =
                             averageDeadwoodValueOfPotentialCard;
                     }
 
@@ -378,8 +377,8 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
                         (float) GinRummyUtil.GetDeadwoodValue(runWithGap) / runWithGap.Count;
 
                     if (averageDeadwoodValueOfPotentialCard <
-                        worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand) {
-                        worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand =
+                        lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand) {
+                        lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand =
                             averageDeadwoodValueOfPotentialCard;
                     }
 
@@ -400,9 +399,9 @@ namespace JalvaNor.Bulldog.Game.GinRummy{
 
             // More cards that could complete a combination lower the first term. Example: an
             // average of 5 with 2 possible cards gives 5/10/2*0.6 + value/10*0.4.
-            float uselessnessValue = worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand / 10f / totalAmountOfCards * _uselessnessValueComparedToDeadwoodValue +
+            float uselessnessValue = lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand / 10f / totalAmountOfCards * _uselessnessValueComparedToDeadwoodValue +
                                   card.GetData().Value / 10f * inverseValueOfWorstDeadwoodCardPotential;
-            Log("UselessnesValue = (" + worstDeadwoodValueOfClosestPotentialSameCardsInOwnHand + "/ 10f / " +
+            Log("UselessnesValue = (" + lowestDeadwoodValueOfClosestPotentialSameCardsInOwnHand + "/ 10f / " +
                 totalAmountOfCards + ") * " +
                 _uselessnessValueComparedToDeadwoodValue + "f + " + card.GetData().Value + " / 10f * " +
                 inverseValueOfWorstDeadwoodCardPotential + "f == " + uselessnessValue);
