@@ -313,28 +313,27 @@ namespace JalvaNor.Bulldog.Game.Presidenten.AI
                 {
                     DebugConsole.Log("Close detected.");
 
-                    // Despite the name, this holds a card value, not a count, and it selects the
-                    // cards kept below.
-                    int minCardsAmount = 0;
+                    // The chosen card value selects the cards kept below.
+                    int chosenValue = 0;
 
                     if (HasCardsWithinRange(cardsToReturn, (int)MinMaxMidValues.x, (int)MinMaxMidValues.y))
                     {
                         KeepValueRange(ref cardsToReturn, (int)MinMaxMidValues.x, (int)MinMaxMidValues.y);
-                        minCardsAmount = Util.GetHighestValue(cardsToReturn);
+                        chosenValue = Util.GetHighestValue(cardsToReturn);
                     }
                     else if (HasCardsWithinRange(cardsToReturn, (int)MinMaxHighValues.x, (int)MinMaxHighValues.y))
                     {
                         KeepValueRange(ref cardsToReturn, (int)MinMaxHighValues.x, (int)MinMaxHighValues.y);
-                        minCardsAmount = Util.GetLowestValue(cardsToReturn);
+                        chosenValue = Util.GetLowestValue(cardsToReturn);
                     }
                     else
                     {
                         KeepValueRange(ref cardsToReturn, (int)MinMaxLowValues.x, (int)MinMaxLowValues.y);
-                        minCardsAmount = Util.GetHighestValue(cardsToReturn);
+                        chosenValue = Util.GetHighestValue(cardsToReturn);
                     }
 
                     // All held copies of the chosen value are kept.
-                    cardsToReturn = Util.GetSameValueCards(minCardsAmount, cardsToReturn);
+                    cardsToReturn = Util.GetSameValueCards(chosenValue, cardsToReturn);
                 }
                 else
                 {
