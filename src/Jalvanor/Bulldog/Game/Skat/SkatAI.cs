@@ -505,14 +505,14 @@ namespace JalvaNor.Bulldog.Game.Skat
 					{
 						if (this.game.Util.IsDeclarer(card2.GetOwner()))
 						{
-							return this.GetRandomHighestCard(playbleCards);
+							return this.GetHighestCard(playbleCards);
 						}
 						IRegionObject highestCard2 = this.GetHighestCardUnder(trickWinner2, playbleCards);
 						if (highestCard2 != null)
 						{
 							return highestCard2;
 						}
-						return this.GetRandomHighestCard(playbleCards);
+						return this.GetHighestCard(playbleCards);
 					}
 				}
 				else
@@ -563,10 +563,10 @@ namespace JalvaNor.Bulldog.Game.Skat
 		}
 
 		/// <summary>
-		/// Returns the first card that no other playable card beats under IsHigherCard. There is no
-		/// randomness despite the name. It returns null only for an empty list.
+		/// Returns the first card that no other playable card beats under IsHigherCard. It returns
+		/// null only for an empty list.
 		/// </summary>
-		private IRegionObject GetRandomHighestCard(List<IRegionObject> playableCards)
+		private IRegionObject GetHighestCard(List<IRegionObject> playableCards)
 		{
 			foreach (IRegionObject card in playableCards)
 			{
