@@ -181,9 +181,9 @@ namespace JalvaNor.Bulldog.Game.Wizard {
          < ((ClassicCard)currentWinningCard.GetData()).InternalValue).Count > 0;
         }
         /// <summary>
-        /// The name says high, but this tests for any card below 10.
+        /// Tests for any card below 10.
         /// </summary>
-        public static bool HasHighInternalValue(List<IRegionObject> validCards) {
+        public static bool HasLowInternalValue(List<IRegionObject> validCards) {
             return validCards.FindAll(x => ((ClassicCard)x.GetData()).InternalValue < 10).Count > 0;
         }
 
