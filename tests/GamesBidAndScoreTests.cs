@@ -351,16 +351,7 @@ public class GamesBidAndScoreTests
         using (ClassicGameSession session = new ClassicGameSession(SkatKey, "Skat"))
         {
             ClassicCardGameManager manager = LoadDeck("GameConfig/Layout/Skat", "GameConfig/DeckData/Skat_data");
-            List<string> lines = new List<string>();
-            Host.LogSink = (type, text) => { if (text.StartsWith("Test ")) lines.Add(text); };
-            try
-            {
-                new SkatUtilTest().Test(manager);
-            }
-            finally
-            {
-                Host.LogSink = null;
-            }
+            List<string> lines = TestHost.LogLines(text => text.StartsWith("Test "), () => new SkatUtilTest().Test(manager));
             Assert.Equal(12, lines.Count);
             Assert.All(lines, line => Assert.Contains(" yes", line));
         }

@@ -17,10 +17,7 @@ public class GamesCombinationUtilTests
             Assert.True(s.WaitFor(() => s.Cards("player-1").Count == 13 && !s.Game.CGManager.IsDealing, 60));
             s.Game.CGManager.MoveAllCardsToRegion(s.Region("deck"));
             Assert.Equal(52, s.Cards("deck").Count);
-            List<string> lines = new List<string>();
-            UnityEngine.Host.LogSink = (type, text) => { if (text.StartsWith("Test ")) lines.Add(text); };
-            CombinationUtilTest.Test((ClassicCardGameManager)s.Game.CGManager);
-            UnityEngine.Host.LogSink = null;
+            List<string> lines = TestHost.LogLines(text => text.StartsWith("Test "), () => CombinationUtilTest.Test((ClassicCardGameManager)s.Game.CGManager));
             Assert.Equal(30, lines.Count);
             Assert.All(lines, line => Assert.Contains("<color=green>yes</color>", line));
 

@@ -33,17 +33,7 @@ public class GamesPracticeRoundTests
         {
             Assert.True(s.WaitFor(() => s.Game != null && s.Game.CGManager != null && s.Game.CGManager.GetRegion("deck") != null
                 && s.Game.CGManager.ActivePlayer != null && !s.Game.CGManager.IsDealing, 60));
-            List<string> lines = new List<string>();
-            UnityEngine.Host.LogSink = (type, text) => { if (text.Contains("Test ") && text.Contains(": </color>")) lines.Add(text); };
-            try
-            {
-                run((ClassicCardGameManager)s.Game.CGManager);
-            }
-            finally
-            {
-                UnityEngine.Host.LogSink = null;
-            }
-            return lines;
+            return TestHost.LogLines(text => text.Contains("Test ") && text.Contains(": </color>"), () => run((ClassicCardGameManager)s.Game.CGManager));
         }
     }
 

@@ -42,16 +42,7 @@ public class GamesRummyTests
     public void RummySelfCheckReportsNoFailure()
     {
         ClassicCardGameManager manager = LoadGame("GameConfig/Layout/rummy", "GameConfig/DeckData/rummy_data");
-        List<string> lines = new List<string>();
-        Host.LogSink = (type, text) => { if (text.Contains("Test ")) lines.Add(text); };
-        try
-        {
-            new RummyUtilTest(manager, "Rummy").RunTests();
-        }
-        finally
-        {
-            Host.LogSink = null;
-        }
+        List<string> lines = TestHost.LogLines(text => text.Contains("Test "), () => new RummyUtilTest(manager, "Rummy").RunTests());
         Assert.Equal(26, lines.Count);
         Assert.All(lines, line => Assert.Contains("OK", line));
     }

@@ -20,6 +20,23 @@ static class TestHost
         typeof(JalvaNor.Cobra.Core.Util.TimerUtil).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
             .SetValue(null, Activator.CreateInstance(typeof(JalvaNor.Cobra.Core.Util.TimerUtil), true));
     }
+
+    /// <summary>The log lines that <paramref name="keep"/> picks while <paramref name="run"/> runs
+    /// (the self-checks of the first commit report through the log).</summary>
+    public static System.Collections.Generic.List<string> LogLines(Predicate<string> keep, Action run)
+    {
+        System.Collections.Generic.List<string> lines = new System.Collections.Generic.List<string>();
+        UnityEngine.Host.LogSink = (type, text) => { if (keep(text)) lines.Add(text); };
+        try
+        {
+            run();
+        }
+        finally
+        {
+            UnityEngine.Host.LogSink = null;
+        }
+        return lines;
+    }
 }
 
 /// <summary>Card images for tests that lay out a game without the app's theme: each card gets a
