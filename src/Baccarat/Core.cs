@@ -266,6 +266,11 @@ namespace Baccarat
 			{
 				winningMoney = currentBet + (int)Math.Round(currentBet * TIE_BET_PAYOUT);
 			}
+			else if (winner == TIE_BET)
+			{
+				// A tie returns the stake of a bet on the dealer or the player.
+				winningMoney = currentBet;
+			}
 
 			currentCapital += winningMoney;
 			currentBet = 0;
