@@ -8,6 +8,7 @@ using JalvaNor.Cobra.Game.IO;
 using JalvaNor.Cobra.Game.Manager.Classic;
 using JalvaNor.Cobra.Game.Model;
 using JalvaNor.Cobra.Game.Model.RegionObject.Classic;
+using JalvaNor.Cobra.Game.Model.RegionObject.Trumps;
 using JalvaNor.Cobra.Game.View;
 using UnityEngine;
 using Xunit;
@@ -162,6 +163,19 @@ public class CardEngineTests : IDisposable
         game.GetCard("s1").Region = Region("hand1");
         Assert.Equal("s1 h13 c13", Ids(Region("hand1")));
         Assert.Same(ai, h13.Owner);
+    }
+
+    /// <summary>A card copied with its data (as a game's state is copied) stays a trumps card with
+    /// the units, name and face it had.</summary>
+    [Fact]
+    public void CopiedTrumpsCardKeepsItsUnitsAndFace()
+    {
+        TrumpsCard data = new TrumpsCard();
+        data.ParseFromXmlElement(Xml("<card id='t1' name='Lion' card_number='3'><image>lion</image><info>fast</info><units><unit type='1' amount='80'/></units></card>").DocumentElement);
+        TrumpsCard copy = Assert.IsType<TrumpsCard>(new Card(new Card(data), Region("deck")).Data);
+        Assert.Equal(new[] { "t1", "Lion", "lion", "fast" }, new[] { copy.Id, copy.Name, copy.Image, copy.Info });
+        Assert.Equal(3, copy.Number);
+        Assert.Equal(80f, Assert.Single(copy.Units).Amount);
     }
 
     [Fact]

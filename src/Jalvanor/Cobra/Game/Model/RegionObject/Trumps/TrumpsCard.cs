@@ -20,6 +20,25 @@ namespace JalvaNor.Cobra.Game.Model.RegionObject.Trumps
 		{
 		}
 
+		public TrumpsCard(TrumpsCard data) : base(data)
+		{
+			foreach (TrumpsCardUnit unit in data._units)
+			{
+				_units.Add(new TrumpsCardUnit(unit.Type, unit.Amount, unit.Name, unit.Units, string.Empty, unit.HigherWins));
+			}
+			_name = data._name;
+			_collection = data._collection;
+			_number = data._number;
+			_image = data._image;
+			_info = data._info;
+			_copyright = data._copyright;
+		}
+
+		public override RegionObjectBase Copy()
+		{
+			return new TrumpsCard(this);
+		}
+
 		/// <summary>
 		/// Requires image, info and units child elements, otherwise indexing or unitsEl throws.
 		/// Units are appended, so parsing the same card twice duplicates them.
