@@ -178,6 +178,39 @@ public class CardEngineTests : IDisposable
         Assert.Equal(80f, Assert.Single(copy.Units).Amount);
     }
 
+    /// <summary>A classic game's dirty hand laid straight: each card gets its own tilt on top of the
+    /// hand's.</summary>
+    [Fact]
+    public void DirtyHandTiltsEachCardByItsOwnJitter()
+    {
+        JalvaNor.Cobra.Core.Manager.IResourceLoader loader = JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader;
+        JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = new BlankCardImages();
+        try
+        {
+            GameObject container = new GameObject("dirty");
+            ClassicCardGameManager manager = container.AddComponent<ClassicCardGameManager>();
+            manager.LoadGameConfig(Xml(@"<game><property name='reference-width'>1000</property><property name='reference-height'>600</property>
+  <region id='deck' left='10' top='10' width='100' height='150' z='0'><layout type='deck' default='true'/></region>
+  <region id='hand' left='100' right='100' bottom='10' height='150' z='0'><layout type='dirtyhand' default='true'>
+    <property name='x1'>-300</property><property name='x2'>300</property><property name='rotationVariation'>30</property></layout></region></game>"),
+                Xml(Deck), Xml("<deck/>"), "CardGameEngine/Prefabs/Region", "CardGameEngine/Prefabs/ClassicCard");
+            manager.LayoutGame(container, "deck", 600);
+            Host.Frame();
+            JalvaNor.Cobra.Game.View.Region.IRegion hand = manager.GetRegion("hand");
+            while (manager.GetRegion("deck").GetRegionObjectList().Count > 0)
+            {
+                manager.GetRegion("deck").GetRegionObjectList()[0].SetCurrentRegion(hand);
+            }
+            hand.SortAndLayout();
+            Host.Advance(2);
+            Assert.True(hand.GetRegionObjectList().Select(c => c.GetGameObject().transform.eulerAngles.z).Distinct().Count() > 1);
+        }
+        finally
+        {
+            JalvaNor.Cobra.Core.Manager.CobraResourceManager.Loader = loader;
+        }
+    }
+
     [Fact]
     public void RegionOwnedByPlayerAndTeamIsRejected()
     {

@@ -55,7 +55,7 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout
 		/// <summary>
 		/// This adds the stored rotation jitter on top of the base rotation for the same index.
 		/// </summary>
-		protected Vector3 GetRotation(PropertyBasedData properties, List<IRegionObject> objList, int index)
+		protected override Vector3 GetRotation(PropertyBasedData properties, List<IRegionObject> objList, int index)
 		{
 			Vector3 rotation = base.GetRotation(properties, index);
 			

@@ -78,7 +78,7 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout {
                 position.z = objList[i].GetCardZPosForIndex(i);
 
 				// Move the card.
-				objList[i].Place(position, rotate + GetRotation(properties, i));
+				objList[i].Place(position, rotate + GetRotation(properties, objList, i));
 			}
 		}
 
@@ -86,6 +86,11 @@ namespace JalvaNor.Cobra.Game.View.Region.Layout {
 			int xOffset = properties.GetInt("xOffset", 0);
 			int yOffset = properties.GetInt("yOffset", 0);
 			return cgManager.TransformCenterPosition(xOffset, yOffset);
+		}
+
+		// The tilt hook gets the list and index, so an override can tilt individual cards.
+		protected virtual Vector3 GetRotation(PropertyBasedData properties, List<IRegionObject> objList, int index) {
+			return GetRotation(properties, index);
 		}
 
 		protected virtual Vector3 GetRotation(PropertyBasedData properties, int i) {
