@@ -1041,7 +1041,7 @@ public class BulldogAppManager : AppManager
                     bool remove = true;
                     foreach (CobraTheme theme in themes)
                     {
-                        if (theme.Key.Equals(json.GetField("theme-key").str))
+                        if (json.HasField("theme-key") && theme.Key.Equals(json.GetField("theme-key").str))
                         {
                             if ((theme.Purchasable && theme.UnlockStatus != CobraCampaign.LOCKED) || !theme.Purchasable)
                             {
@@ -1093,6 +1093,7 @@ public class BulldogAppManager : AppManager
         catch (Exception ex)
         {
             DebugConsole.LogError(ex);
+            GetThemesErrorHandler(services, new ServiceException(ServiceError.UNEXPECTED_ERROR, ex.Message));
         }
     }
 

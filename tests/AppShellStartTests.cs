@@ -50,6 +50,27 @@ public class AppShellStartTests
     }
 
     [Fact]
+    public void StoredCampaignWithoutAThemeStartsWithTheDefaultTheme()
+    {
+        string data = TestHost.NewDataDir();
+        AppShellHost.Start(data);
+        try
+        {
+            Assert.True(AppShellHost.Reach("EULA"));
+            PlayerPrefs.SetString(BulldogAppManager.STORED_CAMPAIGNTHEME_KEY, "[{\"campaign-key\": \"" + BulldogAppManager.Singleton.CurrentCampaign.Key + "\", \"current\": true}]");
+            PlayerPrefs.Save();
+        }
+        finally { AppShellHost.Stop(); }
+
+        AppShellHost.Start(data);
+        try
+        {
+            Assert.True(AppShellHost.Reach("EULA"), Application.loadedLevelName);
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
     public void WrongPasswordShowsTheBackendsErrorAndStaysOnLogin()
     {
         string user = AppShellHost.NewUser();
