@@ -272,6 +272,21 @@ public class UIVideoPlayer : MonoBehaviour
 						if (audioDownload == _audioDownload)
 						{
 							_audioDownload = null;
+
+							if (LoadingBackground != null)
+							{
+								LoadingBackground.gameObject.SetActive(false);
+							}
+
+							if (LoadingImage != null)
+							{
+								LoadingImage.gameObject.SetActive(false);
+							}
+
+							if (OnVideoPlayerFinished != null)
+							{
+								OnVideoPlayerFinished();
+							}
 						}
 					}, (www) =>
 					{
