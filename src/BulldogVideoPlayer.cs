@@ -315,6 +315,11 @@ public class BulldogVideoPlayer : MonoBehaviour
 	{
 		Debug.LogError(error);
 		_videoDownload = null;
+		LoadingBackground.gameObject.SetActive(false);
+		if (OnVideoPlayerFinished != null)
+		{
+			OnVideoPlayerFinished();
+		}
 	}
 	
 	private void VideoDownloadComplete(DownloadObject dl, WWW www)
@@ -330,6 +335,11 @@ public class BulldogVideoPlayer : MonoBehaviour
 	{
 		Debug.LogError(error);
 		_audioDownload = null;
+		LoadingBackground.gameObject.SetActive(false);
+		if (OnVideoPlayerFinished != null)
+		{
+			OnVideoPlayerFinished();
+		}
 	}
 	
 	private void AudioDownloadComplete(DownloadObject dl, WWW www)
