@@ -526,6 +526,11 @@ public class BulldogLegacyAvatarView : MonoBehaviour
         // On failure the default picture is shown and the download reference is dropped, so the
         // next URL change does not unsubscribe from it.
         ShowDefaultAvatar = true;
+        if (AvatarImage != null)
+        {
+            AvatarImage.texture = null;
+            AvatarImage.enabled = false;
+        }
         DebugConsole.LogError(error);
         _avatarDownload = null;
     }
