@@ -115,7 +115,7 @@ public class GameLobby : Lobby {
 
 	/// <summary>
 	/// Players fill slots in room order; the room must not hold more players than itemList has
-	/// entries, or indexing fails.
+	/// entries, or indexing fails. The seats after them show empty again, as before anyone joined.
 	/// </summary>
 	private void UpdatePlayers() {
 		int i = 0;
@@ -126,6 +126,11 @@ public class GameLobby : Lobby {
 
 			item.avatarView.ShowLoader = false;
 			i++;
+		}
+		for (; i < Mathf.Min(itemList.Count, GameManager.Singleton.CurrentGame.SettingsNumPlayers); i++) {
+			itemList[i].usernameText.Key = string.Empty;
+			itemList[i].avatarView.SetWithProfileData(null);
+			itemList[i].avatarView.ShowLoader = true;
 		}
 	}
 

@@ -120,6 +120,24 @@ public class GameFlowTests
     }
 
     [Fact]
+    public void APlayerWhoLeavesTheQuickMatchLobbyNoLongerShowsInASeat()
+    {
+        PlayerHost host = AtGameDashboard(NewUser("Kim"));
+        try
+        {
+            GameInvitationTests.Friend tom = new GameInvitationTests.Friend("Tom");
+            host.Commands.Execute("call GameDashboard.PlayQuickplayClick");
+            Assert.True(AppShellHost.Reach("Game_Lobby"));
+            tom.Services.Multiplayer.JoinQuickplayRoom(Hearts, 4);
+            Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("LocalizedUIText] \"Tom\"")));
+            tom.Services.Multiplayer.LeaveQuickplayRoom(tom.Room);
+            Assert.True(tom.Until(() => host.Commands.Execute("show").Contains("\"game.playerdisconnected\"")));
+            Assert.DoesNotContain("\"Tom\"", host.Commands.Execute("show"));
+        }
+        finally { AppShellHost.Stop(); }
+    }
+
+    [Fact]
     public void QuickMatchWithTooFewCoinsAsksToGoToTheStore()
     {
         string user = NewUser("Pia");
