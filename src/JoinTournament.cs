@@ -128,7 +128,7 @@ public class JoinTournament : BaseScene
 				isJoining = false;
 			} else {
 				// Coins are taken first, and the competition is joined only after the deduction
-				// succeeds.
+				// succeeds; a failed join gives them back.
 				BulldogAppManager.Singleton.DecrementCoinsAsync (
 					comp.EntranceFee, 
 					"join competition: " + comp.Key,
@@ -143,11 +143,13 @@ public class JoinTournament : BaseScene
 						}, 
 						delegate(Services s2, ServiceException e) {
 							isJoining = false;
+							BulldogAppManager.Singleton.IncrementCoins (comp.EntranceFee, "refund join competition: " + comp.Key);
 							UIAlertView.Singleton.ShowSimple ("privacypolicy.failed");
 						}
 						);
 					} catch (System.Exception ex) {
 							isJoining = false;
+							BulldogAppManager.Singleton.IncrementCoins (comp.EntranceFee, "refund join competition: " + comp.Key);
 							UIAlertView.Singleton.ShowSimple ("privacypolicy.extrauserinfomissing");
 							UnityEngine.Debug.LogException (ex);
 						}

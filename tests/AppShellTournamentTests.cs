@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Reflection;
+using JalvaNor.Cobra.Core.Model;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +44,26 @@ public class AppShellTournamentTests
             Assert.Contains("\"competition.button.play\"", host.Commands.Execute("show"));
         }
         finally { AppShellHost.Server.SetAppInfo("competition_rules_url", AppShellHost.Server.BaseUrl + "/legal/rules.txt?locale=[%locale]"); AppShellHost.Stop(); }
+    }
+
+    [Fact]
+    public void AJoinTheBackendRefusesGivesTheEntranceFeeBack()
+    {
+        string user = AppShellHost.NewUser();
+        PlayerHost host = AtChosenTournament(user);
+        try
+        {
+            host.Commands.Execute("call Tournaments.JoinOrPlayClickHandler");
+            AppShellHost.Reach("JoinTournament");
+            // The competition asks for a detail of the user that the app does not give.
+            typeof(CobraCompetition).GetField("extraUserInfo", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameManager.Singleton.CurrentCompetition, new List<CobraExtraUserInfo> { new CobraExtraUserInfo("age", "int", true) });
+            int coins = AppShellHost.Server.GetUserValue(user, "coins");
+            host.Commands.Execute("call JoinTournament.JoinClick");
+            Assert.True(Host.RunUntil(() => host.Commands.Execute("show").Contains("\"privacypolicy.failed\""), 10));
+            Assert.True(Host.RunUntil(() => AppShellHost.Server.GetUserValue(user, "coins") == coins, 10));
+            Assert.Equal("JoinTournament", Application.loadedLevelName);
+        }
+        finally { AppShellHost.Stop(); }
     }
 
     [Fact]
