@@ -1136,7 +1136,9 @@ namespace JalvaNor.Bulldog.Game.Jass
 		{
 			if (cgManager.IsMaster)
 			{
-				if (_playerIdThatCanVoteMeld == player.Id())
+				// A meld of cards chosen from the hand is worth no more than the hand's best meld.
+				MeldInfo handMeld = JassUtil.CalculateBestMeld(new List<IRegionObject>(cgManager.GetRegion(player, REGION_NAME_HAND).GetRegionObjectList()), (JassGameManager)cgManager);
+				if (_playerIdThatCanVoteMeld == player.Id() && meld.meld <= handMeld.meld && (!meld.hasMarriage || handMeld.hasMarriage))
 				{
 					SendSetMeld(player, meld);
 				}
