@@ -99,8 +99,8 @@ public class GamesStateRulesTests
     {
         SchieberJassGame game = Load(new SchieberJassGame(), "jass", "jass_data", 4, teams: true);
         Give(game, 0, "1_clubs_jack", "1_spades_jack", "1_hearts_jack", "1_diamonds_jack", "1_hearts_six", "1_hearts_seven", "1_hearts_eight", "1_hearts_nine", "1_clubs_one");
-        Give(game, 1, "1_spades_six", "1_spades_seven", "1_spades_eight", "1_spades_nine", "1_diamonds_one", "1_diamonds_six", "1_diamonds_king", "1_clubs_six", "1_clubs_king");
-        Give(game, 2, "1_spades_one", "1_spades_ten", "1_spades_queen", "1_diamonds_seven", "1_diamonds_nine", "1_clubs_seven", "1_clubs_nine", "1_hearts_one", "1_hearts_king");
+        Give(game, 1, "1_spades_ten", "1_spades_seven", "1_spades_eight", "1_spades_nine", "1_diamonds_one", "1_diamonds_six", "1_diamonds_king", "1_clubs_six", "1_clubs_king");
+        Give(game, 2, "1_spades_one", "1_spades_six", "1_spades_queen", "1_diamonds_seven", "1_diamonds_nine", "1_clubs_seven", "1_clubs_nine", "1_hearts_one", "1_hearts_king");
         Give(game, 3, "1_spades_king", "1_diamonds_eight", "1_diamonds_ten", "1_diamonds_queen", "1_clubs_eight", "1_clubs_ten", "1_clubs_queen", "1_hearts_ten", "1_hearts_queen");
         game.CheckWeis();
 
@@ -111,6 +111,11 @@ public class GamesStateRulesTests
         List<SchieberJassWeis> announced = new List<SchieberJassWeis> { game.GetWeis(game.Players[1]).Single(), mine.Single(w => w.Weis == WEIS.QUARTET_JACK) };
         SchieberJassWeis.SortWeis(ref announced, JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT.NONE);
         Assert.Equal(WEIS.QUARTET_JACK, announced[0].Weis);
+
+        // Of two four-sequences the one up to the ten beats the one up to the nine.
+        announced = new List<SchieberJassWeis> { mine.Single(w => w.Weis == WEIS.SEQUENCE_FOUR), game.GetWeis(game.Players[1]).Single() };
+        SchieberJassWeis.SortWeis(ref announced, JalvaNor.Cobra.Game.Model.RegionObject.Classic.SUIT.NONE);
+        Assert.Equal(game.Players[1], announced[0].Player);
     }
 
     /// <summary>Manillen's controller as the round's end asks it: the teams' scores, then a

@@ -131,10 +131,10 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
 					return 1;
 
 				// Cards[0] must hold a JassCard; a weis with no cards throws here.
-				if (weisRankOrder.IndexOf((x.Cards[0].Data as JassCard).Rank) < weisRankOrder.IndexOf((y.Cards[0].Data as JassCard).Rank))
+				if (weisRankOrder.IndexOf((x.Cards[0].Data as JassCard).Rank) > weisRankOrder.IndexOf((y.Cards[0].Data as JassCard).Rank))
 					return -1;
 
-				if (weisRankOrder.IndexOf((x.Cards[0].Data as JassCard).Rank) > weisRankOrder.IndexOf((y.Cards[0].Data as JassCard).Rank))
+				if (weisRankOrder.IndexOf((x.Cards[0].Data as JassCard).Rank) < weisRankOrder.IndexOf((y.Cards[0].Data as JassCard).Rank))
 					return 1;
 
 				if ((x.Cards[0].Data as JassCard).Suit != trump && (y.Cards[0].Data as JassCard).Suit == trump)
