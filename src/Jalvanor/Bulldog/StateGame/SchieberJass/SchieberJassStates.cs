@@ -13,7 +13,7 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
 
     /// <summary>
     /// Bidding offers the four suit trumps and the two no-trump modes to every player, whatever the
-    /// player argument is.
+    /// player argument is, and the shove to the partner while the trump is still open.
     /// </summary>
     public class BiddingState : GameState
     {
@@ -46,8 +46,8 @@ namespace JalvaNor.Bulldog.StateGame.SchieberJass
             retValue.Add(new ObenabeAction());
             retValue.Add(new UndenufeAction());
 
-            // The extra no-suit trump option appears only while both the trump mode and the trump
-            // are still unset.
+            // The shove, a trump action with no suit, appears only while both the trump mode and
+            // the trump are still unset.
             if (game.TrumpMode == TRUMPMODE.NONE && game.Trump == ClassicSuit.NONE)
             {
                 retValue.Add(new TrumpAction(ClassicSuit.NONE));
